@@ -268,5 +268,7 @@ namespace MelraBex
         /// <summary>提交无效</summary>      
         INVALIDSUBMISSION    =   9900,
         测试操作操作终止 = 9999,
+        /// <summary>上限：小于它的都是已定义的操作错误</summary>
+        ENDOFACTIONERR = 30102,
     }
 }

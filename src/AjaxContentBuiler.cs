@@ -8,12 +8,8 @@ using System.Xml.Serialization;
 using System.Web.Caching;
 using System.Web;
 using System.Diagnostics;
-using _7902BookObject;
-using _7902CSLNDevice;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CSLNOne;
-using _7902Library;
 
 namespace MelraBex
 {

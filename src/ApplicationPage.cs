@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data.SqlClient;
 using System.Text;
-using WebPageLib;
 using System.Linq;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;

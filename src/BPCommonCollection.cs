@@ -85,6 +85,7 @@ namespace MelraBex
 	{
 		public int Count { get { return Container.Count; } }
 		public List<IndexItem<TKet, T>> Container { get; set; }
+		protected bool Descending;
 
 
 		public CacheIndexing()
@@ -113,18 +114,19 @@ namespace MelraBex
 		{
 			public int Compare(IndexItem<int, T> objA, IndexItem<int, T> objB)
 			{
-				return objA.Key - objB.Key;
+				return objA.Key.CompareTo(objB.Key);
 			}
 		}
 		public class CompareDesc : IComparer<IndexItem<int, T>>
 		{
 			public int Compare(IndexItem<int, T> objA, IndexItem<int, T> objB)
 			{
-				return objB.Key - objA.Key;
+				return objB.Key.CompareTo(objA.Key);
 			}
 		}
 		public override void Sort(bool desc)
 		{
+			Descending = desc;
 			if (desc)
 				Container.Sort(new CompareDesc());
 			else
@@ -133,7 +135,7 @@ namespace MelraBex
 		public override T Find(int value)
 		{
 			var obj = new IndexItem<int, T>(value, default(T));
-			var idx = Container.BinarySearch(obj, new CompareAsc());
+			var idx = Container.BinarySearch(obj, Descending ? new CompareDesc() : new CompareAsc());
 			if (idx >= 0)
 			{
 				return Container[idx].Cache;
@@ -144,7 +146,7 @@ namespace MelraBex
 		{
 			var lst = new List<T>();
 			var obj = new IndexItem<int, T>(value, default(T));
-			var idx = Container.BinarySearch(obj, new CompareAsc());
+			var idx = Container.BinarySearch(obj, Descending ? new CompareDesc() : new CompareAsc());
 			if (idx >= 0)
 			{
 				int i = idx + 1;
@@ -182,6 +184,7 @@ namespace MelraBex
 		}
 		public override void Sort(bool desc)
 		{
+			Descending = desc;
 			if (desc)
 				Container.Sort(new CompareDesc());
 			else
@@ -190,7 +193,7 @@ namespace MelraBex
 		public override T Find(DateTime value)
 		{
 			var obj = new IndexItem<DateTime, T>(value, default(T));
-			var idx = Container.BinarySearch(obj, new CompareAsc());
+			var idx = Container.BinarySearch(obj, Descending ? new CompareDesc() : new CompareAsc());
 			if (idx >= 0)
 			{
 				return Container[idx].Cache;
@@ -201,7 +204,7 @@ namespace MelraBex
 		{
 			var lst = new List<T>();
 			var obj = new IndexItem<DateTime, T>(value, default(T));
-			var idx = Container.BinarySearch(obj, new CompareAsc());
+			var idx = Container.BinarySearch(obj, Descending ? new CompareDesc() : new CompareAsc());
 			if (idx >= 0)
 			{
 				int i = idx + 1;
@@ -239,6 +242,7 @@ namespace MelraBex
 		}
 		public override void Sort(bool desc)
 		{
+			Descending = desc;
 			if (desc)
 				Container.Sort(new CompareDesc());
 			else
@@ -247,7 +251,7 @@ namespace MelraBex
 		public override T Find(string value)
 		{
 			var obj = new IndexItem<string, T>(value, default(T));
-			var idx = Container.BinarySearch(obj, new CompareAsc());
+			var idx = Container.BinarySearch(obj, Descending ? new CompareDesc() : new CompareAsc());
 			if (idx >= 0)
 			{
 				return Container[idx].Cache;
@@ -258,7 +262,7 @@ namespace MelraBex
 		{
 			var lst = new List<T>();
 			var obj = new IndexItem<string, T>(value, default(T));
-			var idx = Container.BinarySearch(obj, new CompareAsc());
+			var idx = Container.BinarySearch(obj, Descending ? new CompareDesc() : new CompareAsc());
 			if (idx >= 0)
 			{
 				int i = idx + 1;
@@ -296,6 +300,7 @@ namespace MelraBex
 		}
 		public override void Sort(bool desc)
 		{
+			Descending = desc;
 			if (desc)
 				Container.Sort(new CompareDesc());
 			else
@@ -304,7 +309,7 @@ namespace MelraBex
 		public override T Find(decimal value)
 		{
 			var obj = new IndexItem<decimal, T>(value, default(T));
-			var idx = Container.BinarySearch(obj, new CompareAsc());
+			var idx = Container.BinarySearch(obj, Descending ? new CompareDesc() : new CompareAsc());
 			if (idx >= 0)
 			{
 				return Container[idx].Cache;
@@ -315,7 +320,7 @@ namespace MelraBex
 		{
 			var lst = new List<T>();
 			var obj = new IndexItem<decimal, T>(value, default(T));
-			var idx = Container.BinarySearch(obj, new CompareAsc());
+			var idx = Container.BinarySearch(obj, Descending ? new CompareDesc() : new CompareAsc());
 			if (idx >= 0)
 			{
 				int i = idx + 1;

@@ -101,6 +101,10 @@ namespace MelraBex
         {
             return OpenQuery(String.Format(msgfmt, msgval), 0);
         }
+        public bool OpenQuery(string query)
+        {
+            return OpenQuery(query, 0);
+        }
         public bool OpenQuery(QueryBuilder query)
         {
             return OpenQuery(query.ToString(), 0);
@@ -3602,7 +3606,7 @@ namespace MelraBex
                         dateset.AddItem(name, obj);
                     else
                     {
-                        InputItemBase item = Dictionary[name];
+                        InputControl item = Dictionary[name];
                         if (item != null)
                             dateset.AddItem(name, obj);
                     }

@@ -15,7 +15,7 @@ namespace MelraBex
             PerformanceTimer Timer = new PerformanceTimer();
             try
             {
-                int pos = CacheFile.LastIndexOf("\\");
+                int pos = CacheFile.LastIndexOfAny(new char[] { '\\', '/' });
                 if (pos < 1)
                     return false;
                 
@@ -36,7 +36,7 @@ namespace MelraBex
                     T[] list = new T[n];
                     CacheContainer.CopyTo(v, list, 0, n);
                     v = v + n;
-                    string resultfile = CacheFile + (j++).ToString();
+                    string resultfile = CacheFile + (j++).ToString() + ".cache";
                     Utils.SerializedObjectToFile(resultfile, list, typeof(T[]));
                     i = i + n;
                     size = size + Ascending;

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Data.SqlClient;
-using WebPageLib;
 using System.Diagnostics.CodeAnalysis;
 
 namespace MelraBex

@@ -286,8 +286,9 @@ namespace MelraBex
                 }
                 else
                 {
+                    bool rebuild = CacheStatus == CACHESTATUS.NEEDREBUILD;
                     CacheStatus = CACHESTATUS.BUILDING;
-                    BuildMethod(this, CacheStatus == CACHESTATUS.NEEDREBUILD);
+                    BuildMethod(this, rebuild);
                     CacheStatus = CACHESTATUS.BUILDED;
                 }
             }

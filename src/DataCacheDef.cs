@@ -30,6 +30,7 @@ namespace MelraBex
 		public virtual void Clear()
         {
 			Root = null;
+			Count = 0;
 		}
 		/// <summary>
 		/// current root
@@ -656,6 +657,51 @@ namespace MelraBex
             return farLeft;
         }
 
+        /// <summary>
+        /// 删除节点: 有两个子节点时以右子树的最左节点取代
+        /// </summary>
+        /// <param name="data"></param>
+        /// <returns>是否找到并删除</returns>
+        public bool RemoveNode(T data)
+        {
+            lock (LockCtrl)
+            {
+                TreeNode parent = null;
+                TreeNode current = Root;
+                int comp;
+                while (current != null && (comp = current.Data.CompareTo(data)) != 0)
+                {
+                    parent = current;
+                    current = comp > 0 ? current.Left : current.Right;
+                }
+                if (current == null)
+                    return false;
+
+                if (current.Left != null && current.Right != null)
+                {
+                    parent = current;
+                    TreeNode farLeft = current.Right;
+                    while (farLeft.Left != null)
+                    {
+                        parent = farLeft;
+                        farLeft = farLeft.Left;
+                    }
+                    current.Data = farLeft.Data;
+                    current = farLeft;
+                }
+
+                TreeNode child = current.Left ?? current.Right;
+                if (parent == null)
+                    Root = child;
+                else if (parent.Left == current)
+                    parent.Left = child;
+                else
+                    parent.Right = child;
+                Count--;
+                return true;
+            }
+        }
+
         #endregion
 
 
@@ -676,6 +722,7 @@ namespace MelraBex
 
             Stack<TreeNodeBuildPoint> stack = new Stack<TreeNodeBuildPoint>();
             Root = new TreeNode();
+            this.Count = 0;
             var m = new TreeNodeBuildPoint(Root, 0, source.Count - 1);
             stack.Push(m);
 

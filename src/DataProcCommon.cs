@@ -50,8 +50,10 @@ namespace MelraBex
                     BzObject.m_DataProvider = DATAPROVIDER.OLEDB;
                 }
 
-                conbuild.Append("Provider=");
-                conbuild.Append(m_DataProvider);
+                if (BzObject.m_DataProvider != DATAPROVIDER.MSSQLDB) {    // SqlClient takes no Provider=
+                    conbuild.Append("Provider=");
+                    conbuild.Append(m_DataProvider);
+                }
                 conbuild.Append(";password=");
                 conbuild.Append(m_Password);
                 conbuild.Append(";Persist Security Info=True;User ID=");

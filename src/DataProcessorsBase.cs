@@ -22,8 +22,6 @@ using System.Management;
 using System.ServiceModel;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
-using MelraBex.UserIdentity;
-using MelraBex.BZWS;
 using MelraBex.CSLNService;
 
 namespace MelraBex
@@ -344,8 +342,11 @@ namespace MelraBex
                 {
                     BzObject.m_DataProvider = DATAPROVIDER.OLEDB;
                 }
-                sb.Append("Provider=");
-                sb.Append(m_DataProvider);
+                if (BzObject.m_DataProvider != DATAPROVIDER.MSSQLDB)     // SqlClient takes no Provider=
+                {
+                    sb.Append("Provider=");
+                    sb.Append(m_DataProvider);
+                }
                 sb.Append(";password=");
                 sb.Append(m_ConnectPWD);
                 sb.Append(";Persist Security Info=True");

@@ -80,7 +80,7 @@ namespace MelraBex
             try
             {
                 fstream = new System.IO.FileStream(file, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                reader = new System.IO.StreamReader(fstream, Encoding.GetEncoding(936));
+                reader = new System.IO.StreamReader(fstream, System.Text.Encoding.GetEncoding(936));
                 string datalines;
                 int FileLine = 1;
                 datalines = reader.ReadLine();

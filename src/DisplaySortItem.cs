@@ -1,8 +1,6 @@
 using System;
 using System.Web;
 using System.Web.Security;
-using EducationLib;
-using EducationLib.Entity;
 
 namespace MelraBex
 {

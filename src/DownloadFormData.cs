@@ -54,7 +54,7 @@ namespace MelraBex
             return null;
         }
 
-        public SynchronizationContainer GetSynchronizationContainer(string query)
+        public MelraBex.CSLNService.SynchronizationContainer GetSynchronizationContainer(string query)
         {
             try
             {
@@ -67,7 +67,7 @@ namespace MelraBex
                 storeStream.Flush();
                 byte[] rawdata = ZipUntility.UnZipData(storeStream.ToArray());
                 storeStream = new MemoryStream(rawdata);
-                return (SynchronizationContainer)serializer.Deserialize(storeStream);
+                return (MelraBex.CSLNService.SynchronizationContainer)serializer.Deserialize(storeStream);
             }
             catch (Exception ex)
             {
@@ -245,12 +245,12 @@ namespace MelraBex
         {
             try
             {
-                SynchronizationContainer container = GetSynchronizationContainer(query);
-                if (container == null || container.UpdatedList.Count == 0)
+                MelraBex.CSLNService.SynchronizationContainer container = GetSynchronizationContainer(query);
+                if (container == null || container.UpdatedList.Length == 0)
                     return;
-                foreach (SyncFormData attm in container.UpdatedList)
+                foreach (MelraBex.CSLNService.SyncFormData attm in container.UpdatedList)
                 {
-                    FormDataList bzobj = SynchronizationBase.CreateBzObject(attm);
+                    FormDataList bzobj = CreateBzObject(attm);
                     results.Add(bzobj);
                 }
             }

@@ -164,7 +164,7 @@ namespace MelraBex
                 objExpirable.Updating = false;
             }
 
-            return true;
+            return false;
         }
 
         public override void RemoveAllCache()
@@ -197,7 +197,7 @@ namespace MelraBex
         }
         public void RebuildCache(TKey key)
         {
-            if (DelegateCacheBuilder == null)
+            if (DelegateCacheBuilder != null)
             {
                 CacheHolder<TKey, T> objExpirable = null;
                 if (Container.TryGetValue(key, out objExpirable))
@@ -287,7 +287,7 @@ namespace MelraBex
                     if (Container.ContainsKey(cache.ObjectKey))
                     {
                         Container[cache.ObjectKey].UpdateCacheData(cache);
-                        return objExpirable;
+                        return Container[cache.ObjectKey];
                     }
                     Container.Add(cache.ObjectKey, objExpirable);
                     UpdateCaheIndex(objExpirable);

@@ -141,6 +141,7 @@ namespace MelraBex
             }
             catch (Exception ex)
             {
+                return false;
             }
             finally
             {
@@ -214,6 +215,7 @@ namespace MelraBex
                         return objExpirable.CacheData;
                     }
 
+                    objExpirable.CacheData = objCache;
                     objExpirable.WriteCount++;
                     objExpirable.LastAccess = DateTime.Now;
                     if (CacheLife > 0)

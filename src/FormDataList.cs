@@ -8,8 +8,6 @@ using System.Data.SqlClient;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
 using System.Linq;
-using Jalrodor;
-using Kalendar;
 using MelraBex;
 
 namespace MelraBex

@@ -1117,7 +1117,7 @@ namespace MelraBex
 				int rows = 0;
 				bool ShowPanel = Output.InPanelView || !string.IsNullOrEmpty(Output.OutputTarget);
 
-				AjaxBilder.PELNEDORPageState.OrdinalID = (ushort)Output.OrdinalID;
+				AjaxBilder.CSLNPageState.OrdinalID = (ushort)Output.OrdinalID;
 				Output.PageID.OrdinalID = (ushort)Output.OrdinalID;
 
 				if (AjaxBilder.HTMLHolder == null || !AjaxBilder.HTMLHolder.StartsWith("ajaxResultsList"))

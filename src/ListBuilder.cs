@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using BusinessLogic;
-using BusinessModels;
 using System.Web;
 using System.Resources;
 using System.Data;

@@ -73,8 +73,6 @@ namespace MelraBex
 
 			public int Compare(MemoryCacheIndexEntry<M, N> objA, MemoryCacheIndexEntry<M, N> objB)
 			{
-				if (objA.Keyword.StartsWith(objB.Keyword, IndexID))
-					return 0;
 				return objA.Keyword.CompareTo(objB.Keyword, IndexID);
 			}
 		}
@@ -82,12 +80,12 @@ namespace MelraBex
 		public virtual int FindKeyword(K word)
 		{
 			var obj = new MemoryCacheIndexEntry<K, T>(word);
-			return BinarySearch(obj);
+			return BinarySearch(obj, new IndexCompareExactMatch<K, T>(IndexID));
 		}
 		public virtual MemoryCacheIndexEntry<K, T> FindObject(K word)
 		{
 			var obj = new MemoryCacheIndexEntry<K, T>(word);
-			var index = BinarySearch(obj);
+			var index = BinarySearch(obj, new IndexCompareExactMatch<K, T>(IndexID));
 			if (index < 0)
 				return null;
 			return this[index];

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Collections;
 using System.Diagnostics;
-using DataProcessor;
-using DataManager;
 
 namespace MelraBex
 {

@@ -2066,14 +2066,13 @@ namespace MelraBex
 		
 		/// <summary>
 		/// Central dispatcher for function tokens. It returns early, without evaluating anything,
-		/// when the token has no value or no record is attached. Resolution order is: custom
+		/// when the token has no value. Resolution order is: custom
 		/// functions, then methods of a named container, then the static table. An unknown name is
 		/// logged as "无效名称".
 		/// </summary>
 		public virtual void PraseExpressionFunction(ExpressionItem theitem, CustomExpression theParameterList)
 		{
-			if( theitem.m_TokenValue == null
-				|| m_WGMSRecord == null)
+			if( theitem.m_TokenValue == null)
 			{
 				return;
 			}
@@ -2936,7 +2935,7 @@ namespace MelraBex
 		public void DataSaveValidation()
 		{
 			m_ItemProfileList = null;
-			m_ErrorMessage = null;
+			m_ErrorMessage = new System.Text.StringBuilder();
 			if( m_ProcessHandle.ErrorScanLevel >= 10)
 			{
 				InternalErrorScan(null);	
@@ -3623,7 +3622,7 @@ namespace MelraBex
 		/// <summary>
 		/// Dispatches on the left operand's type. Double and Decimal add as doubles, Boolean gives
 		/// 0, DateTime gives an empty string, and integer types add as int, so 2 + "3" gives 5. Any
-		/// other left type concatenates upper-cased text: "ab" + "cd" gives "ABCD".
+		/// other left type concatenates the text: "ab" + "cd" gives "abcd".
 		/// </summary>
 		public void func_PLUS(ExpressionItem ItemX, ExpressionItem ItemA, ExpressionItem ItemB)
 		{
@@ -3672,8 +3671,8 @@ namespace MelraBex
 				}
 				else
 				{
-					string sourceValue = ItemA.ToString().ToUpper();
-					string Value       = ItemB.ToString().ToUpper();
+					string sourceValue = ItemA.ToString();
+					string Value       = ItemB.ToString();
 				
 					ItemX.m_TokenValue = sourceValue + Value;
 				}

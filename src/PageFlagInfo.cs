@@ -1,8 +1,4 @@
 using System;
-using Config;
-using GeneralClass;
-using InterfaceLayer;
-using Localization;
 
 namespace MelraBex
 {

@@ -2,10 +2,6 @@ using System;
 using System.Web;
 using System.Web.SessionState;
 using System.Web.UI.HtmlControls;
-using Config;
-using GeneralClass;
-using InterfaceLayer;
-using Localization;
 using Newtonsoft.Json;
 
 namespace MelraBex

@@ -7,7 +7,7 @@ namespace MelraBex
     {
         public WebPageLib WebPage { get; set; }
 
-        public PageAttribute PELNEDORPageState => WebPage.PELNEDORPageState;
+        public PageAttribute CSLNPageState => WebPage.CSLNPageState;
 
         public string AjaxRequest(PageAttribute tempPageId)
         {
@@ -80,7 +80,7 @@ namespace MelraBex
 
         public string AjaxCmdUser(AJAXJOB AjaxJob)
         {
-            PageAttribute cmd = new PageAttribute(WebPage.PELNEDORPageState);
+            PageAttribute cmd = new PageAttribute(WebPage.CSLNPageState);
             cmd.JobID = AjaxJob;
 
             return string.Format("javascript:AjaxRequest('{0}', '{1}', '', '{2}');", cmd.PageGUID, AjaxContent.PageFlags, AjaxContent.HTMLHolder);

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using GeneralClass;
-using Localization;
 
 namespace MelraBex
 {

@@ -124,7 +124,7 @@ namespace MelraBex
             // Reads attributes until '>'; a name followed directly by '>' is stored with no value.
             // The field resets stop one attribute's value or delimiter from carrying into the
             // next.
-            while (GetCurrentChar() != '>')
+            while (!Eof() && GetCurrentChar() != '>')
             {
                 this.ParseName = "";
                 this.ParseValue = "";

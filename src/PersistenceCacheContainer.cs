@@ -6,7 +6,7 @@ using System.Linq;
 namespace MelraBex
 {
     [System.Diagnostics.DebuggerDisplay("Count={Count}, BuildTime={BuildTime}, LastModifed={LastModifed}")]
-    public class PersistenceCacheContainer<T> where T : IPersistenceCache, new()
+    public class NameCacheContainer<T> where T : INameCacheObject, new()
     {
         public delegate void SetDataCallBack(T callback);
 
@@ -18,14 +18,19 @@ namespace MelraBex
         DateTime BuildTime;
         DateTime LastModifed;
 
-        public PersistenceCacheContainer(BuildCacheMethod callback)
+        public NameCacheContainer()
+            : this(null)
+        {
+        }
+
+        public NameCacheContainer(BuildCacheMethod callback)
         {
             AsyncBuild = false;
             ObjList = new Dictionary<int, T>();
             BuildMethod = callback;
         }
 
-        public PersistenceCacheContainer(bool async, BuildCacheMethod callback)
+        public NameCacheContainer(bool async, BuildCacheMethod callback)
         {
             AsyncBuild = async;
             ObjList = new Dictionary<int, T>();
@@ -158,12 +163,12 @@ namespace MelraBex
             {
                 lock (ObjList)
                 {
-                    if (ObjList.ContainsKey(item.GetCacheKey()))
+                    if (ObjList.ContainsKey(item.m_RecordID))
                     {
                         return;
                     }
 
-                    ObjList.Add(item.GetCacheKey(), item);
+                    ObjList.Add(item.m_RecordID, item);
                 }
             }
             catch (Exception ex)
@@ -215,6 +220,7 @@ namespace MelraBex
             try
             {
                 BuildMethod(true);
+                CacheStatus = CACHESTATUS.BUILDED;
             }
             catch (Exception ex)
             {
@@ -229,6 +235,7 @@ namespace MelraBex
                 return;
             }
 
+            bool rebuild = CacheStatus == CACHESTATUS.NEEDREBUILD;
             CacheStatus = CACHESTATUS.BUILDING;
             try
             {
@@ -238,7 +245,7 @@ namespace MelraBex
                 }
                 else
                 {
-                    BuildMethod(CacheStatus == CACHESTATUS.NEEDREBUILD);
+                    BuildMethod(rebuild);
                     CacheStatus = CACHESTATUS.BUILDED;
                 }
             }
@@ -259,10 +266,11 @@ namespace MelraBex
 
             try
             {
-                bool NeedRebuild = this.NeedRebuild;
+                bool NeedRebuild = this.NeedRebuild || CacheStatus == CACHESTATUS.NEEDREBUILD;
                 BuildTime = DateTime.Now;
                 CacheStatus = CACHESTATUS.BUILDING;
-                BuildMethod(NeedRebuild || CacheStatus == CACHESTATUS.NEEDREBUILD);
+                BuildMethod(NeedRebuild);
+                CacheStatus = CACHESTATUS.BUILDED;
 
             }
             catch (Exception ex)
@@ -307,7 +315,7 @@ namespace MelraBex
                 ObjList.Clear();
                 foreach (var obj in cache)
                 {
-                    ObjList.Add(obj.GetCacheKey(), obj);
+                    ObjList.Add(obj.m_RecordID, obj);
                 }
             }
             catch (Exception ex)
@@ -344,7 +352,7 @@ namespace MelraBex
                 {
                     if (callback(obj))
                     {
-                        ObjList.Remove(obj.GetCacheKey());
+                        ObjList.Remove(obj.m_RecordID);
                         total++;
                     }
                 }

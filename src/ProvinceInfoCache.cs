@@ -12,14 +12,14 @@ namespace MelraBex
             {
                 if (parent.Level == 0)
                 {
-                    BzObject.GetQueryFormDataSets("select * from Provinces with(nolock)").NavigatorObjects(obj省Row =>
+                    BzObject.GetQueryFormDataSets("select * from Provinces with(nolock)").NavigatorObjects((FormDataRow obj省Row) =>
                     {
                         var data = new DataPair();
                         data.Key = "省-" + obj省Row.RecordID.ToString();
                         data.Value = obj省Row.ValueString("Province");
                         var Holder = parent.Add(data.Key, data.Value, data);
 
-                        BzObject.GetQueryFormDataSets("SELECT * FROM 市县表 with(nolock) WHERE 省={0}", obj省Row.RecordID).NavigatorObjects(obj县Row =>
+                        BzObject.GetQueryFormDataSets("SELECT * FROM 市县表 with(nolock) WHERE 省={0}", obj省Row.RecordID).NavigatorObjects((FormDataRow obj县Row) =>
                         {
                             var data1 = new DataPair();
                             data1.Key = "县-" + obj县Row.RecordID.ToString();

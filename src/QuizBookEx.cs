@@ -4,8 +4,6 @@
  */
 using System;
 using System.Web.UI.WebControls;
-using BusinessRules;
-using WritePlayDataSetTableAdapters;
 
 
 namespace MelraBex

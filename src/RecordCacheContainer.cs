@@ -73,6 +73,7 @@ namespace MelraBex
                     if (callback(value) == false)
                         return default(T);
 
+                    ObjList.Add(key, value);
                     return value;
                 }
             }

@@ -22,6 +22,14 @@ namespace MelraBex
 
         public override void OpenConnection(string txt)
         {
+            if (txt != null && txt.IndexOf("provider", StringComparison.OrdinalIgnoreCase) >= 0)
+            {
+                // an OLE DB form (Provider=sqloledb;...): SqlClient takes no Provider=
+                DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
+                builder.ConnectionString = txt;
+                builder.Remove("provider");
+                txt = builder.ConnectionString;
+            }
             ConnectionString = txt;
             m_SqlConnection = new ConnectionObj( ConnectionString);
             LastQueryString = DateTime.Now.ToString() + ": " + m_SqlConnection.Database;
@@ -515,7 +523,7 @@ namespace MelraBex
                             {
                                 if (dbp.m_Direction == DBParameter.InputParameter && dbp.IsEmpty()) continue;
 
-                                mycommand.SqlDbType = SqlDbType.VarChar;
+                                mycommand.SqlDbType = SqlDbType.NVarChar;
                                 mycommand.Size = dbp.m_Size;
                                 mycommand.Value = dbp.m_Value;
                             }
@@ -668,7 +676,7 @@ namespace MelraBex
                             {
                                 if (dbp.m_Direction == DBParameter.InputParameter && dbp.IsEmpty()) continue;
 
-                                mycommand.SqlDbType = SqlDbType.VarChar;
+                                mycommand.SqlDbType = SqlDbType.NVarChar;
                                 mycommand.Size = dbp.m_Size;
                                 mycommand.Value = dbp.m_Value;
                             }
@@ -784,7 +792,7 @@ namespace MelraBex
                         {
                             if (dbp.m_Direction == DBParameter.InputParameter && dbp.IsEmpty()) continue;
 
-                            mycommand.SqlDbType = SqlDbType.VarChar;
+                            mycommand.SqlDbType = SqlDbType.NVarChar;
                             if (dbp.m_Size > 0)
                                 mycommand.Size = dbp.m_Size;
 

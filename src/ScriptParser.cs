@@ -14,7 +14,7 @@ namespace MelraBex
         {
             if (IsFunc("set "))
             {
-                SeekNext(3);
+                m_ScriptBase.ScriptCommandParser(this);
                 return;
             }
             if (IsFunc("if "))

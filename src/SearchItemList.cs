@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Data.SqlClient;
-using WebPageLib;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 

@@ -4,7 +4,6 @@ namespace MelraBex
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
-    using ZLDataLayer;
 
     /// <summary>
     /// 动态数据排序容器
@@ -129,6 +128,7 @@ namespace MelraBex
             _Container = new SerialObjectList<DocumentsObject>();
             _SortContainer = new List<DocumentsObject>();
             m_TableOfContents = new DocumentsObjectList();
+            m_PageContentsList = new CommonCacheContainer<string, DocumentsObject>((cache, rebuild) => BuildDocumentObjecrCache());
         }
 
         /// <summary>
@@ -191,9 +191,9 @@ namespace MelraBex
         {
             int objcount = 0;
             int endpos = start + total;
-            if (total == 0 || endpos > Count)
+            if (total == 0 || endpos > _SortContainer.Count)
             {
-                endpos = Count;
+                endpos = _SortContainer.Count;
             }
             for (int i = start; i < endpos; i++)
             {
@@ -884,7 +884,7 @@ namespace MelraBex
         /// <returns></returns>
         public static DocumentsObject GlobalDocumentsObjectFromSourceID(int docid)
         {
-            return _instance.GetCacheObject(docid, (objCache) => { return objCache.LoadData(); });
+            return _instance.GetCacheObject(docid, (objCache) => { return objCache.LoadDataFromSourceID(); });
         }
 
         /// <param name="docid"></param>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Text;
-using WebPageLib;
 using System.Web;
 using System.Linq;
 using System.Diagnostics;

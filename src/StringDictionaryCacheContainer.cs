@@ -4,8 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Diagnostics;
 using System.Data.SqlClient;
-using DataProcessor;
-using DataManager;
 
 namespace MelraBex
 {

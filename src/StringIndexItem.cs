@@ -206,14 +206,14 @@ namespace MelraBex
 		/// </summary>
 		/// <param name="CacheFile"></param>
 		/// <returns></returns>
-		public bool BackupCache(string CacheFile)
+		public static bool BackupCache(MemoryCacheStringIndex<T> index, string CacheFile)
 		{
 			try
 			{
 				XmlSerializer ser = new XmlSerializer(typeof(MemoryCacheStringIndex<T>));
 
 				Stream stream = new FileStream(CacheFile, FileMode.Create);
-				ser.Serialize(stream, this);
+				ser.Serialize(stream, index);
 				stream.Close();
 
 				return true;

@@ -1,8 +1,5 @@
 using System;
 using System.Text;
-using BusinessJobAgent;
-using BSDataLib;
-using TemplateEngine;
 namespace MelraBex
 {
 	///	<summary>

@@ -3,7 +3,6 @@ namespace MelraBex
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
-    using ZLDataLayer;
 
     /// <summary>
     /// 讨论的json对象

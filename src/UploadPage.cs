@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.IO;
-using EducationLib.Entity;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Net;

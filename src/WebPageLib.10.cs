@@ -1,4 +1,3 @@
-using _7902Lib;
 using System;
 using System.Collections.Specialized;
 using System.Drawing.Imaging;

@@ -12,10 +12,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.Security;
 using Remoting = System.Runtime.Remoting;
-using RuleObject;
-using FormatObject;
-using ControlObject;
-using TalsaVel.TableLayout;
 
 namespace MelraBex
 {

@@ -23,11 +23,7 @@ using System.ComponentModel;
 using System.Web.SessionState;
 using System.Dynamic;
 
-using DataAccess;
 using MelraBex;
-using Equipment;
-using StringValue;
-using DocumentRecord;
 using System.Drawing.Text;
 using Microsoft.VisualBasic;
 using ICSharpCode.SharpZipLib.Zip;

@@ -946,7 +946,7 @@ namespace MelraBex
             set
             {
                 m_QueryRS.RecordID = value;
-                this.PELNEDORPageState.ObjectID = value;
+                this.CSLNPageState.ObjectID = value;
             }
         }
 
@@ -954,11 +954,11 @@ namespace MelraBex
         {
             get
             {
-                return this.PELNEDORPageState.CurrentBibID;
+                return this.CSLNPageState.CurrentBibID;
             }
             set
             {
-                this.PELNEDORPageState.CurrentBibID = value;
+                this.CSLNPageState.CurrentBibID = value;
             }
         }
 

@@ -1,8 +1,5 @@
 using System;
 using Newtonsoft.Json.Linq;
-using GmsCommon;
-using GmsWeb2008;
-using GmsDataAccessLib2022;
 
 namespace MelraBex
 {

@@ -92,7 +92,7 @@ namespace MelraBex {
                     OutputTable.m_LineHeight=16;
                     OutputTable.m_MenuStyle=true;
                 }
-                OutputTable.BuildListTable("",null, this.PELNEDORPageState);
+                OutputTable.BuildListTable("",null, this.CSLNPageState);
 
                 if (bShowHeader && viewstyle==MOUDLEVIEWSTYLE.NORMAL) {
                     OutputTable.BuildListTH("#", "style=\"WIDTH:30px;\"");
@@ -165,7 +165,7 @@ namespace MelraBex {
                     if (this.m_VerificationModuleData!=null) {  // Readenter data
                         int	nDataStatus=1;
 
-                        if (CurrentModuleData.DataBaseType==DATABASETYPE.DATAPRODUCTION) {
+                        if (CurrentModuleData.DataBaseType==DATABASETYPE.PRODUCTION) {
                             nDataStatus=this.CheckReEnterDataIdentical(this.CurrentWGMSRecord.PersonID, ModuleControlList.m_ModuleID, rec_id);		// No binding with other m_QueryRS value.
                         } else {
                             nDataStatus=this.CheckMasterDataIdentical(this.CurrentWGMSRecord.PersonID, ModuleControlList.m_ModuleID, rec_id);		// No binding with other m_QueryRS value.

@@ -20,16 +20,16 @@ namespace MelraBex
                 {
                     if (Request.UserAgent.StartsWith("PELNEDOROne"))
                     {
-                        m_FromPELNEDOROne = true;
+                        m_FromCSLNOne = true;
                     }
-                    else if (Request.UserAgent.Length > 67 && Request.UserAgent.Substring(59, 7) == "PELNEDOROne")
+                    else if (Request.UserAgent.Length > 70 && Request.UserAgent.Substring(59, 11) == "PELNEDOROne")
                     {
-                        m_FromPELNEDOROne = true;
+                        m_FromCSLNOne = true;
                     }
                 }
 
                 // URL 分析页面功能和语言、风格
-                PELNEDORPageState = PageAttribute.FromURL(Request.RawUrl);
+                CSLNPageState = PageAttribute.FromURL(Request.RawUrl);
 
                 m_WebUserSession = ActiveUserConnections.Cache.CreateCacheObject(UserSessionID);
 
@@ -303,7 +303,7 @@ namespace MelraBex
 
         public virtual void BuildUserSessionID()
         {
-            if (m_FromPELNEDOROne)
+            if (m_FromCSLNOne)
             {
                 m_UserSessionID = GetUserCookie("PELNEDOROneId");
                 if (string.IsNullOrEmpty(m_UserSessionID))

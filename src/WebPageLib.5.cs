@@ -19,8 +19,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
 using MelraBex;
-using Business;
-using Utility;
 
 namespace MelraBex
 {

@@ -4,9 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Web.UI;
-using CSLibrary.BusinessData;
-using CSLibrary.PageGrid;
-using Schedule;
 
 namespace MelraBex
 {

@@ -30,7 +30,7 @@ namespace MelraBex
 			// Setting Defaut
 			BuildStyle("TD.TableTitle2", 14, "D0E3DC", "000000");
 			BuildStyle("TD.TableContent2", 14, "FFFFE6", "000000");
-			BuildEditTable("Purple", jobname, true, m_ThisPage.PELNEDORPageState.BuildObjectID(FORMID.SIMPLEINPUT));
+			BuildEditTable("Purple", jobname, true, m_ThisPage.CSLNPageState.BuildObjectID(FORMID.SIMPLEINPUT));
 		}
 
 		/// <summary>
@@ -139,7 +139,7 @@ namespace MelraBex
 			// Setting Defaut
 			BuildStyle("TD.ListHeader2", 14, "F0F0F0", "008866");
 			BuildStyle("TD.ListContent2", 14, null, "000000");
-			BuildListTable(null, null, m_ThisPage.PELNEDORPageState);
+			BuildListTable(null, null, m_ThisPage.CSLNPageState);
 		}
 
 		public override string GetHTMLString()

@@ -3,7 +3,7 @@ using System.Data;
 using System.IO;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using System.Reflection;
 
 namespace MelraBex

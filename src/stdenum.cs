@@ -479,6 +479,27 @@ namespace MelraBex
         ARITCASET = 99802,
         ARITCAL2 = 99803,
         FOLDER = 99811,
+
+        网站文献 = 8201,
+        活动预告 = 8202,
+        本馆活动 = 8203,
+        志愿者活动 = 8204,
+        志愿者招募 = 8205,
+        功能传阅 = 8206,
+        网站留言 = 8207,
+        活动历史 = 8208,
+        本馆活动全部 = 8209,
+        文章目录 = 8210,
+        微信待办事宜 = 8211,
+        布告 = 8212,
+        健康咨询 = 8213,
+        书目数据 = 8214,
+        INDEX = 8215,
+        /// <summary>
+        /// 新生报名 takes the number of FORMID.新生报名, and 未知 is another name for UNKNOWN.
+        /// </summary>
+        新生报名 = 12002,
+        未知 = 99999,
     }
     /// <summary>
     /// Box codes run 0 to 10 for the first group and 50 to 76 for the second, with 11 to 49
@@ -921,9 +942,14 @@ namespace MelraBex
         Warning,
         Error
     }
+    /// <summary>
+    /// NOTYET and CLOSED are other names for NONE, the start state in which no header is open yet.
+    /// </summary>
     public enum OPENCLOSE
     {
         NONE = 0,
+        NOTYET = 0,
+        CLOSED = 0,
         OPEN = 1,
         CLOSE = 2
     }
@@ -933,6 +959,7 @@ namespace MelraBex
     public enum OUTPUTMODE
     {
         SCREEN = 0,
+        WEBPAGE = 0,
         MODULE = 1,
         PRINTER = 2,
         FILE = 3,
@@ -1087,7 +1114,11 @@ namespace MelraBex
         HEADERRENDERING = 15,
         CONTENTRENDERING = 16,
         FOOTNOTERENDERING = 17,
-        CLEANUP = 18
+        CLEANUP = 18,
+        /// <summary>
+        /// Another name for HEADERRENDERING: a status below it means no page header has been sent.
+        /// </summary>
+        SCRIPT_PRESENTATION_STARTED = 15
     }
     public enum PIECHART
     {
@@ -1331,11 +1362,13 @@ namespace MelraBex
         AllAccess = 0x000F003F
     }
     /// <summary>
-    /// MASTER = 0 is the default server type.
+    /// MASTER = 0 is the default server type; PRODUCTION and PROD are other names for it.
     /// </summary>
     public enum SERVERTYPE
     {
         MASTER = 0,
+        PRODUCTION = 0,
+        PROD = 0,
         BETA = 1,
         INTRANET = 2,
         SLAVE = 3,
@@ -1344,7 +1377,8 @@ namespace MelraBex
         DEV = 6,
         CACHESERVICE=7,
         MARCSERVICE=8,
-        UPDATESERVICE=9
+        UPDATESERVICE=9,
+        LOCALBUSINESSSERVER = 10
     }
     /// <summary>
     /// Numbered 0 to 11 without gaps and starting with NOTEQUAL, so default(SQLExpres) is NOTEQUAL,
@@ -1353,6 +1387,7 @@ namespace MelraBex
     public enum SQLExpres
     {
         NOTEQUAL = 0,
+        NOT_EQUAL = 0,
         EQUAL = 1,
         GREAT = 2,
         GREAT_EQUAL = 3,
@@ -1409,5 +1444,499 @@ namespace MelraBex
         CHECKOUT = 6,
         HOLDING = 7,
         VERIFIED = 8
+    }
+
+    /// <summary>
+    /// Kept in PageAttribute as a 16-bit job id; NONE = 0 is the default.
+    /// </summary>
+    public enum AJAXJOB
+    {
+        NONE = 0,
+        DATAENTER = 1,
+        NAVIGATOR = 2,
+        USERCONFIRM = 3,
+        SELECTIONADDNEW = 4,
+        SELECTDOCTYPE = 5,
+        SELECTTREENODE = 6,
+        SEARCHFILTER = 7,
+        SEARCHAGAIN = 8,
+        POPUPAJAXDIALOG = 9,
+        PAGEDOWNLOAD = 10,
+        FILTERWIZARD = 11,
+        JobIDSelected = 20,
+        JobIDEdit = 21,
+        JobIDUpdateHolder = 22,
+        JobIDUpdateContents = 23,
+        JobIDDeleted = 24,
+        JobIDPopupView = 25,
+        JobIDAsync = 26,
+        JobIDAddNew = 27,
+        JobIDSelectedTopic = 28,
+        JobIDSelectedNode = 29,
+        JobIDSelectEditem = 30,
+        JobIDSearch = 31,
+        JobIDPageHTML = 32,
+        JobIDOpenSelectPanel = 33,
+        JobIDListView = 34,
+        JobIDGenericCommand = 35,
+        JobIDDocumentView = 36
+    }
+    public enum AJAXTARGET
+    {
+        UPDATELISTVIEW = 1,
+        UPDATEDETAILVIEW = 2
+    }
+    /// <summary>
+    /// Type codes of ProcessQueue rows (column ProcessType).
+    /// </summary>
+    public enum BACKGROUP_PROCESSTYPE
+    {
+        SystemQueue = 1,
+        UPDATEMASTERRECORD = 2
+    }
+    /// <summary>
+    /// Input-item data types, numbered like the DATATYPE codes (ReportColumn.DATATYPE_*), so codes
+    /// below MONEY are numeric.
+    /// </summary>
+    public enum BZ_OBJECT_DATATYPE
+    {
+        INT = 1,
+        CURRENCY = 4,
+        FLOATINGPOINT = 5,
+        MONEY = 6,
+        __DATE = 20,
+        DATETIME = 21,
+        DATETIME_TEMPLATE = 22,
+        TEXTAREA = 61,
+        AJAXBLOCK = 63,
+        DATAPRIVATE = 64,
+        ATTRIBUTES_DERIVED = 65
+    }
+    /// <summary>
+    /// NONE = 0 is the state of a cache that has never been built.
+    /// </summary>
+    public enum CACHESTATUS
+    {
+        NONE = 0,
+        BUILDING = 1,
+        BUILDED = 2,
+        NEEDREBUILD = 3
+    }
+    /// <summary>
+    /// Follows the DATATYPE codes (ReportColumn.DATATYPE_*): below 20 numeric, 20-22 dates, from 23
+    /// text. ORDER marks an ORDER BY column and is no data type.
+    /// </summary>
+    public enum COLUMNTYPE
+    {
+        _INT = 1,
+        _SMALLINT = 2,
+        _MONEY = 6,
+        _BIGINT = 7,
+        _DATE = 20,
+        _DATETIME = 21,
+        _NVARCHAR = 31,
+        _NTEXT = 61,
+        ORDER = 200
+    }
+    /// <summary>
+    /// INDEXED = 0 keeps a key index, so a container is never a SIMPLELIST by default.
+    /// </summary>
+    public enum CONTAINERTYPE
+    {
+        INDEXED = 0,
+        SIMPLELIST = 1,
+        DICTIONARY = 2
+    }
+    /// <summary>
+    /// Text is TEXT in another case; both name 2.
+    /// </summary>
+    public enum CONTENTFORMAT
+    {
+        INVALID = 0,
+        Title = 1,
+        Text = 2,
+        TEXT = 2,
+        HTML = 3
+    }
+    public enum CONTENTHOLDER
+    {
+        MAIN = 0,
+        POPUP = 1,
+        SUBCONTENT = 2,
+        DATAENTER = 3,
+        INPUTDIALOG = 4
+    }
+    /// <summary>
+    /// Kept in one byte of PageAttribute; 0 means none.
+    /// </summary>
+    public enum CONTENTTYPE
+    {
+        ASF = 1,
+        PNG = 2,
+        AVI = 3,
+        DOC = 4,
+        PPT = 5,
+        PDF = 6,
+        ZIP = 7,
+        XLS = 8,
+        GIF = 9,
+        ICO = 10,
+        JPG = 11,
+        WAV = 12,
+        MPG = 13,
+        RTF = 14,
+        TXT = 15,
+        MP3 = 16,
+        MP4 = 17,
+        SWF = 18
+    }
+    /// <summary>
+    /// Input item kinds, stored as numbers in the ItemType column. The bands carry meaning
+    /// (InputControl): below 51 key-in, below 500 editable, from 500 read-only, below 700 input,
+    /// below 1000 data, from 1000 layout. Items from DATAJOIN up are not updated from posted data.
+    /// </summary>
+    public enum CTRLITEMTYPE
+    {
+        KEYIN = 1,
+        TEXTBOX = 2,
+        PASSWORD = 3,
+        DATETIME = 4,
+        NUMBERFORMAT = 5,
+
+        CHECKBOX = 51,
+        OPTION = 52,
+        RADIOITEM = 53,
+        RADIOLIST = 54,
+        SELECTITEM = 55,
+        SELECTLIST = 56,
+        LOOKUP = 57,
+        PICKUP = 58,
+        HYBRIDITEM = 59,
+        ITEMLIST = 60,
+        MODULELIST = 61,
+        PROJECTLIST = 62,
+        DEPARTMENTLIST = 63,
+
+        READONLY = 500,
+        VARIABLE = 501,
+
+        EXPRESSION = 700,
+        PREEXPRESSION = 701,
+        TEMPLATE = 702,
+        DATAJOIN = 900,
+
+        CONTROL = 1000,
+        TABLEGROUPSTART = 1001,
+        TABLEGROUPEND = 1002,
+        SUBTABLE = 1003,
+        HEADER1 = 1004,
+        HEADER2 = 1005,
+        HEADER3 = 1006,
+        DIVIDER = 1007,
+        NOTES = 1008,
+        EMPTY = 1009,
+        SUBMODULE = 1010,
+        GRAPHICCHART = 1011,
+        IMAGE = 1012,
+        PAGEDIVIDER = 1013,
+        INCLUDE = 1014
+    }
+    /// <summary>
+    /// DATAPRODUCTION is another name for PRODUCTION, the default.
+    /// </summary>
+    public enum DATABASETYPE
+    {
+        PRODUCTION = 0,
+        DATAPRODUCTION = 0,
+        DATAVERIFICATION = 1
+    }
+    /// <summary>
+    /// No member is named in the code; values come by name or number from the function list.
+    /// </summary>
+    public enum DATACLASS
+    {
+    }
+    public enum DATACONTAINERTYPE
+    {
+        QUERYRESULT = 0,
+        GRAPHICDATA = 1,
+        CROSSLINK = 2,
+        MODULEDATA = 3,
+        SUBMODULE = 4,
+        LOOKUPDIALOG = 5,
+        POPUPMENU = 6,
+        SYSTEMMODULE = 7,
+        IDENTITY = 8,
+        SERIALNUMBER = 9,
+        RECORDFILTER = 10,
+        REPORTFILTER = 11,
+        REPORTOUTPUT = 12,
+        XMREPORT = 13,
+        LISTREPORT = 14
+    }
+    public enum DATAPROVIDER
+    {
+        MSSQLDB = 0,
+        ORACLEDB = 1,
+        OLEDB = 2,
+        REMOTEDB = 3,
+        CSLNFILES = 4
+    }
+    /// <summary>
+    /// Parameter type codes (DBParameter.m_Type). They are the DATATYPE codes, so they equal
+    /// MSSQLDataTypes, XDbType and the DBParameter.DB_* constants for the same SQL type.
+    /// </summary>
+    public enum DataType
+    {
+        Int = 1,
+        SmallInt = 2,
+        Money = 6,
+        DateTime = 21,
+        Char = 23,
+        VarChar = 24,
+        Image = 60
+    }
+    public static class MSSQLDataTypes
+    {
+        public const int INTDATA = (int)DataType.Int;
+        public const int VARCHAR = (int)DataType.VarChar;
+        public const int VARBINARYMAX = (int)DataType.Image;
+    }
+    public static class XDbType
+    {
+        public const int INT = (int)DataType.Int;
+        public const int NVARCHAR = 31;
+    }
+    /// <summary>
+    /// System job types (SystemJob.m_Type, an int). 30002 (log data) and 30009 (portal search)
+    /// are used as literals.
+    /// </summary>
+    public static class DB_BACKGROUNDPROCESS_TYPE
+    {
+        public const int AccessLog = 30001;
+        public const int HourlyDatabaseBackup = 30003;
+        public const int SystemQueue = 30004;
+        public const int DailyMaintenance = 30005;
+        public const int SystemSynchronization = 30006;
+        public const int RecycleAppool = 30007;
+        public const int RuntimeJob = 30008;
+        public const int SystemCleanup = 30010;
+        public const int DatabaseMigration = 30011;
+        public const int ScanTxtFiles = 30012;
+        public const int DatabaseCopy = 30013;
+        public const int UntilityProcess = 30014;
+        public const int LoadSearchKeys = 30015;
+        public const int SQLDetailLogs = 30026;
+        public const int SQLSlowQuery = 30029;
+    }
+    /// <summary>
+    /// Page categories (PageProperties.m_Category, a short); 0 is an ordinary page.
+    /// </summary>
+    public static class DB_PORTAL_PAGEPROPERTIES_CATEGORY
+    {
+        public const short PORTAL = 1;
+        public const short BACKYARD = 2;
+        public const short ANONYMITY = 3;
+    }
+    public enum LibraryFunctionality
+    {
+        AdminDefaultPortal = 4
+    }
+    /// <summary>
+    /// Bit indexes of menu options; DISABLE is ActiveUserList.MENUOPTION_DISABLE.
+    /// </summary>
+    public enum MenuOptions
+    {
+        DISABLE = 60
+    }
+    /// <summary>
+    /// Cast to int for the event category column.
+    /// </summary>
+    public enum EVENTCATEGORY
+    {
+        SECURITY = 1,
+        EVENTACCESSCTRL = 2,
+        SCHEDULEDPROCESS = 3,
+        WECHAT = 4,
+        AUTOCORRECTERROR = 5
+    }
+    /// <summary>
+    /// Written to and read from the binary form of exceptions as an int.
+    /// </summary>
+    public enum ExceptionErrorCode
+    {
+        SCRIPT_ERROR = 1,
+        SCRIPT_SYNTAX_ERROR = 2,
+        SCRIPT_SPELLING_ERROR = 3,
+        DATATYPE_ERROR = 4,
+        INVALID_DATETIME = 5,
+        ACCESS_DENIED = 6
+    }
+    public enum ScheduleType
+    {
+        Once = 0,
+        Minutes = 1,
+        Hours = 2,
+        Daily = 3,
+        Weekly = 4,
+        Monthly = 5
+    }
+    public enum SortItemDataTypeEnum
+    {
+        Text = 0,
+        Number = 1,
+        DateTime = 2
+    }
+    public enum SortOrderEnum
+    {
+        Ascending = 0,
+        Descending = 1
+    }
+    /// <summary>
+    /// 0 is a plain table.
+    /// </summary>
+    public enum TABLESTYLE
+    {
+        ROUNDEDCORNERS = 1
+    }
+    /// <summary>
+    /// Filled with Enum.Parse from the terminal settings, so names must match what terminals send.
+    /// </summary>
+    public enum TERMINALMODE
+    {
+        NONE = 0,
+        BORROWREAD = 1
+    }
+    /// <summary>
+    /// Idle = 0 is the state of a new worker thread.
+    /// </summary>
+    public enum THREADSTATUS
+    {
+        Idle = 0,
+        Busy = 1,
+        Ended = 2
+    }
+    public enum TOKENTYPE
+    {
+        VALUE = 0,
+        NAME = 1,
+        FUNCTION = 2,
+        FUNCTIONBEG = 3,
+        FUNCTIONEND = 4,
+        RETURN = 5,
+        SETVALUE = 6,
+        PLUS = 7,
+        SUBTRACT = 8,
+        MULTIPLICATION = 9,
+        DIVISION = 10,
+        REMAINDER = 11,
+        EQUALSIGN = 12,
+        NOTEQUALSIGN = 13,
+        LESSSIGN = 14,
+        LESSEQUALSIGN = 15,
+        GREATSIGN = 16,
+        GREATEQUALSIGN = 17,
+        LOGICALOR = 18,
+        LOGICALAND = 19
+    }
+    /// <summary>
+    /// Numbered like TransactionInfo.UPDATETYPE_DELETE/FULL/NEW.
+    /// </summary>
+    public enum UPDATETYPE
+    {
+        DELETE = 1,
+        MODIFY = 2,
+        INSERT = 3
+    }
+    /// <summary>
+    /// The number in a name is its value; it is stored as the image type of ImagesLibrary.
+    /// </summary>
+    public enum UPLOADTYPE
+    {
+        本馆活动 = 401,
+        文章附件 = 402,
+        场景照片 = 403,
+        图像410 = 410,
+        图像411 = 411,
+        图像412 = 412,
+        UPLOAD_702 = 702,
+        UPLOAD_5000 = 5000,
+        UPLOAD_99999 = 99999
+    }
+    public enum USECACHE
+    {
+        NORMAL = 0,
+        REBUILD = 1,
+        USEEXPIRED = 2
+    }
+    /// <summary>
+    /// Bits tested with &amp;.
+    /// </summary>
+    [System.Flags]
+    public enum VERIFYTYPE
+    {
+        NUMBERONLY = 1,
+        MAXLENGTH = 2,
+        FIXEDLENGTH = 4,
+        EMPTY = 8
+    }
+    /// <summary>
+    /// Cast only, from numbers kept in PageAttribute, PageFlagInfo and terminal settings; no
+    /// member is named in the code.
+    /// </summary>
+    public enum TOPICSTYPE
+    {
+    }
+    public enum TRANSJOBNAME
+    {
+    }
+    public enum TARGETID
+    {
+    }
+    public enum THIRDPARTY
+    {
+    }
+    public enum 课程时段
+    {
+    }
+    public enum 功能分类
+    {
+    }
+    public enum 用户类型
+    {
+    }
+    /// <summary>
+    /// Kept in one byte of PageAttribute; 0 is an ordinary page response.
+    /// </summary>
+    public enum 处理分类
+    {
+        下载 = 1,
+        图像 = 2,
+        微信 = 3
+    }
+    public enum 内容选择
+    {
+        最新 = 1
+    }
+    /// <summary>
+    /// Result of one sign-up attempt; 0 is not set.
+    /// </summary>
+    public enum 报名状态
+    {
+        成功报名 = 1,
+        已经报名 = 2,
+        名额已满 = 3,
+        报名时间未开始 = 4,
+        报名时间已结束 = 5,
+        无资格报名 = 6,
+        报名失败 = 7
+    }
+    /// <summary>
+    /// Status column of a sign-up row; 未知 is no status and selects all rows.
+    /// </summary>
+    public enum 报名记录状态
+    {
+        未知 = -1,
+        报名成功 = 0
     }
 }

@@ -31,6 +31,14 @@ namespace MelraBex
     public delegate bool OpenQueryCallbakDelegate(BzObject objRow);
     public delegate DataPair GetDataPairCallBack<T>(T item);
     public delegate bool RowNavigator(int index);
+    public delegate void BuilderCallBack(string Section);
+
+    public delegate void AsynchronousMethod();
+    public delegate void AsynchronousParameterizedMethod(object Parameter);
+    public delegate void BackgroundProcessMethod(ProcessTracker Tracker);
+    public delegate void BackgroundProcessParameterizedMethod(ProcessTracker Tracker, object Parameter);
+    public delegate void BackgroundProcessMethodWithThreadInfo(WorkThreadInfo objThread);
+    public delegate void BackgroundProcessParameterizedMethodWithThreadInfo(WorkThreadInfo objThread, object Parameter);
 
     namespace BuilderLock
     {

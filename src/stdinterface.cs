@@ -221,4 +221,15 @@ namespace MelraBex
         void SetProcessCompleted(int processtime);
         void SetRequestCompleted();
     }
+
+    /// <summary>
+    /// Marks a request that a BackgroundProcessor queues; it declares no member.
+    /// </summary>
+    public interface IDataProcesseRequest
+    {
+    }
+    public interface iJosnObject
+    {
+        void BuildJson(StringBuilder JsonBuilder);
+    }
 }

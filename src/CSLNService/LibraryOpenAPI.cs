@@ -871,4 +871,59 @@ namespace MelraBex.CSLNService
             set { expiresdateField = value; }
         }
     }
+
+    [Serializable]
+    [GeneratedCode("System.Xml", "4.7.3190.0")]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://tempuri.org/")]
+    public class ExternalRegistrationInfo
+    {
+        private int libraryIdField;
+        private string libraryNameField;
+        private string systemIDField;
+
+        public int LibraryId
+        {
+            get { return libraryIdField; }
+            set { libraryIdField = value; }
+        }
+
+        public string LibraryName
+        {
+            get { return libraryNameField; }
+            set { libraryNameField = value; }
+        }
+
+        public string SystemID
+        {
+            get { return systemIDField; }
+            set { systemIDField = value; }
+        }
+    }
+
+    [Serializable]
+    [GeneratedCode("System.Xml", "4.7.3190.0")]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://tempuri.org/")]
+    public class CSLNOneRegistrationInfo
+    {
+        private bool localSystemField;
+
+        public bool LocalSystem
+        {
+            get { return localSystemField; }
+            set { localSystemField = value; }
+        }
+    }
+
+    [Serializable]
+    [GeneratedCode("System.Xml", "4.7.3190.0")]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://tempuri.org/")]
+    public class CSLNMARCData
+    {
+    }
 }
