@@ -39,7 +39,7 @@ namespace MelraBex
             UserSessionData CacheData = null;
             String UserCookie = GetUserCookie("UserSessionId");
 
-            if (!String.IsNullOrEmpty(SessionID))
+            if (!String.IsNullOrEmpty(UserCookie))
             {
                 CacheData = GetExistingCacheObject(UserCookie);
                 if (CacheData != null)  //Close From permanent session.
@@ -310,7 +310,7 @@ namespace MelraBex
 
             try
             {
-                if (ipaddr.Length < 10 || ipaddr == "0.0.0.0") { return nCountByIPAddress; }
+                if (ipaddr.Length < 7 || ipaddr == "0.0.0.0") { return nCountByIPAddress; }
 
                 foreach (var objUserSession in GetAllUsers())
                 {
@@ -361,7 +361,7 @@ namespace MelraBex
 
         public IEnumerable<UserSessionBase> GetAllUsers()
         {
-            foreach (var objData in this)
+            foreach (var objData in CacheList)
             {
                 if (objData == null || objData.SessionCount == 0) continue;
 

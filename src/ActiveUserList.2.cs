@@ -309,7 +309,7 @@ namespace MelraBex
                         if (mark == "amessage")
                             REDMESSAGE_AMESSAGE = IsSetToOn(attr.Value);
                         else if (mark == "bmessage")
-                            REDMESSAGE_AMESSAGE = IsSetToOn(attr.Value);
+                            REDMESSAGE_BMESSAGE = IsSetToOn(attr.Value);
                         else if (mark == "newpost")
                             REDMESSAGE_NEWPOST = IsSetToOn(attr.Value);
                     }
@@ -561,7 +561,7 @@ namespace MelraBex
         public bool AccessDenied(string ipaddr, out IPAccessCtrl AccessCtrl)
         {
             AccessCtrl = null;
-            if (ipaddr.Length < 10 || SYSFLAG_DISABLEIPCONTROL)
+            if (ipaddr.Length < 7 || SYSFLAG_DISABLEIPCONTROL)
                 return false;
             if (m_IPDBConnection == null)
                 return false;
@@ -925,7 +925,7 @@ namespace MelraBex
             string content = null;
             try
             {
-                if (DataProcessorsBase.BaseInstance.m_ServerType == DataProcessorsBase.SERVERTYPE.TEST)
+                if (DataProcessorsBase.BaseInstance.m_ServerType == SERVERTYPE.TEST)
                     return Utils.LoadDataFile(filename);
                 if (m_TextFileCache.TryGetValue(filename, out content))
                     return content;

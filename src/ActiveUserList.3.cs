@@ -1058,7 +1058,7 @@ public partial class ActiveUserList:DataProcessorsBase
 				AutoGenerateTestData(Tracker);
 			}
 
-			if(m_SystemNeedInstall == false && !m_Application.IsPELNEDORLiteSystem())
+			if(m_SystemNeedInstall == false && !m_Application.IsCSLNLiteSystem())
 			{
 				if(Tracker.IsXMinuteEvent(2) && m_SQLBlockCount > 0)
 					CheckSQLSysBlockPocesses(Tracker);

@@ -33,7 +33,7 @@ namespace MelraBex
                 Utils.ProcessMessage("BackgroundHourlyProcess Start");
 
                 m_RestrictionCount = 0;
-                this.SYSFLAG_STOPDEMORECORDVIEW = false;
+                SYSFLAG_STOPDEMORECORDVIEW = false;
 
                 if (m_NextCheckMinute > 60 - m_CheckMinuteFrequency)
                 {
@@ -44,7 +44,7 @@ namespace MelraBex
                     m_DBMaintenanceProcessThread = BGProcessThread.StartProcessThread(m_ConsoleRecordID, Tracker, new BGProcessThread.ThreadStartMethod(HourlyDatabaseMaintenanceThread));
 
 
-                if (this.SYSFLAG_ENABLESTATISTICS)
+                if (SYSFLAG_ENABLESTATISTICS)
                     CreateSiteStatistics(Tracker);
 
                 FlashSystemMemory(Tracker);
@@ -134,7 +134,7 @@ namespace MelraBex
                         ActiveUserConnections.Cache.RemoveCache(m_Page.UserSessionID);
                 }
 
-                if (this.SYSFLAG_SAVEPAGEPERFORMANCE || Request.TimeSpan > ReportMinTimeSpan)
+                if (SYSFLAG_SAVEPAGEPERFORMANCE || Request.TimeSpan > ReportMinTimeSpan)
                 {
                     if (!String.IsNullOrEmpty(m_PageLogConnectionString))
                     {
@@ -379,7 +379,7 @@ namespace MelraBex
             ProcessorInfo Info = ProcessorInfo.ProcessStart("RunEveryTenMinutes");
             try
             {
-                m_LastBackgroundSacnTime = new ObjectLib.TaskStatus();
+                m_LastBackgroundSacnTime = new TaskStatus();
                 UpdateMemoryCachedObject(Tracker);
                 ReleaseUnuseObjects(Tracker);
                 VerifySotfwareLicense(Tracker);
@@ -523,7 +523,7 @@ namespace MelraBex
             ProcessorInfo Info = ProcessorInfo.ProcessStart("ProcessQueueThread");
             try
             {
-                m_LastScanProcessQueueTime = new ObjectLib.TaskStatus();
+                m_LastScanProcessQueueTime = new TaskStatus();
                 ScanProcessQueue(Tracker);
                 m_LastScanProcessQueueTime.Stop();
             }
@@ -737,7 +737,7 @@ namespace MelraBex
             DateTime tgt = DateTime.Today.AddDays(0 - BackupDays);
 
             // Do not clean up okd sunday backups if set
-            if (tgt.DayOfWeek == DayOfWeek.Sunday && this.IsSetToOn(GetXMLElementValue("AUTOBACKUP", "KEEPSUNDAY")))
+            if (tgt.DayOfWeek == DayOfWeek.Sunday && IsSetToOn(GetXMLElementValue("AUTOBACKUP", "KEEPSUNDAY")))
                 return;
 
             String bkFile = GetXMLElementValue("AUTOBACKUP", "BACKUPPATH");

@@ -10,54 +10,10 @@ using System.Web;
 
 namespace MelraBex
 {
-    public class ActiveUserList : DataProcessorsBase
+    public partial class ActiveUserList : DataProcessorsBase
     {
-        public const int MENUOPTION_SUPPORTGMS = 32;
-        public const int MENUOPTION_SUPPORTRATING = 34;
-        public const int MENUOPTION_ISMEMBER = 36;
-        public const int MENUOPTION_ISNOTMEMBER = 37;
-        public const int MENUOPTION_MODULEDESIGN = 38;
-        public const int MENUOPTION_ISSCHOOL = 39;
-        public const int MENUOPTION_SUPPORTWECHAT = 40;
-        public const int MENUOPTION_SHOPPINGCART = 41;
-        public const int MENUOPTION_MULTILINE = 42;
-        public const int MENUOPTION_DOMAINCHECK = 43;
-        public const int MENUOPTION_TEST = 44;
-        public const int MENUOPTION_DEBUG = 45;
-        public const int MENUOPTION_DEMO = 46;
-        public const int MENUOPTION_OFFSET = 48;
-        public const int MENUOPTION_RECORDID = 49;
-        public const int MENUOPTION_GROUPID = 50;
-        public const int MENUOPTION_HASRECORD = 52;
-        public const int MENUOPTION_ISCONTROLLER = 54;
-        public const int MENUOPTION_ISADMIN = 55;
-        public const int MENUOPTION_ISOPERATOR = 56;
-        public const int MENUOPTION_ISNOTOPERATOR = 57;
-        public const int MENUOPTION_ISUSER = 58;
-        public const int MENUOPTION_ISGUEST = 59;
-        public const int MENUOPTION_DISABLE = 60;
-        public const int MENUOPTION_NEWWINDOW = 61;
-        public const int MENUOPTION_REPLACE = 62;
-        public const int MENUOPTION_INCLUDE = 63;
-        public const int MENUOPTION_ISNOTSCHOOL = 68;
-        public const int MENUOPTION_ISPUBLICLIBRARY = 69;
-        public const UInt64 INPUTOPTION_DISABLE = 1152921504606846976L;
-        public const UInt64 INPUTOPTION_PRIMARY = 72057594037928192L;
-        public const UInt64 INPUTOPTION_UNIQUE = 512L;
-        public const UInt64 INPUTOPTION_INDEX = 1024L;
-        public const UInt64 INPUTOPTION_READONLY = 4096L;
-        public const UInt64 INPUTOPTION_DONOTMODIFY = 8192L;
-        public const UInt64 INPUTOPTION_IMPORTONLY = 16384L;
-        public const UInt64 INPUTOPTION_PROTECTED = 65536L;
-        public const UInt64 INPUTOPTION_LISTITEM = 131072L;
-        public const UInt64 INPUTOPTION_SYSTEMDATA = 1048576L;
-        public const UInt64 INPUTOPTION_ADMINDATA = 2097152L;
         private object m_LockerLoadDictionary = new object();
         private object m_LockerLoadSchema = new object();
-        private bool m_SystemExpires;
-        public TimeSpan m_MaintenanceHour;
-        public TimeSpan m_SynchronizeHour;
-        public int m_Initialize;
         public int m_PageLength = 20;
         public int m_SignupRights = 11;
         public int m_DeveloperUserID = -1;
@@ -67,24 +23,8 @@ namespace MelraBex
         public int m_CacheLifeTime = 60;
         public int m_VersionInfo = -1;
         public DateTime m_VersionExpiresDate = new DateTime(2021, 6, 1);
-        public string m_AppTitle;
-        public string m_UserTitle;
-        public string m_WebSiteName;
-        public string m_SiteHomeURL;
-        public string m_PhotoURL;
-        public uint m_AppStyle;
-        public int m_RedMessage;
-        public string m_ExtenalDataPath;
-        public string m_ImportDataPath;
         public bool m_ErrorReport = true;
         public bool m_ConnectToPELNEDORService = true;
-        public int m_CachedSmallFileOnly;
-        public int m_RestrictionCount;
-        public int m_RestrictionTotal;
-        public TaskStatus m_AppStartTime;
-        public TaskStatus m_LastBackgroundSacnTime;
-        public TaskStatus m_LastMaintenanceTime;
-        public int m_NextCheckMinute;
         public string m_FeedbackEmail = "feedback@support.example";
         public string m_DefaultPage = "default.aspx";
         public string m_PortalUrl = "portal/2020/";
@@ -109,37 +49,9 @@ namespace MelraBex
         public int m_PortalDomainID = 1001;
         public string m_PortalDomainName = "system";
         public AsyncThreadMonitor m_BGProcessThreadList = new AsyncThreadMonitor();
-        public SysSetting m_SysSetting;
-        public WebMenuCollection m_WebMenuList;
-        public GMSModuleCollection m_GlobalModuleList;
-        public ItemDictionary m_GlobalItemDictionary;
-        public ReportInfoCollection m_ReportTypeList;
-        public ApplicationPages m_ApplicationPages;
-        public NameValueDictionary<short> m_ReportOptionTokenList;
-        public NameValueDictionary<int> m_MenuOptionTokenList;
-        public NameValueDictionary<UInt64> m_InputOptionTokenList;
-        public NameValueDictionary<short> m_MenuURLTokenList;
-        public NameValueDictionary<short> m_MenuCategoryTokenList;
-        public NameValueDictionary<short> m_MenuTextTokenList;
-        public NameValueDictionary<int> m_SystemTokenList;
-        public ArrayList m_EmoticonList;
-        public ProcessHandle m_ProcessHandle;
-        public ProcessThreadPool<SystemJob> m_JobProcessQueue;
-        public ProcessThreadPool<SystemJob> m_PriorityJobProcessQueue;
-        public ProcessThreadPool<SystemJob> m_LogDataJobProcessQueue;
-        public ProcessThreadPool<SystemJob> m_SingletonJobProcessQueue;
-        public ProcessThreadPool<SystemJob> m_CirculationJobProcessQueue;
-        public ProcessThreadPool<PageCleanupRequest> m_PageCleanupRequestQueue;
-        public ExpirableCacheContainer<string, PageContentData> m_PageContentCache;
-        public ExpirableCacheContainer<int, ReportSetting> m_ActivedReportSetting;
-        public NameObjectCounter m_SystemModuleCached;
-        public Dictionary<string, string> m_HelpFileList;
-        public Dictionary<string, IPAccessCtrl> m_IPAddressList;
-        public CommonCacheContainer<int, IDNames<string>> m_TemplateCache;
         protected SingletonProcessorLocker HourlyProcessLock = new SingletonProcessorLocker("HourlyProcessLock");
         protected SingletonProcessorLocker m_LockerProcessQueue = new SingletonProcessorLocker("LockerProcessQueue");
         public Dictionary<string, string> m_TextFileCache = new Dictionary<string, string>();
-        public System.Reflection.Assembly ExecutingAssembly;
         public string m_MonitorIPAddr = "203.0.113.10";
         public static bool SYSFLAG_RUNTIMEDEBUGINFO = false;
         public string m_cfgXmlFile = @"setting\AppCfg.dat";
@@ -151,11 +63,10 @@ namespace MelraBex
         public string m_OrganizationModuleNme = "单位信息";
         public static System.Text.Encoding DefaultEncoder;
         public static string SESSIONKEY = null;
-        public static ActiveUserList m_Application;
         public ActiveUserList()
         {
             m_Application = (ActiveUserList)this;
-            m_ServerType = DataProcessorsBase.SERVERTYPE.MASTER;
+            m_ServerType = SERVERTYPE.MASTER;
         }
 
         public static void SaveStateData(int GroupID, string StateKey, double val)
@@ -268,6 +179,9 @@ namespace MelraBex
             m_ActivedReportSetting = new ExpirableCacheContainer<int, ReportSetting>("ReportCache", new Predicate<ReportSetting>(this.ActivedReportSettingBuilder));
             m_TemplateCache = new CommonCacheContainer<int, IDNames<string>>(false, BuildSystemTemplateCache);
             m_ReportTypeList = new ReportInfoCollection();
+            m_DataCenterConfig = new DataCenterConfig();
+            m_DomainTypeList = new DomainTypeList();
+            m_BusinessTypeList = new BusinessTypeList();
             m_ReportOptionTokenList = new NameValueDictionary<short>();
             m_MenuOptionTokenList = new NameValueDictionary<int>();
             m_InputOptionTokenList = new NameValueDictionary<UInt64>();

@@ -449,7 +449,7 @@ public partial class ActiveUserList : DataProcessorsBase
 		else if(keyname == "pageperformancedb") {if(IsCenterSystem()) DataProcessorsBase.m_PageLogConnectionString = ReplaceByDBSetting(keyval);}
 		else if(keyname == "ipdbconnection") m_IPDBConnection = ReplaceByDBSetting(keyval);
 		else if(keyname == "piechartcoloe") WebGraphic.SetDefaultColorSets(keyval);
-		else if(keyname == "errorreport") m_RemoteServer = "http://"+keyval+"/";
+		else if(keyname == "remoteserver") m_RemoteServer = "http://"+keyval+"/";
 		else if(keyname == "monitorurl") m_MonitorURL = keyval;
 		else if(keyname == "masterdomain") m_MasterDomain = keyval;
 		else if(keyname == "userprofilemodulenme") m_UserProfileModuleNme = keyval;
@@ -496,17 +496,16 @@ public partial class ActiveUserList : DataProcessorsBase
 
 	/// <summary>
 	/// Reloads the IP access-control table into m_IPAddressList, keyed by IP address and ordered by
-	/// address in the query. The live dictionary is emptied first. The new dictionary replaces it
+	/// address in the query. Addresses already listed keep their AccessCount. The new dictionary replaces it
 	/// only after every row has been read, so readers never see a half-filled replacement.
 	/// </summary>
 	public void BuildIPAddressList()
 	{
 		try
 		{
-			m_IPAddressList.Clear();
 			// Without an IP database connection the method stops here, leaving the list empty
 			// rather than keeping the old entries.
-			if(m_IPDBConnection == null) return;
+			if(m_IPDBConnection == null) { m_IPAddressList.Clear(); return; }
 			Dictionary<string, IPAccessCtrl> tmpList = new Dictionary<string, IPAccessCtrl>();
 
 			// The query object owns its connection handle and is disposed when the using block
@@ -527,8 +526,8 @@ public partial class ActiveUserList : DataProcessorsBase
 						newitem.AccessCount = ipac.AccessCount;
 					}
 					// A second row with the same ipaddress makes Dictionary.Add throw. The catch
-					// below logs it, and m_IPAddressList stays empty because the swap is never
-					// reached.
+					// below logs it, and m_IPAddressList keeps the old entries because the swap is
+					// never reached.
 					tmpList.Add(newitem.IPAddr,newitem);
 					tobj.MoveNext();
 				}

@@ -10,7 +10,7 @@ using System.Web.SessionState;
 
 namespace MelraBex
 {
-	public class ActiveUserList : DataProcessorsBase
+	public partial class ActiveUserList : DataProcessorsBase
 	{
 		public const int APPLICATIONID_MARCXML = 3000;
 		public const int APPLICATIONID_WGMS = 6000;
@@ -209,12 +209,6 @@ namespace MelraBex
 
 		public System.Reflection.Assembly ExecutingAssembly;
 
-		public int m_PageLength;
-		public int m_SignupRights;
-		public int m_DeveloperUserID;
-		public int m_VersionInfo;
-		public int m_ConsoleRecordID;
-		public string m_cfgXmlFile;
 
 		static public bool SYSFLAG_AUTOBACKUPSQL = true;
 		static public bool m_DeveloperSite = false;
@@ -222,6 +216,42 @@ namespace MelraBex
 		public static int CONTENTWIDTH = 800;
 		public static int RIGHTADWIDTH = 200;
 		public static ActiveUserList m_Application = null;
+		// System flags: slots of the syssetting SystemFlage string (SetSystemFlageboolstream), or set by AppCfg keys
+		public static bool SYSFLAG_NONE, SYSFLAG_SYSTEM, SYSFLAG_DEBUGINFOTOFILE, SYSFLAG_SAVEALLSUBMITS, SYSFLAG_JUSTINTIME, SYSFLAG_MOREDEBUGINFO;
+		public static bool SYSFLAG_ENABLESTATISTICS, SYSFLAG_DISABLENEWFUNCTION, SYSFLAG_DISABLEDEVELOPING, SYSFLAG_SHOWDEBUGINFO;
+		public static bool SYSFLAG_ENABLERIDENCRYPTION, SYSFLAG_GENERATEDETAILLOG, SYSFLAG_SQLUPDATELOG, SYSFLAG_ENABLEGCCOLLECT;
+		public static bool SYSFLAG_USESMALLDATETIME = true;
+		public static bool SYSFLAG_CHINESE, SYSFLAG_TOPMENU, SYSFLAG_BOTTOMMENU, SYSFLAG_HOMEPAGE, SYSFLAG_HIDEDISABLEDMENU, SYSFLAG_VOICEPROMPT;
+		public static bool SYSFLAG_ALINK, SYSFLAG_LOCALTIME, SYSFLAG_ALUMNISITE, SYSFLAG_USERSINUP, SYSFLAG_SIGNUPEMAIL, SYSFLAG_USERVERIFY, SYSFLAG_PRIMARYADDR;
+		public static bool SYSFLAG_AUTOREPLY, SYSFLAG_EMAILPASSWORD, SYSFLAG_REMEMBERUSERNAME, SYSFLAG_AUTOEMAIL;
+		public static bool SYSFLAG_RESUME, SYSFLAG_FULLNAME, SYSFLAG_SELECTIONPAGE, SYSFLAG_NAMEALLOWDUPLICATE, SYSFLAG_USERCONTROL;
+		public static bool SYSFLAG_ACCESSDENIED, SYSFLAG_ANNOUNCEON, SYSFLAG_IPCONTROL, SYSFLAG_DISABLEIPCONTROL, SYSFLAG_GENERALNOTIFY, SYSFLAG_GENERALANNOUNCE;
+		public static bool SYSFLAG_SESSIONRESUME, SYSFLAG_AUTOREFRESH, SYSFLAG_POPUPOFF, SYSFLAG_VERIFYSESSION;
+		public static bool SYSFLAG_WEBSITLIVE, SYSFLAG_NOSTRANGER, SYSFLAG_NOOUTSIZELINK, SYSFLAG_SECURITYCTRL, SYSFLAG_EXTERNALREQUEST;
+		public static bool SYSFLAG_AUTOSTARTUNTILITY, SYSFLAG_SAVEPAGEPERFORMANCE, SYSFLAG_INTERNALCACHE, SYSFLAG_INTERNALHOLDINGCACHE, SYSFLAG_PERMANENTSESSION, SYSFLAG_SAVEURL;
+		public static bool SYSFLAG_ENABLERUSHHOUR, SYSFLAG_GENERATETESTDATA, SYSFLAG_BBSMESSAGEENABLE, SYSFLAG_SHOWADS, SYSFLAG_SAVEURLLOG, SYSFLAG_STOPEXPIRING;
+		public static bool SYSFLAG_LOCKSYSTEMUPDATE, SYSFLAG_STOPRECORDVIEW, SYSFLAG_STOPDEMORECORDVIEW, SYSFLAG_REBOOTNOTIFY, SYSFLAG_PROCESSDOWNLOAD, SYSFLAG_PROCESSDBUPDATE;
+		public static bool SYSFLAG_CACHECONTENTIMAGE, SYSFLAG_CACHEPAGEIMAGE, SYSFLAG_ENABLEPAGECACHE, SYSFLAG_CACHESERVICE;
+		public static bool REDMESSAGE_NEWPOST, REDMESSAGE_AMESSAGE, REDMESSAGE_BMESSAGE;
+		public static bool m_7902Site, m_SystemDebug, m_SystemNeedInstall, m_InstallAble;
+		public static int m_DebugSetting = 0;
+		public static int MAXUNFINISHEDREQUESTED = 100;
+		public static int BIGFONTWIDTH = 7;
+		public static int SMALLFONTWIDTH = 6;
+		public static string SIZE_MENU = "100%";
+		public static string SIZE_PAGE = "100%";
+		public static string SIZE_SCR = "100%";
+		public static string _copyrights = null;
+		public static string _homeCopyrights = null;
+		public static string AppIntenalName = "";
+		// Addresses of outside servers (documentation range, never this machine)
+		public const string CSLNIPADDRESS = "203.0.113.1";
+		public const string CCVDIPADDRESS = "203.0.113.3";
+		public const string TARGETSERVERIPADDR = "203.0.113.5";
+		public const string DEVELOPERIPADDRESS = "203.0.113.";
+		public static string DEVELOPERIPADDRESS2 = "203.0.113.2";
+		public bool m_ChineseOS;
+		public string m_AnotationbgColor;
 
 		
 		public override ProcessHandle GetDefaultProcessHandle()
@@ -514,7 +544,7 @@ namespace MelraBex
 			m_BusinessTypeList = new BusinessTypeList();
 
 			m_ConnectionString = null;
-			AppClass.m_LogDBConnection = null;
+			m_LogDBConnection = null;
 			DataProcessorsBase.m_UpdateLogsConnection = null;
 			m_PageLength = 20;
 			m_SecondLocation = 0;
@@ -794,5 +824,32 @@ namespace MelraBex
 		{
 			return 0;
 		}
+
+		public virtual GMSModule GetSystemDataModule( GroupProfile pUserGroup, string name )
+		{
+			return GetModuleDefineInfo( pUserGroup, name );
+		}
+
+		// The base class holds no module data; a business application overrides these
+		public virtual DocumentsObjectDictionary GenerateModuleDataObject( GMSModule module, string idname, string valuename )
+		{
+			return new DocumentsObjectDictionary( idname + "-" + valuename );
+		}
+
+		public virtual void ReleaseSystemModuleCached( int moduleid )
+		{
+			m_SystemModuleCached.Remove( moduleid.ToString() );
+		}
+
+		public virtual void UpdateUserProfileInfo( WGMSRecord record )
+		{
+		}
+
+		public virtual int GetLibraryBibCount( int libid, int docType ) { return 0; }
+		public virtual int GetLibraryHoldingCount( int libid, int docType ) { return 0; }
+		public virtual int GetLibraryPatronCount( int libid, int type ) { return 0; }
+		public virtual int GetLibraryStudentCount( int libid, int gradeFrom, int gradeTo ) { return 0; }
+		public virtual int GetSubscribingSummary( int libid, int year ) { return 0; }
+		public virtual int GetLibraryLoanSummary( int libid, int type, int year ) { return 0; }
 	}
 }

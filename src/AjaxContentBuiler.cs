@@ -1550,7 +1550,7 @@ namespace MelraBex
 			FormatAjaxCmd( "SETFUNCTIONTITLE", text );
 		}
 
-		public void AjaxJSONData(AjaxJosnData json)
+		public void AjaxJSONData(FormDataList json)
 		{
 			string data = json.ToJson();
 			FormatAjaxCmd( "JSONData", data );

@@ -14,11 +14,12 @@ namespace MelraBex
             UntilityAsyncDelegate objClass = new UntilityAsyncDelegate(AsyncBuildAppDictionary);
             objClass.BeginInvoke(null, null);
         }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static void AsyncBuildAppDictionary()
         {
             try
             {
-                if (ActiveUserList.m_Application == null)
+                if (ActiveUserList.m_Application == null || m_DictionaryList.Count > 0)
                     return;
 
                 XmlDocument objXmlDOM = ActiveUserList.m_Application.GetXmlDocument("dictionary.xml");

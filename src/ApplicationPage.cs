@@ -144,9 +144,9 @@ namespace MelraBex
                 {
                     if (newScriptLineList.Count > 0)
                     {
-                        if (DataProcessorsBase.BaseInstance.m_ServerType == SERVERTYPE.BETA)
+                        if (DataProcessorsBase.BaseInstance.m_ServerType != SERVERTYPE.BETA)
                         {
-                            DataProcessorsBase.PrintError("Syntax Error", "0.0.0.0", "Script:{0}", this.m_ScriptText);
+                            DataProcessorsBase.PrintError("Syntax Error, Script:{0}", this.m_ScriptText);
                         }
                         else
                         {
@@ -208,7 +208,7 @@ namespace MelraBex
                             }
                             else
                             {
-                                DataProcessorsBase.PrintError("Syntax Error", "0.0.0.0", "Script:{0}", this.m_ScriptText);
+                                DataProcessorsBase.PrintError("Syntax Error, Script:{0}", this.m_ScriptText);
                             }
                         }
                         if ((!blockstarted) && level > 0)
@@ -242,11 +242,11 @@ namespace MelraBex
             while (HasMore())
             {
                 c = m_ScriptText[m_ScanIndex];
-                if (c == '%')
+                if (c == '%' && m_ScanIndex + 1 < m_ScriptText.Length)
                 {
                     char n = m_ScriptText[m_ScanIndex + 1];
                 }
-                if (c == '/' && m_ScriptText[m_ScanIndex + 1] == '/')
+                if (c == '/' && m_ScanIndex + 1 < m_ScriptText.Length && m_ScriptText[m_ScanIndex + 1] == '/')
                 {
                     while (HasMore())
                     {

@@ -253,10 +253,9 @@ namespace MelraBex
 
         public static AspxPageData GetAspxPageData(string name, string PhysicalPath)
         {
-            PhysicalPath = PhysicalPath.ToLower();
             AspxPageData objm = null;
 
-            if (DataProcessorsBase.BaseInstance.m_ServerType == ServerRunningTypes.CSLNAPP)
+            if (DataProcessorsBase.BaseInstance.m_ServerType == SERVERTYPE.PRODUCTION)
             {
                 if (_instance.TryGetValue(PhysicalPath, out objm) == true)
                 {
@@ -278,9 +277,8 @@ namespace MelraBex
 
         public static AspxPageData GetAspxPageData2(string name, string PhysicalPath)
         {
-            PhysicalPath = PhysicalPath.ToLower();
             AspxPageData objm = null;
-            if (DataProcessorsBase.BaseInstance.m_ServerType == ServerRunningTypes.CSLNAPP)
+            if (DataProcessorsBase.BaseInstance.m_ServerType == SERVERTYPE.PRODUCTION)
             {
                 if (_instance.TryGetValue(PhysicalPath, out objm) == true)
                 {

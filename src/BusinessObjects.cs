@@ -64,7 +64,7 @@ namespace MelraBex
         [XmlIgnore]
         public int Minute { get { return _value / 100; } }
 
-        public string ToString()
+        public override string ToString()
         {
             return string.Format("{0:D2}:{1:D2}", Hour, Minute);
         }
@@ -104,11 +104,11 @@ namespace MelraBex
         }
         public static bool operator <(HourMinute objA, HourMinute objB)
         {
-            return (objA._value < objB._value);
+            return (objA.CompareTo(objB) < 0);
         }
         public static bool operator >(HourMinute objA, HourMinute objB)
         {
-            return (objA._value > objB._value);
+            return (objA.CompareTo(objB) > 0);
         }
         public static bool operator <(DateTime objA, HourMinute objB)
         {
@@ -173,6 +173,7 @@ namespace MelraBex
         {
             try
             {
+                ThesaurusCache = new List<Thesaurus>();
                 string[] Nodes = new string[20];
                 FileStream data = new FileStream(path + "主题词表.txt", FileMode.Open, FileAccess.Read, FileShare.Read);
                 long iFileSize = data.Length;
@@ -189,6 +190,7 @@ namespace MelraBex
                         if (vBuffer.Length >= 4)
                         {
                             int iLevel = Utils.GetObjectIntegerValue(vBuffer[2]);
+                            if (iLevel >= Nodes.Length) Array.Resize(ref Nodes, iLevel + 1);
 
                             Nodes[iLevel] = vBuffer[3];
 
@@ -255,6 +257,7 @@ namespace MelraBex
         {
             try
             {
+                CacheContainer = new List<ClassKeywords>();
                 ClassKeywords objClass = null;
 
                 FileStream data = new FileStream(path + "分类号-主题词表.txt", FileMode.Open, FileAccess.Read, FileShare.Read);

@@ -86,7 +86,7 @@ namespace MelraBex
 			t.m_Display	= m_Display;
 			t.m_Type	= m_Type;
 			t.m_Level = m_Level;
-			t.m_Options	= m_Options;
+			t.m_Options	= new OptionBits(m_Options);
 			t.m_TabID	= m_TabID;
 			t.m_Switch = m_Switch;
 			t.m_Category = m_Category;
@@ -101,6 +101,10 @@ namespace MelraBex
 
 			t.m_Replaceable = m_Replaceable;
 			t.m_DynamicItem = m_DynamicItem;
+			t.m_MenuID = m_MenuID;
+			t.m_Conditions = m_Conditions;
+			t.m_ExternalURL = m_ExternalURL;
+			t.m_ClientURL = m_ClientURL;
 			return t;
 		}
 

@@ -83,12 +83,12 @@ namespace MelraBex
 
         public string ToTimePeriod2
         {
-            get { return m_Strat.ToString("hh:mm") + "-" + m_End.ToString("hh:mm"); }
+            get { return m_Strat.ToString("HH:mm") + "-" + m_End.ToString("HH:mm"); }
         }
 
         public string ToTimePeriod
         {
-            get { return m_Strat.ToString("hh:mm:ss") + "-" + m_End.ToString("hh:mm:ss"); }
+            get { return m_Strat.ToString("HH:mm:ss") + "-" + m_End.ToString("HH:mm:ss"); }
         }
 
         public string ToDatePeriod
@@ -525,7 +525,7 @@ namespace MelraBex
     [Serializable]
     public class TerminalData
     {
-        public Int32 PELNEDOROneUserID { get; set; }
+        public Int32 CSLNOneUserID { get; set; }
         public CacheAging ActionTime { get; set; }
 
         public bool TestMode { get; set; }
@@ -555,7 +555,7 @@ namespace MelraBex
         public string HomeUrl { get; set; }
 
         public bool Vertical { get; set; }      //竖屏显示
-        public bool NewPELNEDOROneApp { get; set; }
+        public bool NewCSLNOneApp { get; set; }
 
         public string MachineID { get; set; }   //终端机机器编号，借阅、归还时通知用
 
@@ -634,7 +634,7 @@ namespace MelraBex
             TodayCheckoutCount = -1;
             TodayCheckinCount = -1;
 
-            NewPELNEDOROneApp = true;
+            NewCSLNOneApp = true;
             if (Utils.IsDevelopmentSite)
             {
                 Message1 = "请将图书放置于图书感应区域，使用身份证/条码借阅证/指纹进行识别借阅。";

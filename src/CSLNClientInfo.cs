@@ -54,23 +54,23 @@ namespace MelraBex
                 DataFilePath = DataProcessorsBase.BaseInstance.m_RootDir + "setting\\CSLNFiles";
 
                 string logpath = DataProcessorsBase.BaseInstance.m_RootDir + "setting\\Logfiles";
-                if (!System.IO.File.Exists(logpath))
+                if (!System.IO.Directory.Exists(logpath))
                     System.IO.Directory.CreateDirectory(logpath);
                 DataProcessorsBase._staticWorkingDir = logpath + "\\";
                 RuntimeInfoWriterBase.LoggingBasePath = DataProcessorsBase._staticWorkingDir;
 
-                if (!System.IO.File.Exists(DataFilePath))
+                if (!System.IO.Directory.Exists(DataFilePath))
                     System.IO.Directory.CreateDirectory(DataFilePath);
                 DataFilePath = DataFilePath + "\\";
 
                 MARCCacheFolder = DataFilePath + "MARCCaches";
-                if (!System.IO.File.Exists(MARCCacheFolder))
+                if (!System.IO.Directory.Exists(MARCCacheFolder))
                     System.IO.Directory.CreateDirectory(MARCCacheFolder);
                 string path2 = MARCCacheFolder + "\\CacheLibrary";
-                if (!System.IO.File.Exists(path2))
+                if (!System.IO.Directory.Exists(path2))
                     System.IO.Directory.CreateDirectory(path2);
 
-                string body = Utils.LoadDataFile(DataFilePath + "\\CSLNClientInfo.cache");
+                string body = Utils.LoadDataFile(DataFilePath + "CSLNClientInfo.cache");
                 if (string.IsNullOrEmpty(body))
                 {
                     Cache = new CSLNClientInfo();
@@ -123,7 +123,7 @@ namespace MelraBex
             {
                 string request = Utils.SerializeObject<CSLNClientInfo>(this);
                 string body = Utils.Encrypt(request, "<encryption-key>");
-                Utils.SaveDataFile(DataFilePath + "\\CSLNClientInfo.cache", body);
+                Utils.SaveDataFile(DataFilePath + "CSLNClientInfo.cache", body);
             }
             catch (Exception)
             {

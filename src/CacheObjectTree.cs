@@ -52,6 +52,7 @@ namespace MelraBex
         {
             if (Children == null) Children = new List<CacheTreeNode<T>>();
             var newNode = new CacheTreeNode<T>(this, id, t, obj);
+            newNode.Level = Level + 1;
             Children.Add(newNode);
             return newNode;
         }

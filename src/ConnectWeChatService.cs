@@ -62,26 +62,10 @@ namespace MelraBex
         {
             try
             {
-                string result = string.Empty;
-                if (!string.IsNullOrEmpty(jsonStr))
-                {
-                    key = "\"" + key.Trim('"') + "\"";
-                    int index = jsonStr.IndexOf(key) + key.Length + 1;
-                    if (index > key.Length + 1)
-                    {
-                        //先截逗号，若是最后一个，截“｝”号
-                        int end = jsonStr.IndexOf(',', index);
-                        if (end == -1)
-                        {
-                            end = jsonStr.IndexOf('}', index);
-                        }
-
-                        result = jsonStr.Substring(index, end - index);
-                        result = result.Trim(new char[] { '"', ' ', '\'' }); //过滤引号或空格
-                    }
-                }
-
-                return result;
+                Dictionary<string, object> values = new JavaScriptSerializer().DeserializeObject(jsonStr) as Dictionary<string, object>;
+                object value;
+                if (values != null && values.TryGetValue(key.Trim('"'), out value) && value != null)
+                    return value.ToString();
             }
             catch (Exception)
             { }
@@ -268,7 +252,7 @@ namespace MelraBex
 
                 using (BzObject O = new BzObject())
                 {
-                    O.AddItem("Sex", Utils.GetObjectIntegerValue(GetJsonValue(UserJsonData, "Sex")));
+                    O.AddItem("Sex", Utils.GetObjectIntegerValue(GetJsonValue(UserJsonData, "sex")));
                     O.AddItem("nickname", ThisWechatUser.NickName);
                     O.AddItem("city", ThisWechatUser.City);
                     O.AddItem("province", ThisWechatUser.Province);
@@ -887,7 +871,7 @@ namespace MelraBex
         {
 
             string GetOpenidResult = RequestUrl(string.Format("https://api.weixin.qq.com/cgi-bin/user/get?access_token={0}&next_openid={1}", access_token, string.IsNullOrWhiteSpace(next_openid) ? "" : next_openid));
-            if (int.Parse(GetJsonValue(GetOpenidResult, "count")) > 0)
+            if (Utils.GetObjectIntegerValue(GetJsonValue(GetOpenidResult, "count")) > 0)
             {
                 string head = "\"openid\":[";
                 int start = GetOpenidResult.IndexOf(head) + head.Length;
@@ -924,7 +908,6 @@ namespace MelraBex
 
         public static string FormatTextXML(string FromUserName, string OpenID, string content)
         {
-            FromUserName = "ACCOUNT_ORIGINAL_ID";
             string template = "<xml><ToUserName><![CDATA[" + OpenID +
                 "]]></ToUserName><FromUserName><![CDATA[" + FromUserName +
                 "]]></FromUserName><CreateTime>" + ConvertDateTimeInt(System.DateTime.Now).ToString() +
@@ -974,8 +957,8 @@ namespace MelraBex
             _PostData = _PostData + "\"touser\": \"" + OpenID + "\",";
             _PostData = _PostData + "\"msgtype\": \"text\",";
             _PostData = _PostData + "\"text\": {";
-            _PostData = _PostData + "  \"content\": \"" + Message + "\"";
-            _PostData = _PostData + "},";
+            _PostData = _PostData + "  \"content\": " + HttpUtility.JavaScriptStringEncode(Message, true);
+            _PostData = _PostData + "}";
             _PostData = _PostData + "}";
 
             string Result = PostUrl(string.Format("https://api.weixin.qq.com/cgi-bin/message/custom/send?access_token={0}", AccessToken), _PostData);
@@ -998,7 +981,7 @@ namespace MelraBex
             string AccessToken = "";
             try
             {
-                AccessToken = GetAccessToken(((ActiveUserList)ActiveUserList.BaseInstance).GetWechatSetting(0));
+                AccessToken = GetAccessToken(((ActiveUserList)ActiveUserList.BaseInstance).GetWechatSetting(LibraryID));
                 if (AccessToken == null)
                 {
                     Utils.WechatActivityLog("No AccessToken");

@@ -149,7 +149,7 @@ namespace MelraBex
             }
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return string.Format("{0} - {1} ({2}) days", Start.ToString(FormDataList.DATEFORMAT), End.ToString(FormDataList.DATEFORMAT), Days);
         }

@@ -45,7 +45,7 @@ namespace MelraBex
             }
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return string.Format("{0} - {1} ({2}) days", Start.ToString(FormDataList.DATEFORMAT), End.ToString(FormDataList.DATEFORMAT), Days);
         }
@@ -53,7 +53,7 @@ namespace MelraBex
         {
             get
             {
-                return Start.ToString("hh:mm") + "-" + End.ToString("hh:mm");
+                return Start.ToString("HH:mm") + "-" + End.ToString("HH:mm");
             }
         }
         public DateTimeRange()

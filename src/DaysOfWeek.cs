@@ -51,7 +51,7 @@ namespace MelraBex
 
             return false;
         }
-        public string ToString()
+        public override string ToString()
         {
             return string.Format("{0}{1}{2}{3}{4}{5}{6}",
                Sunday? "SUN ":"",

@@ -882,7 +882,7 @@ namespace MelraBex
             objTemplate.Rendering(AjaxBilder, (Texline, ele) =>
             {
                 String STRVALUE = callback(LibraryID, ele.Name);
-                if (ele.MaxLength < STRVALUE.Length)
+                if (ele.MaxLength > 0 && ele.MaxLength < STRVALUE.Length)
                     STRVALUE = STRVALUE.Substring(0, ele.MaxLength);
 
                 Texline.Append(STRVALUE);

@@ -279,7 +279,7 @@ namespace MelraBex {
 			DataTable dt = BzObject.SQLGetDataTable("SELECT RecordID, Attributes FROM Documents  WITH(NOLOCK) WHERE Attributes is not null");
 			foreach (DataRow dr in dt.Rows) {
 				int RecordID = Utils.GetObjectIntegerValue(dr["RecordID"]);
-				DocDateCaches objData = FormDataList.CreateFromXml(Utils.GetObjectStringValue(dr["Attributes"]));
+				FormDataList objData = FormDataList.CreateFromXml(Utils.GetObjectStringValue(dr["Attributes"]));
 				string extUrl = objData.ValueString("链接url");
 				if (!String.IsNullOrEmpty(extUrl))
 					BzObject.SQLExecute("UPDATE Documents set extUrl='{0}' WHERE RecordID={1}", extUrl.Replace("'", "''"), RecordID);

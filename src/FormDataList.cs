@@ -19,6 +19,8 @@ namespace MelraBex
 	[DebuggerDisplay("Name={m_ListName}, RecordID={RecordID}, Count={Count}")]
 	public class FormDataList : ObjectIndexContainer<FormData>, IFormDataReader, IDisposable, ISerializable, IRuntimeCache
 	{
+		// data type codes of CreateItem(short, ...) for imported text blocks
+		public enum DATATYPE : short { DATA_BLOCK = (short)BZ_OBJECT_DATATYPE.AJAXBLOCK }
 		public DOCTYPE CacheType { get; set; }
 		public StringBuilder m_ErrorMessage;
 		public static string IdentityName = "RecordID";
@@ -1232,6 +1234,7 @@ namespace MelraBex
 				XmlTextWriter myXmlWriter = new XmlTextWriter(sw);
 				myXmlWriter.Formatting = Formatting.Indented;
 				myXmlWriter.Indentation = 2;
+				myXmlWriter.WriteStartElement("INFO");	// attributes need an element; only the attribute text is returned
 				myXmlWriter.WriteAttributeString(m_IdentityName, RecordID.ToString());
 				foreach (FormData col in Container)
 				{
@@ -1297,7 +1300,7 @@ namespace MelraBex
 					}
 				}
 				myXmlWriter.Close();
-				return sw.ToString();
+				return sw.ToString().Substring(6).Replace(" />", "");
 			}
 			catch (Exception e1)
 			{
@@ -1765,13 +1768,13 @@ namespace MelraBex
 						string str = itemvalue.ToLower();
 						if (str == "true")
 						{
-							return 1;
+							return true;
 						}
 						else if (str == "false")
 						{
-							return 0;
+							return false;
 						}
-						return ConvertInt(itemvalue);
+						return ConvertInt(itemvalue) != 0;
 					}
 				case FormDataType.__MONEY:
 					return ConvertDouble(itemvalue);
@@ -2504,7 +2507,7 @@ namespace MelraBex
 				if (retv == null)
 					return;
 
-				if (ele.MaxLength < retv.Length)
+				if (ele.MaxLength > 0 && ele.MaxLength < retv.Length)
 				{
 					retv = retv.Substring(0, ele.MaxLength);
 				}
@@ -2709,7 +2712,7 @@ namespace MelraBex
 					else if (theValue.Length > 20)
 					{
 						string vx = theValue.ToLower();
-						if (objPage.m_CurrentUser.m_UserLevel >= UserLevel.Admin)
+						if (objPage.m_CurrentUser.m_UserLevel >= UserSessionBase.LEVEL_ADMINSTRATOR)
 						{
 							if (vx.IndexOf("http:") > 4 || vx.IndexOf("https:") > 4)
 							{
@@ -2762,7 +2765,7 @@ namespace MelraBex
 				}
 				else if (theKey[1] == '8')
 				{
-					if (ItemExist(theKey) == false)
+					if (ItemExist(newkey) == false)
 					{
 						AddItem(new FormData(newkey, FormDataType.__BOOL, (object)false));
 					}
@@ -2943,7 +2946,7 @@ namespace MelraBex
 				if (verifylevel > 5)
 				{
 					string vx = theValue.ToLower();
-					if (objPage.m_CurrentUser.m_UserLevel >= UserLevel.Admin)
+					if (objPage.m_CurrentUser.m_UserLevel >= UserSessionBase.LEVEL_ADMINSTRATOR)
 					{
 						if (vx.IndexOf("http:") > 4 || vx.IndexOf("https:") > 4)
 						{

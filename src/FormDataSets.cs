@@ -376,7 +376,7 @@ namespace MelraBex
 			{
 				try
 				{
-					if (!callback(lstitem))
+					if (callback(lstitem))
 					{
                         count++;
 					}
@@ -659,7 +659,7 @@ namespace MelraBex
 				FormDataColumn rc = rightlist.DataDefine.GetColumnDefine(right);
 				IntCacheIndexing<FormDataRow> lxlist = rightlist.CreateIntCacheIndex(rc, false);
 				List<FormDataColumn> rcollist = rightlist.DataDefine.Values;
-				int[] NewPropList = new int[rcollist.Count];
+				int[] NewPropList = Enumerable.Repeat(-1, rcollist.Count).ToArray();
 				int basecolsize = DataDefine.Count;
 				int newcolsize = 0;
 
@@ -708,10 +708,10 @@ namespace MelraBex
 					FormDataRow cx = lxlist.Find(idx);
 					if (cx != null)
 					{
-						for (int i = 0; i < newcolsize; i++)
+						for (int i = 0; i < rcollist.Count; i++)
 						{
 							int tmp = NewPropList[i];
-							if (tmp > 0)
+							if (tmp >= 0)
 							{
 								NewData[tmp] = cx.Data[i];
 							}
@@ -733,6 +733,7 @@ namespace MelraBex
 				return;
 			}
 			SortColumnName = ColName;
+			SortColumn(ColName, false);
 		}
 
 		public void SortColumn(string ColName, bool desc)

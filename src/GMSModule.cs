@@ -36,6 +36,7 @@ namespace MelraBex
         public const int TYPE_ERRORTRACKINGSUBMODULE = 99;
         public const int TYPE_MONITORMODULE = 300;             
         public const int TYPE_SYSTEMDATAMODULE = 200;
+        public const int TYPE_SYSTEM = TYPE_SYSTEMDATAMODULE;
         
         /// <summary>
         /// Owns the controls and most settings. After SetModuleData this may be the master module's
@@ -166,6 +167,11 @@ namespace MelraBex
             public InputControl GetItemByItemID(int id)
             {
                 return m_Base.GetItemByItemID(id);
+            }
+
+            public IEnumerator<InputControl> GetEnumerator()
+            {
+                return m_Base.GetEnumerator();
             }
 
             public List<InputControl> AllValues

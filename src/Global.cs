@@ -191,6 +191,7 @@ namespace MelraBex
     public class ReportSetting : List<ColumnSetting>, IExpirableCache<int, ReportSetting>
     {
         private const ulong ROWTOTAL = 1;
+        public const ulong PRTHEAD = 2;
 
         public UInt32 m_Options;
         public int m_MaxLine;
@@ -436,6 +437,7 @@ namespace MelraBex
 
             for (int ii = 0; ii < m_ItemList.Length; ++ii)
             {
+                m_Total += Utils.GetObjectFloatValue(m_ItemList[ii]);
             }
         }
 
@@ -546,6 +548,7 @@ namespace MelraBex
 
             for (int ii = 0; ii < m_ItemList.Length; ++ii)
             {
+                m_Total += Utils.GetObjectFloatValue(m_ItemList[ii]);
             }
         }
 

@@ -47,8 +47,9 @@ namespace MelraBex
                 m_EventCount++;
                 int nowSecondsOfHour = System.DateTime.Now.Minute * 60 + System.DateTime.Now.Second;
                 // If a tick arrives at second 902 for target 900, the difference is 2 and the next
-                // interval is 3598 s.
-                int DiffSecongsOfHour = nowSecondsOfHour - this.m_SecondsOfHour;
+                // interval is 3598 s. The difference is kept within half an hour either side of the
+                // target, so a tick late or early across the hour still counts for its own slot.
+                int DiffSecongsOfHour = (nowSecondsOfHour - this.m_SecondsOfHour + Interval * 3 / 2) % Interval - Interval / 2;
                 int nextSecondsOfHour = Interval - DiffSecongsOfHour;
                 ((System.Timers.Timer)o).Interval = nextSecondsOfHour * 1000;
                 var diff = TimeSpan.FromSeconds(nextSecondsOfHour);

@@ -93,13 +93,13 @@ namespace MelraBex
 		}
 		public bool IsTrue()
 		{
-			if (this.ToString().ToUpper() == "TRUE")
+			if (Text.ToUpper() == "TRUE")
 				return true;
 			return false;
 		}
 		public bool IsFalse()
 		{
-			if (this.ToString().ToUpper() == "FALSE")
+			if (Text.ToUpper() == "FALSE")
 				return true;
 			return false;
 		}

@@ -31,7 +31,7 @@ namespace MelraBex
 		public string m_BkColorHighLine = "#ADEDE9";
 		string m_BkColor = "";
 
-		public ListBuilder(WebPageLib page,int width, string titlestyle, string contentstyle, bool border) : base(page)
+		public ListBuilder(WebPageLib page,int width, string titlestyle, string contentstyle, bool border = false) : base(page)
 		{
 			m_Width = width;
 			m_StyleTitle = titlestyle;
@@ -668,7 +668,7 @@ namespace MelraBex
 			m_HTMLString.Append("</th>\n");
 		}
 
-		public void BuildListTH(string txt, int width, string link, string align)
+		public void BuildListTH(string txt, int width, string link, string align = null)
 		{
 			++ColumnIndex;
 			++m_ColumnCount;

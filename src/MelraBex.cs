@@ -136,7 +136,8 @@ namespace MelraBex
 
         public void BuildFormDataContainer(string dataname, string msgfmt, params object[] msgval)
         {
-            BuildFormDataContainer(dataname, string.Format(msgfmt, msgval));
+            m_QueryResults = new DownloadFormData().GetRemoteFormDataSets(dataname, string.Format(msgfmt, msgval));
+            m_ReadIndex = 0;
         }
 
         public static void SaveDatasets(FormDataSets Cache)

@@ -62,7 +62,7 @@ namespace MelraBex
             this.IsBuilded = rhs.IsBuilded;
             this.m_ContainerType = rhs.m_ContainerType;
             this.m_CreateTime = rhs.m_CreateTime;
-            this.m_UpdateTime = rhs.m_CreateTime;
+            this.m_UpdateTime = rhs.m_UpdateTime;
             this.m_MaxNoIndexItems = rhs.m_MaxNoIndexItems; 
         }
 
@@ -290,7 +290,7 @@ namespace MelraBex
 
                 try {
                     if (ObjecIndex == null) {
-                        index = Container.FindIndex(item => item.Key == strKey);
+                        index = GetObjectIndex(strKey);
                         if (index < 0) {
 
                             index = Container.Count;

@@ -197,15 +197,14 @@ namespace MelraBex
 			OleDbCommand sqlcmd = new OleDbCommand("SELECT " + columnname + " FROM " + tablename + " WHERE RecordID=" + recordid.ToString(), sqlconnection);
 
             // open connection
-            int bufferSize = 100; // max number of bytes we can get at once
-            byte[] outbyte = new byte[bufferSize];
+            byte[] outbyte = null;
             sqlconnection.Open();
 
 			// read the reader
             OleDbDataReader reader = sqlcmd.ExecuteReader(CommandBehavior.SequentialAccess);
 
-            if (reader.Read())
-                reader.GetBytes(0, 0, outbyte, 0, bufferSize);
+            if (reader.Read() && !reader.IsDBNull(0))
+                outbyte = (byte[])reader.GetValue(0);
 
             return outbyte;
         }

@@ -196,15 +196,14 @@ namespace MelraBex
 			OracleCommand sqlcmd = new OracleCommand("SELECT " + columnname + " FROM " + tablename + " WHERE RecordID=" + recordid.ToString(), sqlconnection);
 
             // open connection
-            int bufferSize = 100; // max number of bytes we can get at once
-            byte[] outbyte = new byte[bufferSize];
+            byte[] outbyte = null;
             sqlconnection.Open();
 
 			// read the reader
             OracleDataReader reader = sqlcmd.ExecuteReader(CommandBehavior.SequentialAccess);
 
-            if (reader.Read())
-                reader.GetBytes(0, 0, outbyte, 0, bufferSize);
+            if (reader.Read() && !reader.IsDBNull(0))
+                outbyte = (byte[])reader.GetValue(0);
 
             return outbyte;
         }

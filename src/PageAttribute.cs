@@ -326,8 +326,8 @@ namespace MelraBex
 
         public bool IsEmbedPage
         {
-            get { return GetFlag(BaseDataSize, 15);}
-            set { SetFlag(BaseDataSize,15,value);}
+            get { return GetFlag(BaseDataSize, 31);}
+            set { SetFlag(BaseDataSize,31,value);}
         }
 
 
@@ -489,6 +489,7 @@ namespace MelraBex
         public int AjaxIndex
         {
             get {
+                if (GetInt16(14, 0) < 0) return -1;
                 if (_ajaxAction == null) SetAjaxAction();
                 if (_ajaxAction == null) return 0;
                 else return _ajaxAction.AjaxIndex;

@@ -845,7 +845,7 @@ namespace MelraBex
 		/// Buckets a value by ascending breakpoints and returns the position of the last breakpoint
 		/// it reaches. GROUPINDEX(25, 0, 18, 60) checks 0 (position 0), then 18 (position 1), then
 		/// 60, which 25 is below, so the result is 1. A value below every breakpoint also gives 0.
-		/// With no parameters, indexing throws and PraseExpressionFunction logs the exception.
+		/// With no parameters the value reads as 0, so the result is 0.
 		/// </summary>
 		static public void GROUPINDEX(
 			PageDataSet theDataSet,

@@ -515,6 +515,8 @@ namespace MelraBex
             sw.Write(this.MaxLineCount);
             sw.Write(this.HerderHTML);
             sw.Write(this.ShowPostDate);
+            sw.Write(this.ShowHeader);
+            sw.Write(this.ShowHeaderBackground);
         }
         //从磁盘文件中获取
         public void SerializationRead(SerializationReader sr)
@@ -536,6 +538,8 @@ namespace MelraBex
             this.MaxLineCount = sr.ReadInt32();
             this.HerderHTML = sr.ReadString();
             this.ShowPostDate = sr.ReadBoolean();
+            this.ShowHeader = sr.ReadBoolean();
+            this.ShowHeaderBackground = sr.ReadBoolean();
         }
     }
 

@@ -157,6 +157,7 @@ namespace MelraBex
         public WorkThreadInfo(ProcessTracker tracker)
         {
             this.Tracker = tracker;
+            this.Performance = new WorkThreadPerformance();
         }
 
         public static bool ShutdownService = false;
@@ -246,7 +247,7 @@ namespace MelraBex
         {
             System.Text.StringBuilder strInfo = new StringBuilder();
             BuildRuntimeInfo(strInfo);
-            strInfo.Append(this.Tracker.TimeSpan.ToXML(1));
+            if (this.Tracker != null) strInfo.Append(this.Tracker.TimeSpan.ToXML(1));
             return Utils.FormatXML(strInfo.ToString()).Replace("◢", "<").Replace("◣", ">");
         }
     }
@@ -296,6 +297,7 @@ namespace MelraBex
             {
                 Thread pWorkThread = new Thread(WorkProcessorThread);
                 pWorkThread.Name = "ProcessPool " + pWorkThread.GetHashCode().ToString();
+                pWorkThread.IsBackground = true;
 
                 WorkThreadInfo thread = new WorkThreadInfo(pWorkThread.Name);
                 pWorkThread.Start(thread);
@@ -592,17 +594,20 @@ namespace MelraBex
 
         public void SavePerformanceHist(string Title, int value)
         {
-            PerformanceCheckPoint pchk;
-            if (false == PerformanceHist.TryGetValue(Title, out pchk))
+            lock (PerformanceHist)
             {
-                pchk = new PerformanceCheckPoint(Title);
-                ProcessTimeSpan.PerformanceHist.Add(Title, pchk);
-            }
-            pchk.TotalTimeSpan += value;
-            pchk.TotalCount++;
-            if (pchk.Count < 100)
-            {
-                pchk.Add(value);
+                PerformanceCheckPoint pchk;
+                if (false == PerformanceHist.TryGetValue(Title, out pchk))
+                {
+                    pchk = new PerformanceCheckPoint(Title);
+                    ProcessTimeSpan.PerformanceHist.Add(Title, pchk);
+                }
+                pchk.TotalTimeSpan += value;
+                pchk.TotalCount++;
+                if (pchk.Count < 100)
+                {
+                    pchk.Add(value);
+                }
             }
         }
 
@@ -765,7 +770,7 @@ namespace MelraBex
     #region ProcessTriggers
     public class ProcessTriggers
     {
-        private EventWaitHandle _ActionEvent = null;
+        private EventWaitHandle _ActionEvent = new AutoResetEvent(false);
         private BackgroundProcessMethod BackgroundThread;
         private Thread _ScanThread = null;
         private int ScanInterval;
@@ -785,7 +790,6 @@ namespace MelraBex
         private void BaseBackgroundProcessor()
         {
             EventWaitHandle[] handle = new EventWaitHandle[1];
-            _ActionEvent = new AutoResetEvent(false);
             handle[0] = _ActionEvent;
 
             Utils.SystemMessage("※ BACKGROUNDPROCESSOR ({0}, Interval {1:N0} START) ※", TriggersName, ScanInterval);

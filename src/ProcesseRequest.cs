@@ -105,7 +105,7 @@ namespace MelraBex
 
     [Serializable]
     [DebuggerDisplay("RecordID={RecordID}}")]
-    public class ContainerCacheBase : IDCacheObject , IFormDataReader
+    public class ContainerCacheBase : IDCacheObject , IFormDataReader, System.Runtime.Serialization.ISerializable
     {
         public FormDataList objFormDataList { get; set; }
 
@@ -771,7 +771,7 @@ namespace MelraBex
                 _intTotalMatched++;
                 return false;
             }
-            if (Maximum >= 0 && Count > Maximum)
+            if (Maximum > 0 && Count >= Maximum)
             {
                 _intTotalMatched++;
                 return false;

@@ -31,6 +31,8 @@ namespace MelraBex
             TimeSpan = (int)timespan.TotalMilliseconds;
 
             Status += "-END";
+            if (Name.Contains("-"))     // an overlapping run, re-keyed by ProcessStart
+                lock (ProcessorList) ProcessorList.Remove(Name);
         }
 
         public static ProcessorInfo ProcessStart(String name)

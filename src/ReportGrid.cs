@@ -748,7 +748,7 @@ namespace MelraBex
       if (objDef.m_Type == FormDataType.__DATETIME || objDef.m_Type == FormDataType.__DATE)
         CurrentLine.m_ItemList[col] = ReportRS.ValueDateTime(ColName);
       else if (objDef.m_Type == FormDataType.__INT)
-        CurrentLine.m_ItemList[col] = ReportRS.ValueDateTime(ColName);
+        CurrentLine.m_ItemList[col] = ReportRS.ValueInt(ColName);
       else if (objDef.m_Type == FormDataType.__MONEY)
         CurrentLine.m_ItemList[col] = ReportRS.ValueFloat(ColName);
       else if (objDef.m_Type == FormDataType.__STRING)

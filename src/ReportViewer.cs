@@ -16,7 +16,7 @@ namespace MelraBex
                             ReportDataGrid<T> datagrid,
                             int width,
                             bool border,
-                            WebReportBuilder.OUTPUTMODE outmode)
+                            OUTPUTMODE outmode)
             : base(page, datagrid.m_ReportID, width, border, outmode)
         {
             objDataset = datagrid;
@@ -71,7 +71,7 @@ namespace MelraBex
                 }
                 BuildListTD(display, null, cellalgn);
             }
-            if (IsOptionOn(OptionsSwitch.SHOW_TOTAL))
+            if (IsOptionOn(OO_RSUMMERY))
             {
                 if (string.IsNullOrEmpty(m_SummaryFormat))
                 {
@@ -129,7 +129,7 @@ namespace MelraBex
                 string fl = objLine.GetColumnText(theCol);
                 BuildListTD(fl, objLine.GetColumnLink(theCol), cellalgn);
             }
-            if (IsOptionOn(OptionsSwitch.SHOW_TOTAL))
+            if (IsOptionOn(OO_RSUMMERY))
             {
                 if (string.IsNullOrEmpty(m_SummaryFormat))
                 {
@@ -178,7 +178,7 @@ namespace MelraBex
                     cellalgn = objDataset.m_CellAlign;
                 }
 
-                if (!m_ToPrinter && theCol.m_AjaxCmd != ColumnDefine.AJAXCMD.CMD_NONE)    // Old Interface
+                if (!m_ToPrinter && theCol.m_AjaxCmd != AJAXJOB.NONE)    // Old Interface
                 {
                     string fl = objLine.GetColumnText(theCol);
                     if (theCol.m_MaxLength > 0)
@@ -216,7 +216,7 @@ namespace MelraBex
                     continue;
                 }
             }
-            if (IsOptionOn(OptionsSwitch.SHOW_TOTAL))
+            if (IsOptionOn(OO_RSUMMERY))
             {
                 if (string.IsNullOrEmpty(m_SummaryFormat))
                 {
@@ -277,7 +277,7 @@ namespace MelraBex
                 BuildListTD(objDataset.m_ColumnHeader[i].m_Header, objDataset.m_ColumnHeader[i].m_HeaderLink, alignment);
                 TotalCount++;
             }
-            if (IsOptionOn(OptionsSwitch.SHOW_TOTAL))
+            if (IsOptionOn(OO_RSUMMERY))
             {
                 TotalCount++;
                 BuildListTD("合计", null, null);
@@ -321,11 +321,11 @@ namespace MelraBex
                 m_SummaryFormat = objDataset.m_SummaryFormat;
 
                 m_LineSelectAble = objDataset.m_LineSelectAble;
-                if (IsOptionOn(WebReportBuilder.OptionsSwitch.SHOW_NONUMBER))
+                if (IsOptionOn(OO_HIDELEFTHEADER))
                 {
                     objDataset.m_ShowLineHeader = false;
                 }
-                if (m_OutputMode == WebReportBuilder.OUTPUTMODE.PRINTER)
+                if (m_OutputMode == OUTPUTMODE.PRINTER)
                 {
                     m_ToPrinter = true;
                 }
@@ -333,7 +333,7 @@ namespace MelraBex
                 {
                     m_ScriptName = m_ThisPage.ScriptName;
                 }
-                if (m_OutputMode == OUTPUTMODE.WEBPAGE)
+                if (m_OutputMode == OUTPUTMODE.SCREEN)
                 {
                     BuildReportStyle();
                 }
@@ -390,7 +390,7 @@ namespace MelraBex
                     BuildReportHeader();
                 }
                 string viewlink = null;
-                if (IsOptionOn(WebReportBuilder.OptionsSwitch.ADD_LINKVIEW))
+                if (IsOptionOn(OO_LINK))
                 {
                     viewlink = m_ThisPage.URLBuilder("crosslink");
                 }
@@ -417,7 +417,7 @@ namespace MelraBex
                                 m_HTMLString.Append("\n\n\n\n\n\n\n<P CLASS=\"breakhere\">\n");
                             }
                             if (objDataset.m_ReportSetting != null &&
-                                objDataset.m_ReportSetting.IsOptionOn(DataContainer.REPORT_SETTING.PRTHEAD))
+                                objDataset.m_ReportSetting.IsOptionOn(ReportSetting.PRTHEAD))
                             {
                                 StringBuilder _header = new StringBuilder("(");
                                 _header.Append(DateTime.Today.ToString(ConstLabel.GetLabel(ConstLabel.LABEL.DATETIMEEDITFMT)));
@@ -444,7 +444,7 @@ namespace MelraBex
 
                 // Prin Page Summary
                 //
-                if (IsOptionOn(WebReportBuilder.OptionsSwitch.SUM_BY_PAGE) && objDataset.m_Summery != null)
+                if (IsOptionOn(OO_BSUMMERY) && objDataset.m_Summery != null)
                 {
                     if (objDataset.m_Summery.m_Header == null)
                     {
@@ -489,11 +489,11 @@ namespace MelraBex
                 {
                     return true;
                 }
-                if (m_OutputMode != OUTPUTMODE.MODULE && objDataset.m_HasPaging && !IsOptionOn(OptionsSwitch.DISABLE_NAXBAR))
+                if (m_OutputMode != OUTPUTMODE.MODULE && objDataset.m_HasPaging && !IsOptionOn(OO_NAVIGATORBAROFF))
                 {
                     if (m_Styleless)
                     {
-                        if (!IsOptionOn(OptionsSwitch.NAVPAGELINE_STYLELESS))
+                        if (!IsOptionOn(OO_NAVPAGELINE_STYLELESS))
                         {
                             CloseList();
                             string refrshlink = string.Format("{0}?recordid={1}&job={2}",
@@ -519,7 +519,7 @@ namespace MelraBex
                 }
                 else
                 {
-                    if (m_Styleless && !IsOptionOn(OptionsSwitch.NAVPAGELINE_STYLELESS))
+                    if (m_Styleless && !IsOptionOn(OO_NAVPAGELINE_STYLELESS))
                     {
                         m_HTMLString.Append("<table>");
                         m_HTMLString.Append("<tr><td>\n");
@@ -601,7 +601,7 @@ namespace MelraBex
                 }
                 m_HTMLString.Append(",");
             }
-            if (IsOptionOn(OptionsSwitch.SHOW_TOTAL))
+            if (IsOptionOn(OO_RSUMMERY))
             {
                 if (string.IsNullOrEmpty(m_SummaryFormat))
                 {
@@ -646,7 +646,7 @@ namespace MelraBex
                 m_HTMLString.Append(Utils.FormatCSVText(objDataset.m_ColumnHeader[i].m_Header));
                 m_HTMLString.Append(",");
             }
-            if (IsOptionOn(OptionsSwitch.SHOW_TOTAL))
+            if (IsOptionOn(OO_RSUMMERY))
             {
                 m_HTMLString.Append("合计");
             }
@@ -663,7 +663,7 @@ namespace MelraBex
 
             // Prin Page Summary
             //
-            if (IsOptionOn(WebReportBuilder.OptionsSwitch.SUM_BY_PAGE) && objDataset.m_Summery != null)
+            if (IsOptionOn(OO_BSUMMERY) && objDataset.m_Summery != null)
             {
                 if (objDataset.m_Summery.m_Header == null)
                 {

@@ -89,7 +89,7 @@ namespace MelraBex
     /// </summary>
     [Serializable]
     [DebuggerDisplay("RecordID={RecordID}, Count={DataList.Count}")]
-    public class SyncFormData
+    public class SyncFormData : ISerializable
     {
         public List<Atom> DataList { get; set; }
         public int RecordID { get; set; }

@@ -330,15 +330,14 @@ namespace MelraBex
                 obj.Open(LastQueryString);
                 using (SqlCommand command = new SqlCommand("SELECT " + columnname + " FROM " + tablename + " WHERE RecordID=" + recordid.ToString(), obj.m_SqlConnection))
                 {
-                    int bufferSize = 100;
-                    byte[] rections = new byte[bufferSize];
+                    byte[] rections = null;
                     obj.Open(LastQueryString);
                     obj.Running = true;
                     SqlDataReader dr = command.ExecuteReader(CommandBehavior.SequentialAccess);
                     obj.Running = false;
-                    if (dr.Read())
+                    if (dr.Read() && !dr.IsDBNull(0))
                     {
-                        dr.GetBytes(0, 0, rections, 0, bufferSize);
+                        rections = (byte[])dr.GetValue(0);
                     }
                     return rections;
                 }
@@ -386,7 +385,7 @@ namespace MelraBex
                         {
                             updateCommand.CommandText = "UPDATE " + tablename + " SET " + columnname + "=@" + columnname + " WHERE recordid=" + recordid.ToString();
                             updateCommand.Connection = obj.m_SqlConnection;
-                            updateCommand.Parameters.Add(new SqlParameter("@" + columnname, SqlDbType.VarBinary, 2000, columnname));
+                            updateCommand.Parameters.Add(new SqlParameter("@" + columnname, SqlDbType.VarBinary, -1, columnname));
                             da.UpdateCommand = updateCommand;
 
                             dtblQuiz.Rows[0][columnname] = binarydata;

@@ -60,10 +60,9 @@ namespace MelraBex
                 int iCount = (int)((ts.TotalSeconds + Interval - 1) / Interval);
                 next = StartTime.AddSeconds(iCount * this.Interval);
             }
-            // Formatting to minutes and parsing back drops the seconds, so NextRuntime always
-            // lands on a whole minute for the minute comparison in IsOnSchedule.
-            string str = next.ToString("MM/dd/yyyy HH:mm");
-            NextRuntime = DateTime.Parse(str);
+            // Dropping the seconds makes NextRuntime always land on a whole minute for the minute
+            // comparison in IsOnSchedule.
+            NextRuntime = new DateTime(next.Year, next.Month, next.Day, next.Hour, next.Minute, 0);
         }
         public bool IsOnSchedule(DateTime CurrentTime)
         {

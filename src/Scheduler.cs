@@ -67,7 +67,7 @@ namespace MelraBex
                 // for each active item, execute single process
                 try
                 {
-                    foreach (var item in SchedulerList)
+                    lock (SchedulerList) foreach (var item in SchedulerList)
                     {
                         if (item.Active && item.EventOnSchedule != null && item.IsOnSchedule(DateTime.Now))
                         {
@@ -99,6 +99,7 @@ namespace MelraBex
             // firing it again. The 30-second offset matters on an exact slot: at 10:10:00 with
             // Interval 600, an offset of 0 would give 10:10 again, while 30 gives 10:20.
             item.SetNextRuntime(30);
+            if (item.Type == ScheduleType.Once) item.Active = false;
 
             var CurrentTime = DateTime.Now;
             try
@@ -124,7 +125,7 @@ namespace MelraBex
             try
             {
                 // An interval below one second becomes 60; this also applies to Once, whose
-                // interval the other overload sets to 0.
+                // interval the other overload sets to 0 and which ExecuteSchedule deactivates after its run.
                 if (item.Interval < 1)
                 {
                     item.Interval = 60;

@@ -303,7 +303,7 @@ namespace MelraBex
                 }
                 else if (name == "category")
                 {
-                    m_Category = ActiveUserList.m_Application.m_MenuCategoryTokenList.GetValue(attribnode.Value);
+                    m_Category = ActiveUserList.m_Application.m_MenuCategoryTokenList.GetValue(attribnode.Value.ToUpper());
                 }
                 else if (name == "options")
                 {
@@ -462,43 +462,43 @@ namespace MelraBex
                     filePath.StartsWith("selfservices/") == false)
                 {
                     Utils.GlobalErrorLog("恶意程序: {0}", filePath);
-                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "***", filePath);
+                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "***", "{0}", filePath);
                     return false;
                 }
                 string filetext = Utils.LoadDataFile(fullPath);
                 if (filetext == null)
                 {
                     Utils.GlobalErrorLog("SiteAccessControl 程序不存在: {0}", filePath);
-                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "程序不存在", 0, "***", filePath);
+                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "程序不存在", 0, "***", "{0}", filePath);
                     return (false);
                 }
                 filetext = filetext.ToLower();
                 if (filetext.Contains("dllimport("))
                 {
                     Utils.GlobalErrorLog("恶意程序: {0}", filePath);
-                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "dllimport", filePath);
+                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "dllimport", "{0}", filePath);
                     return false;
                 }
                 if (filetext.Contains("import "))
                 {
                     Utils.GlobalErrorLog("恶意程序: {0}", filePath);
-                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "import", filePath);
+                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "import", "{0}", filePath);
                     return false;
                 }
                 if (filetext.Contains("system."))
                 {
                     Utils.GlobalErrorLog("恶意程序: {0}", filePath);
-                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "system", filePath);
+                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "system", "{0}", filePath);
                     return false;
                 }
                 if (filetext.Contains(".createelement("))
                 {
                     Utils.GlobalErrorLog("恶意程序: {0}", filePath);
-                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "createelement", filePath);
+                    ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.SECURITY, "恶意程序", 0, "createelement", "{0}", filePath);
                     return false;
                 }
 
-                AspFiles.Add(filePath, filePath);
+                lock (AspFiles) AspFiles[filePath] = filePath;
                 return true;
             }
             catch (Exception)

@@ -246,9 +246,9 @@ namespace MelraBex
                 return Default();
 
             SerialKeyObject<T> curKey = new SerialKeyObject<T>(key);
-            curKey = Find(curKey, new SerialKeyBinaryTree<T>.SearchComparerContainMatch());
-            if (curKey != null)
-                return curKey;
+            SerialKeyObject<T> found = Find(curKey, new SerialKeyBinaryTree<T>.SearchComparerContainMatch());
+            if (found != null)
+                return found;
             TreeNode closerNode = FindCloserNode(curKey);
             if (closerNode != null)
                 return closerNode.Data;
@@ -263,7 +263,12 @@ namespace MelraBex
 
         public int GetTotalKeyCount()
         {
-            return 0;
+            var n = 0;
+            foreach (SerialKeyObject<T> key in Enumerator())
+            {
+                n += key.Count;
+            }
+            return n;
         }
 
         public List<string> GetKeyInterstice()

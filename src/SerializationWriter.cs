@@ -51,7 +51,7 @@ namespace MelraBex
                 return;
             }
             Write(data.Length);
-            Write(data);
+            base.Write(data);
         }
 
         public void WriteCharArray(char[] data)
@@ -62,7 +62,7 @@ namespace MelraBex
                 return;
             }
             Write(data.Length);
-            Write(data);
+            base.Write(data);
         }
 
         public void Write<T>(ICollection<T> list)

@@ -9,7 +9,7 @@ using System.Data.SqlClient;
 
 namespace MelraBex
 {
-    [Serializable, DebuggerDisplay("LibraryID={LibraryID}, ErrorCode={ErrorCode}, Message={Message}")]
+    [Serializable, DebuggerDisplay("LibraryID={RequestedLibrary}, ErrorCode={ErrorCode}, Message={Message}")]
     public class ServiceRequestHandle
     {
         public int RequestedLibrary { get; set; }

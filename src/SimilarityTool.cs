@@ -142,7 +142,7 @@ namespace MelraBex
         public int LevenshteinDistancePercent(string str1, string str2)
         {
             int maxLen = Levenshtein_Distance(str1, str2);
-            return 100 - maxLen * 100 / Math.Max(str1.Length, str2.Length);
+            return 100 - maxLen * 100 / Math.Max(1, Math.Max(str1.Length, str2.Length));
         }
         #endregion
     }

@@ -276,9 +276,12 @@ namespace MelraBex
 
             try
             {
-                if (CachedObjectList.TryGetValue(absFilePath, out item))
+                lock (CachedObjectList)
                 {
-                    return item;
+                    if (CachedObjectList.TryGetValue(absFilePath, out item))
+                    {
+                        return item;
+                    }
                 }
                 item = ActiveUserList.m_Application.BuildFileCacheItem(absFilePath);
 
@@ -602,7 +605,7 @@ namespace MelraBex
                     if (String.IsNullOrEmpty(ext))
                     {
                         // /selfservices, /import20120512
-                        if (CurrentVirtualPath[0] == '!')
+                        if (CurrentVirtualPath.StartsWith("!"))
                         {
                             PageAttribute Attribute = new PageAttribute(CurrentVirtualPath);
                             if (Attribute.AjaxIndex < 0)
@@ -612,7 +615,7 @@ namespace MelraBex
                             }
                             if (Attribute.ResponeType == 处理分类.下载)
                             {
-                                FilePath = "~/" + "" + "/DownloadData.aspx?job=docsFile&PageID=" + CurrentVirtualPath;
+                                FilePath = "~/DownloadData.aspx?job=docsFile&PageID=" + CurrentVirtualPath;
                                 context.Response.Redirect(FilePath);
                                 return;
                             }

@@ -37,9 +37,8 @@ namespace MelraBex
 
         public static TemplateSets GetTemplateInfo(string PhysicalPath)
         {
-            PhysicalPath = PhysicalPath.ToLower();
             TemplateSets stp = null;
-            if (DataProcessorsBase.BaseInstance.m_ServerType == ServerRunningTypes.CSLNAPP)
+            if (DataProcessorsBase.BaseInstance.m_ServerType == SERVERTYPE.PRODUCTION)
             {
                 if (_instance.TryGetValue(PhysicalPath, out stp) == true)
                 {

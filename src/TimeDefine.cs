@@ -120,7 +120,7 @@ namespace MelraBex
 
         #region 公开的方法
 
-        public bool IsValid() { return Hours > 0; }
+        public bool IsValid() { return m_Data >= 0 && Hours <= 24 && Minutes < 60; }
         public DateTime GetDateTime(DateTime dt)
         {
             return dt.AddHours((double)this.Hours).AddMinutes((double)this.Minutes);
@@ -412,7 +412,7 @@ namespace MelraBex
             else
                 miute = 0;
             Int16 hour = (Int16)Utils.GetObjectIntegerValue(Ref[0]);
-            m_Data = (UInt32)((miute << 16) | (hour & 0xff));
+            m_Data = (UInt32)((hour << 16) | (miute & 0xFFFF));
         }
         public SmallValuePair(UInt32 value)
         {
@@ -422,7 +422,7 @@ namespace MelraBex
         {
             Int16 a = (Int16)A;
             Int16 b = (Int16)B;
-            m_Data = (UInt32)((a << 16) | (b & 0xff));
+            m_Data = (UInt32)((a << 16) | (b & 0xFFFF));
         }
         public static implicit operator SmallValuePair(UInt32 value) { return new SmallValuePair(value); }
         public UInt32 Value
@@ -494,7 +494,7 @@ namespace MelraBex
             else
                 miute = 0;
             Int16 hour = (Int16)Utils.GetObjectIntegerValue(Ref[0]);
-            m_Data = (UInt32)((miute << 16) | (hour & 0xff));
+            m_Data = (UInt32)((hour << 16) | (miute & 0xFFFF));
         }
         public 进度值(UInt32 value)
         {
@@ -504,7 +504,7 @@ namespace MelraBex
         {
             Int16 a = (Int16)A;
             Int16 b = (Int16)B;
-            m_Data = (UInt32)((a << 16) | (b & 0xff));
+            m_Data = (UInt32)((a << 16) | (b & 0xFFFF));
         }
         /// <summary>
         /// 得到未完成的数字
@@ -574,7 +574,7 @@ namespace MelraBex
         static public readonly DateTime DATE2000_01_01 = new DateTime(2000, 1, 1, 0, 0, 0);
         static public readonly DateTime DATE1900_01_01 = new DateTime(1900, 1, 1, 0, 0, 0);
         ushort m_Data;
-        static public readonly SamllDateTime MinValue = new SamllDateTime(new DateTime(1900, 1, 1, 0, 0, 0));
+        static public readonly SamllDateTime MinValue = new SamllDateTime(new DateTime(2000, 1, 1, 0, 0, 0));
         static public readonly SamllDateTime MaxValue = new SamllDateTime(new DateTime(2079, 6, 6, 23, 59, 0));
         #region 比较运算符
         public int Compare(SamllDateTime objA, SamllDateTime objB)

@@ -28,6 +28,7 @@ namespace MelraBex
         public static void SetSystemTime(DateTime dt)
         {
             SystemTime st;
+            dt = dt.ToUniversalTime();
             st.wYear = (ushort)dt.Year; 
             st.wMonth = (ushort)dt.Month; 
             st.wDayOfWeek = (ushort)dt.DayOfWeek;

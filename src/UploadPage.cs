@@ -150,7 +150,7 @@ namespace MelraBex
                 if (Request.Files.Count > 0)
                 {
                     HttpPostedFile file = Request.Files[0];
-                    string contentType = Request.ContentType;
+                    string contentType = file.ContentType;
                     SubmitFileName = file.FileName;
                     ExtName = GetUploadExt(contentType);
                     this.SetOutputFileName(SubmitFileName, ExtName);
@@ -226,7 +226,7 @@ namespace MelraBex
         {
             try
             {
-                this.RequestHistory.RuntimeLogging("SaveTargetFile: {0}", filename);
+                RequestHistory.RuntimeLogging("SaveTargetFile: {0}", filename);
                 Request.Files[0].SaveAs(filename);
             }
             catch (System.Exception e)
@@ -300,7 +300,7 @@ namespace MelraBex
                 IsImageType = true;
                 targetext = ".gif";
             }
-            else if (ContentType == "image/x-png")
+            else if (ContentType == "image/x-png" || ContentType == "image/png")
             {
                 IsImageType = true;
                 targetext = ".png";
@@ -517,7 +517,7 @@ namespace MelraBex
             ActiveUserList.ExternalCommand(cmd);
             string strIP = Request.ServerVariables["REMOTE_ADDR"];
             ActiveUserList.m_Application.CreateAccessLog("REMOTE", null, 0, "Extract File To " + targetpath + " From " + filename);
-            RuntimeInfoWriter.RuntimeReport(ScriptName, m_CurrentUser.m_IPAddress, "Extract File To {0} from {1}", targetpath, filename);
+            DataProcessorsBase.AccessReport(ScriptName, m_CurrentUser.m_IPAddress, "Extract File To {0} from {1}", targetpath, filename);
         }
         /*
          * Verify upload file

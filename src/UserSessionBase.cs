@@ -164,11 +164,11 @@ namespace MelraBex
         {
             get
             {
-                return _Data.GetDataProperty<string>(PROPERTIES.RedirectPage, () => null);
+                return _Data.GetDataProperty<string>(PROPERTIES.WechatHomePage, () => null);
             }
             set
             {
-                _Data.SetDataProperty(PROPERTIES.RedirectPage, value);
+                _Data.SetDataProperty(PROPERTIES.WechatHomePage, value);
             }
         }
 
@@ -377,13 +377,13 @@ namespace MelraBex
         {
             get
             {
-                if(m_WebUserSession == null || m_WebUserSession.Terminal == null || m_WebUserSession.Terminal.CSLNOne == null)
+                if(m_WebUserSession == null || m_WebUserSession.Terminal == null || m_WebUserSession.Terminal.PELNEDOROne == null)
                 {
                     return "";
                 }
                 else
                 {
-                    return m_WebUserSession.Terminal.CSLNOne.TerminalMode.ToString();
+                    return m_WebUserSession.Terminal.PELNEDOROne.TerminalMode.ToString();
                 }
             }
         }

@@ -235,7 +235,7 @@ namespace MelraBex
             }
             catch (Exception e)
             {
-                CommonBaseConsoleLib.DataProcessorsBase.DumpError(e);
+                DataProcessorsBase.DumpError(e);
             }
         }
 
@@ -279,7 +279,7 @@ namespace MelraBex
             }
             catch (System.Exception e)
             {
-                CommonBaseConsoleLib.DataProcessorsBase.DumpError(e, "folder: {0}", folder);
+                DataProcessorsBase.DumpError(e, "folder: {0}", folder);
             }
             return usb;
         }
@@ -456,12 +456,12 @@ namespace MelraBex
                     this.m_ExternalInput.AddQueue(t, PageInfo, input);
                 }
                 this.HasNewExternalData = true;
-                if (this.Terminal != null && this.Terminal.CSLNOne != null)
-                    this.Terminal.CSLNOne.LastCall = DateTime.Now;
+                if (this.Terminal != null && this.Terminal.PELNEDOROne != null)
+                    this.Terminal.PELNEDOROne.LastCall = DateTime.Now;
             }
             catch (Exception e)
             {
-                CommonBaseConsoleLib.DataProcessorsBase.DumpError(e);
+                DataProcessorsBase.DumpError(e);
             }
         }
 
@@ -488,12 +488,12 @@ namespace MelraBex
         }
         public void UpdateTerminalSetting()
         {
+            this.InitializeTerminalControl();
             if (this.CSLNOneVersion == 0)
                 this.Terminal.CSLNONEVersion = -1;  //IC刷卡设备由程序设定
             string ver = "";
             try
             {
-                this.InitializeTerminalControl();
                 this.Terminal.NewCSLNOneApp = false;
                 this.Terminal.PageTitle = null;
                 this.Terminal.VideoFile = null;
@@ -505,7 +505,7 @@ namespace MelraBex
                     this.Terminal.VirtualKeyboard = true;
 
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(this.Terminal.CSLNOne.TerminalSettings);
+                doc.LoadXml(this.Terminal.PELNEDOROne.TerminalSettings);
                 foreach (XmlNode node in doc.DocumentElement.Attributes)
                 {
                     if (node.Name == "VER")

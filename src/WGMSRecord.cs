@@ -13,6 +13,8 @@ using System.Text;
 namespace MelraBex {
     [Serializable()]
     public class WGMSRecord {
+        // bits of InputControl.m_SearchIndexType (XMLSchema.IndexType)
+        public static class SEARCHINDEXTYPE { public const int SEARCHINDEXTYPE_IDKEY = 1; public const int SEARCHINDEXTYPE_IDENTITY = 2; }
         private static PersonGMSList m_PersonGMSList;
         private PersonGMS m_PersonGMS;
 
@@ -431,13 +433,13 @@ namespace MelraBex {
                         pCtrlItem = (InputControl)Dictionary[key];
                     }
                     if (chechtype && pCtrlItem != null && modulelist == null) {
-                        if (pCtrlItem.m_DataType == FormDataType.__CALENDAR) {    //DateTime
+                        if (pCtrlItem.m_DataType == (short)BZ_OBJECT_DATATYPE.DATETIME) {    //DateTime
                             if (val.Length == 0) {
                                 DataProcessorsBase.PrintError("ToXML", "0.0.0.0", "Error Data value({0}) for data Type:{1}, name:{2}", val, pCtrlItem.m_DataType, key);
                                 continue;
                             }
                         }
-                        else if (pCtrlItem.m_DataType < FormDataType.__STRING) { //数字类型
+                        else if (pCtrlItem.m_DataType < (short)BZ_OBJECT_DATATYPE.MONEY) { //数字类型
                             if (WebPageLib.ConvertToFloat(val) == 0) {
                                 DataProcessorsBase.PrintError("ToXML", "0.0.0.0", "Error Data value({0}) for data Type:{1}, name:{2}", val, pCtrlItem.m_DataType, key);
                                 continue;
@@ -2031,7 +2033,7 @@ namespace MelraBex {
                 return;
             }
             BzObject objs = new BzObject(m_ProcessHandle);
-            objs.AddInputParameter("@RECORDID", QueryDataType.__INT, EXECUTETYPE.DATA, recid);
+            objs.AddInputParameter("@RECORDID", recid);
             objs.ExecuteStoreProcedure("BACKUPGMS");
         }
         //电文引起的一个记录的恢复
@@ -2040,8 +2042,8 @@ namespace MelraBex {
                 return;
             }
             BzObject objs = new BzObject(m_ProcessHandle);
-            objs.AddInputParameter("@RECORDID", QueryDataType.__INT, EXECUTETYPE.DATA, recid);
-            objs.AddInputParameter("@HISTRECORDID", QueryDataType.__INT, EXECUTETYPE.DATA, histid);
+            objs.AddInputParameter("@RECORDID", recid);
+            objs.AddInputParameter("@HISTRECORDID", histid);
             objs.ExecuteStoreProcedure("RESTOREGMS");
 
             string str = "SELECT * FROM " + GMSDatabaseName + "  WHERE RecordID=" + recid.ToString(); ;

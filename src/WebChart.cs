@@ -149,7 +149,7 @@ namespace MelraBex
 
                     x = xStart + m_Step * i + m_LeftMargin + m_Shift;
 
-                    m_LineColor = item.BarColor;
+                    m_LineColor = item.BarColor.IsEmpty ? m_ColorSet[i % m_ColorSet.Length] : item.BarColor;
 
                     DrawWebBar(x, y, m_BarSize, h, m_LineColor);
                     if (!String.IsNullOrEmpty(item.LinkURL))

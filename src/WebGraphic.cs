@@ -86,7 +86,7 @@ namespace MelraBex
             m_List = new ElementList();
             m_ColorSet = m_DefaultColorSet;
             m_MaxValue = int.MinValue;
-            m_MinValue = int.MinValue;
+            m_MinValue = int.MaxValue;
         }
 
         public void SetChartColorSets (string text)

@@ -690,7 +690,7 @@ namespace MelraBex
 				stringBuilder.Append(",");
 				stringBuilder.Append(i.ToString("D2"));
 			}
-			return this.FixedListBoxFieldWithTrigger("Hour_" + name, stringBuilder.ToString(), 0, current, null);
+			return this.FixedListBoxFieldWithTrigger("_9Hour_" + name, stringBuilder.ToString(), 0, current, null);
 		}
 		public string SelectHourAndMinute(string name, int starthour, int endhour)
 		{
@@ -986,7 +986,7 @@ namespace MelraBex
 				stringBuilder.Append("\">");
 			}
 			stringBuilder.Append("&nbsp;");
-			stringBuilder.Append(this.ConstantMultiFielsStringValue(TextList, this.ValueString(name)));
+			stringBuilder.Append(ConstantMultiFielsStringValue(TextList, this.ValueString(name)));
 			stringBuilder.Append("&nbsp;");
 			return stringBuilder.ToString();
 		}
@@ -1098,9 +1098,9 @@ namespace MelraBex
 				{
 					if (isnumber)
 					{
-						return "&nbsp;" + this.ConstantMultiFielsNumberValue(TextList, this.ValueString(name)) + "&nbsp;";
+						return "&nbsp;" + ConstantMultiFielsNumberValue(TextList, this.ValueString(name)) + "&nbsp;";
 					}
-					return "&nbsp;" + this.ConstantMultiFielsStringValue(TextList, this.ValueString(name)) + "&nbsp;";
+					return "&nbsp;" + ConstantMultiFielsStringValue(TextList, this.ValueString(name)) + "&nbsp;";
 				}
 			}
 		}

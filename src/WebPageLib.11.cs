@@ -965,8 +965,8 @@ namespace MelraBex
             {
                 if (IsEditMode())
                 {
-                    AjaxContent.FormatAjaxCmd("DATEPICKER", "_3" + name );
-                    return string.Format("<input type='text' class='input{0}' name='_3{1}' id='_3{1}' value='{2}'>", txtlen * 10, name, temp);
+                    AjaxContent.FormatAjaxCmd("DATEPICKER", "_4" + name );
+                    return string.Format("<input type='text' class='input{0}' name='_4{1}' id='_4{1}' value='{2}'>", txtlen * 10, name, temp);
                 }
                 else
                     return temp;

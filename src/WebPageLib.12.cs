@@ -41,7 +41,7 @@ namespace MelraBex
 				m_bCalendarScript = true;
 				StringBuilder sb = new StringBuilder("&nbsp;<input type='text' size='");
 				sb.Append(txtlen.ToString());
-				sb.Append("' name='0");sb.Append(InputName);
+				sb.Append("' name='_9");sb.Append(InputName);
 				sb.Append("' value=\""); sb.Append(SelectedText);
 				sb.Append("\">&nbsp;");
 				return sb.ToString();

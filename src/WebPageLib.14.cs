@@ -222,7 +222,7 @@ namespace MelraBex
                 result.Append("Is Control System=No, ");
             }
 
-            if (DataProcessorsBase.BaseInstance.m_ServerType == DataProcessorsBase.MultipleServerType.MasterServer)
+            if (DataProcessorsBase.BaseInstance.m_ServerType == SERVERTYPE.MASTER)
             {
                 result.Append("MasterServer=Yes, ");
             }

@@ -884,7 +884,7 @@ public void CreateLocalize() {
 		Response.Write("<input type=\"hidden\"  name=\"_9code\"   value=\"");
 		Response.Write(m_CurrentUser.m_SecondMenuID.ToString("D2"));
 		Response.Write(m_CurrentUser.m_FirstMenuID.ToString("D2"));
-		Response.Write(m_CurrentUser.m_LeftMenuID.ToString("D2"));
+		Response.Write(m_CurrentUser.m_LeftMenuID.ToString("X2"));
 		Response.Write("\">\n");
 		Response.Write("<input type=\"hidden\"  name=\"UploadId\"   value=\""); Response.Write(RecordID); Response.Write("\">\n");
 		Response.Write("<input type=\"hidden\"  name=\"ImageType\"  value=\""); Response.Write(405); Response.Write("\">\n");

@@ -73,7 +73,7 @@ namespace MelraBex
 
 				int moduleid = ConvertToInt32(strID);
 				
-				if( recordid < 0)
+				if( moduleid < 0)
 					return;
 
 				this.PageModuleInfo = GMSModuleCollection.GetModuleInfoByModuleID(moduleid);
@@ -156,7 +156,7 @@ namespace MelraBex
 			{
 				SetErrorMessage(ACTIONERRORCODE.无法保存, msg + "," + ConstLabel.GetLabel(ConstLabel.LABEL.CL_无法保存) + "!");
 				EditMode = true;
-				return true;			
+				return false;			
 			}
 
 			if( this.PageModuleInfo.m_OneToMany)
@@ -873,7 +873,7 @@ namespace MelraBex
 							}
 						}
 
-						DataContainer subModuleRecord = CurrentModuleData.AddSubModuleData(odbRecordSet.RecordID.ToString());
+						WGMSRecordSection subModuleRecord = CurrentModuleData.AddSubModuleData(odbRecordSet.RecordID.ToString());
 
 						subModuleRecord.RecordID = odbRecordSet.RecordID;
 

@@ -408,7 +408,7 @@ namespace MelraBex {
 
         public int CheckMasterDataIdentical(int PersonID, int moduleid, int VerifiedRecid) {
             int WGMSRecordid=CurrentWGMSRecord.GetVerificationMasterRecordID(VerifiedRecid);
-            if (VerifiedRecid<1) {
+            if (WGMSRecordid<1) {
                 return 0;
             }
             return CheckReEnterDataIdentical(PersonID, moduleid, WGMSRecordid, VerifiedRecid);

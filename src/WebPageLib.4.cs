@@ -1031,7 +1031,7 @@ namespace MelraBex
                         iObj.Append(geturl);
                         iObj.Append("'>");
                         iObj.Append(geturl);
-                        iObj.Append("<a/>");
+                        iObj.Append("</a>");
                     }
                     else if (strLine[s] == '"')
                     {

@@ -306,7 +306,7 @@ namespace MelraBex
 
         public void ShowCurrentObjectTitle(string title, string url)
         {
-            Response.Write("<table border=0' width='" + ActiveUserList.SIZE_SCR + "' cellspacing='0' cellpadding='0'><tr>\n");
+            Response.Write("<table border='0' width='" + ActiveUserList.SIZE_SCR + "' cellspacing='0' cellpadding='0'><tr>\n");
             Response.Write("<tr height=20>\n");
             Response.Write("<td class=\"TitleLink\" bgcolor=\"#FDE458\" align=\"left\" nowrap>\n&nbsp;&nbsp;");
             if (url != null && url.Length > 0)
@@ -696,7 +696,7 @@ namespace MelraBex
             form.AddItem("Writer", ItemString("Sender"));
             form.AddItem("Email", ItemString("EmailFrom"));
             form.AddItem("CreateTime", DateTime.Now);
-            form.GetSQLInserString("FeedBack");
+            DirectInsert("FeedBack", form);
         }
  
         public string DBScrollBar(string dbname, int pagelen, int pos, bool backward, string link)

@@ -35,7 +35,7 @@ namespace MelraBex
 					{
 						string name = att.Name.ToLower() ;
 						if (name == "title")				title = att.Value;
-						else if (name == "size")		size = this.ConvertToInt32( att.Value );
+						else if (name == "size")		size = ConvertToInt32( att.Value );
 						else if (name == "url")			url = att.Value.Replace( "|", "&" );
 						else if (name == "description")	description = att.Value;
 					}
@@ -45,7 +45,7 @@ namespace MelraBex
 						Response.Write("<tr>") ;
 						Response.Write("<td colspan=3>") ;
 						if( description.Length > 0 )
-							Response.Write( this.Header1001Builder( description, "SectionHeader", "center" ) );
+							Response.Write( Header1001Builder( description, "SectionHeader", "center" ) );
 						else 
 							Response.Write( "&nbsp" );
 						Response.Write("</td>\n") ;

@@ -193,7 +193,7 @@ namespace MelraBex
                 ShowCurrentOptions();
                 if (m_CurrentUser.m_Mesage != null && m_CurrentUser.m_Mesage.Count > 0)
                 {
-                    ShowLineSpace(4);
+                    ShowLineSpace(4, null);
                     ShowPrivateMessage();
                 }
 

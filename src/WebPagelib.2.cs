@@ -278,7 +278,7 @@ namespace MelraBex
             string qrCode;
             string userSessionId = Utils.Encrypt(GetUserSessionID(), "ENCRYPTION_KEY");
 
-            if (DataProcessorsBase.BaseInstance.m_ServerType == Core.CSLNServerConfig.SERVERTYPE.INTERNAL)
+            if (DataProcessorsBase.BaseInstance.m_ServerType == SERVERTYPE.INTRANET)
             {
                 qrCode = "LOGIN" + ThisGroupID.ToString() + "-" + userSessionId;
             }
@@ -552,36 +552,36 @@ namespace MelraBex
 
         public virtual bool CanSaveSumbitForm()
         {
-            if (ErrorCode != Core.ACTIONERRORCODE.NOERROR)
+            if (ErrorCode != ACTIONERRORCODE.NONE)
             {
                 EditMode = true;
-                if (ErrorCode == Core.ACTIONERRORCODE.必须是数字)
+                if (ErrorCode == ACTIONERRORCODE.必须是数字)
                 {
                     string msg = ConstLabel.GetLabel(ConstLabel.LABEL.INPUTDATAERROR, ErrorData);
                     msg += ", ";
                     msg += ConstLabel.GetLabel(ConstLabel.LABEL.CL_必须是数字, ConstLabel.GetLabel(ConstLabel.LABEL.CL_内容));
-                    SetErrorMessage(Core.ACTIONERRORCODE.错误, msg);
+                    SetErrorMessage(ACTIONERRORCODE.错误, msg);
                 }
                 else if (ErrorCode < ACTIONERRORCODE.ENDOFACTIONERR)
                 {
                     string msg = ConstLabel.GetLabel(ConstLabel.LABEL.INPUTDATAERROR, ErrorCode.ToString());
-                    SetErrorMessage(Core.ACTIONERRORCODE.错误, msg);
+                    SetErrorMessage(ACTIONERRORCODE.错误, msg);
                 }
                 else
-                    SetErrorMessage(Core.ACTIONERRORCODE.错误, "未知错误（{0})", ErrorCode);
+                    SetErrorMessage(ACTIONERRORCODE.错误, "未知错误（{0})", ErrorCode);
                 return false;
             }
 
             if (RecordID > 0 && !CanSaveModifiedForm())
             {
                 EditMode = true;
-                SetErrorMessage(Core.ACTIONERRORCODE.CANNOTSAVE, ConstLabel.GetLabel(ConstLabel.LABEL.OPERATIONDENIAL));
+                SetErrorMessage(ACTIONERRORCODE.CANNOTSAVE, ConstLabel.GetLabel(ConstLabel.LABEL.OPERATIONDENIAL));
                 return false;
             }
             if (RecordID == 0 && !CANUSERDOADD && !CANUSERDOOPERATION)
             {
                 EditMode = true;
-                SetErrorMessage(Core.ACTIONERRORCODE.CANNOTSAVE, ConstLabel.GetLabel(ConstLabel.LABEL.OPERATIONDENIAL));
+                SetErrorMessage(ACTIONERRORCODE.CANNOTSAVE, ConstLabel.GetLabel(ConstLabel.LABEL.OPERATIONDENIAL));
                 return false;
             }
 
@@ -682,7 +682,7 @@ namespace MelraBex
             if (options.IsBitOn(33) && CurrentUserLevel() > 20)
                 return false;
 
-            if (options.IsBitOn(44) && !IsDebuger() && Core.ActiveUserList.m_DebugSetting < 20)
+            if (options.IsBitOn(44) && !IsDebuger() && ActiveUserList.m_DebugSetting < 20)
                 return false;
             if (options.IsBitOn(38) && !CanDoModuleDesign())
                 return false;
@@ -1024,7 +1024,7 @@ namespace MelraBex
             }
             catch (Exception err)
             {
-                SetErrorMessage(Core.ACTIONERRORCODE.Err200, null);
+                SetErrorMessage(ACTIONERRORCODE.Err200, null);
                 DumpError(err);
             }
             return null;

@@ -15,6 +15,7 @@ namespace MelraBex
         public const uint OO_HIDELEFTHEADER = 0x0020;
         public const uint OO_BARCHARTLINK = 0x0040;
         public const uint OO_NAVIGATORBAROFF = 0x0080;
+        public const uint OO_NAVPAGELINE_STYLELESS = 0x0100;
 
         public int m_LineNumber;
         public int m_ColumnIdex;

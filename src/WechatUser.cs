@@ -124,11 +124,6 @@ namespace MelraBex {
         {
             this.ObjectKey = BzObjectRS.ValueString("OpenID");
             this.Domain = BzObjectRS.ValueString("Domain");
-            // remove invalid domain
-            if (this.Domain != "ynsj" && this.Domain != "sdxtsg" && this.Domain != "ztstsg")
-            {
-                this.Domain = null;
-            }
             this.NickName = BzObjectRS.ValueString("NickName");
             this.Province = BzObjectRS.ValueString("Province");
             this.City = BzObjectRS.ValueString("City");
@@ -336,7 +331,7 @@ namespace MelraBex {
             {
                 using ( BzObject BzObjectRS = new BzObject() )
                 {
-                    String sql = "SELECT W.OpenID, W.Domain, W.DataCenter, W.NickName, W.UserID, W.LibraryID, W.Province, W.City,W.HeadimgUrl,W.CreateTime,WordCount,BookCount,Ranking FROM WeChatReferring W WITH(NOLOCK) WHERE openid='" + WechatUser.SqlEscape(OpenID) + "'";
+                    String sql = "SELECT W.RecordID, W.OpenID, W.Domain, W.DataCenter, W.NickName, W.UserID, W.StaticUserID, W.LibraryID, W.Province, W.City,W.HeadimgUrl,W.CreateTime,WordCount,BookCount,Ranking, SubscribeTime FROM WeChatReferring W WITH(NOLOCK) WHERE openid='" + WechatUser.SqlEscape(OpenID) + "'";
                     BzObjectRS.OpenQuery(sql);
 
                     if ( !BzObjectRS.EOF )

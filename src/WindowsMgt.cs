@@ -65,11 +65,11 @@ namespace MelraBex
 			tp.Luid = 0 ;
 			tp.Attr = WindowsMgt.SE_PRIVILEGE_ENABLED ;
 			ok=WindowsMgt.LookupPrivilegeValue(null, WindowsMgt.SE_SHUTDOWN_NAME, ref tp.Luid ) ;
-            RuntimeInfoWriter.RuntimeReport("DoExitWin", "0.0.0.0", "LookupPrivilegeValue={0}", ok);
+            RuntimeInfoWriter.RuntimeReport("DoExitWin LookupPrivilegeValue={0}", ok);
 			ok=WindowsMgt.AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero);
-            RuntimeInfoWriter.RuntimeReport("DoExitWin", "0.0.0.0", "AdjustTokenPrivileges={0}", ok);
+            RuntimeInfoWriter.RuntimeReport("DoExitWin AdjustTokenPrivileges={0}", ok);
 			ok=WindowsMgt.ExitWindowsEx(flg, 0) ;
-            RuntimeInfoWriter.RuntimeReport("DoExitWin", "0.0.0.0", "ExitWindowsEx={0}", ok);
+            RuntimeInfoWriter.RuntimeReport("DoExitWin ExitWindowsEx={0}", ok);
 		}
 		void Shutdown()
         {

@@ -131,7 +131,7 @@ namespace MelraBex
         {
             FileStream fileStream = new FileStream(DataProcessorsBase._staticWorkingDir + title, FileMode.Create, FileAccess.Write);
             BinaryWriter bw = new BinaryWriter(fileStream);
-            bw.Write(orgdata);
+            bw.Write(Encoding.UTF8.GetBytes(orgdata));
             bw.Flush();
             bw.Close();
 
@@ -211,6 +211,12 @@ namespace MelraBex
             ZipEntry ze;
             while ((ze = strmZipStream.GetNextEntry()) != null)
             {
+                if (ze.Size < 0)    // size not in the header: read to the end of the entry
+                {
+                    MemoryStream ms = new MemoryStream();
+                    strmZipStream.CopyTo(ms);
+                    return ms.ToArray();
+                }
                 byte[] tmpEntry = new byte[ze.Size];
 
                 while (true)

@@ -876,17 +876,13 @@ namespace MelraBex
         ARRIVEDCHART = 1,
         CHECKOUTCHART = 2
     }
-    /// <summary>
-    /// DATETIME is given 0, the same value as INTEGER, so the two compare equal. A switch cannot
-    /// have cases for both, and a DATETIME value reaches whichever branch handles INTEGER.
-    /// </summary>
     public enum MATCHDATATYPE
     {
         INTEGER = 0,
         DECIMAL = 1,
         DOUBLE = 2,
         TEXT = 3,
-        DATETIME = 0
+        DATETIME = 4
     }
     /// <summary>
     /// Values have gaps at 4, 6-7 and 9-19. LESSorEQUAL shares 25 with LESS, so a comparison
@@ -1141,8 +1137,8 @@ namespace MelraBex
     }  
 
     /// <summary>
-    /// Property slots are numbered 0 to 157 without gaps, so (int)PROPERTIES.SecondMARCRecord + 1,
-    /// which is 158, is the slot count. Appending a member at 158 keeps the run unbroken.
+    /// Property slots are numbered 0 to 158 without gaps, so (int)PROPERTIES.WechatHomePage + 1,
+    /// which is 159, is the slot count. Appending a member at 159 keeps the run unbroken.
     /// </summary>
     public enum PROPERTIES
     {
@@ -1304,6 +1300,7 @@ namespace MelraBex
         TempDataContainer = 155,
         CurrentProject = 156,
         SecondMARCRecord = 157,
+        WechatHomePage = 158,
     }
     /// <summary>
     /// SELECT = 0 is the default query type.
@@ -1938,5 +1935,12 @@ namespace MelraBex
     {
         未知 = -1,
         报名成功 = 0
+    }
+
+    // Reading-quiz answer types (10, the survey question, is tested as a number in ReadingQuizProfile).
+    public enum QuizAnswerType
+    {
+        HTML = 1,
+        LFunction = 2
     }
 }

@@ -64,8 +64,8 @@ namespace MelraBex
                 {
                     m_stopW.Stop();
                     // Logs the owner, the current context's ContextID and the elapsed milliseconds
-                    // through the common logger.
-                    Facade.CommonLogger.Instance.Info("Sthread execution time ,owner:{0};{1};Time:{2}ms".format(m_owner, System.Threading.Thread.CurrentContext.ContextID, m_stopW.ElapsedMilliseconds));
+                    // to the runtime report.
+                    RuntimeInfoWriter.RuntimeReport("Sthread execution time ,owner:{0};{1};Time:{2}ms", m_owner, System.Threading.Thread.CurrentContext.ContextID, m_stopW.ElapsedMilliseconds);
                 }
             }
         }
