@@ -66,7 +66,7 @@ public partial class ActiveUserList : DataProcessorsBase
             }
             m_CodeBasePath = currentAssembly.CodeBase;
             if (m_CodeBasePath.StartsWith("file:///")) {
-                m_CodeBasePath = m_CodeBasePath.Substring(8);
+                m_CodeBasePath = new Uri(m_CodeBasePath).LocalPath;
             }
             m_CodeBaseName = currentAssembly.ManifestModule.Name;
             SiteAccessControl.AssemblyDLLPath = m_CodeBasePath;

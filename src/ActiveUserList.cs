@@ -425,7 +425,7 @@ namespace MelraBex
 		}
 		public String GetCfgFile( String cfgFile )
 		{
-			if ( cfgFile == null || cfgFile.Length < 2 || cfgFile[0] == '\\' || cfgFile[1] == ':' ) return cfgFile;
+			if ( cfgFile == null || cfgFile.Length < 2 || Path.IsPathRooted( cfgFile ) || cfgFile[1] == ':' ) return cfgFile;
 			return m_RootDir + cfgFile;
 		}
 
@@ -467,7 +467,7 @@ namespace MelraBex
 		{
 			XmlTextReader xmlReader = null;
 			try {
-				if ( cfgFilePath[1] != ':' )  //if not absolute path
+				if ( !Path.IsPathRooted( cfgFilePath ) && cfgFilePath[1] != ':' )  //if not absolute path
 					cfgFilePath = m_Application.m_RootDir + "Data\\" + cfgFilePath;
 				xmlReader = new XmlTextReader( cfgFilePath );
 				xmlReader.XmlResolver = null;

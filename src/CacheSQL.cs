@@ -32,9 +32,9 @@ namespace MelraBex
             {
                 QueryType = QUERYTYPE.SELECT;
                 text = text.Substring(7).Trim();
-                if (text.StartsWith("top "))
+                if (text.StartsWith("top ") || text.StartsWith("top("))
                 {
-                    text = text.Substring(4).TrimStart('(', ' ');
+                    text = text.Substring(3).TrimStart('(', ' ');
                     int n = 0;
                     while (n < text.Length && char.IsDigit(text[n]))
                         n++;

@@ -509,8 +509,8 @@ public static string GetCurrentFolderName(System.Web.UI.Page _page) {
 		}
 		if (!Utils.IsNumber(month)) return (new DateTime(1990, 1, 1));
 		if (Convert.ToInt32(month) < 1 || Convert.ToInt32(month) > 31) return (new DateTime(1990, 1, 1));
-		if (!Utils.IsNumber(year)) return (new DateTime(1990, 1, 1));
 		if (year.Length == 0) year = "2001";
+		if (!Utils.IsNumber(year)) return (new DateTime(1990, 1, 1));
 		//adding this to guard against premature years
 		if (Convert.ToInt32(year) < 10) year = "200" + year;
 		if (Convert.ToInt32(year) < 100) year = "20" + year;

@@ -297,7 +297,7 @@ namespace MelraBex {
                         }
                         if (ModuleControlList.m_Type==99 || this.CANUSERDOADD) {
                             if (ModuleControlList.m_Type!=99 || ParentRecordID>0) {
-                                SelectionHTML.Append("<tr><td colspn=2 height=40 align='right'>\n");
+                                SelectionHTML.Append("<tr><td colspan=2 height=40 align='right'>\n");
                                 SelectionHTML.Append(ButtonBuilder(Url, this.PageLabelAddNew, 0));
                                 SelectionHTML.Append("</td></tr>\n");
                             }

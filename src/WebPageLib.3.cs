@@ -162,7 +162,7 @@ namespace MelraBex
                         }
                         else
                         {
-                            Response.Write("Access Denied!! --- 谢绝访问! Error Code: NONE, IP:" + m_WebUserSession.IPAddress);
+                            Response.Write("Access Denied!! --- 谢绝访问! Error Code: NONE, IP:" + m_CurrentUser.m_IPAddress);
                         }
 
                         RuntimeInfoWriter.RuntimeReport("Access Denied!! {0}", new object[] {m_CurrentUser.m_IPAddress});

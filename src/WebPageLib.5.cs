@@ -774,7 +774,7 @@ namespace MelraBex
             {
                 builder.Append("<a href='");
                 builder.Append(link);
-                builder.Append((length - pagelen / 2).ToString());
+                builder.Append((length - pagelen).ToString());
                 builder.Append("'><img src='images/arrowright_green.GIF' border=\"0\"></a>");
             }
             builder.Append("</td></tr></table>");

@@ -452,11 +452,7 @@ namespace MelraBex {
 
 		public string GetGridViewHTML(DataTable ds, string width, int linkcolumn, string strHyperLink, bool ShowLineNumber, bool ConverTimeSpan)
 		{
-			DataGrid gv = new DataGrid();
-			gv.linkcolumn = linkcolumn;
-			gv.strHyperLink = strHyperLink;
-
-			return InlineGridView.GetCacheGridView("GridView", ds, width, gv.linkcolumn, gv.strHyperLink, ShowLineNumber, ConverTimeSpan);
+			return InlineGridView.GetCacheGridView("GridView", ds, width, linkcolumn, strHyperLink, ShowLineNumber, ConverTimeSpan);
 		}
 
       public virtual void SetListBuilderStyle(ListBuilder OutputList, int titlefontsise, int contentfontsise)

@@ -839,8 +839,10 @@ namespace MelraBex
             try
             {
                 if (m_WebUserSession != null)
+                {
                     m_WebUserSession.Init();
-                m_WebUserSession.MasterUserID = 0;
+                    m_WebUserSession.MasterUserID = 0;
+                }
                 Session.Abandon();
                 SetCookies("UserSessionId", "");
                 SetCookies(ActiveUserList.m_Application.m_AppName, null);
@@ -1123,9 +1125,9 @@ namespace MelraBex
             }
             else if (ActiveUserList.m_Application.m_SiteHomeURL.ToLower().Contains("localhost/") == true && strURL.ToLower().Contains("localhost/") == false)
             {
+                RuntimeReport("SetHomeURL to {0}, from: {1},  WeChatStartURL: {2}", strURL, ActiveUserList.m_Application.m_SiteHomeURL, strURL.Substring(7));
                 ActiveUserList.m_Application.m_SiteHomeURL = strURL;
                 ActiveUserList.m_Application.m_WeChatStartURL = strURL.Substring(7);
-                RuntimeReport("SetHomeURL to {0}, from: {1},  WeChatStartURL: {2}", strURL, ActiveUserList.m_Application.m_SiteHomeURL, ActiveUserList.m_Application.m_WeChatStartURL);
             }
         }
     }
