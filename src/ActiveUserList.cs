@@ -261,6 +261,8 @@ namespace MelraBex
 
 		public virtual void InitConstLabel()
 		{
+			foreach (ConstLabel.LABEL label in Enum.GetValues(typeof(ConstLabel.LABEL)))
+				ConstLabel.LabelNameList[label.ToString()] = ConstLabel.GetLabel(label);
 		}
 		
 		public virtual bool IsCenterSystem()
@@ -425,7 +427,7 @@ namespace MelraBex
 		}
 		public String GetCfgFile( String cfgFile )
 		{
-			if ( cfgFile == null || cfgFile.Length < 2 || Path.IsPathRooted( cfgFile ) || cfgFile[1] == ':' ) return cfgFile;
+			if ( cfgFile == null || cfgFile.Length < 2 || System.IO.Path.IsPathRooted( cfgFile ) || cfgFile[1] == ':' ) return cfgFile;
 			return m_RootDir + cfgFile;
 		}
 
@@ -467,7 +469,7 @@ namespace MelraBex
 		{
 			XmlTextReader xmlReader = null;
 			try {
-				if ( !Path.IsPathRooted( cfgFilePath ) && cfgFilePath[1] != ':' )  //if not absolute path
+				if ( !System.IO.Path.IsPathRooted( cfgFilePath ) && cfgFilePath[1] != ':' )  //if not absolute path
 					cfgFilePath = m_Application.m_RootDir + "Data\\" + cfgFilePath;
 				xmlReader = new XmlTextReader( cfgFilePath );
 				xmlReader.XmlResolver = null;

@@ -59,13 +59,13 @@ namespace MelraBex
                 if (pos > 0)
                 {
                     int end = text.LastIndexOf(')');
-                    List<string> args = end > pos ? Utils.GetArgList(text.Substring(pos + 1, end - pos - 1)) : new List<string>();
+                    List<object> args = end > pos ? Utils.GetArgList(text.Substring(pos + 1, end - pos - 1)) : new List<object>();
                     Type[] types = new Type[args.Count];
                     object[] values = new object[args.Count];
                     for (int i = 0; i < args.Count; i++)
                     {
                         types[i] = typeof(string);
-                        values[i] = args[i].Trim().Trim('"');
+                        values[i] = args[i].ToString();
                     }
                     MethodInfo method = type.GetMethod(text.Substring(0, pos).Trim(), types);
                     result = method == null ? null : method.Invoke(m_Target, values);

@@ -245,7 +245,7 @@ public void CreateLocalize() {
 				sqlbuilder.Append(ictrl.m_Name);
 				sqlbuilder.Append("\t");
 				sqlbuilder.Append(ictrl.GetSQLDataType());
-				if(ictrl.IsOptionOn((ulong)CTRLOPTION.NOTNULL)) {
+				if(ictrl.IsOptionOn(ActiveUserList.INPUTOPTION_PRIMARY)) {
 					sqlbuilder.Append(" NOT");
 				}
 				sqlbuilder.Append(" NULL, \r\n");
@@ -311,7 +311,7 @@ public void CreateLocalize() {
 			sqlbuilder.Append(" \r\n");
 			for(int ci = 0; ci < tablecolumns.Count; ci ++) {
 				InputControl ictrl = tablecolumns[ci];
-				if(ictrl.IsOptionOn((ulong)CTRLOPTION.INDEX)) {
+				if(ictrl.IsOptionOn(ActiveUserList.INPUTOPTION_INDEX)) {
 					sqlbuilder.Append("CREATE NONCLUSTERED INDEX IX_");
 					sqlbuilder.Append(tablecolumns.m_TableName);
 					sqlbuilder.Append("_");
@@ -324,7 +324,7 @@ public void CreateLocalize() {
 					sqlbuilder.Append("\r\n");
 					sqlbuilder.Append(") ON [PRIMARY] \r\n");
 					sqlbuilder.Append(" \r\n");
-				} else if(ictrl.IsOptionOn((ulong)CTRLOPTION.UNIQUE)) {
+				} else if(ictrl.IsOptionOn(ActiveUserList.INPUTOPTION_UNIQUE)) {
 				}
 			}
 			sqlbuilder.Append(" \r\n");

@@ -85,8 +85,8 @@ namespace MelraBex {
                 ListBuilder OutputTable;
                 if (viewstyle!=MOUDLEVIEWSTYLE.POPUPMENU) {
                     OutputTable=new ListBuilder(this,100, "ListHeader1","ListContent1", true);
-                    OutputTable.BuildStyle("TD.ListHeader1", 14, this.CurrentUserGroup.m_PageColorSet[(int)PAGECOLORDEFINE.COLOR_HEADER_FORC], CurrentUserGroup.m_PageColorSet[(int)PAGECOLORDEFINE.COLOR_HEADER_BACK]);
-                    OutputTable.BuildStyle("TD.ListContent1", 14, null, CurrentUserGroup.m_PageColorSet[(int)PAGECOLORDEFINE.COLOR_SELROWBACK_FORC]);
+                    OutputTable.BuildStyle("TD.ListHeader1", 14, this.CurrentUserGroup.m_PageColorSet[17], CurrentUserGroup.m_PageColorSet[16]);
+                    OutputTable.BuildStyle("TD.ListContent1", 14, null, CurrentUserGroup.m_PageColorSet[18]);
                 } else {
                     OutputTable=new ListBuilder(this, 100, "", "", false);
                     OutputTable.m_LineHeight=16;
