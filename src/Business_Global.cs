@@ -432,7 +432,7 @@ namespace MelraBex
                         message.BodyEncoding = System.Text.Encoding.UTF8;
                     else if (ActiveUserList.m_Application.m_EmailEncoding == 2)
                         message.BodyEncoding = System.Text.Encoding.GetEncoding("GB2312");
-                    System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(ActiveUserList.m_Application.m_EmailSMTPServer);
+                    System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(ActiveUserList.m_Application.m_EmailSMTPServer, Utils.GetConfigurationInteger("SMTPPort", 0));
                     client.Send(message);
 
                     RuntimeInfoWriter.RuntimeReport("SendMail to:{0} subject:{1}", mailto, subject);

@@ -37,6 +37,13 @@ namespace MelraBex
             return string.Format("https://open.weixin.qq.com/connect/oauth2/authorize?appid=" + Appid + "&redirect_uri=" + url + "&response_type=code&scope=snsapi_base&state=1#wechat_redirect");
         }
 
+        // appSetting WeChatApiURL (e.g. http://127.0.0.1:8081) takes the place of the WeChat API host; unset: the real hosts
+        public static string WeChatUrl(string url)
+        {
+            string host = Utils.GetConfiguration("WeChatApiURL");
+            return host.Length == 0 ? url : host.TrimEnd('/') + url.Substring(url.IndexOf('/', 8));
+        }
+
         public static string RequestUrl(string url)
         {
             return RequestUrl(url, "POST");
@@ -82,7 +89,7 @@ namespace MelraBex
 
         public static string GetToken(string appid, string secret)
         {
-            string AccessTokenText = RequestUrl(string.Format("https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid={0}&secret={1}", appid, secret));
+            string AccessTokenText = RequestUrl(WeChatUrl(string.Format("https://api.weixin.qq.com/cgi-bin/token?grant_type=client_credential&appid={0}&secret={1}", appid, secret)));
 
             // {"errcode":40013,"errmsg":"invalid appid"}
             string Token = GetJsonValue(AccessTokenText, "access_token");
@@ -95,7 +102,7 @@ namespace MelraBex
 
         public static string GetOpenID(string appid, string secret, string code)
         {
-            string url = string.Format("https://api.weixin.qq.com/sns/oauth2/access_token?appid={0}&secret={1}&code={2}&grant_type=authorization_code", appid, secret, code);
+            string url = WeChatUrl(string.Format("https://api.weixin.qq.com/sns/oauth2/access_token?appid={0}&secret={1}&code={2}&grant_type=authorization_code", appid, secret, code));
             string OAuthResultText = RequestUrl(url);
             if (OAuthResultText.Contains("errcode"))
             {
@@ -295,7 +302,7 @@ namespace MelraBex
                 return null;
             }
 
-            string ResultData = RequestUrl(string.Format(GetBaseUserInfoApi, AccessToken, openId));
+            string ResultData = RequestUrl(WeChatUrl(string.Format(GetBaseUserInfoApi, AccessToken, openId)));
 
             Utils.WechatActivityLog("GetUserInfo {0}: {1}", openId, ResultData);
             if (ResultData.Contains("invalid"))
@@ -512,7 +519,7 @@ namespace MelraBex
 
 
             JavaScriptSerializer tp = new JavaScriptSerializer();
-            string url = string.Format(ConnectWeChatService.SendMessageApi, AccessToken);
+            string url = WeChatUrl(string.Format(ConnectWeChatService.SendMessageApi, AccessToken));
             string PostData = tp.Serialize(message);
 
             string result = ConnectWeChatService.HttpPostData(url, PostData);
@@ -766,7 +773,7 @@ namespace MelraBex
         //上传多媒体文件
         public static string UploadMedia(string access_token, string type, string path)
         {
-            string result = ConnectWeChatService.HttpUploadFile(string.Format("http://file.api.weixin.qq.com/cgi-bin/media/upload?access_token={0}&type={1}", access_token, type), path);
+            string result = ConnectWeChatService.HttpUploadFile(WeChatUrl(string.Format("http://file.api.weixin.qq.com/cgi-bin/media/upload?access_token={0}&type={1}", access_token, type)), path);
             return result;
         }
 
@@ -837,7 +844,7 @@ namespace MelraBex
         //uploadnews:将图文消息素材上传到微信，得到出图文专属id，用于后续群发
         public static string UploadNews(string access_token, string postData)
         {
-            return PostUrl(string.Format("https://api.weixin.qq.com/cgi-bin/media/uploadnews?access_token={0}", access_token), postData);
+            return PostUrl(WeChatUrl(string.Format("https://api.weixin.qq.com/cgi-bin/media/uploadnews?access_token={0}", access_token)), postData);
         }
 
 
@@ -870,7 +877,7 @@ namespace MelraBex
         public static List<string> GetOpenIDs(string access_token, string next_openid)
         {
 
-            string GetOpenidResult = RequestUrl(string.Format("https://api.weixin.qq.com/cgi-bin/user/get?access_token={0}&next_openid={1}", access_token, string.IsNullOrWhiteSpace(next_openid) ? "" : next_openid));
+            string GetOpenidResult = RequestUrl(WeChatUrl(string.Format("https://api.weixin.qq.com/cgi-bin/user/get?access_token={0}&next_openid={1}", access_token, string.IsNullOrWhiteSpace(next_openid) ? "" : next_openid)));
             if (Utils.GetObjectIntegerValue(GetJsonValue(GetOpenidResult, "count")) > 0)
             {
                 string head = "\"openid\":[";
@@ -898,7 +905,7 @@ namespace MelraBex
 
         public static string MassSend(string access_token, string postData)
         {
-            return PostUrl(string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/send?access_token={0}", access_token), postData);
+            return PostUrl(WeChatUrl(string.Format("https://api.weixin.qq.com/cgi-bin/message/mass/send?access_token={0}", access_token)), postData);
         }
 
         public string Send(string access_token, string type, string data)
@@ -920,7 +927,7 @@ namespace MelraBex
         {
             string AccessToken = GetAccessToken(((ActiveUserList)ActiveUserList.BaseInstance).GetWechatSetting(GroupID));
             string jsapi_ticket = string.Empty;
-            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(string.Format("https://api.weixin.qq.com/cgi-bin/ticket/getticket?access_token={0}&type=jsapi", AccessToken)));
+            HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(WeChatUrl(string.Format("https://api.weixin.qq.com/cgi-bin/ticket/getticket?access_token={0}&type=jsapi", AccessToken))));
             webRequest.Method = "GET";
             StreamReader srResponseStream = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream(), Encoding.Default);
             string Resultdata = srResponseStream.ReadToEnd();
@@ -961,7 +968,7 @@ namespace MelraBex
             _PostData = _PostData + "}";
             _PostData = _PostData + "}";
 
-            string Result = PostUrl(string.Format("https://api.weixin.qq.com/cgi-bin/message/custom/send?access_token={0}", AccessToken), _PostData);
+            string Result = PostUrl(WeChatUrl(string.Format("https://api.weixin.qq.com/cgi-bin/message/custom/send?access_token={0}", AccessToken)), _PostData);
 
             DataProcessorsBase.RuntimeDebugInfo("SendMessage LibraryID: {0}, OpenID: {1}, Result: {2}", LibraryId, OpenID, Result);
             ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.WECHAT, "SendMessage", 0, "WECHAT",
@@ -988,7 +995,7 @@ namespace MelraBex
                     return;
                 }
 
-                string url = string.Format("https://api.weixin.qq.com/cgi-bin/media/get?access_token={0}&media_id={1}", AccessToken, mediaid);
+                string url = WeChatUrl(string.Format("https://api.weixin.qq.com/cgi-bin/media/get?access_token={0}&media_id={1}", AccessToken, mediaid));
 
                 using (WebClient client = new WebClient())
                 {

@@ -96,7 +96,7 @@ namespace MelraBex
             try {
                 string str, sp;
                 foreach(string sk in text.Split(';')) {
-                    var ss = sk.Split('=');
+                    var ss = sk.Split(new char[] { '=' }, 2);
                     if (ss.Length >= 2) {
                         str = ss[0].ToLower().Trim();
                         sp = ss[1].Trim();
@@ -112,8 +112,11 @@ namespace MelraBex
                         else if (str == "database") {
                             m_Database = sp;
                         }
-                        else if (str == "server") {
+                        else if (str == "server" || str == "data source") {
                             m_Server = sp;
+                        }
+                        else if (str == "provider") {
+                            m_DataProvider = sp;
                         }
                     }
                 }

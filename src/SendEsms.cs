@@ -13,7 +13,8 @@ namespace MelraBex
         {
             System.Text.StringBuilder sbURI = new System.Text.StringBuilder();
             string content = string.Format("您所借文献《{0}》将于 {1} 到期, 请从速归还! 谢谢! 【{2}】", title, expire.ToString(FormDataList.DATEFORMAT), library);
-            sbURI.AppendFormat("http://api.yunduanxin.com/sms/?ac=send&uid=YOUR_SMS_ACCOUNT&pwd=YOUR_SMS_PASSWORD&mobile={0}&content={1}", Uri.EscapeDataString(Phone ?? string.Empty), Uri.EscapeDataString(content));
+            sbURI.Append(WebPageLib.GetConfiguration("SMSGatewayURL", "http://api.yunduanxin.com/sms/"));
+            sbURI.AppendFormat("?ac=send&uid=YOUR_SMS_ACCOUNT&pwd=YOUR_SMS_PASSWORD&mobile={0}&content={1}", Uri.EscapeDataString(Phone ?? string.Empty), Uri.EscapeDataString(content));
 
             string Result_Get = doGetRequest(sbURI.ToString());
             try {

@@ -110,13 +110,13 @@ namespace MelraBex
         }
 
         /// <summary>
-        /// The integer that follows prefix (any case) in text, up to one of the stop characters; 0 when prefix is absent.
+        /// The integer that follows prefix (any case) in text, up to one of the stop characters; -1 when prefix is absent.
         /// </summary>
         public static int GetNextNumber(string text, string prefix, params char[] stops)
         {
             int pos = text.IndexOf(prefix, StringComparison.OrdinalIgnoreCase);
             if (pos < 0)
-                return 0;
+                return -1;
             pos += prefix.Length;
             int end = stops == null || stops.Length == 0 ? -1 : text.IndexOfAny(stops, pos);
             return GetObjectIntegerValue((end < 0 ? text.Substring(pos) : text.Substring(pos, end - pos)).Trim());
@@ -789,25 +789,20 @@ namespace MelraBex
         }
 
         /// <summary>
-        /// Splits text at the given words (whole words, any case, outside quotes and brackets): the
-        /// first part has a null Key, each later part the word before it.
+        /// Splits text at the given words (whole words, any case, outside quotes; brackets stay with the
+        /// parts): the first part has a null Key, each later part the word before it.
         /// </summary>
         public static DataPair[] Split(string text, string[] words)
         {
             List<DataPair> list = new List<DataPair>();
             string key = null;
-            int start = 0, depth = 0;
+            int start = 0;
             bool quoted = false;
             for (int i = 0; i < text.Length; i++)
             {
-                char c = text[i];
-                if (c == '\'')
+                if (text[i] == '\'')
                     quoted = !quoted;
-                else if (!quoted && c == '(')
-                    depth++;
-                else if (!quoted && c == ')')
-                    depth--;
-                if (quoted || depth != 0 || (i > 0 && !char.IsWhiteSpace(text[i - 1]) && text[i - 1] != ')'))
+                if (quoted || (i > 0 && !char.IsWhiteSpace(text[i - 1]) && text[i - 1] != ')'))
                     continue;
                 foreach (string word in words)
                 {

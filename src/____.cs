@@ -28,7 +28,7 @@ namespace MelraBex
             return errors == System.Net.Security.SslPolicyErrors.None;
         }
 
-        private const string host = "https://codequery.market.alicloudapi.com";
+        private static string host { get { return WebPageLib.GetConfiguration("BarcodeApiURL", "https://codequery.market.alicloudapi.com"); } }
         private const string path = "/querybarcode";
         private const string method = "GET";
         private const string appcode = "YOUR_APPCODE";
@@ -39,7 +39,7 @@ namespace MelraBex
         {
             try
             {
-                string baseDir = Path.GetFullPath("e:\\PELNEDORData\\MerchandiseData\\");
+                string baseDir = Path.GetFullPath(WebPageLib.GetConfiguration("MerchandiseDataPath", "e:\\PELNEDORData\\MerchandiseData\\"));
                 string file = Path.GetFullPath(Path.Combine(baseDir, code + ".text"));
                 if (file.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)) return file;
             }

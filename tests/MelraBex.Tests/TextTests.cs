@@ -1,3 +1,4 @@
+using System;
 using MelraBex;
 using Xunit;
 
@@ -12,6 +13,17 @@ namespace MelraBex.Tests
             LevenshteinDistance distance = new LevenshteinDistance();
             Assert.Equal(58, distance.LevenshteinDistancePercent("kitten", "sitting"));
             Assert.Equal(100, distance.LevenshteinDistancePercent("MelraBex", "MelraBex"));
+        }
+
+        [Fact]
+        public void ChineseIDCardCheckDigit()
+        {
+            ChineseIDCard card = new ChineseIDCard("11010519491231002x");
+            Assert.True(card.IsValid);
+            Assert.Equal(new DateTime(1949, 12, 31), card.BirthDate);
+            Assert.Equal("女", card.GenderDesc);
+            Assert.False(new ChineseIDCard("110105194912310021").IsValid);
+            Assert.Equal("11010519491231002X", new ChineseIDCard("110105491231002").To18DigsID());
         }
     }
 }

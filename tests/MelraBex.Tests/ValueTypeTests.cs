@@ -1,0 +1,63 @@
+using System;
+using System.Text;
+using MelraBex;
+using Xunit;
+
+namespace MelraBex.Tests
+{
+    // S10 zip, S11 date and time value types
+    public class ValueTypeTests
+    {
+        // DownloadFormData unzips what the server zipped; more than one 2 KB read block.
+        [Fact]
+        public void ZipRoundTrip()
+        {
+            byte[] data = Encoding.UTF8.GetBytes(new StringBuilder().Insert(0, "索书号 I247.5/123;", 400).ToString());
+            byte[] zipped = ZipUntility.BuildZipData("formdata.bin", data);
+            Assert.True(zipped.Length < data.Length);
+            Assert.Equal(data, ZipUntility.UnZipData(zipped));
+        }
+
+        // Both dates packed as days from 2000-01-01 in one uint.
+        [Fact]
+        public void DateRangeOfAMonthPacksAndCounts()
+        {
+            DateRange february = new DateRange(new DateTime(2024, 2, 17, 15, 0, 0));
+            Assert.Equal(new DateTime(2024, 2, 1), february.Start);
+            Assert.Equal(29, february.Days);
+            DateRange copy = DateRange.FromInt((int)february.Value);
+            Assert.Equal(new DateTime(2024, 2, 29), copy.End);
+            Assert.True(copy.IsBetween(new DateTime(2024, 2, 29)));
+            Assert.False(copy.IsBetween(new DateTime(2024, 3, 1)));
+            Assert.Equal(5, copy.ForEachXDay(7, (index, day) => { }));
+        }
+
+        [Fact]
+        public void YearMonthParsesWhatItPrintsAndOrders()
+        {
+            YearMonth march = new YearMonth(2024, 3);
+            Assert.Equal("2024.3", march.ToString());
+            Assert.Equal(202403, new YearMonth(march.ToString()).Value);
+            Assert.Equal(202403, new YearMonth(march.ReportString(1)).Value);
+            Assert.Equal(202403, new YearMonth(march.ReportString(0)).Value);
+            Assert.Equal(202403, new YearMonth("20240315").Value);
+            Assert.Equal(202400, new YearMonth("2024-13").Value);
+            Assert.True(march < new YearMonth(2024, 11) && new YearMonth(2023, 12) < march);
+            Assert.True(march >= new DateTime(2024, 3, 31) && march < new DateTime(2024, 4, 1));
+        }
+
+        // Form fields hour_x/min_x packed as HHmm (FormDataList.ValueHourAndMinute) and the "H:mm" text form.
+        [Fact]
+        public void HourAndMinutePacksAndComparesWithTheClock()
+        {
+            FormDataList form = new FormDataList();
+            form.AddItem("hour_open", 8);
+            form.AddItem("min_open", 5);
+            HourAndMinute open = form.ValueHourAndMinute("open");
+            Assert.Equal("08:05", open.ToString());
+            Assert.Equal(open.Value, new HourAndMinute("8:05").Value);
+            Assert.True(open <= new DateTime(2024, 3, 5, 8, 5, 0));
+            Assert.True(open > new DateTime(2024, 3, 5, 7, 59, 0));
+        }
+    }
+}
