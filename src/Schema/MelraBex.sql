@@ -1,0 +1,548 @@
+-- Databases, tables and stored procedures that MelraBex reads and writes (T-SQL for SQL Server).
+-- WebSrv is the site's own database (DataProcessorsBase.m_UserDB); Financial holds the "StaffInfo" backup,
+-- SQLUpdateLogs the SQL update journal (LogsInsert), Projects the IP table of InsertNewIPAddress.
+-- Every table has the identity column RecordID that BzObject.Insert reads back through @@IDENTITY.
+
+CREATE DATABASE WebSrv
+GO
+CREATE DATABASE Financial
+GO
+CREATE DATABASE SQLUpdateLogs
+GO
+CREATE DATABASE Projects
+GO
+
+USE WebSrv
+GO
+
+CREATE TABLE SiteSetting (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    AppID int NOT NULL,
+    SettingKey nvarchar(100) NOT NULL,
+    SettingValue nvarchar(max) NULL
+)
+GO
+CREATE TABLE syssetting (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    AppID int NOT NULL,
+    SystemFlage varchar(512) NULL
+)
+GO
+CREATE TABLE StateData (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NOT NULL,
+    StateKey nvarchar(200) NOT NULL,
+    StateData nvarchar(max) NULL,
+    SaveTime datetime NULL
+)
+GO
+CREATE TABLE XMLTextData (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    GroupID int NOT NULL,
+    datatype int NOT NULL,
+    XMLText nvarchar(max) NULL
+)
+GO
+CREATE TABLE XMLData (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NOT NULL,
+    datatype int NOT NULL,
+    XMLData nvarchar(max) NULL,
+    Createtime datetime NULL
+)
+GO
+CREATE TABLE BackupData (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    DataType nvarchar(50) NOT NULL,
+    GroupID int NOT NULL,
+    BackupData varbinary(max) NULL
+)
+GO
+CREATE TABLE RuntimeEvent (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    AppName nvarchar(100) NULL,
+    CreateTime datetime NULL,
+    Category int NULL,
+    GroupID int NULL,
+    Keywords nvarchar(50) NULL,
+    IPAddress varchar(50) NULL,
+    SessionId varchar(50) NULL,
+    MethodName nvarchar(200) NULL,
+    ScriptName nvarchar(200) NULL,
+    Message nvarchar(max) NULL,
+    StackTrace nvarchar(max) NULL,
+    TimeSpan int NULL,
+    URL nvarchar(200) NULL
+)
+GO
+CREATE TABLE LoginHistory (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    IPAddress varchar(50) NULL,
+    Site int NULL,
+    LoginType int NULL,
+    GroupID int NULL,
+    userid int NULL,
+    SessionId varchar(50) NULL,
+    CookiesUID int NULL,
+    LoginName nvarchar(20) NULL,
+    CookiesName nvarchar(50) NULL,
+    FATime nvarchar(20) NULL,
+    LATime nvarchar(20) NULL,
+    CreateTime datetime NULL
+)
+GO
+CREATE TABLE RequestLogs (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    UserId int NULL,
+    LibraryID int NULL,
+    DataID int NULL,
+    Notes nvarchar(500) NULL,
+    Request nvarchar(max) NULL,
+    Response nvarchar(max) NULL,
+    IPAddress varchar(50) NULL,
+    ClientData nvarchar(500) NULL
+)
+GO
+CREATE TABLE RequestsHistory (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    IPAddress varchar(20) NULL,
+    LibraryID int NULL,
+    Request nvarchar(max) NULL,
+    Response nvarchar(max) NULL,
+    Notes nvarchar(500) NULL,
+    CreateTime datetime NULL
+)
+GO
+CREATE TABLE LicenseLog (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    IPAddress varchar(50) NULL,
+    LicenseKey nvarchar(200) NULL,
+    Password nvarchar(200) NULL,
+    Expires datetime NULL,
+    Createtime datetime NULL
+)
+GO
+CREATE TABLE AccessLog (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    IPAddress varchar(50) NULL,
+    AccessTime datetime NULL,
+    Site nvarchar(100) NULL,
+    Type nvarchar(50) NULL,
+    Cookie nvarchar(400) NULL,
+    UserName nvarchar(100) NULL,
+    GroupID int NULL,
+    SessionID varchar(50) NULL,
+    FAT nvarchar(50) NULL,
+    RefURL nvarchar(400) NULL,
+    DataID int NULL,
+    Data nvarchar(400) NULL,
+    Command nvarchar(400) NULL
+)
+GO
+CREATE TABLE IPDB (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    IPAddress varchar(50) NOT NULL,
+    AccessCtrl int NULL,
+    createtime datetime NULL,
+    Denied int NOT NULL DEFAULT (0),
+    LastAccess datetime NULL,
+    UserName nvarchar(100) NULL,
+    updateable int NULL
+)
+GO
+CREATE TABLE images (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    GroupID int NOT NULL,
+    type int NOT NULL,
+    imageid int NOT NULL,
+    ImageKey varchar(40) NULL,
+    Ext varchar(5) NULL,
+    ImageTitle nvarchar(80) NULL,
+    Bitmap varbinary(max) NULL,
+    CreateTime datetime NULL
+)
+GO
+CREATE TABLE ImagesLibrary (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    GroupID int NOT NULL,
+    type int NOT NULL,
+    imageid int NOT NULL,
+    ImageKey varchar(40) NULL,
+    Ext varchar(5) NULL,
+    Bitmap varbinary(max) NULL,
+    CreateTime datetime NULL
+)
+GO
+CREATE TABLE ModuleInfo (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    GroupID int NOT NULL,
+    CategoryID int NULL,
+    MasterID int NULL,
+    Type int NULL,
+    Name nvarchar(100) NULL,
+    Description nvarchar(500) NULL,
+    Sequence int NULL,
+    OneToMany int NULL,
+    lock int NULL,
+    ItemPerRow int NULL,
+    Width int NULL,
+    IDKeyName nvarchar(100) NULL,
+    IDValueName nvarchar(100) NULL,
+    ListCollection nvarchar(max) NULL,
+    ScriptBefore nvarchar(max) NULL,
+    ScriptAfter nvarchar(max) NULL,
+    ScriptDelete nvarchar(max) NULL,
+    HasExpression int NULL,
+    VisibleCondition nvarchar(max) NULL
+)
+GO
+CREATE TABLE XMLSchema (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    SchemaID int NOT NULL,
+    ModuleID int NOT NULL,
+    MasterID int NULL,
+    Sequence int NULL,
+    ItemType int NULL,
+    datatype int NULL,
+    Name nvarchar(100) NULL,
+    Text nvarchar(200) NULL,
+    ExportName nvarchar(100) NULL,
+    Lock bit NULL,
+    Protected int NULL,
+    IndexType int NULL,
+    Length int NULL,
+    Lines int NULL,
+    Align int NULL,
+    CellSpan int NULL,
+    RowSpan int NULL,
+    TitleSpan int NULL,
+    SubTableColumns int NULL,
+    HideTitle bit NULL,
+    StartNewLine bit NULL,
+    Request bit NULL,
+    SearchAble bit NULL,
+    MinValue float NULL,
+    MaxValue float NULL,
+    Options bigint NULL,
+    Expression nvarchar(max) NULL,
+    ExpreOperator int NULL,
+    ExpreSouce nvarchar(200) NULL,
+    ExpreValue nvarchar(200) NULL,
+    Validation nvarchar(max) NULL,
+    ValueSets nvarchar(max) NULL,
+    DefaultValue nvarchar(200) NULL,
+    Format nvarchar(100) NULL,
+    Unit nvarchar(50) NULL,
+    Anotation nvarchar(500) NULL,
+    HideCondition nvarchar(max) NULL,
+    HideItems nvarchar(500) NULL,
+    HideResultCondition nvarchar(max) NULL,
+    InTable nvarchar(100) NULL,
+    LOOKUPID nvarchar(100) NULL,
+    LookupMethod nvarchar(200) NULL,
+    Result nvarchar(500) NULL,
+    StyleCtrl nvarchar(500) NULL
+)
+GO
+CREATE TABLE XMLMasterTable (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    PersonID int NOT NULL,
+    ModuleID int NOT NULL,
+    UserID int NULL,
+    GMSID int NULL,
+    ParentRecordID int NULL,
+    ParentItemID int NULL,
+    UpdateModuleID int NULL,
+    IDKey nvarchar(100) NULL,
+    IDValue nvarchar(200) NULL,
+    Brief nvarchar(max) NULL,
+    XMLText nvarchar(max) NULL,
+    ModuleState nvarchar(max) NULL,
+    Size int NULL,
+    Status int NULL,
+    Notes nvarchar(500) NULL,
+    CreateTime datetime NULL,
+    LastUpdate datetime NULL
+)
+GO
+CREATE TABLE GMSSearch (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    IndexData int NOT NULL,
+    GroupID int NULL,
+    ModuleID int NULL,
+    UserID int NULL,
+    ItemID int NULL,
+    Keyword nvarchar(200) NULL
+)
+GO
+CREATE TABLE MenuSetting (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    AppID int NOT NULL,
+    GroupID int NOT NULL,
+    ProjectID int NULL,
+    Type int NULL,
+    Sequence int NULL,
+    Text nvarchar(200) NULL,
+    Handler nvarchar(200) NULL,
+    IDKeyFilter nvarchar(200) NULL,
+    IDValueFilter nvarchar(200) NULL,
+    HasExpression int NULL,
+    VisibleCondition nvarchar(max) NULL
+)
+GO
+CREATE TABLE ReportInfo (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    itemid nvarchar(100) NULL,
+    Title nvarchar(200) NULL,
+    Options int NULL,
+    Sortby nvarchar(200) NULL,
+    OutputList nvarchar(max) NULL,
+    QueryText nvarchar(max) NULL,
+    Search int NULL,
+    MaxLine int NULL,
+    Fontsize int NULL,
+    LineHeight int NULL,
+    TitleFontSize int NULL,
+    NoteFontSize int NULL,
+    LastQueryUpdate datetime NULL
+)
+GO
+CREATE TABLE ReportItem (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    ReportID int NOT NULL,
+    colno int NULL,
+    ItemID nvarchar(100) NULL,
+    Title nvarchar(200) NULL,
+    condition nvarchar(500) NULL,
+    expression nvarchar(max) NULL,
+    align int NULL,
+    MaxLength int NULL,
+    options int NULL,
+    width int NULL,
+    QueryType int NULL
+)
+GO
+CREATE TABLE ItemIdentity (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    ItemKey varchar(100) NOT NULL,
+    IDValue int NULL,
+    locktime datetime NULL,
+    InstanceID int NULL
+)
+GO
+CREATE TABLE Documents (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NOT NULL,
+    UserID int NULL,
+    Campus int NULL,
+    DocType int NULL,
+    DataDocType int NULL,
+    DocObjectId int NULL,
+    ParentId int NULL,
+    CategoryID int NULL,
+    TopicsID int NULL,
+    SourceID int NULL,
+    TemplateId int NULL,
+    Sequence int NULL,
+    Status int NULL,
+    Shareable int NULL,
+    Title nvarchar(400) NULL,
+    ShortName nvarchar(200) NULL,
+    Subject nvarchar(400) NULL,
+    Tags nvarchar(400) NULL,
+    Keywords nvarchar(400) NULL,
+    Brief nvarchar(max) NULL,
+    text nvarchar(max) NULL,
+    Method nvarchar(200) NULL,
+    Attributes nvarchar(max) NULL,
+    WorkData nvarchar(max) NULL,
+    extUrl nvarchar(400) NULL,
+    ViewCount int NOT NULL DEFAULT (0),
+    LikeIt int NOT NULL DEFAULT (0),
+    DisLikeIt int NOT NULL DEFAULT (0),
+    Capacity int NULL,
+    LimitJoin int NULL,
+    PostDate datetime NULL,
+    StartDate datetime NULL,
+    EndDate datetime NULL,
+    DateFrom datetime NULL,
+    DateTo datetime NULL,
+    CreateTime datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE TopicsMessage (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    TopicsID int NOT NULL,
+    TopicsType int NOT NULL,
+    LibraryID int NOT NULL,
+    UserID int NULL,
+    SerialNo int NULL,
+    msgID int NULL,
+    ReplyID int NULL,
+    DocPageID varchar(50) NULL,
+    Status int NULL,
+    Title nvarchar(200) NULL,
+    Message nvarchar(max) NULL,
+    ViewCount int NOT NULL DEFAULT (0),
+    likesCount int NOT NULL DEFAULT (0),
+    CreateTime datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE UserSessionData (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    SessionID varchar(50) NOT NULL,
+    IPAddress varchar(20) NULL,
+    UserID int NULL,
+    GroupID int NULL,
+    TypeID int NULL,
+    Status int NULL,
+    AccessTime datetime NULL,
+    ExpiresTime datetime NULL,
+    UserData nvarchar(max) NULL
+)
+GO
+
+CREATE PROCEDURE SaveBackupData
+    @DataType nvarchar(50),
+    @GroupID int,
+    @BackupData varbinary(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    IF EXISTS (SELECT RecordID FROM BackupData WHERE DataType = @DataType AND GroupID = @GroupID)
+        UPDATE BackupData SET BackupData = @BackupData WHERE DataType = @DataType AND GroupID = @GroupID
+    ELSE
+        INSERT INTO BackupData (DataType, GroupID, BackupData) VALUES (@DataType, @GroupID, @BackupData)
+END
+GO
+CREATE PROCEDURE SaveRequestsHistory
+    @IPAddress varchar(20) = NULL,
+    @LibraryID int,
+    @Request nvarchar(max) = NULL,
+    @Response nvarchar(max) = NULL,
+    @Notes nvarchar(500) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO RequestsHistory (IPAddress, LibraryID, Request, Response, Notes, CreateTime)
+    VALUES (@IPAddress, @LibraryID, @Request, @Response, @Notes, GETDATE())
+END
+GO
+CREATE PROCEDURE SaveUserSessionData
+    @AccessTime datetime,
+    @ExpiresTime datetime,
+    @IPAddress varchar(20) = NULL,
+    @SessionID varchar(50) = NULL,
+    @UserID int,
+    @GroupID int,
+    @TypeID int,
+    @Status int,
+    @UserData nvarchar(max) = NULL,
+    @ReturnID varchar(50) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON
+    IF @SessionID IS NULL OR @SessionID = ''
+        SET @SessionID = CONVERT(varchar(50), NEWID())
+    IF EXISTS (SELECT RecordID FROM UserSessionData WHERE SessionID = @SessionID)
+        UPDATE UserSessionData SET IPAddress = @IPAddress, UserID = @UserID, GroupID = @GroupID, TypeID = @TypeID,
+            Status = @Status, AccessTime = @AccessTime, ExpiresTime = @ExpiresTime, UserData = @UserData
+        WHERE SessionID = @SessionID
+    ELSE
+        INSERT INTO UserSessionData (SessionID, IPAddress, UserID, GroupID, TypeID, Status, AccessTime, ExpiresTime, UserData)
+        VALUES (@SessionID, @IPAddress, @UserID, @GroupID, @TypeID, @Status, @AccessTime, @ExpiresTime, @UserData)
+    SET @ReturnID = @SessionID
+END
+GO
+CREATE PROCEDURE Saveimages
+    @imageid int,
+    @GroupID int,
+    @type int,
+    @Ext varchar(5) = NULL,
+    @ImageKey varchar(40) = NULL,
+    @ImageTitle nvarchar(80) = NULL,
+    @ImageData varbinary(max) = NULL,
+    @ReturnValue int OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON
+    SET @ReturnValue = 0
+    IF @ImageKey IS NOT NULL AND @ImageKey <> ''
+        SELECT @ReturnValue = RecordID FROM images WHERE ImageKey = @ImageKey AND GroupID = @GroupID
+    ELSE IF @imageid > 0
+        SELECT @ReturnValue = RecordID FROM images WHERE imageid = @imageid AND type = @type AND GroupID = @GroupID
+    IF @ReturnValue > 0
+        UPDATE images SET Ext = @Ext, ImageTitle = @ImageTitle, Bitmap = @ImageData, CreateTime = GETDATE()
+        WHERE RecordID = @ReturnValue
+    ELSE
+    BEGIN
+        INSERT INTO images (GroupID, type, imageid, ImageKey, Ext, ImageTitle, Bitmap, CreateTime)
+        VALUES (@GroupID, @type, @imageid, @ImageKey, @Ext, @ImageTitle, @ImageData, GETDATE())
+        SET @ReturnValue = SCOPE_IDENTITY()
+    END
+END
+GO
+
+USE Financial
+GO
+CREATE TABLE BackupData (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    DataType nvarchar(50) NOT NULL,
+    GroupID int NOT NULL,
+    BackupData varbinary(max) NULL
+)
+GO
+CREATE PROCEDURE SaveBackupData
+    @DataType nvarchar(50),
+    @GroupID int,
+    @BackupData varbinary(max) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON
+    IF EXISTS (SELECT RecordID FROM BackupData WHERE DataType = @DataType AND GroupID = @GroupID)
+        UPDATE BackupData SET BackupData = @BackupData WHERE DataType = @DataType AND GroupID = @GroupID
+    ELSE
+        INSERT INTO BackupData (DataType, GroupID, BackupData) VALUES (@DataType, @GroupID, @BackupData)
+END
+GO
+
+USE SQLUpdateLogs
+GO
+CREATE TABLE UpdateLogs (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NULL,
+    IPAddress varchar(20) NULL,
+    TableName varchar(20) NULL,
+    CreateTime datetime NULL,
+    RecID int NULL,
+    Info nvarchar(max) NULL
+)
+GO
+CREATE PROCEDURE LogsInsert
+    @LibraryID int,
+    @IPAddress varchar(20),
+    @TableName varchar(20),
+    @CreateTime datetime,
+    @RecID int,
+    @Info nvarchar(max)
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO UpdateLogs (LibraryID, IPAddress, TableName, CreateTime, RecID, Info)
+    VALUES (@LibraryID, @IPAddress, @TableName, @CreateTime, @RecID, @Info)
+END
+GO
+
+USE Projects
+GO
+CREATE TABLE IPDB (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    IPAddress varchar(50) NOT NULL,
+    AccessCtrl int NULL,
+    createtime datetime NULL,
+    Denied int NOT NULL DEFAULT (0),
+    LastAccess datetime NULL,
+    UserName nvarchar(100) NULL,
+    updateable int NULL
+)
+GO

@@ -1,0 +1,344 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MelraBex;
+using Xunit;
+
+namespace MelraBex.Tests
+{
+    // C1-C6: caches, trees, indexes and their backups
+    public class CacheTests
+    {
+        // a search record for the keyword index, ordered by RecordID
+        [Serializable]
+        public class Book : ISearchComparable<Book>
+        {
+            public int RecordID { get; set; }
+            public Book() { }
+            public Book(int id) { RecordID = id; }
+            public int CompareTo(int obj) { return RecordID.CompareTo(obj); }
+            public int CompareTo(Book obj) { return RecordID.CompareTo(obj.RecordID); }
+            public int CompareTo(Book obj, byte indexid) { return CompareTo(obj); }
+            public bool Contains(Book obj, byte indexid) { return false; }
+            public bool StartsWith(Book obj, byte indexid) { return false; }
+            public bool IsEmpty(byte indexid) { return false; }
+            public string GetText(byte indexid) { return ""; }
+            public string GetDebugInfo() { return ""; }
+        }
+
+        [Serializable]
+        public class Entry : ICacheBackupRestore
+        {
+            public int ID;
+            public string Name;
+            public int GetObjectBackupSize() { return 10; }
+            public int GetObjectID() { return ID; }
+        }
+
+        // C1: the page content cache: built once by the page's callback, served stale on USEEXPIRED, rebuilt when expired
+        [Fact]
+        public void PageContentCacheExpiresAndRebuilds()
+        {
+            int builds = 0;
+            var cache = new ExpirableCacheContainer<string, PageContentData>("PageContentTest", 30, 0, page => { page.ContentData = "timer"; return true; });
+            Predicate<PageContentData> builder = page => { page.ContentData = "html" + (++builds); return true; };
+            Assert.Equal("html1", cache.GetCacheObject("p1", USECACHE.NORMAL, builder).ContentData);
+            Assert.Equal("html1", cache.GetCacheObject("p1", USECACHE.NORMAL, builder).ContentData);
+            cache.SetCacheExpired("p1");
+            Assert.Equal("html1", cache.GetCacheObject("p1", USECACHE.USEEXPIRED, builder).ContentData);
+            Assert.Equal("html2", cache.GetCacheObject("p1", USECACHE.NORMAL, builder).ContentData);
+            cache.RebuildCache("p1");
+            Assert.Equal("timer", cache.TryGetCacheObject("p1").ContentData);
+        }
+
+        [Fact]
+        public void FailedBuildIsNotServed()
+        {
+            var cache = new ExpirableCacheContainer<string, PageContentData>("PageContentFail", 30, 0, null);
+            Assert.Null(cache.GetCacheObject("p", USECACHE.NORMAL, page => false));
+            Assert.False(cache.CacheExists("p"));
+            cache.GetCacheObject("p", USECACHE.NORMAL, page => { page.ContentData = "old"; return true; });
+            cache.SetCacheExpired("p");
+            Assert.Null(cache.GetCacheObject("p", USECACHE.NORMAL, page => throw new InvalidOperationException()));
+        }
+
+        // C1: the template cache: built on first use, rebuilt with rebuild=true after Invalidate
+        [Fact]
+        public void CommonCacheBuildsLazilyAndRebuildsAfterInvalidate()
+        {
+            var calls = new List<bool>();
+            var cache = new CommonCacheContainer<int, IDNames<string>>(false, (c, rebuild) =>
+            {
+                calls.Add(rebuild);
+                c.Add(1002, new IDNames<string>("tmpl" + calls.Count, 1002, null));
+            });
+            Assert.Equal("tmpl1", cache.TryGetCacheObject(1002).DataName);
+            Assert.Equal("tmpl1", cache[1002].DataName);
+            cache.Invalidate();
+            Assert.Equal("tmpl2", cache.TryGetCacheObject(1002).DataName);
+            Assert.Equal(new[] { false, true }, calls);
+        }
+
+        // C1: the CSLN file cache stores the data UpdateCache gives it
+        [Fact]
+        public void CommonExpirableCacheUpdateStoresNewData()
+        {
+            var cache = new ExpirableCommonCacheContainer<string, FormDataSets>("CSLNFilesTest");
+            var first = new FormDataSets();
+            var second = new FormDataSets();
+            cache.UpdateCache("USERPROFILE", first);
+            Assert.Same(second, cache.UpdateCache("USERPROFILE", second));
+            Assert.Same(second, cache.TryGetCacheObject("USERPROFILE"));
+        }
+
+        static BzObject CatalogRow(int id, int parent, string title)
+        {
+            var row = new BzObject(new ProcessHandle(null, "server=127.0.0.1;database=WebSrv"));
+            row.RecordID = id;
+            row.AddItem("ParentID", parent);
+            row.AddItem("Title", title);
+            row.AddItem("DocType", 0);
+            return row;
+        }
+
+        // C2: a page catalogue built from rows as DocumentsObject does, and its JSON for the tree widget
+        [Fact]
+        public void PageCatalogTreeFromRowsToJson()
+        {
+            var tree = new PageCatalogTree();
+            tree.Root = new CacheTreeNode<PageCatalog>(null, 1, "Guide");
+            tree.CacheList.Add(1, tree.Root);
+            Assert.NotNull(tree.BuildPageCatalogTreeNode(CatalogRow(10, 1, "Ch1 \"Start\"")));
+            tree.BuildPageCatalogTreeNode(CatalogRow(11, 10, "Sec1 Intro"));
+            Assert.Null(tree.BuildPageCatalogTreeNode(CatalogRow(12, 99, "Orphan")));
+            Assert.Equal(10, tree.GetChildren(1).Single().RecordID);
+            Assert.Equal(2, tree.GetTreeNode(11).Level);
+            Assert.Equal("[\r\n{\"id\":\"1\",\"text\":\"Guide\",\"children\":[\r\n{\"id\":\"10\",\"text\":\"Ch1\",\"title\":\"\\\"Start\\\"\",\"children\":[\r\n"
+                + "{\"id\":\"11\",\"text\":\"Sec1\",\"title\":\"Intro\"}\r\n]}\r\n]}\r\n]", tree.ToTreeJson(true));
+        }
+
+        // C2: statistics roll up from the leaves to the root in a tree built with Add
+        [Fact]
+        public void UnionStatisticsTreeRollsUpFromLeaves()
+        {
+            var tree = new UnionStatisticsTree(1, "All") { NumberOfColmuns = 1 };
+            var province = tree.Add(tree.Root, 2, "Province", null);
+            tree.Add(province, 3, "CityA", new NumberReportLine(1) { m_ItemList = new double[] { 5 } });
+            tree.Add(province, 4, "CityB", new NumberReportLine(1) { m_ItemList = new double[] { 7 } });
+            tree.Add(tree.Root, 5, "Other", new NumberReportLine(1) { m_ItemList = new double[] { 1 } });
+            tree.CalculateSummery();
+            Assert.Equal(12, tree[2].m_ItemList[0]);
+            Assert.Equal(13, tree[1].m_ItemList[0]);
+        }
+
+        static MemoryCacheStringIndex<Book> BuildKeywordIndex()
+        {
+            var index = new MemoryCacheStringIndex<Book>("Title");
+            index.AddItem("history", new Book(3));
+            index.AddItem("art", new Book(1));
+            index.AddItem("historical", new Book(2));
+            index.AddItem("history", new Book(4));
+            index.AddItem("prehistory", new Book(5));
+            index.SortAndDeduce();
+            return index;
+        }
+
+        static int[] IDs(IEnumerable<Book> list)
+        {
+            return list.Select(b => b.RecordID).OrderBy(i => i).ToArray();
+        }
+
+        // C3: keyword lookups by exact, beginning and partial match; updates land in the pending list
+        [Fact]
+        public void KeywordIndexExactStartPartial()
+        {
+            var index = BuildKeywordIndex();
+            Assert.Equal(4, index.Count);
+            Assert.Equal(new[] { 3, 4 }, IDs(index.GetObjectList("history", 0)));
+            Assert.Equal(new[] { 2, 3, 4 }, IDs(index.GetObjectList("histor", 1)));
+            Assert.Equal(new[] { 2, 3, 4, 5 }, IDs(index.GetObjectList("histor", 2)));
+            Assert.Empty(index.GetObjectList("histor", 0));
+            index.UpdateItem("historian", new Book(6));
+            Assert.Equal(new[] { 2, 3, 4, 6 }, IDs(index.GetObjectList("histor", 1)));
+            index.RemoveEntry("history", new Book(3));
+            Assert.Equal(new[] { 4 }, IDs(index.GetObjectList("history", 0)));
+        }
+
+        // C3: the membership sets and their AND / XOR / OR over SerialObjectList
+        [Fact]
+        public void MembershipSetOperators()
+        {
+            var groups = new IDMembershipContainer();
+            foreach (int id in new[] { 5, 1, 3, 7 }) groups.AddIDCache(100, id);
+            foreach (int id in new[] { 3, 4, 5 }) groups.AddIDCache(200, id);
+            groups.AddIDCache(300, 100);
+            groups.AddIDCache(300, 200);
+            Assert.Equal(new[] { 1, 3, 5, 7 }, groups.GetMemberList(100));
+            Assert.Equal(new[] { 100, 200 }, groups.GetMembership(5));
+            IDMembership a = groups.GetUnionMembers(100), b = groups.GetUnionMembers(200);
+            Assert.Equal(new[] { 3, 5 }, (List<int>)(a & b));
+            Assert.Equal(new[] { 1, 4, 7 }, (List<int>)(a ^ b));
+            Assert.Equal(new[] { 1, 3, 4, 5, 7 }, (List<int>)(a | b));
+            Assert.Equal(new[] { 1, 3, 4, 5, 7 }, ((List<int>)groups.GetUnionAllMembers(300)).Distinct());
+            Assert.Empty(groups.GetMemberList(999));
+        }
+
+        // C3: barcode serial numbers kept as ranges: merge on a gap filled, split on a removal
+        [Fact]
+        public void SerialKeyRangesMergeAndSplit()
+        {
+            var keys = new SerialKeyContainer();
+            keys.SetHoldingBarcodeSerialKey("A0001", "A0005");
+            Assert.True(keys.AddSerialKey("A0007"));
+            Assert.Equal(2, keys.Count);
+            Assert.True(keys.AddSerialKey("A0006"));
+            Assert.Equal(1, keys.Count);
+            Assert.Equal(7, keys.SerialKeyList[0].Count);
+            Assert.False(keys.AddSerialKey("A0003"));
+            Assert.True(keys.RemoveKey("A0004"));
+            Assert.Equal("A0003", keys.SerialKeyList[0].LastKey);
+            Assert.Equal("A0005", keys.FindSerialKey("A0006").FirstKey);
+            Assert.Equal(3, keys.FindSerialKey("A0006").Count);
+            Assert.Null(keys.FindSerialKey("A0004"));
+        }
+
+        // C3: a descending row index built by FormDataSets still finds its keys
+        [Fact]
+        public void DescendingRowIndexFinds()
+        {
+            var rows = new FormDataSets();
+            rows.AddDataColumn("Name", FormDataType.__STRING);
+            rows.AddDataColumn("Qty", FormDataType.__INT);
+            foreach (var n in new[] { "b", "a", "c", "a" }) rows.AddRowData(n, n.Length);
+            var byName = rows.CreateStringCacheIndex("Name", true);
+            Assert.Equal(2, byName.FindAll("a").Count);
+            Assert.NotNull(byName.Find("c"));
+            Assert.Null(byName.Find("z"));
+        }
+
+        // C4: the membership cache backed up to a file and restored through SerializationWriter/Reader
+        [Fact]
+        public void MembershipBackupRestore()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tcache-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var groups = new IDMembershipContainer();
+                groups.AddIDCache(100, 7);
+                groups.AddIDCache(100, 2);
+                groups.AddIDCache(200, 7);
+                string file = Path.Combine(dir, "membership.cache");
+                Assert.True(groups.BackupCache(file));
+                var restored = IDMembershipContainer.RestoreCacheFromFile(file);
+                Assert.Equal(new[] { 2, 7 }, restored.GetMemberList(100));
+                Assert.Equal(new[] { 100, 200 }, restored.GetMembership(7));
+                Assert.Null(IDMembershipContainer.RestoreCacheFromFile(Path.Combine(dir, "missing.cache")));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        // C4: the keyword index backed up to an XML file and restored
+        [Fact]
+        public void KeywordIndexBackupRestore()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "tcache-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                Assert.True(StringIndexItem<Book>.BackupCache(BuildKeywordIndex(), file));
+                var restored = StringIndexItem<Book>.RestoreCacheFromFile(file);
+                Assert.Equal("Title", restored.IndexName);
+                Assert.Equal(new[] { 3, 4 }, IDs(restored.GetObjectList("history", 0)));
+                Assert.Equal(new[] { 2, 3, 4 }, IDs(restored.GetObjectList("histor", 1)));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // C4: a chunked backup in several .cache files and the parallel restore in order
+        [Fact]
+        public void ChunkedBackupRestore()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tcache-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var list = Enumerable.Range(1, 5).Select(i => new Entry { ID = i, Name = "n" + i }).ToList();
+                var processor = new CacheBackupRestoreProcessor<Entry>();
+                string file = Path.Combine(dir, "entries");
+                Assert.True(processor.BackupCache(list, file, 20, 0));
+                Assert.Equal(2, processor.MaxFileNo);
+                Assert.Equal(3, Directory.GetFiles(dir, "entries*.cache").Length);
+                var restored = processor.RestoreIDDictionary(file, processor.MaxFileNo);
+                Assert.Equal(new[] { 1, 2, 3, 4, 5 }, restored.Keys.OrderBy(k => k).ToArray());
+                Assert.Equal("n4", restored[4].Name);
+                Assert.Null(processor.RestoreCache(Path.Combine(dir, "none"), 2));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        // C4: an offline data file saved to disk and loaded back
+        [Fact]
+        public void CSLNDataFileSaveLoad()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tcache-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(dir);
+            string saved = CSLNClientInfo.DataFilePath;
+            try
+            {
+                CSLNClientInfo.DataFilePath = dir;
+                var rows = new FormDataSets { DataName = "LOCATION" };
+                rows.AddDataColumn("Name", FormDataType.__STRING);
+                rows.AddDataColumn("Shelf", FormDataType.__INT);
+                rows.AddRowData("Stack", 12).RecordID = 1;
+                CSLNFilesDataAccess.SaveDatasets(rows);
+                var loaded = CSLNFilesDataAccess.LoadCSLNFileCache("LOCATION");
+                Assert.Equal("LOCATION", loaded.DataName);
+                Assert.Equal("Stack", loaded[0].ValueString("Name"));
+                Assert.Equal(12, loaded[0].ValueInt("Shelf"));
+                Assert.Equal(1, loaded[0].RecordID);
+            }
+            finally
+            {
+                CSLNClientInfo.DataFilePath = saved;
+                Directory.Delete(dir, true);
+            }
+        }
+
+        // C6: FormDataList (an ObjectIndexContainer) finds keys without case once it passes 10 items and is indexed
+        [Fact]
+        public void FormDataListKeyLookupPastTenItems()
+        {
+            var list = new FormDataList();
+            for (int i = 0; i < 12; i++) list.AddItem("Field" + i, i);
+            Assert.Equal(12, list.Count);
+            Assert.Equal(CONTAINERTYPE.DICTIONARY, list.ContainerType);
+            Assert.Equal(11, list.ValueInt("FIELD11"));
+            list.AddItem("field3", 33);
+            Assert.Equal(12, list.Count);
+            Assert.Equal(33, list.ValueInt("Field3"));
+            list.DelItem("Field0");
+            Assert.Equal(11, list.ValueInt("field11"));
+            Assert.False(list.ItemExist("Field0"));
+        }
+
+        [Fact]
+        public void ShortListLooksUpWithoutCase()
+        {
+            var list = new FormDataList();
+            list.AddItem("Name", "a");
+            list.AddItem("name", "b");
+            Assert.Equal(1, list.Count);
+            Assert.Equal("b", list.ItemString("NAME"));
+        }
+    }
+}
