@@ -3,6 +3,7 @@
 set -uo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
+for stub in stubs/*/*.csproj; do dotnet build "$stub" -nologo -v:q || exit 1; done
 dotnet build tests/MelraBex.Tests -nologo -v:q || exit 1
 runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 log=$(mktemp)

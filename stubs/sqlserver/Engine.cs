@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Mono.Data.Sqlite;
 
@@ -117,7 +116,7 @@ namespace SqlServerStub
                 p.i++;
                 var s = new St { K = k.S.ToLowerInvariant(), X = Until(p, "EXPR") };
                 s.A = Stmt(p);
-                int j = p.i; while (p[j].Op(";")) j++;
+                int j = p.i; while (j < p.t.Count && p[j].Op(";")) j++;
                 if (s.K == "if" && p[j].Is("ELSE")) { p.i = j + 1; s.B = Stmt(p); }
                 return s;
             }
@@ -189,7 +188,7 @@ namespace SqlServerStub
             if (p[p.i].K == K.V && p[p.i + 1].Op("=")) { s.X = new List<T> { p[p.i] }; p.i += 2; }
             var n = Name(p);
             s.V = n[n.Count - 1];
-            s.A = new St { V = n.Count > 2 ? n[0] : null };
+            s.A = new St { V = n.Count > 2 ? n[0] : null };   // database of a three-part procedure name
             while (p.i < p.t.Count && !p[p.i].Op(";") && !(p[p.i].K == K.W && Starts.Contains(p[p.i].S)))
             {
                 if (p[p.i].Op(",")) p.i++;
@@ -297,7 +296,7 @@ namespace SqlServerStub
 
         SqliteCommand Cmd(string sql, List<T> vars, Ctx c)
         {
-            var cmd = new SqliteCommand(sql, Conn(c.Db)); Console.Error.WriteLine("TRACE " + sql);
+            var cmd = new SqliteCommand(sql, Conn(c.Db));
             foreach (var t in vars)
             {
                 if (t.K != K.V || t.S.StartsWith("@@")) continue;
@@ -386,7 +385,7 @@ namespace SqlServerStub
                         while (r.Read()) { var row = new object[r.FieldCount]; for (int i = 0; i < row.Length; i++) row[i] = Value(r, i); rows.Add(row); }
                         if (assign) { if (rows.Count > 0) for (int i = 0; i < vars.Count; i++) c.V[vars[i]] = rows[rows.Count - 1][i]; return; }
                         var cols = new List<Col>();
-                        for (int i = 0; i < r.FieldCount; i++) cols.Add(Tds.ColFor(r.GetName(i), r.GetDataTypeName(i), rows, i));
+                        for (int i = 0; i < r.FieldCount; i++) cols.Add(Tds.ColFor(r.GetName(i).IndexOfAny("( '".ToCharArray()) >= 0 ? "" : r.GetName(i), r.GetDataTypeName(i), rows, i));
                         Out.Rows(cols, rows);
                         Out.Done(c.Proc != null, rows.Count, true);
                     }
@@ -401,6 +400,8 @@ namespace SqlServerStub
             Func<string, string> after = k => s.Substring(s.IndexOf(k) + k.Length).Trim();
             if (s.Contains("no such table:")) return new SqlErr(208, "Invalid object name '" + after("no such table:") + "'.");
             if (s.Contains("no such column:")) return new SqlErr(207, "Invalid column name '" + after("no such column:") + "'.");
+            if (s.Contains("has no column named")) return new SqlErr(207, "Invalid column name '" + after("has no column named") + "'.");
+            if (s.Contains("no such function:")) return new SqlErr(195, "'" + after("no such function:") + "' is not a recognized built-in function name.", 15);
             if (s.Contains("already exists")) return new SqlErr(2714, "There is already an object named '" + s.Split(' ')[1] + "' in the database.");
             if (s.Contains("UNIQUE constraint failed")) return new SqlErr(2627, "Violation of UNIQUE KEY constraint. Cannot insert duplicate key (" + after("failed:") + ").", 14);
             if (s.Contains("NOT NULL constraint failed")) return new SqlErr(515, "Cannot insert the value NULL into column '" + after("failed:") + "'; column does not allow nulls.");

@@ -137,6 +137,7 @@ namespace SqlServerStub
                     string f = k.S.ToUpperInvariant();
                     if ((f == "GETDATE" || f == "SYSDATETIME" || f == "CURRENT_TIMESTAMP") && i + 2 < b && t[i + 2].Op(")")) { o.Add(Now); i += 2; continue; }
                     if (f == "SCOPE_IDENTITY" && i + 2 < b && t[i + 2].Op(")")) { o.Add("last_insert_rowid()"); i += 2; continue; }
+                    if (f == "NEWID" && i + 2 < b && t[i + 2].Op(")")) { o.Add("lower(hex(randomblob(16)))"); i += 2; continue; }
                     if (f == "ISNULL") { o.Add("ifnull"); continue; }
                     if (f == "LEN" || f == "DATALENGTH") { o.Add("length"); continue; }
                     if (f == "SUBSTRING") { o.Add("substr"); continue; }

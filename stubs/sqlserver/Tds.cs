@@ -66,6 +66,7 @@ namespace SqlServerStub
             while (true)
             {
                 var client = listener.AcceptTcpClient();
+                client.NoDelay = true;
                 new Thread(() => { using (client) new Tds(client.GetStream()).Run(); }) { IsBackground = true }.Start();
             }
         }
@@ -116,9 +117,10 @@ namespace SqlServerStub
             do
             {
                 int n = Math.Min(max, data.Length - pos);
-                var h = new byte[] { type, (byte)(pos + n >= data.Length ? 1 : 0), (byte)((n + 8) >> 8), (byte)(n + 8), 0, 0, id++, 0 };
-                net.Write(h, 0, 8);
-                net.Write(data, pos, n);
+                var p = new byte[n + 8];
+                p[0] = type; p[1] = (byte)(pos + n >= data.Length ? 1 : 0); p[2] = (byte)((n + 8) >> 8); p[3] = (byte)(n + 8); p[6] = id++;
+                Buffer.BlockCopy(data, pos, p, 8, n);
+                net.Write(p, 0, p.Length);
                 pos += n;
             } while (pos < data.Length);
             net.Flush();
@@ -464,7 +466,7 @@ namespace SqlServerStub
             public int U16() { P += 2; return BitConverter.ToUInt16(B, P - 2); }
             public int I32() { P += 4; return BitConverter.ToInt32(B, P - 4); }
             public string Str(int chars) { P += chars * 2; return Encoding.Unicode.GetString(B, P - chars * 2, chars * 2); }
-            public byte[] Bytes(int n) { P += n; return B.Skip(P - n).Take(n).ToArray(); }
+            public byte[] Bytes(int n) { var d = new byte[n]; Buffer.BlockCopy(B, P, d, 0, n); P += n; return d; }
 
             public TypeInfo Type()
             {
