@@ -13,6 +13,7 @@ namespace MelraBex.Tests
 
         public AppFixture()
         {
+            WorkThreadInfo.ShutdownService = false;   // a fresh start: an earlier fixture shut the thread pools down
             App = new ActiveUserList();
             App.SystemInitialize("MelraBexTest", 1, "Test site", "", typeof(ActiveUserList).Assembly);
         }
