@@ -1561,6 +1561,12 @@ namespace MelraBex
 			FormatAjaxCmd( itemName, itemValue.ToString() );
 		}
 
+		// length field of a command value: 4 digits, or '-' and 8 digits from 10,000 characters on
+		private static string AjaxCmdLength( string itemValue )
+		{
+			return itemValue.Length < 10000 ? itemValue.Length.ToString( "D4" ) : "-" + itemValue.Length.ToString( "D8" );
+		}
+
 		public void InsertAjaxCmd( string itemName, string itemValue )
 		{
 			StringBuilder temp = new StringBuilder();
@@ -1573,7 +1579,7 @@ namespace MelraBex
 			}
 			else
 			{
-				temp.Append( itemValue.Length.ToString( "D4" ) );
+				temp.Append( AjaxCmdLength( itemValue ) );
 				temp.Append( itemValue );
 			}
 			CommandData.Insert( 0, temp.ToString() );
@@ -1681,7 +1687,7 @@ namespace MelraBex
 			}
 			else
 			{
-				CommandData.Append( itemValue.Length.ToString( "D4" ) );
+				CommandData.Append( AjaxCmdLength( itemValue ) );
 				CommandData.Append( itemValue );
 			}
 		}

@@ -174,6 +174,8 @@ namespace MelraBex
                     }
                 } else if (Key == "url") {
                     URL = itm.Value;
+                } else if (Key == "tabid") {
+                    TabID = Utils.GetObjectIntegerValue(itm.Value);
                 } else if (Key == "ajaxindex") {
                     AjaxIndex = Utils.GetObjectIntegerValue(itm.Value);
                 }else if (Key == "ajaxid") {
@@ -243,7 +245,7 @@ namespace MelraBex
 
         public void BuildFunctionList(AjaxFunctionCollection fList,XmlNode node)
         {
-            if (node == null) {
+            if (node == null || node.Attributes == null) {
                 return;
             }
 
@@ -255,6 +257,10 @@ namespace MelraBex
 
             node = node.FirstChild;
             while (node != null) {
+                if (node.Attributes == null) {
+                    node = node.NextSibling;
+                    continue;
+                }
                 AjaxFunction item = new AjaxFunction();
                 item.WebMenu = Key;
                 item.BuildFunction(node);
@@ -275,8 +281,13 @@ namespace MelraBex
                     return;
                 }
 
-                objFunc.AjaxIndex = this.Count;
-                this.Add(objFunc);
+                if (objFunc.AjaxIndex <= 0) {
+                    objFunc.AjaxIndex = this.Count;
+                }
+                while (this.Count <= objFunc.AjaxIndex) {
+                    this.Add(null);
+                }
+                this[objFunc.AjaxIndex] = objFunc;
                 if (!NameDictionary.ContainsKey(objFunc.AjaxName)) {
                     this.NameDictionary.Add(objFunc.AjaxName, objFunc);
                 }

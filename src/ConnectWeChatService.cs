@@ -62,7 +62,7 @@ namespace MelraBex
             HttpWebResponse response = webRequest.GetResponse() as HttpWebResponse;
 
             StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
-            return sr.ReadToEnd();
+            using (sr) return sr.ReadToEnd();
         }
 
         public static string GetJsonValue(string jsonStr, string key)
@@ -144,7 +144,7 @@ namespace MelraBex
                 reqStream.Close();
 
                 StreamReader sr = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream(), code);
-                responseData = sr.ReadToEnd();
+                using (sr) responseData = sr.ReadToEnd();
 
                 Utils.WechatActivityLog("微信 HttpPostData:{0}, 结果：{1}", postData, responseData);
 
@@ -766,7 +766,7 @@ namespace MelraBex
             StreamReader sr = new StreamReader(instream, Encoding.UTF8);
 
             //返回结果网页（html）代码
-            string result = sr.ReadToEnd();
+            string result; using (sr) result = sr.ReadToEnd();
             return result;
         }
 
@@ -838,7 +838,7 @@ namespace MelraBex
             HttpWebResponse response = webRequest.GetResponse() as HttpWebResponse;
             Stream stream = response.GetResponseStream();
             StreamReader streamReader = new StreamReader(stream, Encoding.UTF8);
-            return streamReader.ReadToEnd();
+            using (streamReader) return streamReader.ReadToEnd();
         }
 
         //uploadnews:将图文消息素材上传到微信，得到出图文专属id，用于后续群发
@@ -930,7 +930,7 @@ namespace MelraBex
             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(WeChatUrl(string.Format("https://api.weixin.qq.com/cgi-bin/ticket/getticket?access_token={0}&type=jsapi", AccessToken))));
             webRequest.Method = "GET";
             StreamReader srResponseStream = new StreamReader(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream(), Encoding.Default);
-            string Resultdata = srResponseStream.ReadToEnd();
+            string Resultdata; using (srResponseStream) Resultdata = srResponseStream.ReadToEnd();
             JavaScriptSerializer Serializer = new JavaScriptSerializer();
             Dictionary<string, object> arealist = Serializer.DeserializeObject(Resultdata) as Dictionary<string, object>;
 

@@ -321,6 +321,8 @@ namespace MelraBex
                 else if (dataProvider.IndexOf("cslnfiles") >= 0)
                 {
                     BzObject.m_DataProvider = DATAPROVIDER.CSLNFILES;
+                    if (CSLNFilesDataAccess.FileDataCache == null)
+                        CSLNFilesDataAccess.CreateCSLNDataFiles();
                     sb.Append("user id=");
                     sb.Append(m_ConnectUID);
                     sb.Append(";password=");

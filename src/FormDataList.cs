@@ -1721,7 +1721,7 @@ namespace MelraBex
 				foreach (XmlAttribute attr in root.Attributes)
 				{
 					string name = attr.Name.ToLower();
-					string value = attr.Value;
+					string value = attr.Value.Replace("%27", "'");
 					if (name == "recordid")
 					{
 						RecordID = ConvertInt(value);
@@ -1992,7 +1992,7 @@ namespace MelraBex
 				foreach (XmlAttribute attr in root.Attributes)
 				{
 					string name = attr.Name.ToLower();
-					string value = attr.Value;
+					string value = attr.Value.Replace("%27", "'");
 					if (name == "recordid")
 					{
 						RecordID = ConvertInt(value);

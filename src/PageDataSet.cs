@@ -3982,21 +3982,19 @@ namespace MelraBex
 		/// <summary>
 		/// Evaluates one expression line. After resolving names, a single token is returned as it
 		/// is. An assignment operator hands the whole text to ScriptBase. Otherwise it reduces at
-		/// most 500 times while more than two tokens remain. The counter only increases here and is
-		/// reset in ScriptExecute(string), so it limits the number of calls since the last
-		/// top-level run to 20, not only the nesting depth.
+		/// most 500 times while more than two tokens remain. The counter counts the calls in
+		/// progress, so it limits the nesting depth to 21; ScriptExecute(string) resets it.
 		/// </summary>
 		public object RenderingExpression(string expression)
 		{
 			CustomExpression theExpression;
 			try
 			{
-				if(m_ProcessHandle.m_RenderingDeadLoopCount > 20)
+				if(++m_ProcessHandle.m_RenderingDeadLoopCount > 21)
 				{
 					DataProcessorsBase.PrintError("RenderingExpression", "0.0.0.0", "表达式死循环");
 					throw new ScriptDeadLoopException("???? 表达式死循环!", ExceptionErrorCode.SCRIPT_ERROR);
 				}
-				m_ProcessHandle.m_RenderingDeadLoopCount ++ ;
 				
 				theExpression = new CustomExpression(expression.Trim());
 				GetExpressionNameValue(theExpression);
@@ -4028,6 +4026,10 @@ namespace MelraBex
 				Exp.SetErrorSource(expression);
 				DumpScriptError(Exp.Message);
 				throw Exp;
+			}
+			finally
+			{
+				m_ProcessHandle.m_RenderingDeadLoopCount --;
 			}
 		}
 

@@ -659,6 +659,7 @@ namespace MelraBex
                 }
                 T theLine = objDataset[i];
                 BuildCSVLine(objDataset, theLine);
+                m_LineCount++;
             }
 
             // Prin Page Summary

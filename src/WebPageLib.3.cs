@@ -201,6 +201,12 @@ namespace MelraBex
 
                 // 初始化变量
                 GetQueryStringValue();
+
+                if (CSLNPageState.AjaxIndex > 0)
+                {
+                    AjaxContent = new AjaxContentBuiler(this);
+                    m_Styleless = true;
+                }
             }
             catch (System.Threading.ThreadAbortException)
             {
@@ -961,6 +967,12 @@ namespace MelraBex
                 }
                 
                 m_RenderingStatus = PAGERENDERINGSTATUS.DATAPREPARATION;
+
+                if (AjaxContent != null)
+                {
+                    ProcessAjaxRequest();
+                    return false;
+                }
 
                 if (Request["seekto"] != null)
                 {

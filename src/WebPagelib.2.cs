@@ -251,6 +251,26 @@ namespace MelraBex
             return URLBuilder(null, JobName, "SELECTLIB=" + libid.ToString());
         }
 
+        // AJAX request (page token): runs the "AJAX_xxx" handler of the token's function, answers the command stream, then the holder's HTML
+        public virtual void ProcessAjaxRequest()
+        {
+            AjaxContent.Init();
+            AjaxContent.OrginalAgr.SubmitMode = SubmitMode;
+            AjaxContent.Excuted = AjaxContent.AjaxAction;
+            if (AjaxContent.Excuted != null && !string.IsNullOrEmpty(AjaxContent.Excuted.AjaxFunHandler))
+            {
+                System.Reflection.MethodInfo handler = GetType().GetMethod(AjaxContent.Excuted.AjaxFunHandler);
+                if (handler != null)
+                {
+                    m_AjaxCallCount++;
+                    handler.Invoke(this, new object[] { AjaxContent.OrginalAgr });
+                }
+            }
+            Response.Write(AjaxContent.CommandData.ToString());
+            Response.Write(AjaxContent.ContentData.ToString());
+            Response.End();
+        }
+
         public string GetAjaxCommandData()
         {
             if (AjaxContent == null || AjaxContent.CommandData == null)

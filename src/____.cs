@@ -101,7 +101,7 @@ namespace MelraBex
                 {
                     httpResponse = (HttpWebResponse)ex.Response;
                 }
-                responseJson = new StreamReader(httpResponse.GetResponseStream(), System.Text.Encoding.GetEncoding("utf-8")).ReadToEnd();
+                using (httpResponse) responseJson = new StreamReader(httpResponse.GetResponseStream(), System.Text.Encoding.GetEncoding("utf-8")).ReadToEnd();
                 if (cacheFile != null) Utils.SaveDataFile(cacheFile, responseJson);
                 return Newtonsoft.Json.JsonConvert.DeserializeObject<MerchandiseResponse>(responseJson);
             }
