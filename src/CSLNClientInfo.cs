@@ -51,22 +51,22 @@ namespace MelraBex
                 MachineCPUId = Utils.GetCPUId();
                 if (string.IsNullOrEmpty(MachineCPUId))
                     MachineCPUId = System.Environment.MachineName;
-                DataFilePath = DataProcessorsBase.BaseInstance.m_RootDir + "setting\\CSLNFiles";
+                DataFilePath = DataProcessorsBase.BaseInstance.m_RootDir + System.IO.Path.Combine("setting", "CSLNFiles");
 
-                string logpath = DataProcessorsBase.BaseInstance.m_RootDir + "setting\\Logfiles";
+                string logpath = DataProcessorsBase.BaseInstance.m_RootDir + System.IO.Path.Combine("setting", "Logfiles");
                 if (!System.IO.Directory.Exists(logpath))
                     System.IO.Directory.CreateDirectory(logpath);
-                DataProcessorsBase._staticWorkingDir = logpath + "\\";
+                DataProcessorsBase._staticWorkingDir = logpath + System.IO.Path.DirectorySeparatorChar;
                 RuntimeInfoWriterBase.LoggingBasePath = DataProcessorsBase._staticWorkingDir;
 
                 if (!System.IO.Directory.Exists(DataFilePath))
                     System.IO.Directory.CreateDirectory(DataFilePath);
-                DataFilePath = DataFilePath + "\\";
+                DataFilePath = DataFilePath + System.IO.Path.DirectorySeparatorChar;
 
                 MARCCacheFolder = DataFilePath + "MARCCaches";
                 if (!System.IO.Directory.Exists(MARCCacheFolder))
                     System.IO.Directory.CreateDirectory(MARCCacheFolder);
-                string path2 = MARCCacheFolder + "\\CacheLibrary";
+                string path2 = System.IO.Path.Combine(MARCCacheFolder, "CacheLibrary");
                 if (!System.IO.Directory.Exists(path2))
                     System.IO.Directory.CreateDirectory(path2);
 

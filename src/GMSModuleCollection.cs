@@ -189,7 +189,7 @@ namespace MelraBex
                     continue;
                 }
             }
-            if (category.m_Description.Length == 0)
+            if (string.IsNullOrEmpty(category.m_Description))
             {
                 category.m_Description = category.m_CategoryName;
             }

@@ -478,7 +478,7 @@ namespace MelraBex
         /// </summary>
         public static T RestoreMemoryCache<T>(string fileName)
         {
-            if (!File.Exists(fileName))
+            if (!File.Exists(fileName.Replace('\\', Path.DirectorySeparatorChar)))
                 return default(T);
             using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                 return (T)new BinaryFormatter().Deserialize(stream);

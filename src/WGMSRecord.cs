@@ -212,6 +212,7 @@ namespace MelraBex {
             }
         }
         public void RemoveGMSCache(int PersonID) {
+            if (m_PersonGMSList == null) return;    // person 0 is never cached
             lock (m_PersonGMSList) {
                 String key = (m_DataBaseType == DATABASETYPE.DATAVERIFICATION ? "V" : "P") + PersonID.ToString();
                 m_PersonGMSList.Remove(key);

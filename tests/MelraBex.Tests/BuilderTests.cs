@@ -1,0 +1,170 @@
+using System;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using MelraBex;
+using Xunit;
+
+namespace MelraBex.Tests
+{
+    // B1 lists and forms, B2 reports, B3 charts, B5 article display marker
+    [Collection("Application")]
+    public class BuilderTests
+    {
+        public BuilderTests(AppFixture fixture)
+        {
+        }
+
+        [Fact]
+        public void ListAndEditTableHtmlFromRows()
+        {
+            WebPageLib page = FormTests.NewPage();
+            ListBuilder list = new ListBuilder(page, 300, "ListHeader1", "ListContent1");
+            list.BuildListTable(null, null, page.CSLNPageState);
+            list.BuildListTH("IPADDRESS", 120);
+            list.BuildListTH("CONTROL", 100);
+            foreach (string[] row in new[] { new[] { "10.0.0.1", "50" }, new[] { "10.0.0.2", "1" } })
+            {
+                list.NewLine();
+                list.BuildListTD(row[0], "Management.aspx?job=selectipaddr&ipaddr=" + row[0]);
+                list.BuildListTD(row[1]);
+            }
+            string html = list.GetHTMLString();
+            Assert.Contains("class=\"ListHeader1\" >&nbsp;CONTROL</td>", html);
+            Assert.Contains("<tr height=25 bgcolor='#DFF0EF'>\n<td valign='top' class=\"ListContent1\" nowrap><a  class='ItemSel' href=\"Management.aspx?job=selectipaddr&ipaddr=10.0.0.2\">", html);
+
+            page.m_Styleless = true;                            // AJAX pages: header cells in a <thead>
+            list = new ListBuilder(page, 300, null, null);
+            list.BuildListTable(null, null, null);
+            list.BuildListTH("IPADDRESS", 120);
+            list.NewLine();
+            list.BuildListTD("10.0.0.1");
+            Assert.Matches("<thead>\\s*<tr>\\s*<th>IPADDRESS</th></tr>\\s*</thead>\\s*<tbody>.*<td>10.0.0.1</td>", list.GetHTMLString().Replace("\n", ""));
+
+            page.m_Styleless = false;
+            page.m_QueryRS.AddItem("IPADDRESS", "10.0.0.9");
+            page.EditMode = true;
+            TableBuilder form = new TableBuilder(page, 200, 0, "TableTitle1", "TableContent1");
+            form.BuildEditTable("Purple", "saveip", true, page.CSLNPageState.BuildObjectID(FORMID.IPARDEDIT));
+            form.BuildTableItem("IP ADDRESS", 0, page.TextField("IPADDRESS", 20));
+            form.BuildSaveButton(true);
+            html = form.GetHTMLString();
+            Assert.Contains("<form action=\"?Job=saveip\" method=\"post\"", html);
+            Assert.Contains("<td class=\"TableContent1\" valign='top'>&nbsp;<input type='text' size='20' maxlength='20' id='IPADDRESS' name='IPADDRESS' value=\"10.0.0.9\"></td>", html);
+            Assert.Contains("OnClickSave(null);", html);
+            Assert.Contains("</form>", html);
+        }
+
+        [Fact]
+        public void OptionListStartsNewRowAtLayoutEntry()
+        {
+            string html = FormTests.NewPage().ConstantMultiFielsStringRadioList("男|M,女|F,<br>,未知|U", "F");
+            Assert.Equal("<table border='0' width='100%'><tr><td nowrap><img border='0' src='images/Radio.gif'>&nbsp;男&nbsp;&nbsp;" +
+                "</td><td nowrap><img border='0' src='images/Radio_s.gif'>&nbsp;女&nbsp;&nbsp;</td></tr>" +
+                "<tr><td nowrap><img border='0' src='images/Radio.gif'>&nbsp;未知&nbsp;&nbsp;</td></tr></table>", html);
+        }
+
+        [Fact]
+        public void ReportGridIsSortedSummedAndWrittenAsCsv()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                WebPageLib page = FormTests.NewPage();
+                ReportDataGridCache grid = new ReportDataGridCache(7);
+                grid.AddColumn(FormDataType.__INT, "借书", null, null, 1, "right");
+                grid.AddColumn(FormDataType.__MONEY, "罚款", null, null, 2, "right");
+                foreach (object[] row in new[] { new object[] { "张三", 3, 1.5 }, new object[] { "李四", 12, 4.0 }, new object[] { "王五", 7, 2.25 } })
+                {
+                    FormDataList rs = new FormDataList();
+                    rs.AddItem("loans", (int)row[1]);
+                    rs.AddItem("fine", (double)row[2]);
+                    grid.CreateNewLine().m_Header = (string)row[0];
+                    grid.BuildReportCell(0, rs, "loans", null);
+                    grid.BuildReportCell(1, rs, "fine", null);
+                }
+                grid.SetSortOrder(1, true);                      // column 1 (借书), descending
+                grid.CalculateSummery();
+                Assert.Equal(new[] { "李四", "王五", "张三" }, grid.Select(line => line.m_Header));
+                Assert.Equal(new[] { 22, 7.75 }, grid.m_Summery.m_ItemList);
+                Assert.Equal(29.75, grid.m_Summery.m_Total);
+
+                ReportViewer<ReportLine> viewer = new ReportViewer<ReportLine>(page, grid, 100, false, OUTPUTMODE.SCREEN);
+                viewer.SetOutputOption(WebReportBuilder.OO_RSUMMERY | WebReportBuilder.OO_BSUMMERY);
+                Assert.True(viewer.BuildReportHTML(page.CSLNPageState, 0, 50, "借阅"));
+                Assert.Matches("李四</td>.*>&nbsp;12</td>.*>&nbsp;16.00</td>.*王五.*张三.*合计</td>.*>&nbsp;22</td>.*>&nbsp;7.75</td>.*>&nbsp;29.75</td>",
+                    viewer.GetHTMLString().Replace("\n", ""));
+
+                ReportViewer<ReportLine> csv = new ReportViewer<ReportLine>(page, grid, 100, false, OUTPUTMODE.DOWNLOAD);
+                csv.SetOutputOption(WebReportBuilder.OO_BSUMMERY);
+                Assert.True(csv.BuildDownloadData(2));          // two lines at most, then the total
+                Assert.Equal(",借书,罚款,\r\n李四,12,4.00,\r\n王五,7,2.25,\r\n合计,22,7.75,\r\n", csv.Builder.ToString());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;   // the sort switches the thread culture
+            }
+        }
+
+        static int Count(Bitmap image, Func<Color, bool> match)
+        {
+            int count = 0;
+            for (int x = 0; x < image.Width; x++)
+            {
+                for (int y = 0; y < image.Height; y++)
+                {
+                    if (match(image.GetPixel(x, y))) count++;
+                }
+            }
+            return count;
+        }
+
+        [Fact]
+        public void ChartsFromScriptRenderToImages()
+        {
+            WebGraphic.SetDefaultColorSets("FF0000,00FF00,0000FF");   // config key piechartcoloe
+            Func<Color, bool> red = c => c.R > 180 && c.G < 90 && c.B < 90;
+            Func<Color, bool> green = c => c.G > 180 && c.R < 90 && c.B < 90;
+            foreach (string kind in new[] { "BarChart", "LineChart", "PieChart" })
+            {
+                // the container is named after its variable, and the name picks the chart
+                PageDataSet data = new PageDataSet(new ProcessHandle((WebPageLib)null), null);
+                DataContainer chart = (DataContainer)data.ScriptExecute(string.Format("var {0} = CREATEOBJECT(\"{0}\"); " +
+                    "{0}.Width = 200; {0}.Height = 120; {0}.Ratio = 2; {0}.SETDRAWCOLOR(\"FF0000\"); " +
+                    "{0}.ADDDATA(\"Jan\", 12); {0}.ADDDATA(\"Feb\", 30); return {0}", kind));
+                byte[] jpeg = new WebGraphicObject(chart).GetImageBytes();
+                using (Bitmap image = new Bitmap(new MemoryStream(jpeg)))
+                {
+                    Assert.Equal(new Size(200, 120), image.Size);
+                    int reds = Count(image, red), greens = Count(image, green);
+                    if (kind == "LineChart")
+                    {
+                        Assert.True(reds > 20, kind);
+                    }
+                    else
+                    {
+                        Assert.True(greens > reds && reds > 100, kind);      // palette in order, Feb the larger
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void ArticleDisplayMarkerIsRead()
+        {
+            DocumentsObject doc = new DocumentsObject();
+            doc.SetContentText("<@@!@@><p>开馆</p><!--{@@ L:250, W:120, 评论:false, 点赞:on @@}-->");
+            Assert.True(doc.dCtrl.KeepTag);
+            Assert.Equal(250, doc.dCtrl.Length);
+            Assert.Equal(120, doc.dCtrl.Width);
+            Assert.True(doc.dCtrl.CommentsOff);
+            Assert.False(doc.dCtrl.ApprovalOff);                // the last entry, with no comma after it
+            doc.DocType = DOCTYPE.活动预告;                      // activities: a picture size at least
+            doc.SetContentText("<!--{@@ W:90 @@}-->");
+            Assert.Equal(1225, doc.dCtrl.Width);
+            Assert.Equal(712, doc.dCtrl.Height);
+        }
+    }
+}
