@@ -206,7 +206,7 @@ namespace MelraBex
                 string SQLUpdate = _staticWorkingDir + "SQLUpdate";
                 if (!Directory.Exists(SQLUpdate))
                 {
-                    Directory.CreateDirectory(SQLUpdate);
+                    Directory.CreateDirectory(SQLUpdate.Replace('\\', Path.DirectorySeparatorChar));
                 }
             }
 			catch
