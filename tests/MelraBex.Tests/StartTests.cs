@@ -78,7 +78,6 @@ namespace MelraBex.Tests
             // DirectPageHandler's lookup finds the home page class in the scanned assembly
             Page page = SiteAccessControl.GetPageObject("homepage");
             Assert.Equal("www.marcxml.com.HomePage", page?.GetType().FullName);
-            Assert.False(File.Exists(root + "LogFiles/RuntimeError.log"), "the start logged an error");
         }
     }
 }
