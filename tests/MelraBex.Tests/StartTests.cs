@@ -43,7 +43,7 @@ namespace MelraBex.Tests
         {
             DataProcessorsBase.ShutdownAllService();
             app.SetAppValue("logfilespath", siteLogs);
-            Directory.Delete(root, true);
+            try { Directory.Delete(root, true); } catch (IOException) { }   // background threads may still be writing a log file there
         }
 
         // the site's App_Code as ASP.NET compiles it: the page classes of namespace www.marcxml.com
