@@ -74,7 +74,7 @@ namespace MelraBex.Tests
             return Process.Start(info);
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

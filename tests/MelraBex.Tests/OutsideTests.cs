@@ -26,7 +26,7 @@ namespace MelraBex.Tests
 
         public OutsideFixture()
         {
-            int http = FreePort(), smtp = FreePort();
+            int http = CentralFixture.FreePort(), smtp = CentralFixture.FreePort();
             string root = Path.GetDirectoryName(typeof(OutsideFixture).Assembly.Location);
             while (!Directory.Exists(Path.Combine(root, "stubs")))
                 root = Path.GetDirectoryName(root) ?? throw new DirectoryNotFoundException("no stubs/ above the test assembly");
@@ -61,15 +61,6 @@ namespace MelraBex.Tests
                 typeof(NameObjectCollectionBase).GetField("_readOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
                 return settings;
             }
-        }
-
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         // what the stand-in received for a service (wechat, sms, barcode), one object a request
