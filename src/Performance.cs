@@ -297,7 +297,6 @@ namespace MelraBex
             {
                 Thread pWorkThread = new Thread(WorkProcessorThread);
                 pWorkThread.Name = "ProcessPool " + pWorkThread.GetHashCode().ToString();
-                pWorkThread.IsBackground = true;
 
                 WorkThreadInfo thread = new WorkThreadInfo(pWorkThread.Name);
                 pWorkThread.Start(thread);
@@ -594,20 +593,17 @@ namespace MelraBex
 
         public void SavePerformanceHist(string Title, int value)
         {
-            lock (PerformanceHist)
+            PerformanceCheckPoint pchk;
+            if (false == PerformanceHist.TryGetValue(Title, out pchk))
             {
-                PerformanceCheckPoint pchk;
-                if (false == PerformanceHist.TryGetValue(Title, out pchk))
-                {
-                    pchk = new PerformanceCheckPoint(Title);
-                    ProcessTimeSpan.PerformanceHist.Add(Title, pchk);
-                }
-                pchk.TotalTimeSpan += value;
-                pchk.TotalCount++;
-                if (pchk.Count < 100)
-                {
-                    pchk.Add(value);
-                }
+                pchk = new PerformanceCheckPoint(Title);
+                ProcessTimeSpan.PerformanceHist.Add(Title, pchk);
+            }
+            pchk.TotalTimeSpan += value;
+            pchk.TotalCount++;
+            if (pchk.Count < 100)
+            {
+                pchk.Add(value);
             }
         }
 

@@ -67,7 +67,7 @@ namespace MelraBex
                 // for each active item, execute single process
                 try
                 {
-                    lock (SchedulerList) foreach (var item in SchedulerList)
+                    foreach (var item in SchedulerList)
                     {
                         if (item.Active && item.EventOnSchedule != null && item.IsOnSchedule(DateTime.Now))
                         {

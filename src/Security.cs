@@ -498,7 +498,7 @@ namespace MelraBex
                     return false;
                 }
 
-                lock (AspFiles) AspFiles[filePath] = filePath;
+                AspFiles.Add(filePath, filePath);
                 return true;
             }
             catch (Exception)

@@ -276,12 +276,9 @@ namespace MelraBex
 
             try
             {
-                lock (CachedObjectList)
+                if (CachedObjectList.TryGetValue(absFilePath, out item))
                 {
-                    if (CachedObjectList.TryGetValue(absFilePath, out item))
-                    {
-                        return item;
-                    }
+                    return item;
                 }
                 item = ActiveUserList.m_Application.BuildFileCacheItem(absFilePath);
 

@@ -111,7 +111,7 @@ namespace MelraBex
 
                 if (dtNow > Top)
                 {
-                    _List.Clear();
+                    _List = new List<TimeVolume>();
                     _TotalVolume = 0;
                     return;
                 }

@@ -263,7 +263,14 @@ namespace MelraBex
             return "";
         }
 
-        public static string GetStartURL(HttpRequest request) { return request.RawUrl; }
+        /// <summary>
+        /// The site's address as the browser reached it, "http://host:port/app/": callers add page names to it
+        /// and SetHomeURL cuts "http://" off it.
+        /// </summary>
+        public static string GetStartURL(HttpRequest request)
+        {
+            return request.Url.GetLeftPart(UriPartial.Authority) + request.ApplicationPath.TrimEnd('/') + "/";
+        }
         public static string GetUserCookie(string name) { return ActiveUserConnections.GetUserCookie(name); }
 
         /// <summary>

@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Start check: brings the site up with site/start.sh, asks for the home page and twice for a static file
+# (the second answer comes from the module's file cache), looks at the start-up log and stops the site.
+set -uo pipefail
+cd "$(dirname "$0")/.."
+url=$(bash site/start.sh | tail -1)
+base=${url%HomePage.aspx}
+fail=0
+check() { if eval "$2"; then echo "start check ok: $1"; else echo "start check FAILED: $1"; fail=1; fi; }
+page=$(curl -s -m 120 "$url")
+check "the home page answers the 7902 page" 'grep -q "System Error! (Code: 7902)" <<<"$page"'
+check "the page's links start at the site address" 'grep -q "src=\"${base}js/" <<<"$page"'
+curl -s -m 60 -o /dev/null "${base}stylesheet.css"
+css=$(curl -s -m 60 -i "${base}stylesheet.css")
+check "a static file is sent by the URL module" 'grep -q "Cache-Control: public" <<<"$css" && grep -qF "$(cat site/stylesheet.css)" <<<"$css"'
+check "the start-up log shows settings loaded and timers started" 'grep -q "PAGEPROPERTIES Total Pages" site/LogFiles/RuntimeReport.log && grep -q "AlarmTimer FiveMinutes" site/LogFiles/RuntimeReport.log && grep -q "BuildRuntimePersistentObjects End" site/LogFiles/RuntimeReport.log'
+check "no error at the start" '[ ! -s site/LogFiles/RuntimeError.log ]'
+bash site/start.sh --stop
+exit $fail
