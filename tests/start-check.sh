@@ -10,6 +10,8 @@ check() { if eval "$2"; then echo "start check ok: $1"; else echo "start check F
 page=$(curl -s -m 120 "$url")
 check "the home page answers the 7902 page" 'grep -q "System Error! (Code: 7902)" <<<"$page"'
 check "the page's links start at the site address" 'grep -q "src=\"${base}js/" <<<"$page"'
+check "the URL module ends a blocked file type" '[ "$(curl -s -m 60 -w "%{http_code}:%{size_download}" -o /dev/null "${base}data.mdb")" = "200:0" ]'
+check "a folder is sent to its default page" 'curl -s -m 60 -i "${base}lib123/" | grep -q "^Location: /lib123/default.aspx"'
 curl -s -m 60 -o /dev/null "${base}stylesheet.css"
 css=$(curl -s -m 60 -i "${base}stylesheet.css")
 check "a static file is sent by the URL module" 'grep -q "Cache-Control: public" <<<"$css" && grep -qF "$(cat site/stylesheet.css)" <<<"$css"'
