@@ -252,7 +252,6 @@ namespace MelraBex
                     {
                         if (m_ScriptText[m_ScanIndex] == '\r' || m_ScriptText[m_ScanIndex] == '\n')
                         {
-                            m_ScanIndex++;
                             break;
                         }
                         m_ScanIndex++;

@@ -1237,7 +1237,7 @@ namespace MelraBex
             }
             mySets.AddDataColumn("报名状态", FormDataType.__STRING);
 
-            FormDataList printRow = new FormDataList();
+            FormDataList printRow = null;
             using (BzObject bzUsers = new BzObject())
             {
                 if (bAllData)
@@ -1247,6 +1247,7 @@ namespace MelraBex
                 while (!bzUsers.EOF)
                 {
                     string STRData = bzUsers.ValueString("XMLData");
+                    printRow = new FormDataList();
                     printRow.FromXML(STRData);
                     string idno = printRow.ValueString("身份证号");
                     string name = printRow.ValueString("报名者");

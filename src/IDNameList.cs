@@ -221,7 +221,7 @@ namespace MelraBex
 
                 if (text != null && text.Length > 10 && Callbak != null)
                     text = Callbak(LibraryID, text);
-                if (ele.MaxLength < text.Length)
+                if (ele.MaxLength > 0 && ele.MaxLength < text.Length)
                     text = text.Substring(0, ele.MaxLength);
                 builder.Append(text);
             }

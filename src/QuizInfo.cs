@@ -107,7 +107,7 @@ namespace MelraBex
                     }
                 }
 
-                string QuerySTR = string.Format("SELECT RecordID FROM QuizResults WITH(NOLOCK) where userid={0} and BibID={1}", this.UserID, this.BibId);
+                string QuerySTR = string.Format("SELECT RecordID FROM QuizResults WITH(NOLOCK) where userid={0} and QuizSubjectID={1}", this.UserID, this.QuizSubjectID);
                 int RecordID = DataProcessorsBase.BaseInstance.GetSingleColumnDataInt(QuerySTR);
                 using (BzObject theObj = new BzObject())
                 {
@@ -156,7 +156,7 @@ namespace MelraBex
                     theObj.CloseQuery();
 
                     QuizProfile theTemplate = null;
-                    if (!objQuizBooks.TryGetValue(this.BibId, out theTemplate))
+                    if (!objQuizBooks.TryGetValue(this.QuizSubjectID, out theTemplate))
                         return;
 
                     QuerySTR = string.Format("SELECT * FROM QuizRecords WITH(NOLOCK) where UserID={0} and BibID={1} and QuizId={2}", UserID, this.BibId, this.QuizId);

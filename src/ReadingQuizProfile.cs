@@ -214,7 +214,7 @@ namespace MelraBex
             using (BzObject bzdb = new BzObject())
             {
                 StringBuilder str = new StringBuilder("SELECT C.BibId, C.RecordID, C.DocObjectId, C.WordCount, C.Status, C.Type, C.Source, C.Category, C.DataType, C.WeChatUserID, "
-                + "C.CreateTime, C.Subject, C.NumberOfQuestion, C.Required, C.MaximumDaily, C.StartTime, C.EndTime, C.OpenOnPassed, C.OpenToPublic, C.Description, ");
+                + "C.CreateTime, C.Subject, C.Title, C.Author, C.Publisher, C.NumberOfQuestion, C.Required, C.MaximumDaily, C.StartTime, C.EndTime, C.OpenOnPassed, C.OpenToPublic, C.Description, ");
                 str.Append(" T.RecordID TemplateId, T.Answer TAnswer, T.AnswerType TAnswerType, T.Subject TSubject, T.SubmitedBy TSubmitedBy, T.CreateTime TCreateTime,"
                 + " T.Status TStatus, T.Questions TQuestions, SortKey, T.ParentID");
                 str.Append(" FROM QuizBooks as C WITH(NOLOCK) LEFT JOIN QuizTemplates T WITH(NOLOCK) ON C.RecordID=T.QuizSubjectID  ");

@@ -83,7 +83,7 @@ namespace MelraBex
                     if (idEnd > 0)
                     {
                         var props = textData.Substring(termStart, idEnd - termStart);
-                        idEnd += 2;
+                        idEnd += 1;
                         while (idEnd < textData.Length && textData[idEnd] <= ' ')
                         {
                             ++idEnd;
@@ -131,6 +131,7 @@ namespace MelraBex
                     {
                         var sx = Utils.TrimEnd(textData.Substring(startPos, termStart - startPos - 1));
                         Components.Add(PAGEELEMENTTYPE.文章, sx);
+                        startPos = termStart - 1;
                         var tmp = new System.Text.StringBuilder();
                         while (termStart < tend)
                         {

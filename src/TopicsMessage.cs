@@ -280,6 +280,7 @@ namespace MelraBex
                 objSQL.AddItem("msgID", msgID);
                 objSQL.AddItem("ReplyID", ReplyID);
                 pageId.MessageID = objSQL.Insert("TopicsMessage");
+                objSQL.RecordID = pageId.MessageID;
                 CacheTreeNode<TopicsMessage> objNode = BuildTreeNode(objSQL);
                 if (objNode != null)
                 {

@@ -496,9 +496,9 @@ namespace MelraBex
         书目数据 = 8214,
         INDEX = 8215,
         /// <summary>
-        /// 新生报名 takes the number of FORMID.新生报名, and 未知 is another name for UNKNOWN.
+        /// 新生报名 is the DocType its sign-up queries name (DocumentsObject.取新生报名), and 未知 is another name for UNKNOWN.
         /// </summary>
-        新生报名 = 12002,
+        新生报名 = 5100,
         未知 = 99999,
     }
     /// <summary>

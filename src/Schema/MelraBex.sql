@@ -75,6 +75,14 @@ CREATE TABLE RuntimeEvent (
     URL nvarchar(200) NULL
 )
 GO
+CREATE TABLE PerformanceLogs (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    Name nvarchar(200) NULL,
+    TimeSpan int NULL,
+    GroupID int NULL,
+    DebugInfo nvarchar(max) NULL
+)
+GO
 CREATE TABLE LoginHistory (
     RecordID int IDENTITY(1,1) NOT NULL,
     IPAddress varchar(50) NULL,
@@ -544,5 +552,135 @@ CREATE TABLE IPDB (
     LastAccess datetime NULL,
     UserName nvarchar(100) NULL,
     updateable int NULL
+)
+GO
+
+-- sign-ups and quizzes
+-- DocumentsObject: sign-ups (JoinIt, 身份证报名 for new-student sign-ups by ID card), likes (LikeIt);
+-- QuizInfo / QuizProfile / QuizTemplate: quiz books, their questions, each answer, the result per user and its history.
+USE WebSrv
+GO
+CREATE TABLE JoinIt (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NOT NULL,
+    UserID int NULL,
+    DocId int NOT NULL,
+    Type int NOT NULL DEFAULT (0),
+    Campus int NULL,
+    RefNo int NULL,
+    ID nvarchar(50) NULL,
+    FullName nvarchar(100) NULL,
+    Mobile nvarchar(50) NULL,
+    XMLData nvarchar(max) NULL,
+    Status int NOT NULL DEFAULT (0),
+    DataSource int NULL,
+    Canceled int NOT NULL DEFAULT (0),
+    Comment nvarchar(400) NULL,
+    SignIn datetime NULL,
+    CreatedTime datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE 身份证报名 (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NOT NULL,
+    UserID int NULL,
+    DocId int NOT NULL,
+    Type int NOT NULL DEFAULT (0),
+    Campus int NULL,
+    RefNo int NULL,
+    ID nvarchar(50) NULL,
+    FullName nvarchar(100) NULL,
+    Mobile nvarchar(50) NULL,
+    XMLData nvarchar(max) NULL,
+    Status int NOT NULL DEFAULT (0),
+    DataSource int NULL,
+    Deleted int NOT NULL DEFAULT (0),
+    CreatedTime datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE LikeIt (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NOT NULL,
+    UserID int NOT NULL,
+    DocId int NOT NULL,
+    Type int NOT NULL DEFAULT (0),
+    CreatedTime datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE QuizBooks (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    BibId int NOT NULL DEFAULT (0),
+    DocObjectId int NULL,
+    Title nvarchar(400) NULL,
+    Author nvarchar(200) NULL,
+    Publisher nvarchar(200) NULL,
+    Subject nvarchar(400) NULL,
+    Description nvarchar(max) NULL,
+    WordCount int NULL,
+    Status int NOT NULL DEFAULT (0),
+    Type nvarchar(50) NULL,
+    Source nvarchar(100) NULL,
+    Category nvarchar(100) NULL,
+    DataType int NULL,
+    WeChatUserID int NULL,
+    NumberOfQuestion int NULL,
+    Required int NULL,
+    MaximumDaily int NULL,
+    OpenOnPassed bit NOT NULL DEFAULT (0),
+    OpenToPublic bit NOT NULL DEFAULT (0),
+    StartTime datetime NULL,
+    EndTime datetime NULL,
+    CreateTime datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE QuizTemplates (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    QuizSubjectID int NOT NULL,
+    BibID int NOT NULL DEFAULT (0),
+    ParentID int NOT NULL DEFAULT (0),
+    SortKey int NOT NULL DEFAULT (0),
+    AnswerType int NOT NULL DEFAULT (0),
+    Answer int NOT NULL DEFAULT (-1),
+    Subject nvarchar(400) NULL,
+    Questions nvarchar(max) NULL,
+    Status int NOT NULL DEFAULT (0),
+    SubmitedBy int NULL,
+    CreateTime datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE QuizRecords (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    UserID int NOT NULL,
+    QuizId int NOT NULL,
+    BibID int NOT NULL,
+    QuizSubjectID int NOT NULL,
+    TemplateID int NOT NULL,
+    Answer int NULL,
+    Keyin nvarchar(400) NULL,
+    TimeSpan int NULL,
+    Correct bit NOT NULL DEFAULT (0),
+    QuizTime datetime NULL
+)
+GO
+CREATE TABLE QuizResults (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    UserID int NOT NULL,
+    QuizId int NOT NULL,
+    QuizSubjectID int NOT NULL,
+    BibID int NOT NULL,
+    Passed int NOT NULL DEFAULT (0),
+    TimeSpan int NULL,
+    QuizTime datetime NULL
+)
+GO
+CREATE TABLE QuizHistory (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    UserID int NOT NULL,
+    QuizId int NOT NULL,
+    QuizSubjectID int NOT NULL,
+    BibID int NOT NULL,
+    Passed int NOT NULL DEFAULT (0),
+    TimeSpan int NULL,
+    QuizTime datetime NULL
 )
 GO

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // B1 lists and forms, B2 reports, B3 charts, B5 article display marker
+    // B1 lists and forms, B2 reports, B3 charts and banner images, B5 article display marker
     [Collection("Application")]
     public class BuilderTests
     {
@@ -149,6 +149,33 @@ namespace MelraBex.Tests
                     }
                 }
             }
+        }
+
+        [Fact]
+        public void BannerAndBackgroundImagesAreDrawn()
+        {
+            BannerImage banner = new BannerImage(300, 60, "MelraBex", Color.FromArgb(0, 0, 160));
+            banner.m_Left = 10;
+            banner.m_FontSize = 24;
+            banner.m_FontColor = "FFFF00";
+            MemoryStream stream = new MemoryStream();
+            banner.ComposerImage(null, stream);
+            using (Bitmap image = new Bitmap(new MemoryStream(stream.ToArray())))
+            {
+                Assert.Equal(new Size(300, 60), image.Size);
+                Assert.True(Count(image, c => c.B > 120 && c.R < 60 && c.G < 60) > 300 * 30);   // the background colour
+                Assert.True(Count(image, c => c.R > 180 && c.G > 180 && c.B < 100) > 50);       // text in the font colour
+            }
+
+            string file = Path.GetTempFileName();
+            new BackgroundImage(40, 100, Color.FromArgb(200, 0, 0)).ComposerImage(file);
+            using (Bitmap image = new Bitmap(file))
+            {
+                Color top = image.GetPixel(20, 1), bottom = image.GetPixel(20, 98);
+                Assert.True(top.R > 230 && top.G > 230 && top.B > 230, top.ToString());              // white at the top
+                Assert.True(bottom.R > 180 && bottom.G < 40 && bottom.B < 40, bottom.ToString());   // the colour at the bottom
+            }
+            File.Delete(file);
         }
 
         [Fact]
