@@ -83,6 +83,17 @@ CREATE TABLE PerformanceLogs (
     DebugInfo nvarchar(max) NULL
 )
 GO
+CREATE TABLE ProcessLogs (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    AppName nvarchar(100) NULL,
+    ProcessName nvarchar(200) NULL,
+    GroupID int NULL,
+    ItemCount int NULL,
+    TimeSpan int NULL,
+    ProcessInfo nvarchar(max) NULL,
+    CreateTime datetime NULL
+)
+GO
 CREATE TABLE LoginHistory (
     RecordID int IDENTITY(1,1) NOT NULL,
     IPAddress varchar(50) NULL,
