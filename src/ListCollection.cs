@@ -45,10 +45,9 @@ namespace MelraBex
                 }
             }
             m_ScriptText = text;
-            // Splits at the first "as" found after position 0. The title starts three characters
-            // later, which skips "as" and one separator. Text with no such match uses the whole
-            // text as both the script and the title.
-            int idx = text.IndexOf("as");
+            // Splits at the first " as " found after position 0; the title is the trimmed text after
+            // it. Text with no such match uses the whole text as both the script and the title.
+            int idx = text.IndexOf(" as ");
 
             if (idx > 0)
             {

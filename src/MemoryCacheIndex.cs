@@ -260,6 +260,7 @@ namespace MelraBex
 		{
 			int count = 0;
 			var obj = new MemoryCacheIndexEntry<K, T>(strKey);
+			CombinUpdateItem(list, strKey, matchtype);
 			if (matchtype == INDEXMATCHTYPE.EXACTMATCH)
 			{
 				var index = BinarySearch(obj, new IndexCompareExactMatch<K, T>(IndexID));
@@ -303,6 +304,19 @@ namespace MelraBex
 			}
 
 			return count;
+		}
+
+		public virtual void CombinUpdateItem(MemoryCacheList<T> list, K strKey, int matchtype)
+		{
+			if (m_NewUpdateItems == null)
+				return;
+			foreach (var item in m_NewUpdateItems)
+			{
+				if (matchtype == INDEXMATCHTYPE.EXACTMATCH && item.Key.CompareTo(strKey, IndexID) == 0
+					|| matchtype == INDEXMATCHTYPE.STARTMATCH && item.Key.StartsWith(strKey, IndexID)
+					|| matchtype == INDEXMATCHTYPE.PARTIALMATCH && item.Key.Contains(strKey, IndexID))
+					list.Add(item.Value);
+			}
 		}
 	}
 }

@@ -32,6 +32,9 @@ CREATE TABLE LibraryProfile (
     RecordID int IDENTITY(1001,1) NOT NULL,
     LibraryName nvarchar(100) NOT NULL,
     DomainName nvarchar(50) NULL,
+    SystemID nvarchar(50) NULL,
+    Status int NULL,
+    RecordType int NULL,
     Updated datetime NULL
 )
 GO
@@ -44,8 +47,8 @@ CREATE TABLE Location (
 )
 GO
 
-INSERT INTO LibraryProfile (LibraryName, DomainName, Updated) VALUES (N'中心图书馆', 'central', '2024-01-01')
-INSERT INTO LibraryProfile (LibraryName, DomainName, Updated) VALUES (N'第一分馆', 'branch1', '2024-03-01')
+INSERT INTO LibraryProfile (LibraryName, DomainName, SystemID, Status, RecordType, Updated) VALUES (N'中心图书馆', 'central', 'csln-central', 1, 0, '2024-01-01')
+INSERT INTO LibraryProfile (LibraryName, DomainName, SystemID, Status, RecordType, Updated) VALUES (N'第一分馆', 'branch1', 'csln-branch1', 0, 1, '2024-03-01')
 GO
 INSERT INTO Location (LibraryID, Name, Shelves, CreateTime) VALUES (1002, N'总服务台', 4, '2024-01-05')
 INSERT INTO Location (LibraryID, Name, Shelves, CreateTime) VALUES (1002, N'期刊阅览室', 12, '2024-02-10')

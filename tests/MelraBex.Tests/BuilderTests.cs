@@ -193,5 +193,25 @@ namespace MelraBex.Tests
             Assert.Equal(1225, doc.dCtrl.Width);
             Assert.Equal(712, doc.dCtrl.Height);
         }
+
+        // B5: a state name to its abbreviation, from the site's StateAbbreviation.xml in the site root
+        [Fact]
+        public void StateAbbreviationFromSiteFile()
+        {
+            string site = Path.GetDirectoryName(typeof(BuilderTests).Assembly.Location);
+            while (!Directory.Exists(Path.Combine(site, "site")))
+                site = Path.GetDirectoryName(site);
+            object appPath = AppDomain.CurrentDomain.GetData(".appPath");
+            AppDomain.CurrentDomain.SetData(".appPath", Path.Combine(site, "site") + "/");
+            try
+            {
+                StateAbbreviation._objStateList = StateAbbreviation.BuildStateList();    // as at the site's first use
+                Assert.Equal("NY", StateAbbreviation.GetStateAbbreviation("New York"));
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData(".appPath", appPath);
+            }
+        }
     }
 }

@@ -27,6 +27,22 @@ namespace MelraBex.Tests
             public string GetDebugInfo() { return ""; }
         }
 
+        // a keyword of the generic index
+        public class Word : ISearchComparable<Word>
+        {
+            public int RecordID { get; set; }
+            public string Text;
+            public Word(string text) { Text = text; }
+            public int CompareTo(int obj) { return RecordID.CompareTo(obj); }
+            public int CompareTo(Word obj) { return string.CompareOrdinal(Text, obj.Text); }
+            public int CompareTo(Word obj, byte indexid) { return CompareTo(obj); }
+            public bool Contains(Word obj, byte indexid) { return Text.Contains(obj.Text); }
+            public bool StartsWith(Word obj, byte indexid) { return Text.StartsWith(obj.Text); }
+            public bool IsEmpty(byte indexid) { return Text.Length == 0; }
+            public string GetText(byte indexid) { return Text; }
+            public string GetDebugInfo() { return Text; }
+        }
+
         [Serializable]
         public class Entry : ICacheBackupRestore
         {
@@ -163,6 +179,17 @@ namespace MelraBex.Tests
             Assert.Equal(new[] { 2, 3, 4, 6 }, IDs(index.GetObjectList("histor", 1)));
             index.RemoveEntry("history", new Book(3));
             Assert.Equal(new[] { 4 }, IDs(index.GetObjectList("history", 0)));
+        }
+
+        // C3: the generic index: an item updated after the build is found by exact and beginning lookups
+        [Fact]
+        public void GenericIndexFindsUpdatedItem()
+        {
+            var index = new MemoryCacheIndex<Word, Book>(1);
+            index.AddItem(new Word("history"), new Book(3));
+            index.UpdateItem(new Word("historian"), new Book(6));
+            Assert.Equal(new[] { 6 }, IDs(index.GetObjectList(new Word("historian"))));
+            Assert.Equal(new[] { 3, 6 }, IDs(index.GetObjectList(new Word("histor"), INDEXMATCHTYPE.STARTMATCH)));
         }
 
         // C3: the membership sets and their AND / XOR / OR over SerialObjectList
@@ -329,6 +356,18 @@ namespace MelraBex.Tests
             list.DelItem("Field0");
             Assert.Equal(11, list.ValueInt("field11"));
             Assert.False(list.ItemExist("Field0"));
+        }
+
+        // C6: a module's list columns from its ListCollection setting, "<ctrl .../>script as title"
+        [Fact]
+        public void ModuleListColumnSplitsAtAs()
+        {
+            var row = new BzObject(new ProcessHandle(null, "server=127.0.0.1;database=WebSrv"));
+            row.AddItem("ListCollection", "<ctrl width='80'/>LastName as Family");
+            var module = new GMSModuleBase("", 0);
+            module.SetModuleData(row, 0);
+            ListItemDefine column = module.m_ListCollectionObject[0];
+            Assert.Equal(new[] { "LastName", "Family", "80" }, new[] { column.m_ScriptText, column.m_Title, column.m_Width });
         }
 
         [Fact]

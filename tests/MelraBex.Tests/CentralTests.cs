@@ -17,6 +17,7 @@ namespace MelraBex.Tests
         static readonly string Stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(CentralFixture).Assembly.Location), "..", "..", "..", "..", "..", "stubs"));
         readonly string data = Path.Combine(Path.GetTempPath(), "melrabex-central-" + Guid.NewGuid().ToString("N"));
         readonly Process sql, central;
+        public readonly string Connection;
         static readonly ApplicationSettingsBase Settings = (ApplicationSettingsBase)typeof(DownloadFormData).Assembly
             .GetType("MelraBex.Properties.Settings").GetProperty("Default").GetValue(null);
         readonly object oldUrl = Settings["_7902Lib30_CSLNService_CSLNService"];
@@ -32,7 +33,7 @@ namespace MelraBex.Tests
                     string.Format("{0} \"{1}\" \"{2}\" sa central", sqlPort, Path.Combine(Stubs, "central", "central.sql"), data));
                 Assert.StartsWith("SQL Server stand-in", sql.StandardOutput.ReadLine());
                 central = Start(Path.Combine(Stubs, "central", "bin", "CentralStub.exe"), httpPort.ToString(),
-                    "Data Source=127.0.0.1," + sqlPort + ";Initial Catalog=CSLNCentral;User ID=sa;Password=central");
+                    Connection = "Data Source=127.0.0.1," + sqlPort + ";Initial Catalog=CSLNCentral;User ID=sa;Password=central");
                 Assert.Equal("ready", central.StandardOutput.ReadLine());
 
                 Settings["_7902Lib30_CSLNService_CSLNService"] = "http://127.0.0.1:" + httpPort + "/central/CSLNService.asmx";
@@ -88,10 +89,12 @@ namespace MelraBex.Tests
     public class CentralTests : IClassFixture<CentralFixture>
     {
         private readonly ActiveUserList App;
+        private readonly CentralFixture Central;
 
         public CentralTests(CentralFixture fixture)
         {
             App = fixture.App;
+            Central = fixture;
         }
 
         // S5: a log upload is stored by the central server and read back through its download page;
@@ -129,6 +132,28 @@ namespace MelraBex.Tests
             FormDataSets rows = new CacheSQL("SELECT TOP 1 Name FROM Location WHERE Shelves>=8 ORDER BY Shelves DESC").ExecuteQuery(table);
             Assert.Equal(1, rows.Count);
             Assert.Equal("期刊阅览室", rows[0].ValueString("Name"));
+        }
+
+        // C3: the library SystemID lookup, built on the central server from its LibraryProfile
+        [Fact]
+        public void SystemIDContainerIsBuiltFromLibraryProfile()
+        {
+            string site = App.m_ConnectionString;
+            BzObject.m_DataProvider = DATAPROVIDER.MSSQLDB;
+            App.SetConnectionString(Central.Connection);
+            try
+            {
+                SystemIDContainer ids = new SystemIDContainer();
+                ids.BuildContainer();
+                Assert.Equal(2, ids.Count);
+                Assert.Equal(1, ids["CSLN-CENTRAL"].Status);
+                Assert.Equal(1, ids["CSLN-BRANCH1"].RecordType);
+            }
+            finally
+            {
+                BzObject.m_DataProvider = DATAPROVIDER.CSLNFILES;
+                App.SetConnectionString(site);
+            }
         }
     }
 }
