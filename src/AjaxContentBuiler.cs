@@ -765,6 +765,7 @@ namespace MelraBex
 				CSLNPageState.IsPageID = true;
 				OrginalAgr.AjaxJob = CSLNPageState.JobID;
 				WebPage.m_QueryRS.RecordID = CSLNPageState.ObjectID;
+				if ( CSLNPageState.JobID == AJAXJOB.NAVIGATOR ) WebPage.Offset = CSLNPageState.Offset;
 			}
 			else
 			{

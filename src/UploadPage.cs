@@ -269,7 +269,7 @@ namespace MelraBex
                 }
                 if (CreateThumbnail == true)
                 {
-                    string thumbnailname = ActiveUserList.m_Application.m_RootDir + "Photos\\Thumbnail\\pic" + ImagesRecordID.ToString() + ".jpg";
+                    string thumbnailname = Path.Combine(ActiveUserList.m_Application.m_RootDir, "Photos", "Thumbnail", "pic" + ImagesRecordID.ToString() + ".jpg");
                     CreateImageThumbnail(myBitmap, thumbnailname, 120, 0);
                 }
             }

@@ -440,13 +440,13 @@ namespace MelraBex
 
 			// check if target diretory exists
 			string dirname = "BOX"+baseColor;
-			string filepath = ActiveUserList.m_Application.m_RootDir+"Images\\"+dirname;
+			string filepath = Path.Combine(ActiveUserList.m_Application.m_RootDir, "Images", dirname);
 			System.IO.Directory.CreateDirectory(filepath);
 
 
 			// open input file
 
-			filepath = filepath+"\\"+filename;
+			filepath = Path.Combine(filepath, filename);
 
 			FileStream FS = File.OpenRead(ActiveUserList.m_Application.m_RootDir+"Images\\BaseImages\\"+filename);
 			BinaryReader BR = new BinaryReader(FS);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Xml;
 using MelraBex;
@@ -18,6 +19,13 @@ namespace MelraBex.Tests
             AjaxContent.FormatAjaxCmd("JSONData", new string('x', 12000));
             AjaxContent.FormatLoadContents("leftcontents");
         }
+
+        // 35 rows, ten a page, through the library's pager
+        public void AJAX_Rows(AjaxAgrs args)
+        {
+            AjaxContent.AjaxFormat("rows {0}-{1}\n", Offset + 1, Offset + 10);
+            AjaxContent.AjaxFormat(AjaxContent.FormatNavigator("rows", Offset, 35, 10));
+        }
     }
 
     // W11 AJAX: the function list read at start, and an AJAX request by page token
@@ -32,6 +40,7 @@ namespace MelraBex.Tests
     <!-- saved page tokens carry the index -->
     <FUNCTION NAME='HomePage' AJAXCLASS='Home' />
     <FUNCTION NAME='Echo' AJAXINDEX='7' TABID='3' AJAXFUNHANDLER='Echo' />
+    <FUNCTION NAME='Rows' AJAXINDEX='5' AJAXFUNHANDLER='Rows' />
   </FUNCTIONS>
 </FUNCTIONLIST>";
 
@@ -85,10 +94,22 @@ namespace MelraBex.Tests
             token.JobID = AJAXJOB.JobIDEdit;
             token.ObjectID = 42;
 
+            string html;
+            List<KeyValuePair<string, string>> commands = ParseAnswer(Run(token.PageGUID + "&flags=&args=" + HttpUtility.UrlEncode("a b") + "&holder=MainContent"), out html);
+            Assert.Equal(3, commands.Count);
+            Assert.Equal(new KeyValuePair<string, string>("SETTEXT", "Record|21|42"), commands[0]);
+            Assert.Equal("JSONData", commands[1].Key);
+            Assert.Equal(12000, commands[1].Value.Length);
+            Assert.Equal(new KeyValuePair<string, string>("LOADCONTENTS", "leftcontents"), commands[2]);
+            Assert.Equal("<div id=\"MainContent\">a b</div>", html);
+        }
+
+        // one AJAX request to the page
+        static string Run(string query)
+        {
             AjaxTestPage page = new AjaxTestPage();
             StringWriter output = new StringWriter();
-            HttpContext context = new HttpContext(new HttpRequest("AjaxPanel.aspx", "http://localhost/AjaxPanel.aspx",
-                token.PageGUID + "&flags=&args=" + HttpUtility.UrlEncode("a b") + "&holder=MainContent"), new HttpResponse(output));
+            HttpContext context = new HttpContext(new HttpRequest("AjaxPanel.aspx", "http://localhost/AjaxPanel.aspx", query), new HttpResponse(output));
             HttpContext.Current = context;
             try
             {
@@ -107,15 +128,31 @@ namespace MelraBex.Tests
             {
                 HttpContext.Current = null;
             }
+            return output.ToString();
+        }
 
+        // the pager link of a label, as the client sends it back: token, flags, args, holder
+        static Match Link(string html, string label)
+        {
+            return Regex.Match(html, @"AjaxRequest\('([^']*)', '([^']*)', '([^']*)', '([^']*)'\);;?"">" + label + "<");
+        }
+
+        // W11/W15: a pager link's token carries its offset to the page, which lists that page and links next/previous from it
+        [Fact]
+        public void PagerLinkTokenGivesThePageItsOffset()
+        {
+            PageAttribute token = new PageAttribute(JAAXPAGE.HOME);
+            token.SetAjaxIndex("Rows");
             string html;
-            List<KeyValuePair<string, string>> commands = ParseAnswer(output.ToString(), out html);
-            Assert.Equal(3, commands.Count);
-            Assert.Equal(new KeyValuePair<string, string>("SETTEXT", "Record|21|42"), commands[0]);
-            Assert.Equal("JSONData", commands[1].Key);
-            Assert.Equal(12000, commands[1].Value.Length);
-            Assert.Equal(new KeyValuePair<string, string>("LOADCONTENTS", "leftcontents"), commands[2]);
-            Assert.Equal("<div id=\"MainContent\">a b</div>", html);
+            ParseAnswer(Run(token.PageGUID + "&flags=&args=&holder=List"), out html);
+            Assert.StartsWith("rows 1-10\n", html);
+            Assert.Contains("共4页", html);
+
+            Match page3 = Link(html, "3");
+            ParseAnswer(Run(page3.Groups[1].Value + "&flags=" + page3.Groups[2].Value + "&args=" + HttpUtility.UrlEncode(page3.Groups[3].Value) + "&holder=" + page3.Groups[4].Value), out html);
+            Assert.StartsWith("rows 21-30\n", html);
+            Assert.Equal(30, PageAttribute.FromURL(Link(html, "下一页").Groups[1].Value).Offset);
+            Assert.Equal(10, PageAttribute.FromURL(Link(html, "上一页").Groups[1].Value).Offset);
         }
     }
 }

@@ -176,7 +176,7 @@ namespace MelraBex.Tests
             Assert.True(id > 0);
             Assert.Equal(1, Rows(77));
             Assert.Equal("jpg", BzObject.SQLGetStringValue("SELECT Ext FROM images WITH(NOLOCK) WHERE RecordID={0}", id));
-            using (Bitmap thumb = new Bitmap(App.m_RootDir + "Photos\\Thumbnail\\pic" + id + ".jpg"))
+            using (Bitmap thumb = new Bitmap(dir + "Photos/Thumbnail/pic" + id + ".jpg"))
                 Assert.Equal(new Size(120, 60), thumb.Size);
 
             // first read: from the table (the page's resize: 150 wide, height kept in proportion)
