@@ -656,8 +656,8 @@ public partial class ActiveUserList:DataProcessorsBase
 		}
 		else
 		{
-			ThumbPath = m_RootDir + "Album\\Thumbnail\\" + imagename;
-			imagename = m_RootDir + "Album\\" + imagename;
+			ThumbPath = Path.Combine(m_RootDir, "Album", "Thumbnail", imagename);
+			imagename = Path.Combine(m_RootDir, "Album", imagename);
 		}
 				
 		if(force || (!File.Exists(ThumbPath) && File.Exists(imagename)))

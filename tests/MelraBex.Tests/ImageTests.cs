@@ -240,10 +240,8 @@ namespace MelraBex.Tests
             Assert.True(App.ImageResize(dir + "p.png", dir + "t5.jpg", 50, 0));
             Assert.Equal(new Size(50, 25), SizeOf(File.ReadAllBytes(dir + "t5.jpg")));
 
-            // a picture of the album gets its thumbnail; a site with a photo URL makes none. The code names these
-            // files with '\\': the picture is put where File.Exists (managed) and GDI+ (native) each look for it
-            string photoUrl = App.m_PhotoURL, album = App.m_RootDir + "Album\\a.png", thumbnail = App.m_RootDir + "Album\\Thumbnail\\a.png";
-            File.WriteAllBytes(album, Png(picture));
+            // a picture of the album gets its thumbnail; a site with a photo URL makes none
+            string photoUrl = App.m_PhotoURL, album = App.m_RootDir + "Album/a.png", thumbnail = App.m_RootDir + "Album/Thumbnail/a.png";
             picture.Save(album, ImageFormat.Png);
             try
             {
