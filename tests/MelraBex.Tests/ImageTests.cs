@@ -176,7 +176,7 @@ namespace MelraBex.Tests
             Assert.True(id > 0);
             Assert.Equal(1, Rows(77));
             Assert.Equal("jpg", BzObject.SQLGetStringValue("SELECT Ext FROM images WITH(NOLOCK) WHERE RecordID={0}", id));
-            using (Bitmap thumb = new Bitmap(App.m_RootDir + "Photos\\Thumbnail\\pic" + id + ".jpg"))
+            using (Bitmap thumb = new Bitmap(dir + "Photos/Thumbnail/pic" + id + ".jpg"))
                 Assert.Equal(new Size(120, 60), thumb.Size);
 
             // first read: from the table (the page's resize: 150 wide, height kept in proportion)
@@ -240,10 +240,8 @@ namespace MelraBex.Tests
             Assert.True(App.ImageResize(dir + "p.png", dir + "t5.jpg", 50, 0));
             Assert.Equal(new Size(50, 25), SizeOf(File.ReadAllBytes(dir + "t5.jpg")));
 
-            // a picture of the album gets its thumbnail; a site with a photo URL makes none. The code names these
-            // files with '\\': the picture is put where File.Exists (managed) and GDI+ (native) each look for it
-            string photoUrl = App.m_PhotoURL, album = App.m_RootDir + "Album\\a.png", thumbnail = App.m_RootDir + "Album\\Thumbnail\\a.png";
-            File.WriteAllBytes(album, Png(picture));
+            // a picture of the album gets its thumbnail; a site with a photo URL makes none
+            string photoUrl = App.m_PhotoURL, album = App.m_RootDir + "Album/a.png", thumbnail = App.m_RootDir + "Album/Thumbnail/a.png";
             picture.Save(album, ImageFormat.Png);
             try
             {
