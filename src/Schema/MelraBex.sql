@@ -695,3 +695,117 @@ CREATE TABLE QuizHistory (
     QuizTime datetime NULL
 )
 GO
+
+-- caches, outside services and performance history
+-- SystemData: the template cache (ActiveUserList.BuildSystemTemplateCache); Provinces and 市县表: ProvinceInfoCache;
+-- WeChatReferring, WeChatRequests, WeChatNotifyHistory: WechatUser and ConnectWeChatService; SMSNotifyHistory: SendEsms
+-- (on the log database); 商品信息库: MerchandiseResponse.SearchMerchandiseRecord; CreatePerformanceHistory: RuntimeInfoWriter.
+USE WebSrv
+GO
+CREATE TABLE SystemData (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NOT NULL,
+    DataType int NOT NULL,
+    DataName nvarchar(200) NULL
+)
+GO
+CREATE TABLE Provinces (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    Province nvarchar(50) NULL
+)
+GO
+CREATE TABLE 市县表 (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    省 int NOT NULL,
+    市县 nvarchar(50) NULL
+)
+GO
+CREATE TABLE WeChatReferring (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    OpenID varchar(60) NOT NULL,
+    Domain nvarchar(50) NULL,
+    DataCenter int NULL,
+    LibraryID int NULL,
+    UserID int NULL,
+    StaticUserID int NULL,
+    NickName nvarchar(100) NULL,
+    Sex int NULL,
+    Province nvarchar(50) NULL,
+    City nvarchar(50) NULL,
+    HeadimgUrl nvarchar(400) NULL,
+    WordCount int NULL,
+    BookCount int NULL,
+    Ranking int NULL,
+    SubscribeTime datetime NULL,
+    CreateTime datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE WeChatRequests (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    OpenID varchar(60) NULL,
+    NickName nvarchar(100) NULL,
+    WechatUserID int NULL,
+    LibraryID int NULL,
+    UserID int NULL,
+    Message nvarchar(max) NULL
+)
+GO
+CREATE TABLE WeChatNotifyHistory (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NULL,
+    OpenID varchar(60) NULL,
+    templateId varchar(100) NULL,
+    Subject nvarchar(200) NULL,
+    UserID int NULL,
+    Contents nvarchar(max) NULL,
+    Result nvarchar(max) NULL
+)
+GO
+CREATE TABLE SMSNotifyHistory (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NULL,
+    Phone varchar(50) NULL,
+    Subject nvarchar(200) NULL,
+    UserID int NULL,
+    CirculationID int NULL,
+    Contents nvarchar(500) NULL,
+    Result nvarchar(max) NULL
+)
+GO
+CREATE TABLE 商品信息库 (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    商品条码 varchar(20) NOT NULL,
+    商品名称 nvarchar(200) NULL,
+    生产商 nvarchar(200) NULL,
+    规格型号 nvarchar(100) NULL,
+    商品定价 decimal(10,2) NULL,
+    产地 nvarchar(100) NULL,
+    品牌 nvarchar(100) NULL,
+    生产商地址 nvarchar(400) NULL,
+    备注 nvarchar(max) NULL
+)
+GO
+CREATE TABLE PerformanceHistory (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NULL,
+    Name nvarchar(100) NULL,
+    StartTime datetime NULL,
+    StoredProcedure int NULL,
+    ProcessCnt int NULL,
+    Notes nvarchar(200) NULL
+)
+GO
+CREATE PROCEDURE CreatePerformanceHistory
+    @LibraryID int,
+    @Name nvarchar(100),
+    @StartTime datetime,
+    @StoredProcedure int,
+    @ProcessCnt int,
+    @Notes nvarchar(200)
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO PerformanceHistory (LibraryID, Name, StartTime, StoredProcedure, ProcessCnt, Notes)
+    VALUES (@LibraryID, @Name, @StartTime, @StoredProcedure, @ProcessCnt, @Notes)
+END
+GO

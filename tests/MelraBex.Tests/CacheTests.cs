@@ -7,9 +7,35 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // C1-C6: caches, trees, indexes and their backups
-    public class CacheTests
+    // C1-C6: caches, trees, indexes and their backups; the site's caches read the site's database on the stand-in
+    [Collection("SqlServer")]
+    public class CacheTests : IClassFixture<AppFixture>, IDisposable
     {
+        private readonly ActiveUserList App;
+        private readonly string siteConnection;
+
+        public CacheTests(AppFixture app, SqlServerFixture sql)
+        {
+            App = app.App;
+            siteConnection = App.m_ConnectionString;
+            App.SetConnectionString(sql.ConnectionString);
+        }
+
+        public void Dispose()
+        {
+            App.SetConnectionString(siteConnection);
+        }
+
+        static int Insert(string table, params object[] items)
+        {
+            using (var row = new BzObject())
+            {
+                for (int i = 0; i < items.Length; i += 2)
+                    row.AddItem((string)items[i], items[i + 1]);
+                return row.Insert(table);
+            }
+        }
+
         // a search record for the keyword index, ordered by RecordID
         [Serializable]
         public class Book : ISearchComparable<Book>
@@ -78,6 +104,13 @@ namespace MelraBex.Tests
             cache.Invalidate();
             Assert.Equal("tmpl2", cache.TryGetCacheObject(1002).DataName);
             Assert.Equal(new[] { false, true }, calls);
+
+            // the site's template cache: the SystemData rows of library 1002, type 101
+            int id = Insert("SystemData", "LibraryID", 1002, "DataType", 101, "DataName", "借阅通知");
+            Insert("SystemData", "LibraryID", 1002, "DataType", 102, "DataName", "other");
+            IDNames<string> template = Assert.Single(App.m_TemplateCache.CacheList);
+            Assert.Equal(id, template.DataID);
+            Assert.Equal("借阅通知", template.DataName);
         }
 
         // C1: the CSLN file cache stores the data UpdateCache gives it
@@ -116,6 +149,16 @@ namespace MelraBex.Tests
             Assert.Equal(2, tree.GetTreeNode(11).Level);
             Assert.Equal("[\r\n{\"id\":\"1\",\"text\":\"Guide\",\"children\":[\r\n{\"id\":\"10\",\"text\":\"Ch1\",\"title\":\"\\\"Start\\\"\",\"children\":[\r\n"
                 + "{\"id\":\"11\",\"text\":\"Sec1\",\"title\":\"Intro\"}\r\n]}\r\n]}\r\n]", tree.ToTreeJson(true));
+        }
+
+        // C2: the province tree from the Provinces and 市县表 rows: a city's name with its province, a province's cities
+        [Fact]
+        public void ProvinceTreeIsBuiltFromItsTables()
+        {
+            int province = Insert("Provinces", "Province", "浙江");
+            int city = Insert("市县表", "省", province, "市县", "杭州");
+            Assert.Equal("浙江,杭州", ProvinceInfoCache.GetCityName(city));
+            Assert.Equal("县-" + city, Assert.Single(ProvinceInfoCache.GetProvinceCityList(province.ToString())).Key);
         }
 
         // C2: statistics roll up from the leaves to the root in a tree built with Add

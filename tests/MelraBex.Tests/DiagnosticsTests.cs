@@ -22,12 +22,14 @@ namespace MelraBex.Tests
         }
 
         private readonly ActiveUserList App;
-        private readonly string siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-diag-" + Guid.NewGuid().ToString("N")) + "/";
+        private readonly string siteConnection, siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-diag-" + Guid.NewGuid().ToString("N")) + "/";
         private readonly int maxUnfinished = ActiveUserList.MAXUNFINISHEDREQUESTED;
 
         public DiagnosticsTests(AppFixture app, SqlServerFixture sql)
         {
             App = app.App;
+            siteConnection = App.m_ConnectionString;
+            App.SetConnectionString(sql.ConnectionString);
             siteLogs = DataProcessorsBase._staticWorkingDir;
             Directory.CreateDirectory(logs);
             Assert.True(App.SetAppValue("logfilespath", logs));
@@ -37,6 +39,7 @@ namespace MelraBex.Tests
         {
             HttpContext.Current = null;
             ActiveUserList.MAXUNFINISHEDREQUESTED = maxUnfinished;
+            App.SetConnectionString(siteConnection);
             App.SetAppValue("logfilespath", siteLogs);
             Directory.Delete(logs, true);
         }
@@ -136,7 +139,8 @@ namespace MelraBex.Tests
         }
 
         // J10/J21: a page's DumpError goes to RuntimeError.log with the exception, its type and the page's URL;
-        // "Collection was modified" errors are dropped; RuntimeReport goes to RuntimeReport.log
+        // "Collection was modified" errors are dropped; RuntimeReport goes to RuntimeReport.log; a performance history
+        // is a row of the stored procedure CreatePerformanceHistory
         [Fact]
         public void PageErrorsAndReportsGoToTheirLogs()
         {
@@ -153,6 +157,9 @@ namespace MelraBex.Tests
             page.RuntimeReport("diag report {0}", 42);
             Assert.Contains("diag report 42", Log("RuntimeReport.log"));
             page.Unload();
+
+            RuntimeInfoWriter.CreatePerformanceHistory("Reindex", new DateTime(2024, 5, 6, 7, 8, 9), 12, "{0} rows", 12);
+            Assert.Equal("12 rows", BzObject.SQLGetStringValue("SELECT Notes FROM PerformanceHistory WITH(NOLOCK) WHERE Name=N'Reindex' AND ProcessCnt=12 AND StartTime='2024-05-06 07:08:09'"));
         }
 
         // J9 the admin console: the system info shows the request ring, the log folder, the expiry state and the session

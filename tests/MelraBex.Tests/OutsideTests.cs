@@ -71,16 +71,27 @@ namespace MelraBex.Tests
         }
     }
 
-    // S2 WeChat, S3 SMS, S4 barcode, S6 feedback mail
-    public class OutsideTests : IClassFixture<AppFixture>, IClassFixture<OutsideFixture>
+    // S2 WeChat, S3 SMS, S4 barcode, S6 feedback mail; their history rows go to the site's database on the stand-in
+    [Collection("SqlServer")]
+    public class OutsideTests : IClassFixture<AppFixture>, IClassFixture<OutsideFixture>, IDisposable
     {
         private readonly ActiveUserList App;
         private readonly OutsideFixture Outside;
+        private readonly SqlServerFixture Sql;
+        private readonly string siteConnection;
 
-        public OutsideTests(AppFixture app, OutsideFixture outside)
+        public OutsideTests(AppFixture app, OutsideFixture outside, SqlServerFixture sql)
         {
             App = app.App;
             Outside = outside;
+            Sql = sql;
+            siteConnection = App.m_ConnectionString;
+            App.SetConnectionString(sql.ConnectionString);
+        }
+
+        public void Dispose()
+        {
+            App.SetConnectionString(siteConnection);
         }
 
         private List<JObject> WeChatCalls(string path, string appid = null)
@@ -106,6 +117,7 @@ namespace MelraBex.Tests
             Assert.Equal("TPL_CHECKOUT", (string)first["template_id"]);
             Assert.Equal("http://library-portal.example/lib7101/WeChatView.aspx?obj=Notify&recordid=42", (string)first["url"]);
             Assert.Equal("Moby Dick", (string)first["data"]["keyword2"]["value"]);
+            Assert.Equal(result, BzObject.SQLGetStringValue("SELECT Result FROM WeChatNotifyHistory WITH(NOLOCK) WHERE OpenID='oReader2' AND templateId='TPL_TODO'"));
         }
 
         [Fact]
@@ -117,15 +129,36 @@ namespace MelraBex.Tests
             Assert.DoesNotContain(WeChatCalls("/cgi-bin/message/template/send"), r => ((string)r["body"]).Contains("oReader3"));
         }
 
+        // a WeChat user gets its WeChatReferring row, which the user cache reads back; its messages go to WeChatRequests
+        [Fact]
+        public void WeChatUserIsReferredAndItsMessagesKept()
+        {
+            WechatUser user = new WechatUser("oReader4") { UserID = 5, LibraryID = 7101 };
+            Assert.True(user.SaveWeChatReferring(new WechatSetting { LibraryID = 7101 }, false));
+            Assert.Equal(user.WeChatUserID, WechatUserContainer.Cache.GetWechatUserByOpenId("oReader4").WeChatUserID);
+            int id = ConnectWeChatService.SaveWeChatRequests(user, "hello");
+            Assert.Equal("hello", BzObject.SQLGetStringValue("SELECT Message FROM WeChatRequests WITH(NOLOCK) WHERE RecordID={0} AND WechatUserID={1}", id, user.WeChatUserID));
+        }
+
         [Fact]
         public void ExpiryNoticeReachesTheSmsGateway()
         {
             DateTime due = new DateTime(2024, 6, 1);
-            SendEsms.SendExpiredNotify(3, 5, 99, "Overdue", "13800138000", "Moby Dick", due, "Central Library");
+            string logdb = DataProcessorsBase.BaseInstance.m_LogDBConnection;     // the log database of the site's first application object
+            DataProcessorsBase.BaseInstance.m_LogDBConnection = Sql.ConnectionString;
+            try
+            {
+                SendEsms.SendExpiredNotify(3, 5, 99, "Overdue", "13800138000", "Moby Dick", due, "Central Library");
+            }
+            finally
+            {
+                DataProcessorsBase.BaseInstance.m_LogDBConnection = logdb;
+            }
             JObject sms = Assert.Single(Outside.Received("sms"));
             Assert.Equal("13800138000", (string)sms["query"]["mobile"]);
             Assert.Equal("您所借文献《Moby Dick》将于 " + due.ToString(FormDataList.DATEFORMAT) + " 到期, 请从速归还! 谢谢! 【Central Library】", (string)sms["query"]["content"]);
             Assert.Contains("\"status\":0", (string)sms["reply"]);
+            Assert.Equal((string)sms["reply"], BzObject.SQLGetStringValue("SELECT Result FROM SMSNotifyHistory WITH(NOLOCK) WHERE CirculationID=99 AND Phone='13800138000'"));
         }
 
         [Fact]
@@ -145,6 +178,10 @@ namespace MelraBex.Tests
             Assert.Equal("Hillside", MerchandiseResponse.GetAliMerchandise("6900000000017").result.trademark);
             Assert.Equal(3, Outside.Received("barcode").Count);
             Assert.True(File.Exists(Path.Combine(Outside.Data, "merchandise", "6900000000017.text")));
+
+            // SearchMerchandiseRecord keeps goods it had to look up in 商品信息库
+            Assert.Equal("Notebook A5", MerchandiseResponse.SearchMerchandiseRecord("6900000000024").ValueString("商品名称"));
+            Assert.Equal("Notebook A5", BzObject.SQLGetStringValue("SELECT 商品名称 FROM 商品信息库 WITH(NOLOCK) WHERE 商品条码='6900000000024'"));
         }
 
         [Fact]

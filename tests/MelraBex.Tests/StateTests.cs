@@ -22,7 +22,7 @@ namespace MelraBex.Tests
             siteConnection = App.m_ConnectionString;
             siteRoot = App.m_RootDir;
             App.SetConnectionString(sql.ConnectionString);
-            Directory.CreateDirectory(dir + "Data/XML");
+            Directory.CreateDirectory(dir);
         }
 
         public void Dispose()
@@ -118,15 +118,19 @@ namespace MelraBex.Tests
             Assert.Equal("it's second", ActiveUserList.ReadStateData(31, "table"));
         }
 
-        // RecordExport/RecordImport: a record goes to Data\XML\<table><id>.xml and comes back over later edits;
+        // RecordExport/RecordImport on the shipped site/: a record goes to Data\XML\<table><id>.xml and comes back over later edits;
         // an id past the table's identity is inserted only when not update-only; a deleted record exports as <DELETED>
         [Fact]
         public void RecordIsExportedToXmlAndImportedBack()
         {
-            App.m_RootDir = dir;
+            string site = Path.GetDirectoryName(typeof(StateTests).Assembly.Location);
+            while (!Directory.Exists(Path.Combine(site, "site")))
+                site = Path.GetDirectoryName(site);
+            App.m_RootDir = Path.Combine(site, "site") + "/";
+            string xml = App.m_RootDir + "Data/XML/";
             int id = InsertState(51, "export", "kept");
             App.RecordExport("StateData", id);
-            string file = dir + "Data/XML/StateData" + id + ".xml";
+            string file = xml + "StateData" + id + ".xml";
             Assert.Contains("kept", File.ReadAllText(file));
 
             using (BzObject bz = new BzObject(new ProcessHandle(null, Sql.ConnectionString)))
@@ -138,11 +142,11 @@ namespace MelraBex.Tests
             Assert.Equal("kept", ActiveUserList.ReadStateData(51, "export"));
 
             int past = BzObject.SQLGetIntValue("SELECT IDENT_CURRENT('StateData')") + 100;
-            File.Copy(file, dir + "Data/XML/StateData" + past + ".xml");
+            File.Copy(file, xml + "StateData" + past + ".xml");
             App.RecordImport("StateData", past);
             Assert.Equal(1, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM StateData WITH(NOLOCK) WHERE LibraryID=51"));
             using (BzObject bz = new BzObject(new ProcessHandle(null, Sql.ConnectionString)))
-                bz.Import(dir + "Data/XML/", "StateData", past, false);
+                bz.Import(xml, "StateData", past, false);
             Assert.Equal(2, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM StateData WITH(NOLOCK) WHERE LibraryID=51"));
 
             BzObject.SQLExecute("DELETE FROM StateData WHERE RecordID=" + id);
@@ -150,6 +154,8 @@ namespace MelraBex.Tests
             Assert.Equal("<DELETED>", File.ReadAllText(file).Trim());
             App.RecordImport("StateData", id);
             Assert.Equal(0, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM StateData WITH(NOLOCK) WHERE RecordID=" + id));
+            File.Delete(file);
+            File.Delete(xml + "StateData" + past + ".xml");
         }
 
         // DataTableCache: the whole table is cached, a row outside it is read from the database, and the file image
