@@ -809,6 +809,8 @@ namespace MelraBex
             }
             catch (System.Threading.ThreadAbortException)
             {
+                Thread.ResetAbort();
+                context.ApplicationInstance.CompleteRequest();
             }
             catch (Exception ex)
             {

@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Start check: brings the site up with site/start.sh, asks for the home page and twice for a static file
-# (the second answer comes from the module's file cache), looks at the start-up log and stops the site.
+# (the second answer comes from the module's file cache), then runs of mixed requests and of a blocked file type,
+# looks at the start-up log and stops the site.
 set -uo pipefail
 cd "$(dirname "$0")/.."
 url=$(bash site/start.sh | tail -1)
@@ -10,11 +11,26 @@ check() { if eval "$2"; then echo "start check ok: $1"; else echo "start check F
 page=$(curl -s -m 120 "$url")
 check "the home page answers the 7902 page" 'grep -q "System Error! (Code: 7902)" <<<"$page"'
 check "the page's links start at the site address" 'grep -q "src=\"${base}js/" <<<"$page"'
-check "the URL module ends a blocked file type" '[ "$(curl -s -m 60 -w "%{http_code}:%{size_download}" -o /dev/null "${base}data.mdb")" = "200:0" ]'
+mdb() { for _ in $(seq 1 100); do [ "$(curl -s -m 60 -w "%{http_code}:%{size_download}" -o /dev/null "${base}data.mdb")" = "200:0" ] || return 1; done; }
+check "the URL module ends a blocked file type (100 requests)" mdb
 check "a folder is sent to its default page" 'curl -s -m 60 -i "${base}lib123/" | grep -q "^Location: /lib123/default.aspx"'
 curl -s -m 60 -o /dev/null "${base}stylesheet.css"
 css=$(curl -s -m 60 -i "${base}stylesheet.css")
 check "a static file is sent by the URL module" 'grep -q "Cache-Control: public" <<<"$css" && grep -qF "$(cat site/stylesheet.css)" <<<"$css"'
+# 200 requests as a browser mixes them: the home page, a missing file, a new file (its first answer and a cached
+# one) and a cached file; each file answer carries the file alone, with no error page after it
+mix() {
+    local i f u ok=0 ext=(css js html gif png jpg)
+    for i in $(seq 1 40); do
+        f=check$i.${ext[i % 6]}; printf 'file %d' "$i" > "site/$f"
+        curl -s -m 120 -o /dev/null "$url"
+        [ "$(curl -s -m 60 -w "%{http_code}" -o /dev/null "${base}nothere$i.css")" = 404 ] || ok=1
+        for u in "$f" stylesheet.css "$f"; do curl -s -m 60 "$base$u" | cmp -s - "site/$u" || ok=1; done
+        rm -f "site/$f"
+    done
+    return $ok
+}
+check "static files carry the file alone in a run of mixed requests" mix
 check "the start-up log shows settings loaded and timers started" 'grep -q "PAGEPROPERTIES Total Pages" site/LogFiles/RuntimeReport.log && grep -q "AlarmTimer FiveMinutes" site/LogFiles/RuntimeReport.log && grep -q "BuildRuntimePersistentObjects End" site/LogFiles/RuntimeReport.log'
 check "no error at the start" '[ ! -s site/LogFiles/RuntimeError.log ]'
 bash site/start.sh --stop

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Web;
 using System.Web.Hosting;
 using MelraBex;
@@ -44,6 +45,7 @@ namespace MelraBex.Tests
                 new URLCheckingModuleDirectPage().Init(app);
                 EventHandlerList events = (EventHandlerList)typeof(HttpApplication).GetProperty("Events", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app);
                 object key = typeof(HttpApplication).GetField("BeginRequestEvent", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                typeof(HttpContext).GetMethod("BeginTimeoutPossible", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(context, null);   // so Response.End() aborts the thread
                 ((EventHandler)events[key])(app, EventArgs.Empty);
             }
             finally
@@ -110,6 +112,31 @@ namespace MelraBex.Tests
             Assert.Equal("/lib123/AjaxPanel.aspx?PageID=K9", Send("lib123/docs/dl000_K9").Response.RedirectLocation);
             Assert.Equal("/lib123/Getimage.aspx?dkey=K9.jpg", Send("lib123/dl002_K9.jpg").Response.RedirectLocation);
             Assert.Equal("/lib123/default.aspx?LinkArg=news", Send("lib123/docs/news").Response.RedirectLocation);
+        }
+
+        [Fact]
+        public void ASentFileOrARefusedTypeEndsTheRequest()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "url-" + Guid.NewGuid().ToString("N")) + "/";
+            Directory.CreateDirectory(root);
+            File.WriteAllText(root + "ended.css", "a{}");
+            string oldRoot = App.m_RootDir;
+            App.m_RootDir = root;
+            try
+            {
+                foreach (string path in new string[] { "ended.css", "data.mdb" })
+                {
+                    HttpContext c = Send(path);
+                    Assert.Equal("/" + path + " [] ", Where(c));
+                    Assert.True((bool)typeof(HttpApplication).GetField("stop_processing", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c.ApplicationInstance));
+                    Assert.False(Thread.CurrentThread.ThreadState.HasFlag(ThreadState.AbortRequested));
+                }
+            }
+            finally
+            {
+                App.m_RootDir = oldRoot;
+                Directory.Delete(root, true);
+            }
         }
 
         [Fact]
