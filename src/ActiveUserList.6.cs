@@ -327,7 +327,7 @@ public partial class ActiveUserList : DataProcessorsBase
 		else if(keyname == "bannerfile") m_BannerFile = keyval;
 		else if(keyname == "videourl") m_VideoURL = keyval;
 		else if(keyname == "localizexml") GetAppSettingXML(GetCfgFile(keyval));
-		else if(keyname == "logfilespath") {DataProcessorsBase._staticWorkingDir = ReplaceByDBSetting(keyval);RuntimeInfoWriterBase.LoggingBasePath = DataProcessorsBase._staticWorkingDir;}
+		else if(keyname == "logfilespath") {DataProcessorsBase._staticWorkingDir = ReplaceByDBSetting(keyval);RuntimeInfoWriterBase.LoggingBasePath = DataProcessorsBase._staticWorkingDir;RuntimeError._staticWorkingDir = DataProcessorsBase._staticWorkingDir;}
 		else if(keyname == "workingfolderlist") m_WorkingFolderList = keyval;
 		else if(keyname == "diskfilekeepdays") m_DiskFileKeepDays = Utils.GetObjectIntegerValue(keyval);
 		else if(keyname == "extenaldatapath") m_ExtenalDataPath = keyval;

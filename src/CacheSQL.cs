@@ -71,7 +71,7 @@ namespace MelraBex
                 for (int i = 0; i < names.Count && i < vals.Count; i++)
                 {
                     SQLColumn col = new SQLColumn(names[i], COLUMNTYPE._NVARCHAR);
-                    col.Value = new SQLColumn(vals[i], COLUMNTYPE._NVARCHAR).Value;
+                    col.Value = ValueOf(vals[i]);
                     Columns.Add(col);
                 }
             }
@@ -161,7 +161,7 @@ namespace MelraBex
             foreach (FormDataRow row in rows.Container)
             {
                 foreach (SQLCondition update in Updates)
-                    row.UpdateFormDataType(update.Left.Token, update.Right.Value);
+                    row.UpdateFormDataType(update.Left.Token, ValueOf(update.Right.QueryData));
             }
             if (rows.Count > 0)
                 table.SetDirty();
@@ -253,6 +253,16 @@ namespace MelraBex
                     sb.Append(char.IsWhiteSpace(c) ? ' ' : char.ToLower(c));
             }
             return sb.ToString();
+        }
+
+        // a quoted value ('..' or n'..') with '' read as one quote; other values as SQLColumn reads them
+        private static object ValueOf(string text)
+        {
+            text = text.Trim();
+            int start = text.StartsWith("n'") ? 2 : text.StartsWith("'") ? 1 : 0;
+            if (start > 0 && text.Length > start && text.EndsWith("'"))
+                return text.Substring(start, text.Length - start - 1).Replace("''", "'");
+            return new SQLColumn(text, COLUMNTYPE._NVARCHAR).Value;
         }
 
         // position of keyword outside quoted values, or -1

@@ -7,7 +7,8 @@ namespace MelraBex
 {
     /// <summary>
     /// One named, typed value of a FormDataList. Key and Name fall back to each other when only
-    /// one of them is set.
+    /// one of them is set. The name is kept in lower case, as the lookups by name (FormDataList.GetItemIndex,
+    /// GetIndex, DataObjectContainer.GetItemIndex) compare it with the lower-cased name asked for.
     /// </summary>
     [Serializable]
     [DebuggerDisplay("Name={Name}, Type={Type}, Val={Val}")]
@@ -37,7 +38,7 @@ namespace MelraBex
 
         public FormData(string name, FormDataType type, object val)
         {
-            m_Name = name;
+            m_Name = name?.ToLower();
             Type = type;
             Val = val;
         }
@@ -45,7 +46,7 @@ namespace MelraBex
         public string Name
         {
             get { return m_Name ?? m_Key; }
-            set { m_Name = value; }
+            set { m_Name = value?.ToLower(); }
         }
 
         public string Key

@@ -549,6 +549,7 @@ namespace MelraBex
 				m_HTMLString.Append("</a></td>\n");
 				return;
 			}
+			m_HTMLString.Append(">");
 			m_HTMLString.Append(txt);
 			m_HTMLString.Append("&nbsp;</td>\n");
 		}

@@ -102,6 +102,7 @@ namespace SqlServerStub
             var limits = new Stack<KeyValuePair<int, string>>();
             bool create = b - a > 1 && t[a].Is("CREATE") && t[a + 1].Is("TABLE");
             int depth = 0;
+            string seed = null;
             for (int i = a; i < b; i++)
             {
                 T k = t[i], nx = i + 1 < b ? t[i + 1] : null;
@@ -168,6 +169,9 @@ namespace SqlServerStub
                     if (id >= 0)
                     {
                         o.Add("INTEGER PRIMARY KEY AUTOINCREMENT");
+                        // IDENTITY(seed, step): the first row gets seed; SQLite's rowid steps by 1
+                        if (id + 2 < end && t[id + 1].Op("(") && t[id + 2].K == K.N && long.Parse(t[id + 2].S) > 1)
+                            seed = ";INSERT INTO sqlite_sequence (name, seq) VALUES (" + T.Emit(new T(K.S, t[a + 2].S)) + ", " + (long.Parse(t[id + 2].S) - 1) + ")";
                         i = id + 1 < end && t[id + 1].Op("(") ? Close(t, id + 1, b) : id; continue;
                     }
                     o.Add(k.S);
@@ -183,6 +187,7 @@ namespace SqlServerStub
                 o.Add(T.Emit(k));
             }
             while (limits.Count > 0) o.Add("LIMIT " + limits.Pop().Value);
+            if (seed != null) o.Add(seed);
             return string.Join(" ", o);
         }
 

@@ -31,7 +31,9 @@ namespace MelraBex.Tests
                 list.BuildListTD(row[0], "Management.aspx?job=selectipaddr&ipaddr=" + row[0]);
                 list.BuildListTD(row[1]);
             }
+            list.BuildListTD("借书证", null);
             string html = list.GetHTMLString();
+            Assert.Contains("nowrap>借书证&nbsp;</td>", html);
             Assert.Contains("class=\"ListHeader1\" >&nbsp;CONTROL</td>", html);
             Assert.Contains("<tr height=25 bgcolor='#DFF0EF'>\n<td valign='top' class=\"ListContent1\" nowrap><a  class='ItemSel' href=\"Management.aspx?job=selectipaddr&ipaddr=10.0.0.2\">", html);
 

@@ -129,6 +129,10 @@ namespace MelraBex.Tests
             FormDataSets rows = new CacheSQL("SELECT TOP 1 Name FROM Location WHERE Shelves>=8 ORDER BY Shelves DESC").ExecuteQuery(table);
             Assert.Equal(1, rows.Count);
             Assert.Equal("期刊阅览室", rows[0].ValueString("Name"));
+
+            // the libraries the locations belong to, numbered from the central table's IDENTITY(1001,1)
+            table = new DownloadFormData().GetRemoteFormDataSets(null, "SELECT RecordID, LibraryName FROM LibraryProfile WITH(NOLOCK)");
+            Assert.Equal("第一分馆", new CacheSQL("SELECT LibraryName FROM LibraryProfile WHERE RecordID=1002").ExecuteQuery(table)[0].ValueString("LibraryName"));
         }
     }
 }

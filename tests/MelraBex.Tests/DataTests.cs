@@ -109,11 +109,11 @@ namespace MelraBex.Tests
         public void CacheSqlInsertUpdate()
         {
             var table = Holdings();
-            Assert.Equal(5, new CacheSQL("INSERT INTO Holdings (Title, Price, Status) VALUES (N'Dune, Part 2', 9.5, 1)").ExecuteInsert(table));
-            Assert.Equal("Dune, Part 2", table.FindObjects(5).ValueString("Title"));
+            Assert.Equal(5, new CacheSQL("INSERT INTO Holdings (Title, Price, Status) VALUES (N'O''Neil 室, Part 2', 9.5, 1)").ExecuteInsert(table));
+            Assert.Equal("O'Neil 室, Part 2", table.FindObjects(5).ValueString("Title"));
             Assert.Equal(9.5m, table.FindObjects(5).ValueDecimal("Price"));
-            Assert.Equal(2, new CacheSQL("UPDATE Holdings SET Status=2, Title='Sold' WHERE RecordID=5 OR Title='Cats'").ExecuteUpdate(table));
-            Assert.Equal("Sold", table.FindObjects(4).ValueString("Title"));
+            Assert.Equal(2, new CacheSQL("UPDATE Holdings SET Status=2, Title='Sold''s' WHERE RecordID=5 OR Title='Cats'").ExecuteUpdate(table));
+            Assert.Equal("Sold's", table.FindObjects(4).ValueString("Title"));
             Assert.Equal(2, table.FindObjects(5).ValueInt("Status"));
             Assert.Equal(1, table.FindObjects(1).ValueInt("Status"));
         }

@@ -153,6 +153,11 @@ namespace MelraBex.Tests
             page.RuntimeReport("diag report {0}", 42);
             Assert.Contains("diag report 42", Log("RuntimeReport.log"));
             page.Unload();
+
+            // a data-layer error (an offline download from a server that is not there) goes to the same folder
+            HttpContext.Current = null;     // the download's SOAP proxy reads the configuration of the current request
+            Assert.Null(new DownloadFormData { LogServer = "http://127.0.0.1:1/LogFilesTransfer.aspx?date=" }.GetRemoteFormDataSets(null, "SELECT 1"));
+            Assert.Contains("[WebException]", Log("RuntimeError.log"));
         }
 
         // J9 the admin console: the system info shows the request ring, the log folder, the expiry state and the session

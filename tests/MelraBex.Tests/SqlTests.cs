@@ -125,6 +125,36 @@ namespace MelraBex.Tests
             Assert.Equal(saved, rows[1].ValueDateTime("SaveTime"));
         }
 
+        // D1: a query with no rows gives a selection list without rows
+        [Fact]
+        public void SelectionListOverNoRowsIsEmpty()
+        {
+            WebPageLib page = FormTests.NewPage();
+            SimpleSelectionWindow list = new SimpleSelectionWindow(page, 300, null);
+            using (BzObject bz = new BzObject(new ProcessHandle(null, Sql.ConnectionString)))
+            {
+                Assert.True(bz.OpenQuery("SELECT RecordID, StateKey FROM StateData WITH(NOLOCK) WHERE LibraryID=-1"));
+                list.BuildList(page, bz);
+            }
+            Assert.Contains("bgcolor=\"dddddd\"><img src=\"images/pixel.gif\"></td></tr>\n<tr>\n</tr>\n</table>", list.GetHTMLString());
+        }
+
+        // D3: a search result cache is read and sorted by the column names as the query spells them
+        [Fact]
+        public void SearchCacheIsReadAndSortedByColumnName()
+        {
+            using (BzObject bz = new BzObject(new ProcessHandle(null, Sql.ConnectionString)))
+                Assert.True(bz.DirectExecute("INSERT INTO StateData (LibraryID, StateKey) VALUES (25, N'b'), (25, N'a')"));
+            BzObjectCache cache = new BzObjectCache(new SQLQueryInfo(), new ProcessHandle(null, Sql.ConnectionString));
+            Assert.True(cache.OpenQuery("SELECT RecordID, StateKey FROM StateData WITH(NOLOCK) WHERE LibraryID=25 ORDER BY RecordID", 0));
+            Assert.Equal("b", cache.ItemString("StateKey"));
+            System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            cache.SetSortOrder("StateKey", false);      // (sets the thread's culture to zh-CHS)
+            Thread.CurrentThread.CurrentCulture = culture;
+            Assert.True(cache.OpenQuery(null, 0));
+            Assert.Equal("a", cache.ItemString("StateKey"));
+        }
+
         // D1: the image store's procedure hands the new RecordID back in an output parameter; the same key updates that row
         [Fact]
         public void StoredProcedureGivesTheRecordIdInItsOutputParameter()
