@@ -2294,6 +2294,8 @@ namespace MelraBex
                         Clear();
 
                     m_EOF = !m_DataAccess.ReadQuery(quertstr);
+                    if (m_EOF)
+                        CloseQuery();
                     PostRecordLoad();
                     m_DataBaseErrorCount = 0;
                     TimeSpan elapsedTime = DateTime.Now - m_RequestedTime;

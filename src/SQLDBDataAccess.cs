@@ -66,6 +66,7 @@ namespace MelraBex
 
         public override int FieldCount()
         {
+            if (m_DataReader == null) return 0;
             return m_DataReader.FieldCount;
         }
 
