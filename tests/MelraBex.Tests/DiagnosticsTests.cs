@@ -85,7 +85,7 @@ namespace MelraBex.Tests
 
             page.Unload();
             Assert.Equal(responses + 1, RequestInfo.m_ResponseCount);
-            Assert.EndsWith("-END", r.Status);
+            Assert.Contains("-END", r.Status);   // the page-cleanup queue may add ",PageCompleted" after it
             Assert.True(r.TimeSpan >= 0);
             Assert.NotEqual(DateTime.MinValue, r.End);
 
@@ -160,6 +160,10 @@ namespace MelraBex.Tests
 
             RuntimeInfoWriter.CreatePerformanceHistory("Reindex", new DateTime(2024, 5, 6, 7, 8, 9), 12, "{0} rows", 12);
             Assert.Equal("12 rows", BzObject.SQLGetStringValue("SELECT Notes FROM PerformanceHistory WITH(NOLOCK) WHERE Name=N'Reindex' AND ProcessCnt=12 AND StartTime='2024-05-06 07:08:09'"));
+            // a data-layer error (an offline download from a server that is not there) goes to the same folder
+            HttpContext.Current = null;     // the download's SOAP proxy reads the configuration of the current request
+            Assert.Null(new DownloadFormData { LogServer = "http://127.0.0.1:1/LogFilesTransfer.aspx?date=" }.GetRemoteFormDataSets(null, "SELECT 1"));
+            Assert.Contains("[WebException]", Log("RuntimeError.log"));
         }
 
         // J9 the admin console: the system info shows the request ring, the log folder, the expiry state and the session
