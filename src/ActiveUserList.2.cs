@@ -179,7 +179,7 @@ namespace MelraBex
             else if (tag == "INPUTCTRL")
             {
                 // Each INPUTCTRL section becomes one module appended to m_GlobalModuleList.
-                // BuildItemDictionary later builds that list's index through CreateModuleIndex.
+                // The start, once the settings are loaded, and BuildItemDictionary build that list's index through CreateModuleIndex.
                 GMSModule group = new GMSModule("", 0);
                 group.GetInputControlSetting(node);
                 m_GlobalModuleList.Add(group);

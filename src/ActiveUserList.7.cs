@@ -21,6 +21,9 @@ public partial class ActiveUserList : DataProcessorsBase
         try {
             CheckRegistry();
             LoadSystemSetting();
+            GetConnectionString();
+            m_GlobalModuleList.CreateModuleIndex();
+            LoadSystemFlags();
             SystemPerformance.AddCheckPoint("LoadSystemSetting");
 
             if (!isrestart) {

@@ -87,11 +87,16 @@ namespace MelraBex.Tests
 
         static MessagePage Request(int topic, int userId, int level, string query, params string[] form)
         {
+            return Request(() => new MessagePage { TopicsID = topic }, userId, level, query, form);
+        }
+
+        internal static T Request<T>(Func<T> create, int userId, int level, string query, params string[] form) where T : WebPageLib
+        {
             StringBuilder body = new StringBuilder();
             for (int i = 0; i < form.Length; i += 2)
                 body.Append(i == 0 ? "" : "&").Append(HttpUtility.UrlEncode(form[i])).Append('=').Append(HttpUtility.UrlEncode(form[i + 1]));
             HttpContext.Current = null;     // Page's constructor reads web.config for the current request
-            MessagePage page = new MessagePage { TopicsID = topic };
+            T page = create();
             HttpContext context = new HttpContext(new BrowserRequest("Message.aspx", query, body.ToString()));
             HttpContext.Current = context;
             typeof(System.Web.UI.Page).GetMethod("SetContext", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new object[] { context });
@@ -108,7 +113,7 @@ namespace MelraBex.Tests
         }
 
         // GetUserInput holds at the expiry gate (in force); this is the loop it runs past the gate (WebPageLib.15.cs)
-        static void TakeUserInput(WebPageLib page)
+        internal static void TakeUserInput(WebPageLib page)
         {
             int before = page.m_QueryRS.Count;
             page.GetUserInput(page.Request.Form);

@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Data.SqlClient;
 using System.IO;
 using System.Reflection;
 using System.Web.UI;
@@ -15,11 +16,39 @@ namespace MelraBex.Tests
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "melrabex-site-" + Guid.NewGuid().ToString("N")) + "/";
         readonly string siteLogs = DataProcessorsBase._staticWorkingDir;
-        readonly ActiveUserList app;
-        readonly string site;
+        readonly SqlServerFixture sql;
+        readonly string site, settings;
+        ActiveUserList app;
+        Assembly pages;
+
+        // a site's application object: it gives the group a page asks for through the site's users, the site's modules
+        // being the group's, with their items in the dictionary
+        public class SiteApp : ActiveUserList
+        {
+            public override GroupProfile GetGroupProfile(int groupid)
+            {
+                GroupProfile group = new GroupProfile(groupid) { m_LocalModuleCtrlList = m_GlobalModuleList };
+                BuildLocalItemDictionary(group);
+                return group;
+            }
+            public override UserSessionBase CreateNewUser(UserSessionData session, string folder) { return new SiteUser(session, folder); }
+        }
+
+        public class SiteUser : UserSessionBase
+        {
+            public SiteUser(UserSessionData session, string folder) : base(session, folder) { }
+            public override GroupProfile GetGroupProfile() { return ActiveUserList.m_Application.GetGroupProfile(GroupID); }
+        }
+
+        // a site page: the posted person becomes the current one
+        public class ReaderPage : WebPageLib
+        {
+            public override void SetCurrentPerson(int id) { CurrentWGMSRecord.PersonID = id; }
+        }
 
         public StartTests(SqlServerFixture sql)
         {
+            this.sql = sql;
             site = Path.GetDirectoryName(typeof(StartTests).Assembly.Location);
             while (!Directory.Exists(Path.Combine(site, "site")))
                 site = Path.GetDirectoryName(site);
@@ -29,20 +58,22 @@ namespace MelraBex.Tests
             Directory.CreateDirectory(root + "Data");
             Directory.CreateDirectory(root + "LogFiles");
             File.Copy(Path.Combine(site, "Data", "dictionary.xml"), root + "Data/dictionary.xml");
-            File.WriteAllText(root + "setting/AppCfg.dat", System.Text.RegularExpressions.Regex.Replace(
-                File.ReadAllText(Path.Combine(site, "setting", "AppCfg.dat")), @"127\.0\.0\.1,\d+", "127.0.0.1," + sql.Port));
+            settings = System.Text.RegularExpressions.Regex.Replace(
+                File.ReadAllText(Path.Combine(site, "setting", "AppCfg.dat")), @"127\.0\.0\.1,\d+", "127.0.0.1," + sql.Port);
+            Settings("^$", "");         // the shipped settings
+        }
 
-            WorkThreadInfo.ShutdownService = false;
-            AjaxFunction.Buildins = null;      // built once per process
-            app = new ActiveUserList();
-            app.m_RootDir = root;              // HttpRuntime.AppDomainAppPath of the site
-            app.SetAppValue("logfilespath", root + "LogFiles/");
+        // the settings file with one part of the shipped one replaced
+        void Settings(string pattern, string replacement)
+        {
+            File.WriteAllText(root + "setting/AppCfg.dat", System.Text.RegularExpressions.Regex.Replace(settings, pattern, replacement));
         }
 
         public void Dispose()
         {
             DataProcessorsBase.ShutdownAllService();
-            app.SetAppValue("logfilespath", siteLogs);
+            System.Web.HttpContext.Current = null;
+            app?.SetAppValue("logfilespath", siteLogs);
             try { Directory.Delete(root, true); } catch (IOException) { }   // background threads may still be writing a log file there
         }
 
@@ -56,17 +87,26 @@ namespace MelraBex.Tests
             return result.CompiledAssembly;
         }
 
-        [Fact]
-        public void GlobalAsaxStartLoadsTheShippedSettings()
+        // Application_Start of site/Global.asax with its new ActiveUserList, inside the site's first request
+        void Start(ActiveUserList site)
         {
-            Assembly pages = CompilePages();
-            // Application_Start runs inside the site's first request
+            app = site;
+            WorkThreadInfo.ShutdownService = false;
+            AjaxFunction.Buildins = null;      // built once per process
+            app.m_RootDir = root;              // HttpRuntime.AppDomainAppPath of the site
+            app.SetAppValue("logfilespath", root + "LogFiles/");
+            pages = pages ?? CompilePages();
             System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.Hosting.SimpleWorkerRequest("/", root, "HomePage.aspx", "", TextWriter.Null));
             app.SystemInitialize("MelraBex", 1, "MelraBex", "MelraBex.", pages);
             app.ScanCurrentAssembly(pages);
             app.CheckRuntimePersistentObjects();
             System.Web.HttpContext.Current = null;
+        }
 
+        [Fact]
+        public void GlobalAsaxStartLoadsTheShippedSettings()
+        {
+            Start(new ActiveUserList());
             Assert.Same(app, ActiveUserList.m_Application);
             Assert.True(app.IsInitialized);
             Assert.True(app.SystemExpires);    // the expiry check stays in force
@@ -78,6 +118,67 @@ namespace MelraBex.Tests
             // DirectPageHandler's lookup finds the home page class in the scanned assembly
             Page page = SiteAccessControl.GetPageObject("homepage");
             Assert.Equal("www.marcxml.com.HomePage", page?.GetType().FullName);
+        }
+
+        // F1, F2: a module of the settings file is found by its moduleid after the start; a person record of it posted to a
+        // page is saved by SaveWGMSRecordEditForm and loads back by that id
+        [Fact]
+        public void SettingsModuleIsFoundByIdAndItsPersonRecordSavedThroughAPage()
+        {
+            Settings("</APPSETTING>", "<INPUTCTRL name='Reader' moduleid='612' onetomany='true'><ITEM Name='name' ItemType='KEYIN' datatype='nvarchar' Length='20'/>" +
+                "<ITEM Name='age' ItemType='KEYIN' datatype='int'/></INPUTCTRL></APPSETTING>");
+            Start(new SiteApp());
+            Assert.Same(app.m_GlobalModuleList["reader"], GMSModuleCollection.GetModuleInfoByModuleID(612));
+
+            ReaderPage page = PageFormTests.Request(() => new ReaderPage(), 31, UserSessionBase.LEVEL_NORMALUSER, "",
+                "_1PersonID", "8201", "_1ModuleID", "612", "name", "O'Neil", "_1age", "12", "_9job", "save");
+            PageFormTests.TakeUserInput(page);
+            Assert.True(page.SaveWGMSRecordEditForm());
+            PageDataSet back = page.CurrentWGMSRecord.LoadWGMSRecordModule(page.CurrentUserGroup, 8201, 612);
+            Assert.Equal("O'Neil", back.ItemString("name"));
+            Assert.Equal(12, back.ValueInt("age"));
+        }
+
+        // D2: a settings file naming the database by keys; the start builds the connection that reads and writes rows
+        [Fact]
+        public void SettingsKeysNameTheDatabase()
+        {
+            Settings("<MASTERCONNECTION>.*</MASTERCONNECTION>", "<SQLSERVER>127.0.0.1," + sql.Port + "</SQLSERVER><DATABASE>WebSrv</DATABASE><UID>sa</UID><PWD>MelraBex</PWD>");
+            Start(new ActiveUserList());
+            ActiveUserList.SaveStateData(7, "StartKeys", "on");
+            Assert.Equal("on", app.GetSingleColumnDataString("SELECT StateData FROM StateData WITH(NOLOCK) WHERE StateKey='StartKeys'"));
+        }
+
+        void Execute(string query)
+        {
+            using (SqlConnection conn = new SqlConnection(sql.ConnectionString))
+            using (SqlCommand cmd = new SqlCommand(query, conn))
+            {
+                conn.Open();
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        // D1: the SQL detail log flag saved with SaveSystemFlags (syssetting of the site's AppID) is on after the next start
+        [Fact]
+        public void SavedSystemFlagIsOnAfterTheNextStart()
+        {
+            Execute("INSERT INTO syssetting (AppID) VALUES (1)");
+            try
+            {
+                Start(new ActiveUserList());
+                ActiveUserList.SYSFLAG_GENERATEDETAILLOG = true;
+                app.SaveSystemFlags();
+                ActiveUserList.SYSFLAG_GENERATEDETAILLOG = false;
+                DataProcessorsBase.ShutdownAllService();
+                Start(new ActiveUserList());
+                Assert.True(ActiveUserList.SYSFLAG_GENERATEDETAILLOG);
+            }
+            finally
+            {
+                ActiveUserList.SYSFLAG_GENERATEDETAILLOG = false;
+                Execute("DELETE FROM syssetting");
+            }
         }
     }
 }
