@@ -466,7 +466,7 @@ namespace MelraBex
                     var.AddInputParameter("@Status", objSession.Status);
                 }
 
-                string UserData = objSession.SessionUserData.ToXML("UserData");
+                string UserData = objSession.SessionUserData?.ToXML("UserData");
 
                 var.AddInputParameter("@UserData", MENUOPTION_NEWWINDOW, 0, UserData);
                 DBParameter dbparam = var.AddOutputParameter("@ReturnID", 24, 50);

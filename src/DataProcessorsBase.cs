@@ -145,6 +145,8 @@ namespace MelraBex
 
         public static void ShutdownAllService()
         {
+            foreach (UserSessionData session in ActiveUserConnections.Cache.CacheList)
+                if (session.Updated) ActiveUserList.m_Application.SaveUserSessionDataToDatabase(session);
             WorkThreadInfo.StopAllRunningThreads();
         }
         private static DataProcessorsBase _baseinstance = null;

@@ -109,7 +109,7 @@ namespace MelraBex.Tests
             return page;
         }
 
-        static LoginPage Request(string sessionId, string cookies = null, string address = "10.9.8.7")
+        internal static LoginPage Request(string sessionId, string cookies = null, string address = "10.9.8.7")
         {
             HttpContext.Current = null;     // Page's constructor reads web.config for the current request
             LoginPage page = Open(new LoginPage(), sessionId, cookies, address);

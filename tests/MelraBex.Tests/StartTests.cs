@@ -16,6 +16,8 @@ namespace MelraBex.Tests
     {
         readonly string root = Path.Combine(Path.GetTempPath(), "melrabex-site-" + Guid.NewGuid().ToString("N")) + "/";
         readonly string siteLogs = DataProcessorsBase._staticWorkingDir;
+        readonly object appVPath = AppDomain.CurrentDomain.GetData(".appVPath"), appPath = AppDomain.CurrentDomain.GetData(".appPath");
+        readonly bool resume = ActiveUserList.SYSFLAG_SESSIONRESUME;
         readonly SqlServerFixture sql;
         readonly string site, settings;
         ActiveUserList app;
@@ -74,6 +76,9 @@ namespace MelraBex.Tests
             DataProcessorsBase.ShutdownAllService();
             System.Web.HttpContext.Current = null;
             app?.SetAppValue("logfilespath", siteLogs);
+            AppDomain.CurrentDomain.SetData(".appVPath", appVPath);
+            AppDomain.CurrentDomain.SetData(".appPath", appPath);
+            ActiveUserList.SYSFLAG_SESSIONRESUME = resume;
             try { Directory.Delete(root, true); } catch (IOException) { }   // background threads may still be writing a log file there
         }
 
@@ -179,6 +184,32 @@ namespace MelraBex.Tests
                 ActiveUserList.SYSFLAG_GENERATEDETAILLOG = false;
                 Execute("DELETE FROM syssetting");
             }
+        }
+
+        // W6: sessions resumed by the login cookie are saved at the stop (Application_End) and loaded by the next start, one with
+        // the user and Login flag the site's login keeps in it, one without session data
+        [Fact]
+        public void LoggedInSessionsAreSavedAtTheStopAndLoadedByTheNextStart()
+        {
+            Settings("</APPSETTING>", "<APPCONTROL sessionresume='on'/></APPSETTING>");
+            Start(new ActiveUserList());
+            string kept = Guid.NewGuid().ToString("N"), bare = Guid.NewGuid().ToString("N");
+            string login = app.m_AppName + "=" + new UserAccessKey(UserSessionBase.GetLoginIDFromUserID(31).ToString(), "", DateTime.Now.AddHours(1)).AccessKey;
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");     // the site root, for the web.config look-ups of HttpCookie
+            AppDomain.CurrentDomain.SetData(".appPath", root);
+            UserSessionData session = SessionTests.Request(kept, login).m_WebUserSession;
+            SessionTests.Request(bare, login);
+            session.MasterUserID = 31;                      // the site's login form keeps its user and Login flag in the session
+            session.SessionUserData = new FormDataList();
+            session.SessionUserData.AddItem("Login", true);
+            DataProcessorsBase.ShutdownAllService();        // Application_End
+            ActiveUserConnections.Cache.RemoveCache(kept);  // a new process has none in memory
+            ActiveUserConnections.Cache.RemoveCache(bare);
+
+            Start(new ActiveUserList());
+            Assert.Equal(31, ActiveUserConnections.Cache.GetExistingCacheObject(kept).MasterUserID);
+            Assert.NotNull(ActiveUserConnections.Cache.GetExistingCacheObject(bare));
+            Assert.True(SessionTests.Request(kept, login).m_CurrentUser.m_Login);
         }
     }
 }
