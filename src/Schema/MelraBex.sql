@@ -28,6 +28,9 @@ CREATE TABLE syssetting (
     SystemFlage varchar(512) NULL
 )
 GO
+-- the site's row (Global.asax starts AppID 1): SaveSystemFlags updates it, LoadSystemFlags reads it at the start
+INSERT INTO syssetting (AppID) VALUES (1)
+GO
 CREATE TABLE StateData (
     RecordID int IDENTITY(1,1) NOT NULL,
     LibraryID int NOT NULL,

@@ -168,7 +168,6 @@ namespace MelraBex.Tests
         [Fact]
         public void SavedSystemFlagIsOnAfterTheNextStart()
         {
-            Execute("INSERT INTO syssetting (AppID) VALUES (1)");
             try
             {
                 Start(new ActiveUserList());
@@ -182,7 +181,7 @@ namespace MelraBex.Tests
             finally
             {
                 ActiveUserList.SYSFLAG_GENERATEDETAILLOG = false;
-                Execute("DELETE FROM syssetting");
+                Execute("UPDATE syssetting SET SystemFlage=NULL");
             }
         }
 
