@@ -9,21 +9,10 @@ namespace MelraBex.Tests
 {
     // C1-C6: caches, trees, indexes and their backups; the site's caches read the site's database on the stand-in
     [Collection("SqlServer")]
-    public class CacheTests : IClassFixture<AppFixture>, IDisposable
+    public class CacheTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
-        private readonly ActiveUserList App;
-        private readonly string siteConnection;
-
-        public CacheTests(AppFixture app, SqlServerFixture sql)
+        public CacheTests(AppFixture app, SqlServerFixture sql) : base(app, sql)
         {
-            App = app.App;
-            siteConnection = App.m_ConnectionString;
-            App.SetConnectionString(sql.ConnectionString);
-        }
-
-        public void Dispose()
-        {
-            App.SetConnectionString(siteConnection);
         }
 
         static int Insert(string table, params object[] items)

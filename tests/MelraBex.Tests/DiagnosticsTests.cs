@@ -12,7 +12,7 @@ namespace MelraBex.Tests
     // W12 diagnostics and logging: request tracking (RequestInfo ring, health check), error and runtime logs,
     // the admin console text, request histories. The log folder is the site's logfilespath setting.
     [Collection("SqlServer")]
-    public class DiagnosticsTests : IClassFixture<AppFixture>, IDisposable
+    public class DiagnosticsTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
         // a page as the site derives it; the test enters through the page events ASP.NET calls
         public class TrackedPage : WebPageLib
@@ -21,25 +21,21 @@ namespace MelraBex.Tests
             public void Unload() { OnUnload(EventArgs.Empty); }
         }
 
-        private readonly ActiveUserList App;
-        private readonly string siteConnection, siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-diag-" + Guid.NewGuid().ToString("N")) + "/";
+        private readonly string siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-diag-" + Guid.NewGuid().ToString("N")) + "/";
         private readonly int maxUnfinished = ActiveUserList.MAXUNFINISHEDREQUESTED;
 
-        public DiagnosticsTests(AppFixture app, SqlServerFixture sql)
+        public DiagnosticsTests(AppFixture app, SqlServerFixture sql) : base(app, sql)
         {
-            App = app.App;
-            siteConnection = App.m_ConnectionString;
-            App.SetConnectionString(sql.ConnectionString);
             siteLogs = DataProcessorsBase._staticWorkingDir;
             Directory.CreateDirectory(logs);
             Assert.True(App.SetAppValue("logfilespath", logs));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             HttpContext.Current = null;
             ActiveUserList.MAXUNFINISHEDREQUESTED = maxUnfinished;
-            App.SetConnectionString(siteConnection);
+            base.Dispose();
             App.SetAppValue("logfilespath", siteLogs);
             Directory.Delete(logs, true);
         }

@@ -9,25 +9,15 @@ namespace MelraBex.Tests
 {
     // C5 the identity allocator (ItemIdentity) and the document cache (Documents); B5 the discussion thread cache (TopicsMessage)
     [Collection("SqlServer")]
-    public class DocumentTests : IClassFixture<AppFixture>, IDisposable
+    public class DocumentTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
-        private readonly ActiveUserList App;
         private readonly SqlServerFixture Sql;
-        private readonly string siteConnection;
         // the thread cache and the document cache are static: each test takes topics of its own
         private static int lastTopic = 9000 + new Random().Next(100000);
 
-        public DocumentTests(AppFixture app, SqlServerFixture sql)
+        public DocumentTests(AppFixture app, SqlServerFixture sql) : base(app, sql)
         {
-            App = app.App;
             Sql = sql;
-            siteConnection = App.m_ConnectionString;
-            App.SetConnectionString(sql.ConnectionString);
-        }
-
-        public void Dispose()
-        {
-            App.SetConnectionString(siteConnection);
         }
 
         private void Execute(string sql, params object[] values)

@@ -15,7 +15,7 @@ namespace MelraBex.Tests
     // W10 images: the upload page stores a posted picture (and its thumbnail), the image cache serves it back,
     // and the resize/thumbnail helpers of the page and the application
     [Collection("SqlServer")]
-    public class ImageTests : IClassFixture<AppFixture>, IDisposable
+    public class ImageTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
         // an upload page as a site derives it: where the backup goes, how the picture is sized, the target's type
         public class CoverUploadPage : UploadPage
@@ -57,29 +57,25 @@ namespace MelraBex.Tests
         }
 
         const int Group = 31;
-        private readonly ActiveUserList App;
         private readonly SqlServerFixture Sql;
-        private readonly string siteConnection, siteLogs, siteRoot;
+        private readonly string siteLogs, siteRoot;
         private readonly string dir = Path.Combine(Path.GetTempPath(), "melrabex-img-" + Guid.NewGuid().ToString("N")) + "/";
 
-        public ImageTests(AppFixture app, SqlServerFixture sql)
+        public ImageTests(AppFixture app, SqlServerFixture sql) : base(app, sql)
         {
-            App = app.App;
             Sql = sql;
-            siteConnection = App.m_ConnectionString;
             siteLogs = DataProcessorsBase._staticWorkingDir;
             siteRoot = App.m_RootDir;
-            App.SetConnectionString(sql.ConnectionString);
             Directory.CreateDirectory(dir + "Photos/Thumbnail");
             Directory.CreateDirectory(dir + "Album/Thumbnail");
             App.m_RootDir = dir;
             Assert.True(App.SetAppValue("logfilespath", dir));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             HttpContext.Current = null;
-            App.SetConnectionString(siteConnection);
+            base.Dispose();
             App.SetAppValue("logfilespath", siteLogs);
             App.m_RootDir = siteRoot;
             Directory.Delete(dir, true);

@@ -73,25 +73,15 @@ namespace MelraBex.Tests
 
     // S2 WeChat, S3 SMS, S4 barcode, S6 feedback mail; their history rows go to the site's database on the stand-in
     [Collection("SqlServer")]
-    public class OutsideTests : IClassFixture<AppFixture>, IClassFixture<OutsideFixture>, IDisposable
+    public class OutsideTests : SiteDatabaseTests, IClassFixture<AppFixture>, IClassFixture<OutsideFixture>
     {
-        private readonly ActiveUserList App;
         private readonly OutsideFixture Outside;
         private readonly SqlServerFixture Sql;
-        private readonly string siteConnection;
 
-        public OutsideTests(AppFixture app, OutsideFixture outside, SqlServerFixture sql)
+        public OutsideTests(AppFixture app, OutsideFixture outside, SqlServerFixture sql) : base(app, sql)
         {
-            App = app.App;
             Outside = outside;
             Sql = sql;
-            siteConnection = App.m_ConnectionString;
-            App.SetConnectionString(sql.ConnectionString);
-        }
-
-        public void Dispose()
-        {
-            App.SetConnectionString(siteConnection);
         }
 
         private List<JObject> WeChatCalls(string path, string appid = null)

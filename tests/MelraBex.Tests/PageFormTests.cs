@@ -29,27 +29,23 @@ namespace MelraBex.Tests
     // W8 form submit and record edits through a page: posted form -> m_QueryRS -> SaveForm/InsertRecord/DeleteRecord,
     // DirectInsert/DirectUpdate, NextRecordID/PreviourRecordID, on the SQL Server stand-in (table TopicsMessage)
     [Collection("SqlServer")]
-    public class PageFormTests : IClassFixture<AppFixture>, IDisposable
+    public class PageFormTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
-        private readonly ActiveUserList App;
         private readonly SqlServerFixture Sql;
-        private readonly string siteConnection, siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-pageform-" + Guid.NewGuid().ToString("N")) + "/";
+        private readonly string siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-pageform-" + Guid.NewGuid().ToString("N")) + "/";
 
-        public PageFormTests(AppFixture app, SqlServerFixture sql)
+        public PageFormTests(AppFixture app, SqlServerFixture sql) : base(app, sql)
         {
-            App = app.App;
             Sql = sql;
-            siteConnection = App.m_ConnectionString;
             siteLogs = DataProcessorsBase._staticWorkingDir;
-            App.SetConnectionString(sql.ConnectionString);
             Directory.CreateDirectory(logs);
             Assert.True(App.SetAppValue("logfilespath", logs));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             HttpContext.Current = null;
-            App.SetConnectionString(siteConnection);
+            base.Dispose();
             App.SetAppValue("logfilespath", siteLogs);
             Directory.Delete(logs, true);
         }

@@ -14,7 +14,7 @@ namespace MelraBex.Tests
     // session id), UserSessionData (a UserSessionBase per folder), the login cookie <AppName>, the UserSessionId cookie,
     // Session_End of Global.asax, and table UserSessionData on the SQL Server stand-in
     [Collection("SqlServer")]
-    public class SessionTests : IClassFixture<AppFixture>, IDisposable
+    public class SessionTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
         // a site page: its user profile hook knows reader 31; a saved-session hook may name a user
         public class LoginPage : WebPageLib
@@ -48,22 +48,18 @@ namespace MelraBex.Tests
             }
         }
 
-        private readonly ActiveUserList App;
         private readonly SqlServerFixture Sql;
-        private readonly string siteConnection, ipdb, siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-session-" + Guid.NewGuid().ToString("N")) + "/";
+        private readonly string ipdb, siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-session-" + Guid.NewGuid().ToString("N")) + "/";
         private readonly bool permanent = ActiveUserList.SYSFLAG_PERMANENTSESSION, resume = ActiveUserList.SYSFLAG_SESSIONRESUME;
         private readonly int initialize;
         private readonly object appVPath = AppDomain.CurrentDomain.GetData(".appVPath"), appPath = AppDomain.CurrentDomain.GetData(".appPath");
         private readonly DateTime initialized;
 
-        public SessionTests(AppFixture app, SqlServerFixture sql)
+        public SessionTests(AppFixture app, SqlServerFixture sql) : base(app, sql)
         {
-            App = app.App;
             Sql = sql;
-            siteConnection = App.m_ConnectionString;
             ipdb = App.m_IPDBConnection;
             siteLogs = DataProcessorsBase._staticWorkingDir;
-            App.SetConnectionString(sql.ConnectionString);
             Directory.CreateDirectory(logs);
             Assert.True(App.SetAppValue("logfilespath", logs));
             // what CheckRuntimePersistentObjects leaves once the start has run (its threads are not needed here)
@@ -75,7 +71,7 @@ namespace MelraBex.Tests
             AppDomain.CurrentDomain.SetData(".appPath", logs);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             HttpContext.Current = null;
             App.m_Initialize = initialize;
@@ -85,7 +81,7 @@ namespace MelraBex.Tests
             ActiveUserList.SYSFLAG_PERMANENTSESSION = permanent;
             ActiveUserList.SYSFLAG_SESSIONRESUME = resume;
             App.m_IPDBConnection = ipdb;
-            App.SetConnectionString(siteConnection);
+            base.Dispose();
             App.SetAppValue("logfilespath", siteLogs);
             Directory.Delete(logs, true);
         }

@@ -9,22 +9,12 @@ namespace MelraBex.Tests
 {
     // F5 (e-forms J7, J9): documents and their sign-ups, check-ins, ID-card sign-ups, likes and lists; reading quizzes
     [Collection("SqlServer")]
-    public class SignupQuizTests : IClassFixture<AppFixture>, IDisposable
+    public class SignupQuizTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
-        private readonly ActiveUserList App;
-        private readonly string siteConnection;
         private static int nextUser = 5000;
 
-        public SignupQuizTests(AppFixture app, SqlServerFixture sql)
+        public SignupQuizTests(AppFixture app, SqlServerFixture sql) : base(app, sql)
         {
-            App = app.App;
-            siteConnection = App.m_ConnectionString;
-            App.SetConnectionString(sql.ConnectionString);
-        }
-
-        public void Dispose()
-        {
-            App.SetConnectionString(siteConnection);
         }
 
         static int NewUserID()

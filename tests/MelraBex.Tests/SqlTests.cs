@@ -58,29 +58,44 @@ namespace MelraBex.Tests
     {
     }
 
-    // D1 rows and stored procedures through BzObject, J4 SQL errors and logs, D5 small state, D7 the system job queue
-    [Collection("SqlServer")]
-    public class SqlTests : IClassFixture<AppFixture>, IDisposable
+    // a test class that works on the site's database on the stand-in: the application's connection points at it, and back
+    public abstract class SiteDatabaseTests : IDisposable
     {
-        private readonly ActiveUserList App;
-        private readonly SqlServerFixture Sql;
-        private readonly string siteConnection, siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-sqllogs-" + Guid.NewGuid().ToString("N")) + "/";
+        protected readonly ActiveUserList App;
+        private readonly string siteConnection;
 
-        public SqlTests(AppFixture app, SqlServerFixture sql)
+        protected SiteDatabaseTests(AppFixture app, SqlServerFixture sql)
         {
             App = app.App;
-            Sql = sql;
             siteConnection = App.m_ConnectionString;
+            App.SetConnectionString(sql.ConnectionString);
+        }
+
+        public virtual void Dispose()
+        {
+            App.SetConnectionString(siteConnection);
+        }
+    }
+
+    // D1 rows and stored procedures through BzObject, J4 SQL errors and logs, D5 small state, D7 the system job queue
+    [Collection("SqlServer")]
+    public class SqlTests : SiteDatabaseTests, IClassFixture<AppFixture>
+    {
+        private readonly SqlServerFixture Sql;
+        private readonly string siteLogs, logs = Path.Combine(Path.GetTempPath(), "melrabex-sqllogs-" + Guid.NewGuid().ToString("N")) + "/";
+
+        public SqlTests(AppFixture app, SqlServerFixture sql) : base(app, sql)
+        {
+            Sql = sql;
             siteLogs = DataProcessorsBase._staticWorkingDir;
             // the site's database and log folder, as its settings give them
-            App.SetConnectionString(sql.ConnectionString);
             Directory.CreateDirectory(logs);
             Assert.True(App.SetAppValue("logfilespath", logs));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            App.SetConnectionString(siteConnection);
+            base.Dispose();
             App.SetAppValue("logfilespath", siteLogs);
             Directory.Delete(logs, true);
         }

@@ -9,25 +9,21 @@ namespace MelraBex.Tests
     // D5 small persisted state and blobs: StateData keys, TaskStatus, XMLTextData, SaveTableData, one record to/from an XML file,
     // DataTableCache and its file image, ProcessLogs, the site's small query helpers
     [Collection("SqlServer")]
-    public class StateTests : IClassFixture<AppFixture>, IDisposable
+    public class StateTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
-        private readonly ActiveUserList App;
         private readonly SqlServerFixture Sql;
-        private readonly string siteConnection, siteRoot, dir = Path.Combine(Path.GetTempPath(), "melrabex-state-" + Guid.NewGuid().ToString("N")) + "/";
+        private readonly string siteRoot, dir = Path.Combine(Path.GetTempPath(), "melrabex-state-" + Guid.NewGuid().ToString("N")) + "/";
 
-        public StateTests(AppFixture app, SqlServerFixture sql)
+        public StateTests(AppFixture app, SqlServerFixture sql) : base(app, sql)
         {
-            App = app.App;
             Sql = sql;
-            siteConnection = App.m_ConnectionString;
             siteRoot = App.m_RootDir;
-            App.SetConnectionString(sql.ConnectionString);
             Directory.CreateDirectory(dir);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            App.SetConnectionString(siteConnection);
+            base.Dispose();
             App.m_RootDir = siteRoot;
             Directory.Delete(dir, true);
         }
