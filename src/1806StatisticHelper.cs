@@ -116,6 +116,7 @@ namespace MelraBex
 
         public void ReportTraffic ( int index )
         {
+            this.Summary++;
         }
 
         public StatisticSummary Combine(StatisticSummary Item)

@@ -247,6 +247,7 @@ namespace MelraBex
             {
                 if (!CacheList.TryGetValue(id, out node)) return new List<T>();
             }
+            if (node.Children == null) return new List<T>();
             return (from ls in node.Children select ls.Data).ToList();
         }
         #endregion

@@ -152,18 +152,21 @@ namespace MelraBex.Tests
             Assert.Null(tree.BuildPageCatalogTreeNode(CatalogRow(12, 99, "Orphan")));
             Assert.Equal(10, tree.GetChildren(1).Single().RecordID);
             Assert.Equal(2, tree.GetTreeNode(11).Level);
+            Assert.Empty(tree.GetChildren(11));
             Assert.Equal("[\r\n{\"id\":\"1\",\"text\":\"Guide\",\"children\":[\r\n{\"id\":\"10\",\"text\":\"Ch1\",\"title\":\"\\\"Start\\\"\",\"children\":[\r\n"
                 + "{\"id\":\"11\",\"text\":\"Sec1\",\"title\":\"Intro\"}\r\n]}\r\n]}\r\n]", tree.ToTreeJson(true));
         }
 
-        // C2: the province tree from the Provinces and 市县表 rows: a city's name with its province, a province's cities
+        // C2: the province tree from the Provinces and 市县表 rows: a city's name with its province, a province's cities (none for a province without)
         [Fact]
         public void ProvinceTreeIsBuiltFromItsTables()
         {
             int province = Insert("Provinces", "Province", "浙江");
             int city = Insert("市县表", "省", province, "市县", "杭州");
+            int noCities = Insert("Provinces", "Province", "江苏");
             Assert.Equal("浙江,杭州", ProvinceInfoCache.GetCityName(city));
             Assert.Equal("县-" + city, Assert.Single(ProvinceInfoCache.GetProvinceCityList(province.ToString())).Key);
+            Assert.Empty(ProvinceInfoCache.GetProvinceCityList(noCities.ToString()));
         }
 
         // C2: statistics roll up from the leaves to the root in a tree built with Add

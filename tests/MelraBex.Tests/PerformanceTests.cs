@@ -158,5 +158,18 @@ namespace MelraBex.Tests
             WaitFor(() => flow.VolumeSummmary == 3);
             Assert.Equal(3, flow.VolumeSummmary);
         }
+
+        // B4 TrafficStatisticCalculator: the library's StatisticSummary counts each report in its minute
+        [Fact]
+        public void TrafficSummaryCountsEachReportInItsMinute()
+        {
+            var traffic = new TrafficStatisticCalculator<StatisticSummary>();
+            DateTime now = DateTime.Now;
+            traffic.ReportTraffic(now);
+            traffic.ReportTraffic(now);
+            traffic.ReportTraffic(now.AddMinutes(1));
+            Assert.Equal(2, traffic[now].Summary.Summary);
+            Assert.Equal(1, traffic[now.AddMinutes(1)].Summary.Summary);
+        }
     }
 }
