@@ -36,7 +36,7 @@ stop
 mkdir -p "$RUN/nginx-temp"
 
 # The settings name the ports this site and its stand-ins listen on.
-sed -i -E "s#(Data Source=127\.0\.0\.1,)[0-9]+#\1$SQL_PORT#" "$SITE/setting/AppCfg.dat"
+sed -i -E "s#(<SQLSERVER>127\.0\.0\.1,)[0-9]+#\1$SQL_PORT#" "$SITE/setting/AppCfg.dat"
 sed -i -E "s#(http://127\.0\.0\.1:)[0-9]+(/central/CSLNService\.asmx)#\1$HTTP_PORT\2#; s#(value=\"http://127\.0\.0\.1:)[0-9]+(/sms/)?\"#\1$OUT_PORT\2\"#; s#(key=\"SMTPPort\" value=\")[0-9]+#\1$SMTP_PORT#" "$SITE/web.config"
 export CENTRAL_CONNECTION="Data Source=127.0.0.1,$SQL_PORT;Initial Catalog=CSLNCentral;User ID=sa;Password=MelraBex"
 

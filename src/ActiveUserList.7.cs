@@ -21,8 +21,7 @@ public partial class ActiveUserList : DataProcessorsBase
         try {
             CheckRegistry();
             LoadSystemSetting();
-            GetConnectionString();
-            m_GlobalModuleList.CreateModuleIndex();
+            FinalizeSetting();
             LoadSystemFlags();
             SystemPerformance.AddCheckPoint("LoadSystemSetting");
 

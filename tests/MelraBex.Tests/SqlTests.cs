@@ -217,31 +217,6 @@ namespace MelraBex.Tests
             }
         }
 
-        // J4: with the update-log database set, detail logs of catalogue updates go to its LogsInsert procedure
-        [Fact]
-        public void CatalogueUpdateLogGoesToTheUpdateLogsDatabase()
-        {
-            string logs = DataProcessorsBase.m_UpdateLogsConnection;
-            try
-            {
-                DataProcessorsBase.m_UpdateLogsConnection = Sql.ConnectionTo("SQLUpdateLogs");
-                string update = "UPDATE LibraryCatalog SET Title=N'Dune' WHERE RecordID=" + Environment.TickCount;
-                DataProcessorsBase.SaveSQLDetailLogs(update, "10.0.0.5");
-                DataProcessorsBase.SaveSQLDetailLogs("UPDATE StateData SET StateData='x'", "10.0.0.5");
-                using (BzObject bz = new BzObject(new ProcessHandle(null, Sql.ConnectionTo("SQLUpdateLogs"))))
-                {
-                    Assert.True(bz.OpenQuery("SELECT TOP 1 IPAddress, Info FROM UpdateLogs WITH(NOLOCK) ORDER BY RecordID DESC"));
-                    Assert.Equal("10.0.0.5", bz.ValueString("IPAddress"));
-                    Assert.Equal(update, bz.ValueString("Info"));
-                    bz.CloseQuery();
-                }
-            }
-            finally
-            {
-                DataProcessorsBase.m_UpdateLogsConnection = logs;
-            }
-        }
-
         // D7: with detail logging on, each query becomes a system job whose handler writes the SQL detail log
         [Fact]
         public void DetailLogJobWritesTheQueryToTheLogFile()

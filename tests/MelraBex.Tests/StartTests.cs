@@ -18,6 +18,7 @@ namespace MelraBex.Tests
         readonly string siteLogs = DataProcessorsBase._staticWorkingDir;
         readonly object appVPath = AppDomain.CurrentDomain.GetData(".appVPath"), appPath = AppDomain.CurrentDomain.GetData(".appPath");
         readonly bool resume = ActiveUserList.SYSFLAG_SESSIONRESUME;
+        readonly string updateLogs = DataProcessorsBase.m_UpdateLogsConnection;
         readonly SqlServerFixture sql;
         readonly string site, settings;
         ActiveUserList app;
@@ -79,6 +80,7 @@ namespace MelraBex.Tests
             AppDomain.CurrentDomain.SetData(".appVPath", appVPath);
             AppDomain.CurrentDomain.SetData(".appPath", appPath);
             ActiveUserList.SYSFLAG_SESSIONRESUME = resume;
+            DataProcessorsBase.m_UpdateLogsConnection = updateLogs;
             try { Directory.Delete(root, true); } catch (IOException) { }   // background threads may still be writing a log file there
         }
 
@@ -144,14 +146,47 @@ namespace MelraBex.Tests
             Assert.Equal(12, back.ValueInt("age"));
         }
 
-        // D2: a settings file naming the database by keys; the start builds the connection that reads and writes rows
+        // D2: the shipped settings name the database by keys; the start builds the connection that reads and writes rows
         [Fact]
         public void SettingsKeysNameTheDatabase()
         {
-            Settings("<MASTERCONNECTION>.*</MASTERCONNECTION>", "<SQLSERVER>127.0.0.1," + sql.Port + "</SQLSERVER><DATABASE>WebSrv</DATABASE><UID>sa</UID><PWD>MelraBex</PWD>");
             Start(new ActiveUserList());
             ActiveUserList.SaveStateData(7, "StartKeys", "on");
             Assert.Equal("on", app.GetSingleColumnDataString("SELECT StateData FROM StateData WITH(NOLOCK) WHERE StateKey='StartKeys'"));
+        }
+
+        // W14: the start gives the settings file's MAINMENU as the main menu, and lists for the top and bottom menus it lacks
+        [Fact]
+        public void StartGivesTheNamedMenus()
+        {
+            Start(new ActiveUserList());
+            Assert.Same(app.m_WebMenuList["mainmenu"], app.MainMenu);
+            Assert.Equal("homepage.aspx", app.MainMenu[0].m_ScriptName);
+            Assert.Equal("topmenu", app.TopMenu.m_MenuName);
+            Assert.Empty(app.BottomMenu);
+        }
+
+        // J4, D7: the start points the update-log connection at the site's server; detail logs of catalogue updates
+        // (only those) go to SQLUpdateLogs' LogsInsert procedure
+        [Fact]
+        public void CatalogueUpdateLogsGoToTheUpdateLogsDatabase()
+        {
+            Start(new ActiveUserList());
+            Assert.Contains("database=SQLUpdateLogs;", DataProcessorsBase.m_UpdateLogsConnection);
+            Assert.Contains("server=127.0.0.1," + sql.Port + ";", DataProcessorsBase.m_UpdateLogsConnection);
+            string update = "UPDATE LibraryCatalog SET Title=N'Dune' WHERE RecordID=" + Environment.TickCount;
+            DataProcessorsBase.SaveSQLDetailLogs(update, "10.0.0.5");
+            DataProcessorsBase.SaveSQLDetailLogs(update + "1", "10.0.0.6");
+            DataProcessorsBase.SaveSQLDetailLogs("UPDATE StateData SET StateData='x'", "10.0.0.5");      // not a catalogue update
+            using (BzObject bz = new BzObject(new ProcessHandle(null, sql.ConnectionTo("SQLUpdateLogs"))))
+            {
+                Assert.True(bz.OpenQuery("SELECT TOP 2 IPAddress, Info FROM UpdateLogs WITH(NOLOCK) ORDER BY RecordID DESC"));
+                Assert.Equal(update + "1", bz.ValueString("Info"));
+                bz.MoveNext();
+                Assert.Equal("10.0.0.5", bz.ValueString("IPAddress"));
+                Assert.Equal(update, bz.ValueString("Info"));
+                bz.CloseQuery();
+            }
         }
 
         void Execute(string query)
