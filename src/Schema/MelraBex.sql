@@ -2,6 +2,9 @@
 -- WebSrv is the site's own database (DataProcessorsBase.m_UserDB); Financial holds the "StaffInfo" backup,
 -- SQLUpdateLogs the SQL update journal (LogsInsert), Projects the IP table of InsertNewIPAddress.
 -- Every table has the identity column RecordID that BzObject.Insert reads back through @@IDENTITY.
+-- RESTOREGMS (WGMSRecord.RestoreWGMSRecord, which nothing calls) is left out: the code does not show the history
+-- table its @HISTRECORDID points at (the only history table it names, XMLMasterTableSubmited, is read by
+-- GetHistoryXMLString and BuildModifiedItemList, but nothing fills it and nothing ties it to RESTOREGMS).
 
 CREATE DATABASE WebSrv
 GO
@@ -287,6 +290,42 @@ CREATE TABLE XMLMasterTable (
     LastUpdate datetime NULL
 )
 GO
+-- the re-entry (复录) buffer: a second entry of XMLMasterTable rows, GMSID being the re-entered row's RecordID
+CREATE TABLE XML文档复录 (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    PersonID int NOT NULL,
+    ModuleID int NOT NULL,
+    UserID int NULL,
+    GMSID int NULL,
+    ParentRecordID int NULL,
+    ParentItemID int NULL,
+    UpdateModuleID int NULL,
+    IDKey nvarchar(100) NULL,
+    IDValue nvarchar(200) NULL,
+    Brief nvarchar(max) NULL,
+    XMLText nvarchar(max) NULL,
+    ModuleState nvarchar(max) NULL,
+    Size int NULL,
+    Status int NULL,
+    Notes nvarchar(500) NULL,
+    CreateTime datetime NULL,
+    LastUpdate datetime NULL
+)
+GO
+CREATE TABLE UserProfile (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    LibraryID int NULL,
+    GroupID int NULL,
+    DepartmentID int NULL,
+    OriginalID int NULL,
+    FullName nvarchar(50) NULL,
+    PersonalID varchar(20) NULL,
+    Mobile varchar(20) NULL,
+    Gender nvarchar(10) NULL,
+    Disable bit NOT NULL DEFAULT (0),
+    LastUpdate datetime NULL
+)
+GO
 CREATE TABLE GMSSearch (
     RecordID int IDENTITY(1,1) NOT NULL,
     IndexData int NOT NULL,
@@ -435,6 +474,21 @@ BEGIN
         UPDATE BackupData SET BackupData = @BackupData WHERE DataType = @DataType AND GroupID = @GroupID
     ELSE
         INSERT INTO BackupData (DataType, GroupID, BackupData) VALUES (@DataType, @GroupID, @BackupData)
+END
+GO
+-- BackupWGMSRecord (a submit with backup): adds the XMLMasterTable row @RECORDID to the re-entry buffer, once; a
+-- re-entry already there (ModuleID>=0, as GetVerificationRecordID reads it) is kept
+CREATE PROCEDURE BACKUPGMS
+    @RECORDID int
+AS
+BEGIN
+    SET NOCOUNT ON
+    IF NOT EXISTS (SELECT RecordID FROM XML文档复录 WHERE ModuleID >= 0 AND GMSID = @RECORDID)
+        INSERT INTO XML文档复录 (PersonID, ModuleID, UserID, GMSID, ParentRecordID, ParentItemID, UpdateModuleID, IDKey, IDValue,
+            Brief, XMLText, ModuleState, Size, Status, Notes, CreateTime, LastUpdate)
+        SELECT PersonID, ModuleID, UserID, RecordID, ParentRecordID, ParentItemID, UpdateModuleID, IDKey, IDValue,
+            Brief, XMLText, ModuleState, Size, Status, Notes, CreateTime, LastUpdate
+        FROM XMLMasterTable WHERE RecordID = @RECORDID
 END
 GO
 CREATE PROCEDURE SaveRequestsHistory

@@ -210,5 +210,66 @@ namespace MelraBex.Tests
             Assert.NotNull(ActiveUserConnections.Cache.GetExistingCacheObject(bare));
             Assert.True(SessionTests.Request(kept, login).m_CurrentUser.m_Login);
         }
+
+        // F2: the site's module 612 and a person of its UserProfile
+        int StartWithPerson()
+        {
+            Settings("</APPSETTING>", "<INPUTCTRL name='Reader' moduleid='612' onetomany='true'><ITEM Name='name' ItemType='KEYIN' datatype='nvarchar' Length='20'/>" +
+                "<ITEM Name='age' ItemType='KEYIN' datatype='int'/></INPUTCTRL></APPSETTING>");
+            Start(new SiteApp());
+            using (BzObject bz = new BzObject(new ProcessHandle(null, sql.ConnectionString)))
+            {
+                bz.AddItem("FullName", "O'Neil");
+                return bz.Insert("UserProfile");
+            }
+        }
+
+        // the person's record of module 612 submitted through a page; in re-entry mode when the query names ReEnterRecID,
+        // as a site page takes it from the links WebPageLib.18.cs builds
+        ReaderPage Submit(int person, string query, string age)
+        {
+            ReaderPage page = PageFormTests.Request(() => new ReaderPage(), 31, UserSessionBase.LEVEL_NORMALUSER, query,
+                "_1PersonID", person.ToString(), "_1ModuleID", "612", "name", "O'Neil", "_1age", age, "_9job", "save");
+            page.m_ReEnterRecID = page.CommandInt("ReEnterRecID");
+            PageFormTests.TakeUserInput(page);
+            Assert.True(page.SaveWGMSRecordEditForm());
+            return page;
+        }
+
+        // F2: a submit updates the person's UserProfile LastUpdate and adds the record to the re-entry buffer (BACKUPGMS)
+        [Fact]
+        public void SubmittedPersonRecordIsStampedAndAddedToTheReEntryBuffer()
+        {
+            int person = StartWithPerson();
+            ReaderPage page = Submit(person, "", "12");
+            int reentry = page.CurrentWGMSRecord.GetVerificationRecordID(page.RecordID);
+            Assert.True(reentry > 0);
+            Assert.Equal(page.RecordID, page.CurrentWGMSRecord.GetVerificationMasterRecordID(reentry));
+            Assert.InRange(app.GetSingleColumnDataDateTime("SELECT LastUpdate FROM UserProfile WHERE RecordID=" + person),
+                DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+            string errors = File.ReadAllText(root + "LogFiles/" + DataProcessorsBase._ErrorLogFile);
+            Assert.DoesNotContain("'UserProfile'", errors);
+            Assert.DoesNotContain("BACKUPGMS", errors);
+            Assert.DoesNotContain("XML文档复录", errors);
+        }
+
+        // F2: a page in re-entry mode saves the record into XML文档复录; the two entries compare the same, then differ
+        [Fact]
+        public void ReEnteredRecordIsComparedWithTheFirstEntry()
+        {
+            int person = StartWithPerson();
+            ReaderPage page = Submit(person, "", "12");
+            int master = page.RecordID, reentry = page.CurrentWGMSRecord.GetVerificationRecordID(master);
+            string query = "RecordID=" + reentry + "&ReEnterRecID=" + master;
+
+            ReaderPage same = Submit(person, query, "12");
+            Assert.Equal(reentry, same.RecordID);
+            Assert.Equal(1, same.CheckReEnterDataIdentical(person, 612, master));
+
+            ReaderPage other = Submit(person, query, "13");
+            Assert.Equal(13, other.CurrentWGMSRecord.LoadWGMSRecordModule(other.CurrentUserGroup, person, 612).ValueInt("age"));
+            Assert.Equal(-1, other.CheckReEnterDataIdentical(person, 612, master));
+            Assert.Equal(12, page.CurrentWGMSRecord.LoadWGMSRecordModule(page.CurrentUserGroup, person, 612).ValueInt("age"));
+        }
     }
 }
