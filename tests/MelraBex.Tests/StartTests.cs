@@ -127,25 +127,6 @@ namespace MelraBex.Tests
             Assert.Equal("www.marcxml.com.HomePage", page?.GetType().FullName);
         }
 
-        // F1, F2: a module of the settings file is found by its moduleid after the start; a person record of it posted to a
-        // page is saved by SaveWGMSRecordEditForm and loads back by that id
-        [Fact]
-        public void SettingsModuleIsFoundByIdAndItsPersonRecordSavedThroughAPage()
-        {
-            Settings("</APPSETTING>", "<INPUTCTRL name='Reader' moduleid='612' onetomany='true'><ITEM Name='name' ItemType='KEYIN' datatype='nvarchar' Length='20'/>" +
-                "<ITEM Name='age' ItemType='KEYIN' datatype='int'/></INPUTCTRL></APPSETTING>");
-            Start(new SiteApp());
-            Assert.Same(app.m_GlobalModuleList["reader"], GMSModuleCollection.GetModuleInfoByModuleID(612));
-
-            ReaderPage page = PageFormTests.Request(() => new ReaderPage(), 31, UserSessionBase.LEVEL_NORMALUSER, "",
-                "_1PersonID", "8201", "_1ModuleID", "612", "name", "O'Neil", "_1age", "12", "_9job", "save");
-            PageFormTests.TakeUserInput(page);
-            Assert.True(page.SaveWGMSRecordEditForm());
-            PageDataSet back = page.CurrentWGMSRecord.LoadWGMSRecordModule(page.CurrentUserGroup, 8201, 612);
-            Assert.Equal("O'Neil", back.ItemString("name"));
-            Assert.Equal(12, back.ValueInt("age"));
-        }
-
         // D2: the shipped settings name the database by keys; the start builds the connection that reads and writes rows
         [Fact]
         public void SettingsKeysNameTheDatabase()
@@ -271,12 +252,18 @@ namespace MelraBex.Tests
             return page;
         }
 
-        // F2: a submit updates the person's UserProfile LastUpdate and adds the record to the re-entry buffer (BACKUPGMS)
+        // F1, F2: a module of the settings file is found by its moduleid after the start; a person record of it posted to a
+        // page is saved by SaveWGMSRecordEditForm and loads back by that id, the person's UserProfile gets its LastUpdate
+        // and the record is added to the re-entry buffer (BACKUPGMS)
         [Fact]
-        public void SubmittedPersonRecordIsStampedAndAddedToTheReEntryBuffer()
+        public void SettingsModuleIsFoundByIdAndItsPersonRecordSavedThroughAPage()
         {
             int person = StartWithPerson();
+            Assert.Same(app.m_GlobalModuleList["reader"], GMSModuleCollection.GetModuleInfoByModuleID(612));
             ReaderPage page = Submit(person, "", "12");
+            PageDataSet back = page.CurrentWGMSRecord.LoadWGMSRecordModule(page.CurrentUserGroup, person, 612);
+            Assert.Equal("O'Neil", back.ItemString("name"));
+            Assert.Equal(12, back.ValueInt("age"));
             int reentry = page.CurrentWGMSRecord.GetVerificationRecordID(page.RecordID);
             Assert.True(reentry > 0);
             Assert.Equal(page.RecordID, page.CurrentWGMSRecord.GetVerificationMasterRecordID(reentry));
