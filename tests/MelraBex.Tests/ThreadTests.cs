@@ -303,6 +303,7 @@ namespace MelraBex.Tests
         public void SchedulerRunsADueItemAndKeepsItsCounts()
         {
             // an item due this minute is picked up by the polling thread and run off it; its next run moves a slot on
+            while (DateTime.Now.Second > 50) Thread.Sleep(100);     // the thread polls every 5 s: a poll in this minute
             int statusInside = -1;
             ManualResetEventSlim ran = new ManualResetEventSlim();
             ScheduleSetting due = new ScheduleSetting(DateTime.Now.AddMilliseconds(300))
