@@ -1,9 +1,12 @@
 #!/usr/bin/env bash
 # Start check: brings the site up with site/start.sh, asks for the home page and twice for a static file
-# (the second answer comes from the module's file cache), then runs of mixed requests and of a blocked file type,
+# (the second answer comes from the module's file cache) and for a made box image, then runs of mixed requests and of a blocked file type,
 # looks at the start-up log and stops the site.
 set -uo pipefail
 cd "$(dirname "$0")/.."
+# the box images of a rounded-corner table are made by the library when it first builds one (BuilderTests does)
+[ -f site/images/BOXFFFFE6/table-heading-bg.gif ] ||
+    bash tests/run.sh -method MelraBex.Tests.BuilderTests.RoundedCornerTableGetsTheBoxImagesOfItsColour > /dev/null
 url=$(bash site/start.sh | tail -1)
 base=${url%HomePage.aspx}
 fail=0
@@ -17,6 +20,7 @@ check "a folder is sent to its default page" 'curl -s -m 60 -i "${base}lib123/" 
 curl -s -m 60 -o /dev/null "${base}stylesheet.css"
 css=$(curl -s -m 60 -i "${base}stylesheet.css")
 check "a static file is sent by the URL module" 'grep -q "Cache-Control: public" <<<"$css" && grep -qF "$(cat site/stylesheet.css)" <<<"$css"'
+check "a made box image is served" 'curl -s -m 60 "${base}images/BOXFFFFE6/table-heading-bg.gif" | cmp -s - site/Images/BOXFFFFE6/table-heading-bg.gif'
 # 200 requests as a browser mixes them: the home page, a missing file, a new file (its first answer and a cached
 # one) and a cached file; each file answer carries the file alone, with no error page after it
 mix() {

@@ -59,6 +59,35 @@ namespace MelraBex.Tests
             Assert.Contains("</form>", html);
         }
 
+        // B1 on the shipped site/: a rounded-corner table makes the box images of its colour from Images\BaseImages, whose
+        // grey palette entries (DEDEDE) become the colour; the style names them under images/ (site/Images is site/images)
+        [Fact]
+        public void RoundedCornerTableGetsTheBoxImagesOfItsColour()
+        {
+            ActiveUserList app = ActiveUserList.m_Application;
+            string root = app.m_RootDir, site = Path.GetDirectoryName(typeof(BuilderTests).Assembly.Location);
+            while (!Directory.Exists(Path.Combine(site, "site")))
+                site = Path.GetDirectoryName(site);
+            app.m_RootDir = Path.Combine(site, "site") + "/";
+            try
+            {
+                WebPageLib page = FormTests.NewPage();
+                TableBuilder table = new TableBuilder(page, 300, 0, "TableTitle1", "TableContent1");
+                table.SetTableStyle(TABLESTYLE.ROUNDEDCORNERS);
+                table.BuildDisplayTable(null);
+                table.BuildTableItem("IP ADDRESS", 0, "10.0.0.9");
+                Assert.Contains("background-image: url(images/BOXFFFFE6/table-heading-bg.gif);", table.GetHTMLString());
+                Assert.Equal(14, Directory.GetFiles(app.m_RootDir + "Images/BOXFFFFE6", "*.gif").Length);
+
+                page.BuildImages("3366CC");
+                Assert.Equal(new byte[] { 0x33, 0x66, 0xCC }, File.ReadAllBytes(app.m_RootDir + "images/BOX3366CC/table-top-bg.gif").Skip(13).Take(3));
+            }
+            finally
+            {
+                app.m_RootDir = root;
+            }
+        }
+
         [Fact]
         public void OptionListStartsNewRowAtLayoutEntry()
         {

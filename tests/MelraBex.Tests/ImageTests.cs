@@ -286,7 +286,7 @@ namespace MelraBex.Tests
             Assert.Same(missing, found);
             Assert.Equal(new Size(40, 20), SizeOf(found.Content));   // narrower than 150: not scaled
 
-            // the group's image utility: its own cache by id, the default picture for a missing image
+            // the group's image utility: its own cache by id, the site's images\A_nopic.gif for a missing image
             ImageUtility images = new ImageUtility(new GroupProfile(Group), Sql.ConnectionString, "images");
             FileCacheItem cached = images.GetImageCacheItem(403, 81);
             Assert.Equal(found.Content, cached.Content);
@@ -295,7 +295,12 @@ namespace MelraBex.Tests
             byte[] defaultPic = ImageUtility.DefaultPic;
             try
             {
-                ImageUtility.DefaultPic = new byte[] { 71, 73, 70 };
+                ImageUtility.DefaultPic = null;
+                string site = Path.GetDirectoryName(typeof(ImageTests).Assembly.Location);
+                while (!Directory.Exists(Path.Combine(site, "site")))
+                    site = Path.GetDirectoryName(site);
+                App.m_RootDir = Path.Combine(site, "site") + "/";
+                byte[] nopic = File.ReadAllBytes(App.m_RootDir + "images/A_nopic.gif");
                 PostRequest get = new PostRequest("getimage.aspx", "text/plain", new byte[0]);
                 HttpContext context = new HttpContext(get);
                 images.SendImage(context.Response, UPLOADTYPE.场景照片, 81);
@@ -303,12 +308,13 @@ namespace MelraBex.Tests
                 images.SendImage(context.Response, 403, 0, 0, null);
                 context.Response.Flush();
                 byte[] sent = get.Sent.ToArray();
-                Assert.Equal(found.Content.Length + 3, sent.Length);
-                Assert.Equal(new byte[] { 71, 73, 70 }, new ArraySegment<byte>(sent, found.Content.Length, 3));
+                Assert.Equal(found.Content.Length + nopic.Length, sent.Length);
+                Assert.Equal(nopic, new ArraySegment<byte>(sent, found.Content.Length, nopic.Length));
             }
             finally
             {
                 ImageUtility.DefaultPic = defaultPic;
+                App.m_RootDir = dir;
             }
 
             // a raw body (no form parts): copied to the log folder, file name, type and data offset parsed from it
