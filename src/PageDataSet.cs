@@ -5607,10 +5607,7 @@ namespace MelraBex
 				strsql.Append(") WHERE G.ProjectID = ");
 				strsql.Append(projrctid);
 				strsql.Append(" GROUP BY G.RecordID ");
-				// Because of the LEFT JOIN, a group with no members still yields one row, so
-				// COUNT(*) is 1 for it. With counts of 2, 1 and 1, TOP 1 picks one of the two
-				// groups at 1.
-				strsql.Append(" ORDER BY COUNT(*)");
+				strsql.Append(" ORDER BY COUNT(M.RecordID)");
 				RecordID = igetter.SingleIntValue(strsql.ToString());
 				if( RecordID == 0)
 				{

@@ -326,6 +326,64 @@ CREATE TABLE UserProfile (
     LastUpdate datetime NULL
 )
 GO
+-- persons and groups: the site's groups (LibraryProfile, as BuilderPersonOwnerGroupNameList and SystemIDContainer read
+-- it), rights (AccessRights: Category 0 modules, 1 projects; TargetType 10 with Status 0 puts AccessID, a person, in
+-- group TargetID), group membership (MemberLink), departments, research projects with their groups and members
+CREATE TABLE LibraryProfile (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    Library nvarchar(100) NULL,
+    SystemID nvarchar(50) NULL,
+    Status int NULL,
+    RecordType int NULL
+)
+GO
+CREATE TABLE AccessRights (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    GroupID int NULL,
+    TargetID int NULL,
+    AccessID int NULL,
+    TargetType int NULL,
+    Category int NULL,
+    Status int NULL,
+    AccessRights nvarchar(max) NULL
+)
+GO
+CREATE TABLE MemberLink (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    MemberID int NULL,
+    GroupID int NULL
+)
+GO
+CREATE TABLE Department (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    Name nvarchar(100) NULL
+)
+GO
+CREATE TABLE ResearchProject (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    GroupID int NULL,
+    Title nvarchar(200) NULL,
+    HasExpression int NULL,
+    VisibleCondition nvarchar(max) NULL
+)
+GO
+CREATE TABLE 课题组信息 (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    ProjectID int NULL,
+    GroupID int NULL,
+    Title nvarchar(200) NULL,
+    CtrlData nvarchar(max) NULL
+)
+GO
+CREATE TABLE 课题组成员 (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    ProjectID int NULL,
+    PersonID int NULL,
+    ProjectGroupID int NULL,
+    GroupID int NULL,
+    CreateTime datetime NULL
+)
+GO
 CREATE TABLE GMSSearch (
     RecordID int IDENTITY(1,1) NOT NULL,
     IndexData int NOT NULL,

@@ -15,7 +15,7 @@ namespace MelraBex.Tests
         {
         }
 
-        static int Insert(string table, params object[] items)
+        internal static int Insert(string table, params object[] items)
         {
             using (var row = new BzObject())
             {

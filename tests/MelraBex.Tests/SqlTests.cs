@@ -11,7 +11,8 @@ using Xunit;
 namespace MelraBex.Tests
 {
     // Runs the SQL Server stand-in of stubs/sqlserver (tests/run.sh builds it) with the shipped schema
-    // src/Schema/MelraBex.sql on a free loopback port; stopped when the collection is done.
+    // src/Schema/MelraBex.sql and the central server's stubs/central/central.sql on a free loopback port; stopped when
+    // the collection is done.
     public class SqlServerFixture : IDisposable
     {
         public readonly int Port;
@@ -29,8 +30,12 @@ namespace MelraBex.Tests
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            // the site's schema and the central server's, one after the other as site/start.sh loads them
+            string schema = data + ".sql";
+            File.WriteAllText(schema, File.ReadAllText(Path.Combine(root, "src", "Schema", "MelraBex.sql")) +
+                File.ReadAllText(Path.Combine(root, "stubs", "central", "central.sql")));
             server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\" \"{3}\"", exe, Port,
-                Path.Combine(root, "src", "Schema", "MelraBex.sql"), data)) { UseShellExecute = false, RedirectStandardOutput = true });
+                schema, data)) { UseShellExecute = false, RedirectStandardOutput = true });
             string ready = server.StandardOutput.ReadLine();
             if (ready == null || !ready.StartsWith("SQL Server stand-in on"))
                 throw new InvalidOperationException("SQL Server stand-in did not start: " + ready);
@@ -50,6 +55,7 @@ namespace MelraBex.Tests
             server.WaitForExit(5000);
             server.Dispose();
             Directory.Delete(data, true);
+            File.Delete(data + ".sql");
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Web.UI;
 using MelraBex;
@@ -254,11 +255,15 @@ namespace MelraBex.Tests
 
         // F1, F2: a module of the settings file is found by its moduleid after the start; a person record of it posted to a
         // page is saved by SaveWGMSRecordEditForm and loads back by that id, the person's UserProfile gets its LastUpdate
-        // and the record is added to the re-entry buffer (BACKUPGMS)
+        // and the record is added to the re-entry buffer (BACKUPGMS); the person, of library A and given library B by an
+        // AccessRights row, loads with both as owner groups and the profile through the site's module 个人信息
         [Fact]
         public void SettingsModuleIsFoundByIdAndItsPersonRecordSavedThroughAPage()
         {
             int person = StartWithPerson();
+            int a = CacheTests.Insert("LibraryProfile", "Library", "东区分馆"), b = CacheTests.Insert("LibraryProfile", "Library", "西区分馆");
+            Execute("UPDATE UserProfile SET LibraryID=" + a + " WHERE RecordID=" + person);
+            CacheTests.Insert("AccessRights", "TargetID", b, "TargetType", 10, "Status", 0, "AccessID", person);
             Assert.Same(app.m_GlobalModuleList["reader"], GMSModuleCollection.GetModuleInfoByModuleID(612));
             ReaderPage page = Submit(person, "", "12");
             PageDataSet back = page.CurrentWGMSRecord.LoadWGMSRecordModule(page.CurrentUserGroup, person, 612);
@@ -269,10 +274,15 @@ namespace MelraBex.Tests
             Assert.Equal(page.RecordID, page.CurrentWGMSRecord.GetVerificationMasterRecordID(reentry));
             Assert.InRange(app.GetSingleColumnDataDateTime("SELECT LastUpdate FROM UserProfile WHERE RecordID=" + person),
                 DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+            WGMSRecord loaded = new WGMSRecord(DATABASETYPE.PRODUCTION, 0, person, true);
+            Assert.Equal(new[] { "东区分馆", "西区分馆" }, loaded.RecordOwnerList.ConvertAll(group => group.Title).OrderBy(name => name));
+            Assert.Equal("O'Neil", loaded.UserProfile.ItemString("fullname"));
             string errors = File.ReadAllText(root + "LogFiles/" + DataProcessorsBase._ErrorLogFile);
             Assert.DoesNotContain("'UserProfile'", errors);
             Assert.DoesNotContain("BACKUPGMS", errors);
             Assert.DoesNotContain("XML文档复录", errors);
+            Assert.DoesNotContain("Invalid object name", errors);
+            Assert.DoesNotContain("Invalid column name", errors);
         }
 
         // F2: a page in re-entry mode saves the record into XML文档复录; the two entries compare the same, then differ
@@ -292,6 +302,51 @@ namespace MelraBex.Tests
             Assert.Equal(13, other.CurrentWGMSRecord.LoadWGMSRecordModule(other.CurrentUserGroup, person, 612).ValueInt("age"));
             Assert.Equal(-1, other.CheckReEnterDataIdentical(person, 612, master));
             Assert.Equal(12, page.CurrentWGMSRecord.LoadWGMSRecordModule(page.CurrentUserGroup, person, 612).ValueInt("age"));
+        }
+
+        // F3: a form script run in submit mode for a person of the project's group puts the person in the project group
+        // with the fewest members and reads that group back until CLEANPROJECTGROUP; GETDEPARTMENTNAME reads Department
+        [Fact]
+        public void ScriptAssignsThePersonToTheSmallestProjectGroup()
+        {
+            int person = StartWithPerson();
+            Execute("UPDATE UserProfile SET LibraryID=8801 WHERE RecordID=" + person);
+            int project = CacheTests.Insert("ResearchProject", "GroupID", 8801, "Title", "阅读推广");
+            int full = CacheTests.Insert("课题组信息", "ProjectID", project, "Title", "一组", "CtrlData", "<A/>");
+            int empty = CacheTests.Insert("课题组信息", "ProjectID", project, "Title", "二组", "CtrlData", "<B/>");
+            CacheTests.Insert("课题组成员", "ProjectID", project, "ProjectGroupID", full, "PersonID", person + 1000);
+            int department = CacheTests.Insert("Department", "Name", "少儿部");
+            ReaderPage page = Submit(person, "", "12");
+            // the person's module data on the submitting page, as WebPageLib.18.cs builds a sub-module's
+            PageDataSet data = new PageDataSet(page.m_ProcessHandle, page.PageModuleInfo, page.CurrentWGMSRecord, page.CurrentUserGroup);
+            Func<string, string> run = script => data.ScriptExecute("return " + script).ToString();
+
+            Assert.Equal("阅读推广/二组", run("RANDOMASSIGNPROJECTGROUP(\"大随机\", " + project + ")"));
+            Assert.Equal(empty.ToString(), run("GETPROJECTGROUPID(" + project + ")"));
+            Assert.Equal("阅读推广", run("GETPROJECTTITLE(" + project + ")"));
+            Assert.Equal("二组", run("GETPROJECTGROUPTITLE(" + project + ")"));
+            Assert.Equal("<B/>", run("GETPROJECTGROUPCTRLDATA(" + project + ")"));
+            run("CLEANPROJECTGROUP(" + project + ")");
+            Assert.Equal("0", run("GETPROJECTGROUPID(" + project + ")"));
+            Assert.Equal("少儿部", run("GETDEPARTMENTNAME(" + department + ")"));
+            Assert.Equal("", run("GETDEPARTMENTNAME(0)"));
+        }
+
+        // W7: module rights (Category 0) and project rights (Category 1) of AccessRights rows are read back as rights XML;
+        // removing the user's rights deletes the module row
+        [Fact]
+        public void AccessRightsRowsAreReadBackAndRemoved()
+        {
+            Start(new ActiveUserList());
+            CacheTests.Insert("AccessRights", "GroupID", 8802, "TargetID", 61, "AccessID", 31, "TargetType", 1, "Category", 0, "AccessRights", "<ACCESSRIGHTS books='5'/>");
+            CacheTests.Insert("AccessRights", "GroupID", 8802, "TargetID", 61, "AccessID", 31, "TargetType", 1, "Category", 1, "AccessRights", "<ACCESSRIGHTS books='7'/>");
+            ObjectIndexContainer<AccessRights> list = app.GetModuleAccessRightsList(8802, 61, ACCESSRIGHTSTYPE.OPERATOR);
+            Assert.Equal(5u, list["31"].GetAccessRights("books", 0));
+            Assert.Equal(5u, app.GetModuleAccessRights(8802, 61, ACCESSRIGHTSTYPE.OPERATOR, 31).GetAccessRights("books", 0));
+            Assert.Equal(7u, app.GetProjectAccessRights(8802, 61, ACCESSRIGHTSTYPE.OPERATOR, 31).GetAccessRights("books", 0));
+            app.RemoveUserAcessRights(8802, 61, 31, ACCESSRIGHTSTYPE.OPERATOR);
+            Assert.Empty(app.GetModuleAccessRightsList(8802, 61, ACCESSRIGHTSTYPE.OPERATOR));
+            Assert.Equal(7u, app.GetProjectAccessRights(8802, 61, ACCESSRIGHTSTYPE.OPERATOR, 31).GetAccessRights("books", 0));
         }
     }
 }
