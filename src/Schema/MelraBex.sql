@@ -3,8 +3,9 @@
 -- SQLUpdateLogs the SQL update journal (LogsInsert), Projects the IP table of InsertNewIPAddress.
 -- Every table has the identity column RecordID that BzObject.Insert reads back through @@IDENTITY.
 -- RESTOREGMS (WGMSRecord.RestoreWGMSRecord, which nothing calls) is left out: the code does not show the history
--- table its @HISTRECORDID points at (the only history table it names, XMLMasterTableSubmited, is read by
--- GetHistoryXMLString and BuildModifiedItemList, but nothing fills it and nothing ties it to RESTOREGMS).
+-- table its @HISTRECORDID points at. XMLMasterTableSubmited, the submitted versions of a record that
+-- GetHistoryXMLString and BuildModifiedItemList read, is here as a table alone: nothing in the code fills it (it has
+-- no trigger or writer) and nothing ties it to RESTOREGMS.
 
 CREATE DATABASE WebSrv
 GO
@@ -310,6 +311,50 @@ CREATE TABLE XML文档复录 (
     Notes nvarchar(500) NULL,
     CreateTime datetime NULL,
     LastUpdate datetime NULL
+)
+GO
+-- record versions, module records, volunteers and posts of a document, the type-8 image, terminals:
+-- XMLMasterTableSubmited (EMRID: the XMLMasterTable record; nothing fills it) for GetHistoryXMLString and BuildModifiedItemList;
+-- 电子病历 for ActiveUserList.GetModuleDataObject; 志愿者登记 and Blogs for DocumentsObject.GetVolunteerReport and
+-- GetPostCount; cslninformation for CreateImageCacheItem and SendImage; TerminalRegister for WebPageLib.TerminalID
+CREATE TABLE XMLMasterTableSubmited (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    EMRID int NOT NULL,
+    XMLText nvarchar(max) NULL
+)
+GO
+CREATE TABLE 电子病历 (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    UserID int NOT NULL,
+    ModuleID int NOT NULL,
+    ParentRecordID int NULL,
+    ParentItemID int NULL,
+    XMLText nvarchar(max) NULL,
+    CreateTime datetime NULL
+)
+GO
+CREATE TABLE 志愿者登记 (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    DocId int NOT NULL,
+    PatronID int NOT NULL,
+    CreateTime datetime NULL
+)
+GO
+CREATE TABLE Blogs (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    DocID int NOT NULL
+)
+GO
+CREATE TABLE cslninformation (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    ImageSize int NULL,
+    Bitmap varbinary(max) NULL
+)
+GO
+CREATE TABLE TerminalRegister (
+    RecordID int IDENTITY(1,1) NOT NULL,
+    GroupID int NOT NULL,
+    IPAddr varchar(50) NULL
 )
 GO
 CREATE TABLE UserProfile (

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.CodeDom.Compiler;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Web.UI;
 using MelraBex;
@@ -170,13 +172,16 @@ namespace MelraBex.Tests
             }
         }
 
-        void Execute(string query)
+        // a batch on the site's database with its values as @p0, @p1 ...: the first column of its first row
+        object Execute(string query, params object[] values)
         {
             using (SqlConnection conn = new SqlConnection(sql.ConnectionString))
             using (SqlCommand cmd = new SqlCommand(query, conn))
             {
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
                 conn.Open();
-                cmd.ExecuteNonQuery();
+                return cmd.ExecuteScalar();
             }
         }
 
@@ -292,6 +297,82 @@ namespace MelraBex.Tests
             Assert.Equal(13, other.CurrentWGMSRecord.LoadWGMSRecordModule(other.CurrentUserGroup, person, 612).ValueInt("age"));
             Assert.Equal(-1, other.CheckReEnterDataIdentical(person, 612, master));
             Assert.Equal(12, page.CurrentWGMSRecord.LoadWGMSRecordModule(page.CurrentUserGroup, person, 612).ValueInt("age"));
+        }
+
+        // F2: with the user's flag on, an item whose value differs in the record's submitted versions (XMLMasterTableSubmited)
+        // is flagged, an item with the same value is not, nothing on a record without versions; a record of the site's
+        // 电子病历 table loads as a data set of its module, and one item's value
+        [Fact]
+        public void SubmittedVersionsFlagChangedItemsAndModuleRecordsLoad()
+        {
+            int person = StartWithPerson();
+            ReaderPage none = Submit(person, "", "12");
+            none.m_CurrentUser.m_ShowModifiedFlag = true;
+            Assert.False(none.ShowPopupLink(none.PageModuleInfo["age"]));
+
+            ReaderPage page = Submit(person, "", "12");
+            string[] versions = { "<reader><name>O'Neil</name><age>12</age></reader>", "<reader><name>O'Neil</name><age>13</age></reader>" };
+            Execute("INSERT INTO XMLMasterTableSubmited (EMRID, XMLText) VALUES (@p0, @p1), (@p0, @p2)", page.RecordID, versions[0], versions[1]);
+            page.m_CurrentUser.m_ShowModifiedFlag = true;
+            Assert.True(page.ShowPopupLink(page.PageModuleInfo["age"]));
+            Assert.False(page.ShowPopupLink(page.PageModuleInfo["name"]));
+
+            int id = Convert.ToInt32(Execute("INSERT INTO 电子病历 (UserID, ModuleID, XMLText) VALUES (@p0, 612, @p1); SELECT @@IDENTITY",
+                person, versions[1]));
+            PageDataSet data = app.GetModuleDataObject(612, id);
+            Assert.Equal(id, data.RecordID);
+            Assert.Equal("O'Neil", data.ItemString("name"));
+            Assert.Equal("13", app.GetModuleItemValue(612, id, "age"));
+        }
+
+        // F5: a document lists its volunteers (志愿者登记), newest first, with the name, phone and gender of their UserProfile,
+        // and counts its posts (Blogs), not another document's
+        [Fact]
+        public void DocumentListsItsVolunteersAndCountsItsPosts()
+        {
+            Start(new ActiveUserList());
+            int doc = Convert.ToInt32(Execute("INSERT INTO Documents (LibraryID, Title) VALUES (31, @p0); SELECT @@IDENTITY", "Book fair"));
+            int li = Convert.ToInt32(Execute("INSERT INTO UserProfile (FullName, Mobile, Gender) VALUES (@p0, @p1, '1'); SELECT @@IDENTITY",
+                "Li Lei", "13800000001"));
+            int han = Convert.ToInt32(Execute("INSERT INTO UserProfile (FullName, Mobile, Gender) VALUES (@p0, @p1, '2'); SELECT @@IDENTITY",
+                "Han Meimei", "13800000002"));
+            DateTime signed = new DateTime(2024, 5, 6, 9, 30, 0);
+            Execute("INSERT INTO 志愿者登记 (DocId, PatronID, CreateTime) VALUES (@p0, @p1, @p3), (@p0, @p2, @p3)", doc, li, han, signed);
+            Execute("INSERT INTO Blogs (DocID) VALUES (@p0), (@p0), (@p1)", doc, doc + 1);
+
+            DocumentsObject document = SearchableContent.GlobalDocumentsObject(doc);
+            List<FormDataList> rows = document.GetVolunteerReport().CacheData;
+            Assert.Equal(new[] { han, li }, rows.Select(r => r.RecordID));
+            Assert.Equal(new[] { "Han Meimei|13800000002|女", "Li Lei|13800000001|男" },
+                rows.Select(r => r.ItemString("报名者") + "|" + r.ItemString("电话") + "|" + r.ItemString("性别")));
+            Assert.Equal(signed, rows[0].ValueDateTime("报名时间"));
+            Assert.Equal(2, document.PostCount);
+        }
+
+        // W10: a type-8 image of cslninformation is served with its bytes by the page's image cache and the group's image utility
+        [Fact]
+        public void Type8ImageIsServedFromCslninformation()
+        {
+            Start(new ActiveUserList());
+            byte[] picture = { 71, 73, 70, 56, 57, 97, 1, 0 };
+            int id = Convert.ToInt32(Execute("INSERT INTO cslninformation (ImageSize, Bitmap) VALUES (@p0, @p1); SELECT @@IDENTITY", picture.Length, picture));
+            Assert.Equal(picture, new ReaderPage().GetImageCacheItem(8, id, 31).Content);
+            Assert.Equal(picture, new ImageUtility(new GroupProfile(31), app.GetConnectionString(), "images").GetImageCacheItem(8, id).Content);
+        }
+
+        // W9: a page without a "tno" cookie registers its terminal (TerminalRegister: the page's group and the address) and sets
+        // the cookie to the new id
+        [Fact]
+        public void PageWithoutTerminalCookieRegistersItsTerminal()
+        {
+            Start(new ActiveUserList());
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");     // the site root, for the web.config look-ups of HttpCookie
+            AppDomain.CurrentDomain.SetData(".appPath", root);
+            WebPageLib page = SessionTests.Request(Guid.NewGuid().ToString("N"), null, "10.9.8.7");
+            page.ThisGroupID = 31;                                  // the group a site's login leaves on the page
+            int id = page.TerminalID;
+            Assert.Equal(id.ToString(), page.Response.Cookies["tno"].Value);
+            Assert.Equal("10.9.8.7", app.GetSingleColumnDataString("SELECT IPAddr FROM TerminalRegister WHERE GroupID=31 AND RecordID=" + id));
         }
     }
 }
