@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.CodeDom.Compiler;
 using System.Data.SqlClient;
 using System.IO;
@@ -171,11 +172,14 @@ namespace MelraBex.Tests
             }
         }
 
-        void Execute(string query)
+        // a batch on the site's database, with its values as @p0, @p1 ...
+        void Execute(string query, params object[] values)
         {
             using (SqlConnection conn = new SqlConnection(sql.ConnectionString))
             using (SqlCommand cmd = new SqlCommand(query, conn))
             {
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
                 conn.Open();
                 cmd.ExecuteNonQuery();
             }
@@ -347,6 +351,83 @@ namespace MelraBex.Tests
             app.RemoveUserAcessRights(8802, 61, 31, ACCESSRIGHTSTYPE.OPERATOR);
             Assert.Empty(app.GetModuleAccessRightsList(8802, 61, ACCESSRIGHTSTYPE.OPERATOR));
             Assert.Equal(7u, app.GetProjectAccessRights(8802, 61, ACCESSRIGHTSTYPE.OPERATOR, 31).GetAccessRights("books", 0));
+        }
+
+        // F2: with the user's flag on, an item whose value differs in the record's submitted versions (XMLMasterTableSubmited)
+        // is flagged, an item with the same value is not, nothing on a record without versions; a record of the site's
+        // 电子病历 table loads as a data set of its module, and one item's value
+        [Fact]
+        public void SubmittedVersionsFlagChangedItemsAndModuleRecordsLoad()
+        {
+            int person = StartWithPerson();
+            ReaderPage none = Submit(person, "", "12");
+            none.m_CurrentUser.m_ShowModifiedFlag = true;
+            Assert.False(none.ShowPopupLink(none.PageModuleInfo["age"]));
+
+            ReaderPage page = Submit(person, "", "12");
+            string[] versions = { "<reader><name>O'Neil</name><age>12</age></reader>", "<reader><name>O'Neil</name><age>13</age></reader>" };
+            foreach (string version in versions)
+                CacheTests.Insert("XMLMasterTableSubmited", "EMRID", page.RecordID, "XMLText", version);
+            page.m_CurrentUser.m_ShowModifiedFlag = true;
+            Assert.True(page.ShowPopupLink(page.PageModuleInfo["age"]));
+            Assert.False(page.ShowPopupLink(page.PageModuleInfo["name"]));
+
+            int id = CacheTests.Insert("电子病历", "UserID", person, "ModuleID", 612, "XMLText", versions[1]);
+            PageDataSet data = app.GetModuleDataObject(612, id);
+            Assert.Equal(id, data.RecordID);
+            Assert.Equal("O'Neil", data.ItemString("name"));
+            Assert.Equal("13", app.GetModuleItemValue(612, id, "age"));
+        }
+
+        // F5: a document lists its volunteers (志愿者登记), newest first, with the name, phone and gender of their UserProfile,
+        // and counts its posts (Blogs), not another document's
+        [Fact]
+        public void DocumentListsItsVolunteersAndCountsItsPosts()
+        {
+            Start(new ActiveUserList());
+            int doc = CacheTests.Insert("Documents", "LibraryID", 31, "Title", "Book fair");
+            int li = CacheTests.Insert("UserProfile", "FullName", "Li Lei", "Mobile", "13800000001", "Gender", "1");
+            int han = CacheTests.Insert("UserProfile", "FullName", "Han Meimei", "Mobile", "13800000002", "Gender", "2");
+            DateTime signed = new DateTime(2024, 5, 6, 9, 30, 0);
+            foreach (int volunteer in new[] { li, han })
+                CacheTests.Insert("志愿者登记", "DocId", doc, "PatronID", volunteer, "CreateTime", signed);
+            foreach (int post in new[] { doc, doc, doc + 1 })
+                CacheTests.Insert("Blogs", "DocID", post);
+
+            DocumentsObject document = SearchableContent.GlobalDocumentsObject(doc);
+            List<FormDataList> rows = document.GetVolunteerReport().CacheData;
+            Assert.Equal(new[] { han, li }, rows.Select(r => r.RecordID));
+            Assert.Equal(new[] { "Han Meimei|13800000002|女", "Li Lei|13800000001|男" },
+                rows.Select(r => r.ItemString("报名者") + "|" + r.ItemString("电话") + "|" + r.ItemString("性别")));
+            Assert.Equal(signed, rows[0].ValueDateTime("报名时间"));
+            Assert.Equal(2, document.PostCount);
+        }
+
+        // W10: a type-8 image of cslninformation is served with its bytes by the page's image cache and the group's image utility
+        [Fact]
+        public void Type8ImageIsServedFromCslninformation()
+        {
+            Start(new ActiveUserList());
+            byte[] picture = { 71, 73, 70, 56, 57, 97, 1, 0 };
+            int id = CacheTests.Insert("cslninformation", "ImageSize", picture.Length);
+            Execute("UPDATE cslninformation SET Bitmap=@p0 WHERE RecordID=" + id, picture);
+            Assert.Equal(picture, new ReaderPage().GetImageCacheItem(8, id, 31).Content);
+            Assert.Equal(picture, new ImageUtility(new GroupProfile(31), app.GetConnectionString(), "images").GetImageCacheItem(8, id).Content);
+        }
+
+        // W9: a page without a "tno" cookie registers its terminal (TerminalRegister: the page's group and the address) and sets
+        // the cookie to the new id
+        [Fact]
+        public void PageWithoutTerminalCookieRegistersItsTerminal()
+        {
+            Start(new ActiveUserList());
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");     // the site root, for the web.config look-ups of HttpCookie
+            AppDomain.CurrentDomain.SetData(".appPath", root);
+            WebPageLib page = SessionTests.Request(Guid.NewGuid().ToString("N"), null, "10.9.8.7");
+            page.ThisGroupID = 31;                                  // the group a site's login leaves on the page
+            int id = page.TerminalID;
+            Assert.Equal(id.ToString(), page.Response.Cookies["tno"].Value);
+            Assert.Equal("10.9.8.7", app.GetSingleColumnDataString("SELECT IPAddr FROM TerminalRegister WHERE GroupID=31 AND RecordID=" + id));
         }
     }
 }
