@@ -65,10 +65,8 @@ namespace MelraBex.Tests
         public void RoundedCornerTableGetsTheBoxImagesOfItsColour()
         {
             ActiveUserList app = ActiveUserList.m_Application;
-            string root = app.m_RootDir, site = Path.GetDirectoryName(typeof(BuilderTests).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(site, "site")))
-                site = Path.GetDirectoryName(site);
-            app.m_RootDir = Path.Combine(site, "site") + "/";
+            string root = app.m_RootDir;
+            app.m_RootDir = StartTests.SiteFolder + "/";
             try
             {
                 WebPageLib page = FormTests.NewPage();
@@ -229,11 +227,8 @@ namespace MelraBex.Tests
         [Fact]
         public void StateAbbreviationFromSiteFile()
         {
-            string site = Path.GetDirectoryName(typeof(BuilderTests).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(site, "site")))
-                site = Path.GetDirectoryName(site);
             object appPath = AppDomain.CurrentDomain.GetData(".appPath");
-            AppDomain.CurrentDomain.SetData(".appPath", Path.Combine(site, "site") + "/");
+            AppDomain.CurrentDomain.SetData(".appPath", StartTests.SiteFolder + "/");
             try
             {
                 StateAbbreviation._objStateList = StateAbbreviation.BuildStateList();    // as at the site's first use

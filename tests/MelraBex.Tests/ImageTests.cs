@@ -296,10 +296,7 @@ namespace MelraBex.Tests
             try
             {
                 ImageUtility.DefaultPic = null;
-                string site = Path.GetDirectoryName(typeof(ImageTests).Assembly.Location);
-                while (!Directory.Exists(Path.Combine(site, "site")))
-                    site = Path.GetDirectoryName(site);
-                App.m_RootDir = Path.Combine(site, "site") + "/";
+                App.m_RootDir = StartTests.SiteFolder + "/";
                 byte[] nopic = File.ReadAllBytes(App.m_RootDir + "images/A_nopic.gif");
                 PostRequest get = new PostRequest("getimage.aspx", "text/plain", new byte[0]);
                 HttpContext context = new HttpContext(get);

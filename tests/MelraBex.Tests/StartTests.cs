@@ -22,9 +22,17 @@ namespace MelraBex.Tests
         readonly bool resume = ActiveUserList.SYSFLAG_SESSIONRESUME;
         readonly string updateLogs = DataProcessorsBase.m_UpdateLogsConnection;
         readonly SqlServerFixture sql;
-        readonly string site, settings;
+        readonly string site = SiteFolder, settings;
         ActiveUserList app;
         Assembly pages;
+
+        // the shipped site/ folder of the repository
+        internal static readonly string SiteFolder = FindSiteFolder(Path.GetDirectoryName(typeof(StartTests).Assembly.Location));
+
+        static string FindSiteFolder(string dir)
+        {
+            return Directory.Exists(Path.Combine(dir, "site")) ? Path.Combine(dir, "site") : FindSiteFolder(Path.GetDirectoryName(dir));
+        }
 
         // a site's application object: it gives the group a page asks for through the site's users, the site's modules
         // being the group's, with their items in the dictionary
@@ -54,10 +62,6 @@ namespace MelraBex.Tests
         public StartTests(SqlServerFixture sql)
         {
             this.sql = sql;
-            site = Path.GetDirectoryName(typeof(StartTests).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(site, "site")))
-                site = Path.GetDirectoryName(site);
-            site = Path.Combine(site, "site");
             // the site's own files; the settings name the stand-in's port, as site/start.sh sets it
             Directory.CreateDirectory(root + "setting");
             Directory.CreateDirectory(root + "Data");

@@ -119,10 +119,7 @@ namespace MelraBex.Tests
         [Fact]
         public void RecordIsExportedToXmlAndImportedBack()
         {
-            string site = Path.GetDirectoryName(typeof(StateTests).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(site, "site")))
-                site = Path.GetDirectoryName(site);
-            App.m_RootDir = Path.Combine(site, "site") + "/";
+            App.m_RootDir = StartTests.SiteFolder + "/";
             string xml = App.m_RootDir + "Data/XML/";
             int id = InsertState(51, "export", "kept");
             App.RecordExport("StateData", id);

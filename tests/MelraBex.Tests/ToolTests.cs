@@ -76,11 +76,8 @@ namespace MelraBex.Tests
         [Fact]
         public void AppDictionaryPinyinFromDataFolder()
         {
-            string site = Path.GetDirectoryName(typeof(ToolTests).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(site, "site")))
-                site = Path.GetDirectoryName(site);
             XmlDocument dict = new XmlDocument();
-            dict.Load(Path.Combine(site, "site", "Data", "dictionary.xml"));
+            dict.Load(Path.Combine(StartTests.SiteFolder, "Data", "dictionary.xml"));
             XmlNode pinyin = dict.SelectSingleNode("/DICTIONARY/PINYIN");
             pinyin.InnerXml += "<x KEYNAME='长' KEYVALUE='chang zhang'/><x KEYNAME='首' KEYVALUE='dup'/>";
             dict.DocumentElement.InnerXml += "<LABEL><x KEYNAME='home' KEYVALUE='首页'/></LABEL>";
