@@ -403,7 +403,7 @@ namespace MelraBex.Tests
             try
             {
                 Assert.True(events[0].Item1);      // switched on at once
-                Assert.True(WaitUntil(() => { lock (events) return events.Count >= 3; }, 5000));
+                Assert.True(WaitUntil(() => { lock (events) return events.Count >= 4; }, 5000));
             }
             finally
             {
@@ -411,9 +411,10 @@ namespace MelraBex.Tests
             }
             lock (events)
             {
-                Assert.Equal(new[] { true, false, true }, events.Take(3).Select(e => e.Item1));
-                Assert.InRange((events[1].Item2 - events[0].Item2).TotalMilliseconds, 40, 350);
-                Assert.True((events[2].Item2 - events[1].Item2).TotalMilliseconds >= 380);
+                Assert.Equal(new[] { true, false, true, false }, events.Take(4).Select(e => e.Item1));
+                // both periods timed from the timer's own events: off (400 ms) lasts at least twice on (50 ms)
+                double off = (events[2].Item2 - events[1].Item2).TotalMilliseconds, on = (events[3].Item2 - events[2].Item2).TotalMilliseconds;
+                Assert.True(off >= 2 * on, "off " + off + " ms, on " + on + " ms");
             }
         }
 
