@@ -35,6 +35,7 @@ namespace MelraBex
         public int StartPoint;
 
         public List<TimeUnit> List;
+        private object Locker = new object();
 
         public TrafficSummary()
             : this(24)
@@ -71,14 +72,14 @@ namespace MelraBex
         {
             get
             {
-                int n = (int)(dt.Ticks / MinutesTicks - TrafficSummary.STARTOFFSET - this.StartPoint);
-                TimeSpan ts = new TimeSpan(dt.Ticks);
-                int minutes = (int)ts.TotalMinutes;
-                if (n < this.List.Count)
-                    return this.List[n];
-
-                lock (this.List)
+                lock (this.Locker)
                 {
+                    int n = (int)(dt.Ticks / MinutesTicks - TrafficSummary.STARTOFFSET - this.StartPoint);
+                    TimeSpan ts = new TimeSpan(dt.Ticks);
+                    int minutes = (int)ts.TotalMinutes;
+                    if (n < this.List.Count)
+                        return this.List[n];
+
                     for (int i = n - this.List.Count + 1; i > 0; i--)
                     {
                         this.List.Add(new TimeUnit(this.LastUnit.TimeOffset + 1));
@@ -99,7 +100,10 @@ namespace MelraBex
 
         public void SetTraffic(DateTime dt)
         {
-            this[dt].TrafficCount++;
+            lock (this.Locker)
+            {
+                this[dt].TrafficCount++;
+            }
         }
         public void SetTraffic()
         {
@@ -202,14 +206,14 @@ namespace MelraBex
         {
             get
             {
-                int n = (int)(dt.Ticks / MinutesTicks - TrafficStatisticCalculator<T>.STARTOFFSET - this.StartPoint);
-                TimeSpan ts = new TimeSpan(dt.Ticks);
-                int minutes = (int)ts.TotalMinutes;     // this is the index of minute capacity. It is not the key of this time unit.
-                if (n < this.List.Count)
-                    return this.List[n];
-
                 lock (this.Locker)
                 {
+                    int n = (int)(dt.Ticks / MinutesTicks - TrafficStatisticCalculator<T>.STARTOFFSET - this.StartPoint);
+                    TimeSpan ts = new TimeSpan(dt.Ticks);
+                    int minutes = (int)ts.TotalMinutes;     // this is the index of minute capacity. It is not the key of this time unit.
+                    if (n < this.List.Count)
+                        return this.List[n];
+
                     for (int i = n - this.List.Count + 1; i > 0; i--)
                     {
                         this.List.Add(new TimeUnit(this.LastUnit.TimeOffset + 1));
@@ -236,7 +240,10 @@ namespace MelraBex
 
         public void ReportTraffic(DateTime dt, int index = 0)
         {
-            this[dt].Summary.ReportTraffic(index);
+            lock (this.Locker)
+            {
+                this[dt].Summary.ReportTraffic(index);
+            }
         }
 
         public delegate void ReportCallbak<M>(T Statistic, M Object);
@@ -277,6 +284,8 @@ namespace MelraBex
                     {
                         foreach (T item in report)
                         {
+                            if (item.Time < this.FirstUnit.Time)
+                                continue;
                             TimeUnit tu = this[item.Time];
                             tu.Summary.Combine(item);
                         }
@@ -288,11 +297,15 @@ namespace MelraBex
                     this.StartPoint = (int)(rpt.Time.Ticks / MinutesTicks - TrafficStatisticCalculator<T>.STARTOFFSET);
                     foreach (T item in report)
                     {
-                        this.List.Add(new TimeUnit(item));
+                        TimeUnit nu = new TimeUnit((int)(item.Time.Ticks / MinutesTicks - TrafficStatisticCalculator<T>.STARTOFFSET));
+                        nu.Summary = nu.Summary.Combine(item);
+                        this.List.Add(nu);
                     }
                     //recover the items which are out of the timestamp of the summary
                     foreach (TimeUnit i in items)
                     {
+                        if (i.Time < this.FirstUnit.Time)
+                            continue;
                         TimeUnit ut = this[i.Time];
                         ut.Summary = ut.Summary.Combine(i.Summary);
                     }

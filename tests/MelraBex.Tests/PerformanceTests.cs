@@ -171,5 +171,21 @@ namespace MelraBex.Tests
             Assert.Equal(2, traffic[now].Summary.Summary);
             Assert.Equal(1, traffic[now.AddMinutes(1)].Summary.Summary);
         }
+
+        // B4: a report that starts before the upper calculator's first minute is merged with its counts,
+        // and the lower calculator's own statistics stay as they were
+        [Fact]
+        public void TrafficCombineLeavesTheReportedStatisticsAlone()
+        {
+            var upper = new TrafficStatisticCalculator<StatisticSummary>();
+            DateTime first = upper.FirstUnit.Time;
+            upper.ReportTraffic(first);
+            var report = new System.Collections.Generic.List<StatisticSummary> {
+                new StatisticSummary { Time = first.AddMinutes(-1), Summary = 2 }, new StatisticSummary { Time = first, Summary = 3 } };
+            upper.Combine(report);
+            Assert.Equal(2, upper[first.AddMinutes(-1)].Summary.Summary);
+            Assert.Equal(4, upper[first].Summary.Summary);
+            Assert.Equal(3, report[1].Summary);
+        }
     }
 }
