@@ -494,11 +494,12 @@ namespace MelraBex
         {
             if (m_IPDBConnection == null)
                 return;
+            BzObject worker = null;
             try
             {
                 ActiveUserConnections.Cache.CleanSessionByIPAddress(ipaddr);
                 string sqlIPAddr = (ipaddr ?? "").Replace("'", "''");
-                BzObject worker = new BzObject(new ProcessHandle(null, m_IPDBConnection));
+                worker = new BzObject(new ProcessHandle(null, m_IPDBConnection));
                 string SQLCommand = "SELECT recordid FROM IPDB WHERE IPAddress='" + sqlIPAddr + "'";
                 // The query returns the matching record ID rather than a row count. A positive
                 // value selects the update path and is reused as the WHERE key.
@@ -516,6 +517,7 @@ namespace MelraBex
                         + accessctrl.ToString() + ", '" + DateTime.Now.ToString() + "')";
                 worker.DirectExecute(SQLCommand);
                 worker.Dispose();
+                worker = null;
                 BuildIPAddressList();
                 CreateRuntimeEvent(this.m_ProcessHandle, EVENTCATEGORY.EVENTACCESSCTRL, "CreateIPDBRecord", "", "IPAddr:{0}, AccessCtrl: {1}, {2}",
                     ipaddr, accessctrl, Notes);
@@ -523,6 +525,11 @@ namespace MelraBex
             catch (Exception e)
             {
                 DumpError(e);
+            }
+            finally
+            {
+                if (worker != null)
+                    worker.Dispose();
             }
         }
 
@@ -534,8 +541,8 @@ namespace MelraBex
         {
             try
             {
-                BzObject worker = new BzObject(new ProcessHandle(null, m_IPDBConnection));
-                worker.DirectExecute("DELETE FROM IPDB WHERE ipaddress='" + (ipaddr ?? "").Replace("'", "''") + "'");
+                using (BzObject worker = new BzObject(new ProcessHandle(null, m_IPDBConnection)))
+                    worker.DirectExecute("DELETE FROM IPDB WHERE ipaddress='" + (ipaddr ?? "").Replace("'", "''") + "'");
                 BuildIPAddressList();
             }
             catch (Exception e)
@@ -1095,6 +1102,7 @@ namespace MelraBex
             {
                 Microsoft.Win32.RegistryKey x = Microsoft.Win32.Registry.LocalMachine;
                 x = x.OpenSubKey("Software\\DBSetting");
+                using (x)
                 if (x != null && x.ValueCount > 0)
                 {
                     string value = (string)x.GetValue(name);
