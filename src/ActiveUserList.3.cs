@@ -306,12 +306,14 @@ public partial class ActiveUserList:DataProcessorsBase
 				whereClause.Append(type);
 			}
 
-			SqlConnection m_DBConnection	= new SqlConnection(Connection);
+			using(SqlConnection m_DBConnection	= new SqlConnection(Connection))
+			{
 			SqlCommand m_DBCommand			= new SqlCommand(whereClause.ToString(), m_DBConnection);
 			m_DBCommand.Parameters.AddWithValue("@imagekey", imagekey ?? "");
 
 			m_DBConnection.Open();
-			SqlDataReader dbrd = m_DBCommand.ExecuteReader(CommandBehavior.SequentialAccess);
+			using(SqlDataReader dbrd = m_DBCommand.ExecuteReader(CommandBehavior.SequentialAccess))
+			{
 
 			if (dbrd.Read())
 			{
@@ -322,22 +324,36 @@ public partial class ActiveUserList:DataProcessorsBase
 				dbrd.GetBytes(1, 0, readBuffer, 0, len);
 			}
 			dbrd.Close();
+			}
 			m_DBConnection.Close();
+			}
 
 			if(len < 10)
 				return null;
 
 			if(width > 0)
 			{
-				MemoryStream ms = new MemoryStream(readBuffer, 0, len);
-				Bitmap resizeBitmap = new Bitmap(ms, false);
-				Bitmap bitmap = ImageResize(resizeBitmap, width, 0);
-				
-				if(bitmap != null)
+				using(MemoryStream ms = new MemoryStream(readBuffer, 0, len))
+				using(Bitmap resizeBitmap = new Bitmap(ms, false))
 				{
-					System.IO.MemoryStream memStream = new System.IO.MemoryStream();
-					bitmap.Save(memStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-					return memStream.ToArray();
+					Bitmap bitmap = ImageResize(resizeBitmap, width, 0);
+				
+					if(bitmap != null)
+					{
+						try
+						{
+							using(System.IO.MemoryStream memStream = new System.IO.MemoryStream())
+							{
+								bitmap.Save(memStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+								return memStream.ToArray();
+							}
+						}
+						finally
+						{
+							if(bitmap != resizeBitmap)
+								bitmap.Dispose();
+						}
+					}
 				}
 			}
 
@@ -507,7 +523,8 @@ public partial class ActiveUserList:DataProcessorsBase
 				newStream.Close();
 			}
 			
-			HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+			using(HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+			{
 
 			if(sCookie != null)
 			{
@@ -536,6 +553,7 @@ public partial class ActiveUserList:DataProcessorsBase
 			response.Close();
 			stmreadr.Close();
 			return strret;
+			}
 		}
 		catch(WebException ex)
 		{
@@ -578,6 +596,7 @@ public partial class ActiveUserList:DataProcessorsBase
 			catch(Exception ee)
 			{
 				DumpError(ee);
+				return;
 			}
 			finally
 			{
@@ -698,15 +717,17 @@ public partial class ActiveUserList:DataProcessorsBase
 			System.Drawing.Image.GetThumbnailImageAbort callb;
 			callb = new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback);
 
-			Bitmap bmp = new Bitmap(orgname);
+			using(Bitmap bmp = new Bitmap(orgname))
+			{
 			if(bmp.Width <= width)
 				return false;
 
 			if(height == 0)
 				height = (Int32)((double)width / (double)bmp.Width * bmp.Height);
 							
-			Image bmap = bmp.GetThumbnailImage(width, height, callb, IntPtr.Zero);
-			bmap.Save(targetname, System.Drawing.Imaging.ImageFormat.Jpeg);
+			using(Image bmap = bmp.GetThumbnailImage(width, height, callb, IntPtr.Zero))
+				bmap.Save(targetname, System.Drawing.Imaging.ImageFormat.Jpeg);
+			}
 			
 			blret = true;
 		}
@@ -723,14 +744,16 @@ public partial class ActiveUserList:DataProcessorsBase
 
 		try
 		{
-			Bitmap bmp = new Bitmap(orgname);
+			using(Bitmap bmp = new Bitmap(orgname))
+			{
 			if(bmp.Width <= width)
 				return false;
 
 			if(height == 0)
 				height = (Int32)((double)width / (double)bmp.Width * bmp.Height);
-			Bitmap nBitmap = new Bitmap(width, height, 
-				System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+			using(Bitmap nBitmap = new Bitmap(width, height, 
+				System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+			{
 
 			double x_ratio	= (double)bmp.Width/(double)width;
 			double y_ratio	= (double)bmp.Height/(double)height;
@@ -744,6 +767,8 @@ public partial class ActiveUserList:DataProcessorsBase
 				}
 			}
 			nBitmap.Save(targetname, System.Drawing.Imaging.ImageFormat.Jpeg);
+			}
+			}
 			blret = true;
 		}
 		catch(Exception ee)
