@@ -274,13 +274,15 @@ namespace MelraBex
 
                     if (m_AccessLogConnection != null && !Utils.IsDevelopmentSite)
                     {
-                        BzObject Data = new BzObject(new ProcessHandle(null, m_AccessLogConnection));
-                        StringBuilder strQuery = new StringBuilder();
-                        strQuery.Append("INSERT INTO AccessLog(IPAddress, AccessTime, Site, Type, Cookie, UserName, GroupID, SessionID, FAT, RefURL, DataID, Data, Command");
-                        strQuery.Append(") VALUES (");
-                        strQuery.Append(job.m_CommandData);
-                        strQuery.Append(")");
-                        Data.DirectExecute(strQuery.ToString());
+                        using (BzObject Data = new BzObject(new ProcessHandle(null, m_AccessLogConnection)))
+                        {
+                            StringBuilder strQuery = new StringBuilder();
+                            strQuery.Append("INSERT INTO AccessLog(IPAddress, AccessTime, Site, Type, Cookie, UserName, GroupID, SessionID, FAT, RefURL, DataID, Data, Command");
+                            strQuery.Append(") VALUES (");
+                            strQuery.Append(job.m_CommandData);
+                            strQuery.Append(")");
+                            Data.DirectExecute(strQuery.ToString());
+                        }
                     }
                 }
 
@@ -451,6 +453,10 @@ namespace MelraBex
             catch (Exception)
             {
                 m_MonitorURL = "";
+            }
+            finally
+            {
+                sender.Close();
             }
         }
 
@@ -643,21 +649,24 @@ namespace MelraBex
         {
             try
             {
-                PerformanceCounter cpuCounter = new PerformanceCounter();
-                cpuCounter.CategoryName = "Processor";
-                cpuCounter.CounterName = "% Processor Time";
-                cpuCounter.InstanceName = "_Total";
-
-                decimal currentValue = Convert.ToDecimal(cpuCounter.NextValue());
-
-                for (int t = 0; t < 10; t++)
+                using (PerformanceCounter cpuCounter = new PerformanceCounter())
                 {
-                    if (currentValue > 0)
-                        break;
-                    currentValue = Convert.ToDecimal(cpuCounter.NextValue());
-                }
+                    cpuCounter.CategoryName = "Processor";
+                    cpuCounter.CounterName = "% Processor Time";
+                    cpuCounter.InstanceName = "_Total";
 
-                return currentValue;
+                    decimal currentValue = Convert.ToDecimal(cpuCounter.NextValue());
+
+                    for (int t = 0; t < 10; t++)
+                    {
+                        if (currentValue > 0)
+                            break;
+                        Thread.Sleep(1000);
+                        currentValue = Convert.ToDecimal(cpuCounter.NextValue());
+                    }
+
+                    return currentValue;
+                }
             }
             catch (Exception)
             {
@@ -886,6 +895,11 @@ namespace MelraBex
             catch (Exception ex)
             {
                 DumpError(ex);
+            }
+
+            finally
+            {
+                Data.Dispose();
             }
             return CommandStr.ToString();
         }
