@@ -80,18 +80,20 @@ namespace MelraBex
             {
                 string msgfmt = "SELECT RecordID FROM StateData WITH(NOLOCK) WHERE StateKey=N'" + (StateKey ?? "").Replace("'", "''") + "' AND LibraryID=" + GroupID.ToString();
                 int exist = m_Application.GetSingleColumnDataInt(msgfmt);
-                var var = new BzObject(m_Application.GetDefaultProcessHandle());
-                var.AddItem("LibraryID", GroupID);
-                var.AddItem("StateKey", StateKey);
-                var.AddItem("StateData", StateData);
-                var.AddDateTimeItem("SaveTime", DateTime.Now);
-                if (exist > 0)
+                using (var var = new BzObject(m_Application.GetDefaultProcessHandle()))
                 {
-                    var.Update("StateData", exist);
-                }
-                else
-                {
-                    var.Insert("StateData");
+                    var.AddItem("LibraryID", GroupID);
+                    var.AddItem("StateKey", StateKey);
+                    var.AddItem("StateData", StateData);
+                    var.AddDateTimeItem("SaveTime", DateTime.Now);
+                    if (exist > 0)
+                    {
+                        var.Update("StateData", exist);
+                    }
+                    else
+                    {
+                        var.Insert("StateData");
+                    }
                 }
             }
             catch (Exception e)
@@ -237,7 +239,9 @@ namespace MelraBex
             }
             catch (Exception ex)
             {
+                System.Threading.Interlocked.Exchange(ref m_Initialize, 0);
                 DumpError(ex);
+                return false;
             }
             return true;
         }
@@ -341,6 +345,10 @@ namespace MelraBex
             catch (Exception)
             {
                 bResult = false;
+            }
+            finally
+            {
+                var.Dispose();
             }
             return bResult;
         }
