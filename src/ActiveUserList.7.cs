@@ -160,7 +160,7 @@ public partial class ActiveUserList : DataProcessorsBase
     public void ScanProgramFile(string path)
     {
         try {
-            FileInfo[] files = Utils.GetDirectoryFileList(m_RootDir);
+            FileInfo[] files = Utils.GetDirectoryFileList(path);
             foreach (FileInfo file in files) {
                 string tmpName = file.Name.ToLower();
                 if (tmpName.EndsWith(".aspx")) {
@@ -355,6 +355,8 @@ public partial class ActiveUserList : DataProcessorsBase
             }
         } catch (Exception ex) {
             DumpError(ex);
+        } finally {
+            defaultRs.Dispose();
         }
         return moduleID;
     }
@@ -382,6 +384,8 @@ public partial class ActiveUserList : DataProcessorsBase
             }
         } catch (Exception ex) {
             DumpError(ex);
+        } finally {
+            defaultRs.Dispose();
         }
         return moduleID;
     }
@@ -417,8 +421,10 @@ public partial class ActiveUserList : DataProcessorsBase
                 }
             }
             if (GetRecordCount("XMLSchema", "ModuleID=" + moduleID.ToString()) < 9 && bcreate) {
+                int trackingModuleID = moduleID;
                 ssql = "DELETE FROM XMLSchema WHERE ModuleID=" + moduleID.ToString();
                 DirectExecute(ssql);
+                defaultRs.Dispose();
                 defaultRs = new BzObject(GetDefaultProcessHandle());
                 defaultRs.AddItem("SchemaID", groupid);
                 defaultRs.AddItem("ModuleID", moduleID);
@@ -490,9 +496,12 @@ public partial class ActiveUserList : DataProcessorsBase
                 defaultRs.AddItem("CellSpan", 8);
                 defaultRs.AddItem("Expression", "var ModuleTest= CREATEOBJECT(\"SubModule\");\nModuleTest.ModuleName=\"错误数据跟踪子模块\";\nModuleTest.WindowHeight=250;\nModuleTest.WindowWidth=680;\nModuleTest.AutoClose=True;\nModuleTest.DisplayStyle=\"inline\";\nModuleTest.EditStyle=\"inline\";\nModuleTest.HideSubmoduleOnEditMode=True;\nModuleTest.DividerColor=\"#B0E0E6\";\nreturn ModuleTest;\n");
                 moduleID = defaultRs.Insert("XMLSchema");
+                moduleID = trackingModuleID;
             }
         } catch (Exception ex) {
             DumpError(ex);
+        } finally {
+            defaultRs.Dispose();
         }
 
         return moduleID;
@@ -525,8 +534,10 @@ public partial class ActiveUserList : DataProcessorsBase
             }
 
             if (GetRecordCount("XMLSchema", "ModuleID=" + moduleID.ToString()) < 3 && bcreate) {
+                int subModuleID = moduleID;
                 ssql = "DELETE FROM XMLSchema WHERE ModuleID=" + moduleID.ToString();
                 DirectExecute(ssql);
+                defaultRs.Dispose();
                 defaultRs = new BzObject(GetDefaultProcessHandle());
                 defaultRs.AddItem("SchemaID", groupid);
                 defaultRs.AddItem("ModuleID", moduleID);
@@ -560,9 +571,12 @@ public partial class ActiveUserList : DataProcessorsBase
                 defaultRs.AddItem("Options", 0);
                 defaultRs.AddItem("Expression", "");
                 moduleID = defaultRs.Insert("XMLSchema");
+                moduleID = subModuleID;
             }
         } catch (Exception ex) {
             DumpError(ex);
+        } finally {
+            defaultRs.Dispose();
         }
 
         return moduleID;
@@ -607,12 +621,12 @@ public partial class ActiveUserList : DataProcessorsBase
     public void LoadModuleSetting(GMSModuleCollection list, int groupid)
     {
         lock (m_LockerLoadSchema) {
+            BzObject defaultRs = new BzObject(GetDefaultProcessHandle());
             try {
                 CheckRequestedModules(groupid);
                 LoadModuleCategorySetting(list, groupid);
 
                 string ssql;
-                BzObject defaultRs = new BzObject(GetDefaultProcessHandle());
                 for (int pi = 0; pi < list.m_ModuleCategoryList.Count; pi++) {
                     ModuleCategory theCategory = list.m_ModuleCategoryList[pi];
                     if (theCategory.m_CategoryID != 0 || groupid == 0 || groupid == 1002) {
@@ -643,15 +657,17 @@ public partial class ActiveUserList : DataProcessorsBase
                 list.CreateModuleIndex();
             } catch (Exception ex) {
                 DumpError(ex);
+            } finally {
+                defaultRs.Dispose();
             }
         }
     }
     public void LoadModuleCategorySetting(GMSModuleCollection list, int groupid)
     {
+        BzObject defaultRs = new BzObject(GetDefaultProcessHandle());
         try {
             list.m_ModuleCategoryList = new ModuleCategoryList();
             ModuleCategory mc;
-            BzObject defaultRs = new BzObject(GetDefaultProcessHandle());
             string ssql = "SELECT * FROM MenuSetting WHERE AppID=" + m_AppID.ToString() + " AND  GroupID=" + groupid.ToString() + " AND Type < 120 ORDER BY Sequence";
             defaultRs.OpenQuery(ssql);
             while (!defaultRs.EOF) {
@@ -677,6 +693,8 @@ public partial class ActiveUserList : DataProcessorsBase
             list.m_ModuleCategoryList.Add(mc);
         } catch (Exception ex) {
             DumpError(ex);
+        } finally {
+            defaultRs.Dispose();
         }
     }
     public virtual void BuildLoaclItemDictionary(ItemDictionary theDictionary)
