@@ -326,8 +326,14 @@ namespace MelraBex
 
 			string query = "UPDATE syssetting set SystemFlage='" + SystemFlage + "' WHERE AppID=" + m_AppID.ToString();
 			BzObject syssetting = new BzObject( GetDefaultProcessHandle() );
-			syssetting.DirectExecuteForce( query );
-			syssetting.Dispose();
+			try
+			{
+				syssetting.DirectExecuteForce( query );
+			}
+			finally
+			{
+				syssetting.Dispose();
+			}
 		}
 
 		public virtual void LoadSystemFlags()
@@ -676,6 +682,7 @@ namespace MelraBex
 						break;
 					}
 				}
+				if ( securityid != null ) break;
 			}
 			if ( securityid == null ) return null;
 

@@ -209,5 +209,27 @@ namespace MelraBex.Tests
             Assert.True(shortWindow.AddVolume(8));
             Assert.True(new TrafficRestrainer(30, 0).AddVolume(1000));
         }
+
+        // W14: a page's first menu item comes from the first menu list that links the page
+        [Fact]
+        public void FirstMenuItemComesFromTheFirstListLinkingThePage()
+        {
+            WebMenuCollection menus = App.m_WebMenuList;
+            try
+            {
+                WebMenuItemList main = new WebMenuItemList("mainmenu"), second = new WebMenuItemList("second");
+                main.Add(new WebMenuItem("Readers", "Reader.aspx") { m_SecurityID = "reader" });
+                main.Add(new WebMenuItem("Home", "Home.aspx") { m_SecurityID = "mainmenu" });
+                second.Add(new WebMenuItem("Reader", "Reader.aspx?id=2") { m_SecurityID = "second" });
+                App.m_WebMenuList = new WebMenuCollection();
+                App.m_WebMenuList.Add(main);
+                App.m_WebMenuList.Add(second);
+                Assert.Same(main[1], App.FindFirstMenuItem("reader.aspx"));
+            }
+            finally
+            {
+                App.m_WebMenuList = menus;
+            }
+        }
     }
 }
