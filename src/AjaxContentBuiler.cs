@@ -3657,7 +3657,7 @@ namespace MelraBex
 			AjaxFormat( "<div class=\"SearchDialog\">" );
 			FormStart( "FrmSearch", AJAXJOB.JobIDSearch );
 			AjaxFormat( "{0}: <input type='text' size='30' name='searchterm' id='searchterm' value='{1}' data-submit=\"118\">",
-						Title, WebPage.QueryRS.ItemString( "searchterm" ) );
+						Title, HttpUtility.HtmlAttributeEncode( WebPage.QueryRS.ItemString( "searchterm" ) ) );
 			FormatButton( ConstLabel.GetLabel( ConstLabel.LABEL.CL_查询 ), "Javascript:SubmitAjaxForm(event, 118);" );
 			FormEnd();
 			AjaxFormat( "</div>\n" );
@@ -3862,7 +3862,7 @@ namespace MelraBex
 			{
 				AjaxFormat( "<p class=\"dialogheader\" >{0}</p>\n", Title );
 			}
-			AjaxFormat( "<input class=\"input40\" name=\"query\" id=\"query\" type=\"text\" value=\"{0}\" data-submit=\"88\">\n", text );
+			AjaxFormat( "<input class=\"input40\" name=\"query\" id=\"query\" type=\"text\" value=\"{0}\" data-submit=\"87\">\n", text );
 			FormatButton( "查询", "javascript:SubmitAjaxForm(event, 87)" );
 			AjaxFormat( "</div>\n" );
 			FormEnd();
