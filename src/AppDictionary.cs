@@ -8,15 +8,16 @@ namespace MelraBex
     public class AppDictionary
     {
         private static Dictionary<string, System.Collections.Specialized.StringDictionary> m_DictionaryList = new Dictionary<string, System.Collections.Specialized.StringDictionary>();
+        private static readonly object m_SyncRoot = new object();
         private delegate void UntilityAsyncDelegate();
         public static void BuildAppDictionary()
         {
             UntilityAsyncDelegate objClass = new UntilityAsyncDelegate(AsyncBuildAppDictionary);
             objClass.BeginInvoke(null, null);
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static void AsyncBuildAppDictionary()
         {
+            lock (m_SyncRoot)
             try
             {
                 if (ActiveUserList.m_Application == null || m_DictionaryList.Count > 0)
@@ -28,12 +29,18 @@ namespace MelraBex
                 {
                     foreach (XmlNode objSingleXmlNode in objDictionary)
                     {
-                        System.Collections.Specialized.StringDictionary objStrGroup = new System.Collections.Specialized.StringDictionary();
-                        m_DictionaryList.Add(objSingleXmlNode.Name, objStrGroup);
+                        System.Collections.Specialized.StringDictionary objStrGroup;
+                        if (!m_DictionaryList.TryGetValue(objSingleXmlNode.Name, out objStrGroup))
+                        {
+                            objStrGroup = new System.Collections.Specialized.StringDictionary();
+                            m_DictionaryList.Add(objSingleXmlNode.Name, objStrGroup);
+                        }
 
                         foreach (XmlNode objDictionaryKeyVaue in objSingleXmlNode.ChildNodes)
                         {
                             XmlAttributeCollection objKeyValues = objDictionaryKeyVaue.Attributes;
+                            if (objKeyValues == null || objKeyValues.GetNamedItem("KEYNAME") == null)
+                                continue;
                             string strkeyname = objKeyValues.GetNamedItem("KEYNAME").Value;
                             string strkeyvalue = objKeyValues.GetNamedItem("KEYVALUE").Value;
                             if (!objStrGroup.ContainsKey(strkeyname))
@@ -48,6 +55,7 @@ namespace MelraBex
         }
         public static string GetValue(string strGroup, string strKey)
         {
+            lock (m_SyncRoot)
             try
             {
                 if (m_DictionaryList.Count == 0)
