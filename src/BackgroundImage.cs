@@ -27,18 +27,24 @@ namespace MelraBex
             {
                 Bitmap Img = null;
                 Img = new Bitmap(m_Width, m_Height);
-                Graphics graph = Graphics.FromImage(Img);
-                graph.Clear(m_BgColor);
+                using (Img)
+                using (Graphics graph = Graphics.FromImage(Img))
+                {
+                    graph.Clear(m_BgColor);
 
-                Rectangle rect = new Rectangle(0, 0, m_Width, m_Height);
-                LinearGradientBrush brush = new LinearGradientBrush(rect, Color.White, m_BgColor, 90 ,true);
-                Region rg = new Region(rect);
-                graph.FillRegion(brush, rg);
-                if (imgpath != null)
-                    Img.Save(imgpath, System.Drawing.Imaging.ImageFormat.Jpeg); 
+                    Rectangle rect = new Rectangle(0, 0, m_Width, m_Height);
+                    using (LinearGradientBrush brush = new LinearGradientBrush(rect, Color.White, m_BgColor, 90 ,true))
+                    using (Region rg = new Region(rect))
+                    {
+                        graph.FillRegion(brush, rg);
+                        if (imgpath != null)
+                            Img.Save(imgpath, System.Drawing.Imaging.ImageFormat.Jpeg); 
+                    }
+                }
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
