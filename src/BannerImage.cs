@@ -53,7 +53,7 @@ namespace MelraBex
                 else
                 {
                     temBitmap = new Bitmap(m_Width, m_Height);
-                    Bitmap bgBitmap = new Bitmap(m_BkName);
+                    using (Bitmap bgBitmap = new Bitmap(m_BkName))
                     for (int i = 0; i < m_Width && i < bgBitmap.Width; i++)
                     {
                         for (int j = 0; j < m_Height && j < bgBitmap.Height; j++)
@@ -89,6 +89,10 @@ namespace MelraBex
                     }
 
                     MergeBitmap(temBitmap, temBitmap2);
+                    g2.Dispose();
+                    temBitmap2.Dispose();
+                    myFont.Dispose();
+                    myBrush.Dispose();
                 }
 
                 if (m_ThreeDSize > 2)
@@ -105,6 +109,8 @@ namespace MelraBex
                         }
 
                     }
+                    myFont.Dispose();
+                    myBrush.Dispose();
                 }
 
                 if (m_ThreeDSize > 0)
@@ -123,6 +129,10 @@ namespace MelraBex
                     StyleGenerate(temBitmap2);
 
                     MergeBitmap(temBitmap, temBitmap2);
+                    g2.Dispose();
+                    temBitmap2.Dispose();
+                    myFont.Dispose();
+                    myBrush.Dispose();
                 }
                 else
                 {
@@ -134,6 +144,9 @@ namespace MelraBex
                     HatchBrush hatchBrush = new HatchBrush(HatchStyle.Percent60, Color.DarkGray, Color.White);
                     g.SmoothingMode = SmoothingMode.HighSpeed;
                     g.DrawString(m_Text, myFont, myBrush, m_Left, m_Top, format);
+                    hatchBrush.Dispose();
+                    myFont.Dispose();
+                    myBrush.Dispose();
                 }
 
                 if (newStream != null)
@@ -145,6 +158,10 @@ namespace MelraBex
                 {
                     temBitmap.Save(imgpath, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
+
+                format.Dispose();
+                g.Dispose();
+                temBitmap.Dispose();
             }
             catch (System.Exception ex)
             { }
@@ -363,6 +380,8 @@ namespace MelraBex
                         }
                     }
                 }
+                g.Dispose();
+                temBitmap2.Dispose();
             }
             catch (System.Exception ex)
             { }
@@ -433,6 +452,7 @@ namespace MelraBex
                     }
                 }
             }
+            temBitmap2.Dispose();
         }
 
         private void StyleGenerateB(Bitmap temBitmap)
@@ -454,6 +474,8 @@ namespace MelraBex
                     }
                 }
             }
+            g.Dispose();
+            temBitmap2.Dispose();
         }
 
         private int GetPixelSum(Bitmap sorceBitmap, int x, int y)
