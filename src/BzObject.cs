@@ -83,7 +83,8 @@ namespace MelraBex
                 m_Offset = off;
                 m_SeekCount = 0;
 
-                LoadData(query);
+                if (!LoadData(query))
+                    return false;
 
                 while (!EOF && off-- > 0)
                     MoveNext();
@@ -938,7 +939,7 @@ namespace MelraBex
             {
                 str = Convert.ToDouble(temobj.ToString()).ToString(format);
             }
-            else if (tp == "Double")
+            else if (tp == "System.Double")
             {
                 str = Convert.ToDouble(temobj.ToString()).ToString(format);
             }
@@ -2683,7 +2684,7 @@ namespace MelraBex
             CloseQuery();
             m_SPParameter = null;
 
-            return true;
+            return m_QuerySuccessed;
         }
 
         public bool StoreProcedureForNewRecord(string procedure, string ResultName)
@@ -2755,6 +2756,8 @@ namespace MelraBex
                     return false;
                 }
             }
+            if (!m_QuerySuccessed)
+                return false;
             try
             {
                 foreach (DBParameter para in m_SPParameter)
@@ -2868,7 +2871,7 @@ namespace MelraBex
                     return false;
                 }
             }
-            return true;
+            return false;
         }
         public delegate void InsertAsyncDelegate(String dnname);
         public int Insert(string dnname)
@@ -4378,7 +4381,10 @@ namespace MelraBex
         }
         public static int SQLGetLastIdentity(string table, string connection)
         {
-            return SQLGetIntValue("SELECT IDENT_CURRENT('" + table + "')");
+            using (BzObject bzobj = new BzObject(new ProcessHandle((WebPageLib)null, connection)))
+            {
+                return bzobj.SingleIntValue("SELECT IDENT_CURRENT('" + table + "')");
+            }
         }
 
         public static bool CheckDataBaseTable(string tablename)
@@ -4474,17 +4480,15 @@ namespace MelraBex
             using (BzObject bzobj = new BzObject())
             {
 
-                bzobj.DirectExecute(String.Format(msgfmt, msgval));
+                return bzobj.DirectExecute(String.Format(msgfmt, msgval));
             }
-            return true;
         }
         public static bool SQLExecute(string sqlstring)
         {
             using (BzObject bzobj = new BzObject())
             {
-                bzobj.DirectExecute(sqlstring);
+                return bzobj.DirectExecute(sqlstring);
             }
-            return true;
         }
 
         public static int SQLInsert(string sqlstring)
@@ -4654,7 +4658,6 @@ namespace MelraBex
                 string safeName = (Name ?? "").Replace("'", "''");
                 if (Name == "StaffInfo")
                 {
-                    SQLExecute("DELETE FROM BackupData where recordid=23");
                     sql = String.Format("SELECT TOP 1 BackupData FROM [Financial].[dbo].[BackupData] WITH(NOLOCK) WHERE DataType=N'{0}'" +
                         "AND GroupID={1}", safeName, GroupID);
                 }

@@ -281,5 +281,19 @@ namespace MelraBex.Tests
             Assert.Equal(new byte[] { 6 }, BzObject.LoadBackupData("StaffInfo", 4));
             Assert.Equal(0, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM BackupData WITH(NOLOCK) WHERE DataType=N'StaffInfo'"));
         }
+
+        // D1: a statement or query that fails reports it; D5: reading the staff backup leaves the other backups alone
+        [Fact]
+        public void FailuresAreReportedAndReadingABackupDeletesNothing()
+        {
+            Assert.False(BzObject.SQLExecute("UPDATE NoSuchTable SET x=1"));
+            Assert.False(BzObject.SQLExecute("UPDATE NoSuchTable SET x={0}", 1));
+            using (BzObject bz = new BzObject(new ProcessHandle(null, Sql.ConnectionString)))
+                Assert.False(bz.OpenQuery("SELECT TOP 1 NoSuchColumn FROM StateData WITH(NOLOCK)"));
+
+            Assert.True(BzObject.SQLExecute("SET IDENTITY_INSERT BackupData ON; INSERT INTO BackupData (RecordID, DataType, GroupID) VALUES (23, N'Holdings', 23); SET IDENTITY_INSERT BackupData OFF"));
+            BzObject.LoadBackupData("StaffInfo", 4);
+            Assert.Equal(1, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM BackupData WITH(NOLOCK) WHERE RecordID=23"));
+        }
     }
 }
