@@ -97,8 +97,11 @@ namespace MelraBex
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Debug.WriteLine(ex);
+                if (Cache == null)
+                    Cache = new CSLNClientInfo();
             }
         }
 
