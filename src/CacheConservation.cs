@@ -61,7 +61,7 @@ namespace MelraBex
             get
             {
                 var index = SerialId % ContainerSize;
-                if (index >= ContainerSize)
+                if (index >= ContainerSize || CacheContainer[index] == null)
                     return default(T);
 
                 return CacheContainer[index].Cache;
@@ -86,8 +86,11 @@ namespace MelraBex
             objCache.SerialId = Interlocked.Increment(ref CacheSerialIndex);
 
             var index = objCache.SerialId % ContainerSize;
+            var attempts = 0;
             while (CacheContainer[index] != null && CacheContainer[index].EndTime.Year < 2014)
             {
+                if (++attempts > ContainerSize)
+                    return;
                 OverlapCount++;
                 objCache.SerialId = Interlocked.Increment(ref CacheSerialIndex);
                 index = objCache.SerialId % ContainerSize;

@@ -216,6 +216,16 @@ namespace MelraBex.Tests
             Assert.Equal(new[] { 4 }, IDs(index.GetObjectList("history", 0)));
         }
 
+        // C1: the connection log: an empty slot reads as nothing, and a full log does not hang the next open
+        [Fact]
+        public void FullConnectionLogDoesNotHang()
+        {
+            var log = new CacheConservation<ConnectionObj>(2);
+            Assert.Null(log[1]);
+            var open = System.Threading.Tasks.Task.Run(() => { for (int i = 0; i < 3; i++) log.AddCache(new ConnectionObj()); });
+            Assert.True(open.Wait(5000));
+        }
+
         // C3: the generic index: an item updated after the build is found by exact and beginning lookups
         [Fact]
         public void GenericIndexFindsUpdatedItem()
