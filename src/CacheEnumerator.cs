@@ -36,7 +36,7 @@ namespace MelraBex
 
         public IEnumerator<T> GetEnumerator()
         {
-            return new Enumerator<T>(Container);
+            return new Enumerator<T>(Container) { Count = _maxItem };
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -76,6 +76,7 @@ namespace MelraBex
             }
             catch (Exception exp)
             {
+                throw;
             }
             return CntProcess;
         }
@@ -102,7 +103,7 @@ namespace MelraBex
 
             public bool MoveNext()
             {
-                if (Index <= 0) return false;
+                if (Index <= 0 || (Count > 0 && Container.Count - Index >= Count)) return false;
                 _Current = Container[--Index];
                 return true;
             }
@@ -170,6 +171,7 @@ namespace MelraBex
             }
             catch (Exception exp)
             {
+                throw;
             }
             return CntProcess;
         }
@@ -205,6 +207,7 @@ namespace MelraBex
             }
             catch (Exception exp)
             {
+                throw;
             }
             return CntRemoved;
         }

@@ -226,6 +226,22 @@ namespace MelraBex.Tests
             Assert.True(open.Wait(5000));
         }
 
+        // C3: a cache enumerator with a maximum, a reverse walk over a window of tree children, a binary tree built twice
+        [Fact]
+        public void EnumeratorLimitTreeWindowAndRebuiltCount()
+        {
+            Assert.Equal(new[] { 5, 4 }, new CacheEnumerator<int>(new List<int> { 1, 2, 3, 4, 5 }, 2).ToArray());
+            var node = new CacheTreeNode<int>(null, 1, "root");
+            for (int i = 0; i < 5; i++) node.Add(10 + i, "c" + i, i);
+            var seen = new List<int>();
+            node.NavigatorObjectsReverse(1, 2, n => { seen.Add(n.Data); return true; });
+            Assert.Equal(new[] { 2, 1 }, seen);
+            var tree = new BinaryTree<int>();
+            tree.BuildSmallTreeUsingRecursive(new List<int> { 1, 2, 3 });
+            tree.BuildSmallTreeUsingRecursive(new List<int> { 1, 2, 3 });
+            Assert.Equal(3, tree.Count);
+        }
+
         // C3: the generic index: an item updated after the build is found by exact and beginning lookups
         [Fact]
         public void GenericIndexFindsUpdatedItem()
