@@ -60,7 +60,7 @@ namespace MelraBex
         {
             try
             {
-                var newTitle = Title.Replace("\\", "");
+                var newTitle = (Title ?? "").Replace("\\", "");
                 newTitle = newTitle.Replace("\"", "\\\"");
                 newTitle = newTitle.Replace("{", "");
                 newTitle = newTitle.Replace("}", "");
@@ -106,6 +106,7 @@ namespace MelraBex
             }
             catch(Exception)
             {
+                throw;
             }
         }
 
@@ -148,7 +149,7 @@ namespace MelraBex
             if (total == 0 || end > Data.Count)
                 end = Data.Count;
 
-            for (int i = end-1; i >=0 ; i--)
+            for (int i = end-1; i >= start ; i--)
             {
                 x++;
                 try
@@ -186,6 +187,7 @@ namespace MelraBex
             Root = new CacheTreeNode<T>(null, id, t);
             CacheList = new Dictionary<int, CacheTreeNode<T>>();
             if(id > 0) CacheList.Add(id, Root);
+            OrdinalID = OrdinalCache.GetObjectGlobalOrdinalID();
         }
         public void SetCacheValidity(IExpirableProperty m)
         {
@@ -271,7 +273,7 @@ namespace MelraBex
             var valueList = CacheList.Values.ToList();
             foreach (CacheTreeNode<T> node in valueList)
             {
-                if (node.Data == null) continue;
+                if (node == null) continue;
                 if (callback.Invoke(node)) return node;
             }
             return null;
@@ -374,6 +376,7 @@ namespace MelraBex
             else
             {
                 Chap = Root.Children[thePageID.ChapterNumber - 1];
+                if (Chap.Children == null || Chap.Children.Count == 0) return null;
                 var Obj = Chap.Children[Chap.Children.Count - 1];
                 return new PageAttribute(thePageID) { ObjectID = Obj.ID, ChapterNumber = thePageID.ChapterNumber - 1, SectionNumber = Chap.Children.Count - 1 };
             }
