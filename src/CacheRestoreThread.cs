@@ -16,7 +16,7 @@ namespace MelraBex
         public void StartRestore()
         {
             RestoreAsyncDelegate caller = new RestoreAsyncDelegate(RestoreThread);
-            caller.BeginInvoke(null, null);
+            caller.BeginInvoke(ar => caller.EndInvoke(ar), null);
         }
         private void RestoreThread()
         {
