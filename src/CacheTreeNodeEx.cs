@@ -52,7 +52,7 @@ namespace MelraBex
         {
             try
             {
-                var newTitle = Title.Replace("\\", "");
+                var newTitle = (Title ?? "").Replace("\\", "");
                 newTitle = newTitle.Replace("\"", "\\\"");
                 newTitle = newTitle.Replace("{", "");
                 newTitle = newTitle.Replace("}", "");
