@@ -140,7 +140,7 @@ namespace MelraBex
 
         public int Age
         {
-            get { return DateTime.Today.Year - m_BirthDate.Year; }
+            get { int age = DateTime.Today.Year - m_BirthDate.Year; return m_BirthDate.AddYears(age) > DateTime.Today ? age - 1 : age; }
         }
 
         public bool IsValid
