@@ -28,7 +28,7 @@ namespace MelraBex
                 m_Dictionary.Add("出版时间", "pubdate");
                 m_Dictionary.Add("丛书名", "series");
                 m_Dictionary.Add("作者", "author");
-                m_Dictionary.Add("主题词", "publisher");
+                m_Dictionary.Add("主题词", "Subject");
                 m_Dictionary.Add("标准号", "094b");
                 m_Dictionary.Add("邮发号", "092b");
                 m_Dictionary.Add("索书号", "callnumber");
