@@ -817,6 +817,7 @@ namespace MelraBex
         /// <param name="source"></param>
         public void BuildSmallTreeUsingRecursive(List<T> source)
         {
+            this.Count = 0;
             Root = this.sortedArrayToBST(source, 0, source.Count - 1);
             return;
         }
@@ -1073,7 +1074,7 @@ namespace MelraBex
             {
                 this.CreateTime = Utils.GetObjectDateTimeValue(dirLine.Substring(0, 20));
                 dirLine = dirLine.Substring(20);
-                string[] values = dirLine.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] values = dirLine.Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 if (values.Length < 2)
                     return;
 
