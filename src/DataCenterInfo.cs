@@ -120,7 +120,7 @@ namespace MelraBex
             DataCenterInfo center = GetDataCenter(datacenterkey);
             if (center == null)
                 return "";
-            return center.Name;
+            return center.Name ?? "";
         }
         public DataCenterInfo GetDataCenter(int id)
         {
@@ -154,7 +154,8 @@ namespace MelraBex
                 {
                     DataCenterInfo datacenter = new DataCenterInfo();
                     datacenter.ParsingXMLNode(SystemID, node);
-                    this.DataCenterList.Add(datacenter.DataCenterKey, datacenter);
+                    if (datacenter.DataCenterKey != null && !this.DataCenterList.ContainsKey(datacenter.DataCenterKey))
+                        this.DataCenterList.Add(datacenter.DataCenterKey, datacenter);
                 }
                 node = node.NextSibling;
             }
