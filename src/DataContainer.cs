@@ -154,6 +154,7 @@ namespace MelraBex
     {
     }
 
+    [Serializable]
     public class ModuleDataItem : IComparable
     {
         public String m_ItemName;
@@ -210,7 +211,7 @@ namespace MelraBex
             }
         }
 
-        public String ToString()
+        public override String ToString()
         {
             try
             {
