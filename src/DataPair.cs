@@ -18,7 +18,7 @@ namespace MelraBex
         public string  Key { get; set; }
         public string  Value { get; set; }
 
-        public string ToString()
+        public override string ToString()
         {
             if (Value != null)
                 return  Value;
