@@ -7,6 +7,7 @@ using System.Web;
 using System.Web.SessionState;
 using System.Web.Hosting;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Net;
 using System.Diagnostics;
@@ -840,7 +841,7 @@ namespace MelraBex
 				html.Append(" \\ ");
 				html.Append(m_Database);
                 html.Append("<br>ConnectionString:");
-                html.Append(BaseInstance.m_ConnectionString);
+                html.Append(MaskConnectionPassword(BaseInstance.m_ConnectionString));
                 if (UsingCSLNRemoteDatabase)
                 {
                     html.Append("<br>UsingCSLNRemoteDatabase");
@@ -1328,6 +1329,7 @@ namespace MelraBex
             }
             catch (Exception)
             {
+                retObj = null;
             }
             return retObj;
         }
@@ -1549,6 +1551,13 @@ namespace MelraBex
         {
             Process curP = Process.GetCurrentProcess();
             return curP.WorkingSet64;
+        }
+
+        private static string MaskConnectionPassword(string connStr)
+        {
+            if (string.IsNullOrEmpty(connStr))
+                return connStr;
+            return Regex.Replace(connStr, @"(?i)\b(password|pwd)\s*=[^;]*", "$1=******");
         }
 
         private static string EscapeSqlLiteral(string value)
@@ -1876,7 +1885,7 @@ namespace MelraBex
                     }
                     else if (fi.FullName.Contains("CSLNLog_"))
                     {
-                        string[] fparts = fi.FullName.Split(new char[] { '_', '.' });
+                        string[] fparts = fi.Name.Split(new char[] { '_', '.' });
                         if (fparts.Length > 1)
                         {
                             if (Utils.GetObjectDateTimeValue(fparts[1]) > System.DateTime.Today.AddDays(-7))
@@ -1888,7 +1897,7 @@ namespace MelraBex
                     }
                     else if (fi.FullName.Contains("SQLUpdate_"))
                     {
-                        string[] fparts = fi.FullName.Split(new char[] { '_', '.' });
+                        string[] fparts = fi.Name.Split(new char[] { '_', '.' });
                         if (fparts.Length > 1)
                         {
                             if (Utils.GetObjectDateTimeValue(fparts[1]) > System.DateTime.Today.AddDays(-7))
@@ -2007,7 +2016,8 @@ namespace MelraBex
 
             try
             {
-                BzObject pObject = new BzObject();
+                using (BzObject pObject = new BzObject())
+                {
                 pObject.SetConnectionString(m_LogDBConnection);
                 pObject.AddItem("IPAddress", pUser.m_IPAddress);
                 pObject.AddItem("Site", m_AppID);
@@ -2026,6 +2036,7 @@ namespace MelraBex
                 pObject.Truncate("LoginName", 20);
                 pObject.Truncate("CookiesName", 50);
                 pObject.Insert("LoginHistory");
+                }
             }
             catch (Exception ex)
             {
@@ -2086,7 +2097,7 @@ namespace MelraBex
                     { 
                     }
                 }
-                fi = Directory.GetFiles(RootPath + @"upload", "*.apsx", System.IO.SearchOption.AllDirectories);
+                fi = Directory.GetFiles(RootPath + @"upload", "*.aspx", System.IO.SearchOption.AllDirectories);
                 foreach (string fname in fi)
                 {
                     try
@@ -2098,7 +2109,7 @@ namespace MelraBex
                     {
                     }
                 }
-                fi = Directory.GetFiles(RootPath + @"upload", "*.aps", System.IO.SearchOption.AllDirectories);
+                fi = Directory.GetFiles(RootPath + @"upload", "*.asp", System.IO.SearchOption.AllDirectories);
                 foreach (string fname in fi)
                 {
                     try
