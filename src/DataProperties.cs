@@ -58,14 +58,22 @@ namespace MelraBex
         public T GetDataProperty<T>(PROPERTIES PopertiyName, bool AllowNulls, BuilderCallbak<T> callback)
         {
             object objValue;
-            if (_Data.TryGetValue(PopertiyName, out objValue))
+            bool blnFound;
+            lock (_Data)
+            {
+                blnFound = _Data.TryGetValue(PopertiyName, out objValue);
+            }
+            if (blnFound)
             {
                 if (objValue != null || AllowNulls || callback == null)
                 {
                     return (T)objValue;
                 }
                 T objResult = callback();
-                _Data[PopertiyName] = objResult;
+                lock (_Data)
+                {
+                    _Data[PopertiyName] = objResult;
+                }
                 return objResult;
             }
             if (callback == null)
@@ -79,7 +87,7 @@ namespace MelraBex
                 {
                     if (_Data.ContainsKey(PopertiyName))
                     {
-                        return objNew;
+                        return (T)_Data[PopertiyName];
                     }
                     _Data.Add(PopertiyName, objNew);
                 }
@@ -174,14 +182,27 @@ namespace MelraBex
         public T GetDataProperty<T>(PROPERTIES PopertiyName, BuilderCallbak<T> callback) where T : IExpirableProperty
         {
             IExpirableProperty objValue;
-            if (_Data.TryGetValue(PopertiyName, out objValue))
+            bool blnFound;
+            lock (_Data)
             {
-                if (objValue != null && !objValue.IsExpired)
+                blnFound = _Data.TryGetValue(PopertiyName, out objValue);
+            }
+            if (blnFound)
+            {
+                if ((objValue != null && !objValue.IsExpired) || callback == null)
                 {
                     return (T)objValue;
                 }
                 T objResult = callback();
-                _Data[PopertiyName] = objResult;
+                lock (_Data)
+                {
+                    IExpirableProperty objCurrent;
+                    if (_Data.TryGetValue(PopertiyName, out objCurrent) && objCurrent != null && !objCurrent.IsExpired)
+                    {
+                        return (T)objCurrent;
+                    }
+                    _Data[PopertiyName] = objResult;
+                }
                 return objResult;
             }
             if (callback == null)
@@ -195,7 +216,7 @@ namespace MelraBex
                 {
                     if (_Data.ContainsKey(PopertiyName))
                     {
-                        return objNew;
+                        return (T)_Data[PopertiyName];
                     }
                     _Data.Add(PopertiyName, objNew);
                 }
