@@ -46,8 +46,11 @@ namespace MelraBex
 
         public void Reset()
         {
-            DataBuffer.Clear();
-            BufferLeftover = null;
+            lock (DataBuffer)
+            {
+                DataBuffer.Clear();
+                BufferLeftover = null;
+            }
         }
         public bool HasData()
         {
