@@ -188,10 +188,12 @@ namespace MelraBex
                     BinaryFormatter serializer = new BinaryFormatter();
                     serializer.Serialize(mstream, this.Cache);
 
-                    BinaryWriter writer = new BinaryWriter(new FileStream(CacheFileName, FileMode.Create, FileAccess.Write));
-                    writer.Write(mstream.GetBuffer(),0,(int)mstream.Length);
-                    writer.Flush();
-                    writer.Close();
+                    using (BinaryWriter writer = new BinaryWriter(new FileStream(CacheFileName, FileMode.Create, FileAccess.Write)))
+                    {
+                        writer.Write(mstream.GetBuffer(),0,(int)mstream.Length);
+                        writer.Flush();
+                        writer.Close();
+                    }
                 }
             }
             catch (Exception ex)
