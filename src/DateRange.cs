@@ -24,11 +24,11 @@ namespace MelraBex
             {
                 DateTime thisDay = System.DateTime.Today;
                 DateTime start;
-                if (thisDay.Month > 8)
+                if (thisDay.Month >= 8)
                 {
                     start = new DateTime(thisDay.Year, 8, 1, 0, 0, 0);
                 }
-                else if (thisDay.Month < 3)
+                else if (thisDay.Month < 2)
                 {
                     start = new DateTime(thisDay.Year - 1, 8, 1, 0, 0, 0);
                 }
@@ -237,7 +237,7 @@ namespace MelraBex
             DateTime dt = End;
             if (Start.CompareTo(data) <= 0)
             {
-                if (End.CompareTo(data) >= 0)
+                if (End.CompareTo(data.Date) >= 0)
                 {
                     return true;
                 }

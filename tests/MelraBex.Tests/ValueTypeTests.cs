@@ -32,6 +32,16 @@ namespace MelraBex.Tests
             Assert.Equal(5, copy.ForEachXDay(7, (index, day) => { }));
         }
 
+        // A range holds the whole of its last day; this semester (Aug-Jan or Feb-Jul) holds today
+        [Fact]
+        public void DateRangeHoldsItsLastDayAndThisSemesterToday()
+        {
+            DateRange week = new DateRange(new DateTime(2024, 3, 4), new DateTime(2024, 3, 10));
+            Assert.True(week.IsBetween(new DateTime(2024, 3, 10, 15, 30, 0)));
+            Assert.False(week.IsBetween(new DateTime(2024, 3, 11)));
+            Assert.True(DateRange.ThisSemester.IsBetween(DateTime.Now));
+        }
+
         [Fact]
         public void YearMonthParsesWhatItPrintsAndOrders()
         {
