@@ -308,13 +308,13 @@ namespace MelraBex
                 else if (cmp > 0)
                 {
                     if (mid >= PredefineWidth.Count - 1)
-                        return PredefineWidth.Count - 1;
+                        return PredefineWidth[mid];
                     if (w < PredefineWidth[mid + 1])
                         return PredefineWidth[mid];
                     low = mid + 1;
                 }
                 else// key found.
-                    return mid;
+                    return PredefineWidth[mid];
             }
             return 0; // key not found.
         }
