@@ -92,7 +92,7 @@ namespace MelraBex
                     if (match(v))
                         ret.Add(v);
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             return ret;
         }
     }
@@ -197,7 +197,7 @@ namespace MelraBex
                     if (match(v))
                         ret.Add(v);
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             return ret;
         }
     }
@@ -292,7 +292,7 @@ namespace MelraBex
                     if (match(v))
                         ret.Add(v);
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             return ret;
         }
     }
