@@ -85,7 +85,7 @@ namespace MelraBex
                 int FileLine = 1;
                 datalines = reader.ReadLine();
                 datalines = WebPageLib.GB2312ToUTF8(datalines);
-                if (datalines.Length == 0)
+                if (datalines == null || datalines.Length == 0)
                     return;
 
                 string[] HeaderTermList = datalines.Split(new char[] { ',' });
@@ -109,6 +109,14 @@ namespace MelraBex
             }
             catch (System.Exception ex)
             {
+                throw;
+            }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
+                if (fstream != null)
+                    fstream.Close();
             }
         }
     }
