@@ -46,6 +46,10 @@ namespace MelraBex
             catch (Exception ex)
             {
             }
+            finally
+            {
+                CloseConnection();
+            }
 
             return insert;
         }
@@ -64,6 +68,10 @@ namespace MelraBex
             }
             catch(Exception ex)
             {
+            }
+            finally
+            {
+                CloseConnection();
             }
 
             return update;
@@ -86,6 +94,10 @@ namespace MelraBex
             catch (Exception ex)
             {
                 return null;
+            }
+            finally
+            {
+                CloseConnection();
             }
         }
         public void SaveSQLLogDetail(int LibraryID, string IPAddress, string TableName, DateTime CreateTime, int RecID, string Info)
