@@ -38,6 +38,7 @@ namespace MelraBex
             }
             catch (System.Exception ex)
             {
+                System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
             return null;
         }
