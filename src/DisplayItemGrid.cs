@@ -48,6 +48,12 @@ namespace MelraBex
 
         public virtual int CompareTo(object obj) {
             DisplayItemCollection friend = (DisplayItemCollection)obj;
+            if (m_SortKey == null) {
+                return friend.m_SortKey == null ? 0 : -1;
+            }
+            if (friend.m_SortKey == null) {
+                return 1;
+            }
             return m_SortKey.CompareTo(friend.m_SortKey);
         }
 

@@ -137,6 +137,18 @@ namespace MelraBex.Tests
             }
         }
 
+        // B1 DisplayItemGrid: a row without the sort column sorts first instead of failing the sort
+        [Fact]
+        public void DisplayItemGridSortsRowsMissingTheColumn()
+        {
+            DisplayItemGrid grid = new DisplayItemGrid();
+            grid.Add(new DisplayItemCollection("王五|7"));
+            grid.Add(new DisplayItemCollection("张三"));
+            grid.Add(new DisplayItemCollection("李四|12"));
+            grid.Sort(1, SortItemDataTypeEnum.Number, SortOrderEnum.Ascending);
+            Assert.Equal(new[] { "张三", "王五", "李四" }, grid.Cast<DisplayItemCollection>().Select(r => r[0]));
+        }
+
         static int Count(Bitmap image, Func<Color, bool> match)
         {
             int count = 0;
