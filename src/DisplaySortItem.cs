@@ -67,6 +67,10 @@ namespace MelraBex
         }
         public virtual int CompareTo(DisplaySortItem obj)
         {
+            if (m_DataType != obj.m_DataType)
+            {
+                return m_DataType.CompareTo(obj.m_DataType);
+            }
             try
             {
                 if (m_DataType == SortItemDataTypeEnum.Number)
