@@ -640,7 +640,7 @@ namespace MelraBex
                             bzTable.AddItem("XMLData", itemlist.ToXML("ITEMLIST"));
                         bzTable.AddItem("Status", Status);
 
-                        bzTable.AddItem("DataSource", itemlist.ValueInt("DataSource"));
+                        bzTable.AddItem("DataSource", itemlist != null ? itemlist.ValueInt("DataSource") : 0);
                         报名记录.JoinItId = bzTable.Insert("JoinIt");
                     }
                     if (报名记录.JoinItId == 0)
@@ -651,6 +651,7 @@ namespace MelraBex
                 catch (System.Exception ex)
                 {
                     DataProcessorsBase.DumpError(ex);
+                    报名记录.SetStatus(报名状态.报名失败);
                 }
                 return 报名记录;
             }
@@ -1006,6 +1007,7 @@ namespace MelraBex
         public DocumentsObject FindAll(Predicate<DocumentsObject> callback)
         {
             DocumentsObject temp = new DocumentsObject();
+            temp.ObjectContiner = new DocumentsObjectList();
             try
             {
                 foreach (DocumentsObject obj in this.ObjectContiner)
@@ -1381,8 +1383,15 @@ namespace MelraBex
                     RequestHistory.RuntimeLogging("【CreateJoinItRecord】  PageID:{0}, USERID:{1}, GroupID:{2} ", new object[] { this.PageID, JoinUserID, pUser.GroupID });
                     if (this.DocType == DOCTYPE.活动预告 || this.DocType == DOCTYPE.本馆活动 || DocType == DOCTYPE.志愿者招募 || DocType == DOCTYPE.志愿者活动 || this.DocType == DOCTYPE.新生报名)
                     {
-                        Int32 numberCount = JoinItCount;
-                        if (this.Capacity > 0 && JoinItCount >= this.Capacity)
+                        Int32 numberCount;
+                        using (System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(ActiveUserList.m_Application.GetConnectionString()))
+                        using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("SELECT count(*) from 身份证报名 WITH(NOLOCK) WHERE DocID=@DocID and Status<>-1 and Deleted=0", conn))
+                        {
+                            cmd.Parameters.AddWithValue("@DocID", this.RecordID);
+                            conn.Open();
+                            numberCount = Convert.ToInt32(cmd.ExecuteScalar());
+                        }
+                        if (this.Capacity > 0 && numberCount >= this.Capacity)
                             return 报名记录.SetStatus(报名状态.名额已满);
 
                         if (this.StartDate.Year >= 1900 && this.StartDate > DateTime.Now)
@@ -1412,7 +1421,7 @@ namespace MelraBex
                             bzTable.AddItem("XMLData", itemlist.ToXML("ITEMLIST"));
                         bzTable.AddItem("Status", Status);
 
-                        bzTable.AddItem("DataSource", itemlist.ValueInt("DataSource"));
+                        bzTable.AddItem("DataSource", itemlist != null ? itemlist.ValueInt("DataSource") : 0);
                         报名记录.JoinItId = bzTable.Insert("身份证报名");
                     }
                     if (报名记录.JoinItId == 0)
@@ -1423,6 +1432,7 @@ namespace MelraBex
                 catch (System.Exception ex)
                 {
                     DataProcessorsBase.DumpError(ex);
+                    报名记录.SetStatus(报名状态.报名失败);
                 }
                 return 报名记录;
             }

@@ -186,6 +186,17 @@ namespace MelraBex.Tests
             Assert.Equal("2", list[1].ValueString("园区"));
         }
 
+        // J7: the capacity of a new-student sign-up counts its ID-card sign-ups
+        [Fact]
+        public void IdCardSignUpStopsAtCapacity()
+        {
+            DocumentsObject doc = NewDocument(DOCTYPE.新生报名, 9059, bz => bz.AddItem("Capacity", 1));
+            string idA = "11010520180303" + (NewUserID() % 10000).ToString("D4");
+            string idB = "11010520180404" + (NewUserID() % 10000).ToString("D4");
+            Assert.Equal(报名状态.成功报名, IdSignUp(doc, NewUserID(), idA, Form("身份证号", idA, "姓名", "Wang Mei")).状态);
+            Assert.Equal(报名状态.名额已满, IdSignUp(doc, NewUserID(), idB, Form("身份证号", idB, "姓名", "Lin Xiao")).状态);
+        }
+
         // J7: a document loads with its fallbacks; views and likes are counted in the database
         [Fact]
         public void DocumentLoadsWithItsFallbacksAndCountsViewsAndLikes()
