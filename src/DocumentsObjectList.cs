@@ -86,7 +86,7 @@ namespace MelraBex {
 		public void FormatContentListHTML(iPageBuiler AjaxContent, OutputParameter Output, RenderingCallbak callback, FormatCallbakDelegate FormatCallbak) {
 			try {
 				bool TopNavigator = false;
-				if (Output.Template.自动生成列表) {
+				if (Output.Template != null && Output.Template.自动生成列表) {
 					if (String.IsNullOrEmpty(Output.Template.ClassName)) {
 						if (AjaxContent.HTMLHolder == null || !AjaxContent.HTMLHolder.StartsWith("ajaxResultsList")) {
 							AjaxContent.CSLNPageState.OrdinalID = (ushort)Output.OrdinalID;
@@ -107,13 +107,14 @@ namespace MelraBex {
 					DocumentsObject theObject = this[i];
 					PageAttribute theInfo = new PageAttribute(AjaxContent.CSLNPageState) { DocType = theObject.DocType, DocumentID = theObject.RecordID, LibraryID = theObject.GroupID };
 					
-					if (Output.Template.自动生成列表) {
+					if (Output.Template != null && Output.Template.自动生成列表) {
 						AjaxContent.Append("<li>\n");
 					}
 					string extUrl = theObject.objDateCache.ValueString("extUrl");
 					bool hasAnchor = true;
-					if (!string.IsNullOrEmpty(extUrl) && extUrl.Contains("qq.com")) {
-						AjaxContent.AppendFormat("<a href=\"{0}\" target=\"_new\">\n", extUrl);
+					if (!string.IsNullOrEmpty(extUrl) && extUrl.Contains("qq.com")
+						&& (extUrl.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || extUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase) || extUrl.StartsWith("//"))) {
+						AjaxContent.AppendFormat("<a href=\"{0}\" target=\"_new\">\n", WebUtility.HtmlEncode(extUrl));
 					}
 					else if (Output.OutputTarget.Contains(".aspx")) {
 						AjaxContent.AppendFormat("<a href=\"{0}?PageID={1}\">\n", Output.OutputTarget, theInfo.PageGUID);
@@ -143,7 +144,7 @@ namespace MelraBex {
 					if (hasAnchor) {
 						AjaxContent.Append("</a>\n\n");
 					}
-					if (Output.Template.自动生成列表) {
+					if (Output.Template != null && Output.Template.自动生成列表) {
 						AjaxContent.Append("</li>\n\n");
 					}
 					count++;
@@ -151,10 +152,10 @@ namespace MelraBex {
 						if (count >= Output.PageLength)
 							break;
 				}
-				if (Output.Template.自动生成列表) {
+				if (Output.Template != null && Output.Template.自动生成列表) {
 					AjaxContent.Append("</ul>\n");
 				}
-				if (String.IsNullOrEmpty(Output.Template.ClassName)) {
+				if (Output.Template == null || String.IsNullOrEmpty(Output.Template.ClassName)) {
 					if (!Output.DisablePaging)
 						if (Output.PageLength < Count)
 							AjaxContent.Append(AjaxContent.FormatNavigator("CONTENTSQUERY", Output.Offset, Count, Output.PageLength));
@@ -243,7 +244,7 @@ namespace MelraBex {
 				htmlOut.Append("			<div>\n");
 				htmlOut.AppendFormat("				<p><a href=\"{0}\">{1}</a></p>\n",
 					AjaxContent.AjaxCmdUserFormat(place, AJAXJOB.JobIDDocumentView,
-						"PageID={0}", theEle.PageID), theEle.Title);
+						"PageID={0}", theEle.PageID), WebUtility.HtmlEncode(theEle.Title));
 				if (hiWord != null) {
 					string l_n = "";
 					if (theEle.SearchText != null) {
@@ -314,8 +315,10 @@ namespace MelraBex {
 					}
 				}
 			}
-			catch(Exception)
+			catch(Exception err)
 			{
+				DataProcessorsBase.DumpError(err);
+				throw;
 			}
 			return retList;
 		}
