@@ -349,6 +349,11 @@ namespace MelraBex
                         if (Utils.GetObjectDecimalValue(ColumnValue) != (decimal)Value)
                             return false;
                     }
+                    else if (DataType == MATCHDATATYPE.INTEGER)
+                    {
+                        if (Utils.GetObjectIntegerValue(ColumnValue) != (int)Value)
+                            return false;
+                    }
                     else
                     {
                         if (string.CompareOrdinal(ColumnValue, (string)Value) != 0)

@@ -77,6 +77,15 @@ namespace MelraBex.Tests
             Assert.True(Utils.GetNextNumber("SELECT * FROM BIBLIOGRAPHICS B", "WHERE B.RecordID>=", ' ', '\t') < 0);
         }
 
+        // A whole-number search term compares as a number with the text of a cell
+        [Fact]
+        public void IntegerFilterMatchesTheNumberInACell()
+        {
+            Filters equal = new Filters(MATCHOPERATES.EQUAL, 12);
+            Assert.True(equal.IsMathed("12"));
+            Assert.False(equal.IsMathed("7"));
+        }
+
         // A datetime shown in DATETIMEFORMAT (as BzObject shows columns) goes back in as a search term.
         [Fact]
         public void DateSearchRoundTripsConstLabelFormats()
