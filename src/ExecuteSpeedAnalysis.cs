@@ -96,6 +96,7 @@ namespace MelraBex
                     objTemp = _List[i];
                     if (objTemp.Time < n)
                     {
+                        if (i < _List.Count - 1) objTemp = _List[i + 1];
                         for (int j = 0; j <= i; j++)
                         {
                             _List.RemoveAt(0);
@@ -106,7 +107,6 @@ namespace MelraBex
                 }
                 this.VolumeSummmary = vol;
                 this._TimeSpan =  DateTime.Now - objTemp.Time;
-            }
             
             TotalMilliseconds = (int)_TimeSpan.TotalMilliseconds;
             if (_TimeSpan.TotalSeconds > 0)
@@ -120,6 +120,7 @@ namespace MelraBex
             
             if (_TimeSpan.TotalSeconds > 0)
                 HourSpeed = this.VolumeSummmary / _TimeSpan.TotalHours;
+            }
         }
 
 
