@@ -21,11 +21,11 @@ namespace MelraBex
             {
                 if (item.Value is ExpandoObject)
                 {
-                    props.Add(string.Format("\"{0}\": {1}", item.Key, ((ExpandoObject)item.Value).ToJson()));
+                    props.Add(string.Format("{0}: {1}", serializer.Serialize(item.Key), ((ExpandoObject)item.Value).ToJson()));
                 }
                 else
                 {
-                    props.Add(string.Format("\"{0}\": {1}", item.Key, serializer.Serialize(item.Value)));
+                    props.Add(string.Format("{0}: {1}", serializer.Serialize(item.Key), serializer.Serialize(item.Value)));
                 }
             }
 
@@ -82,7 +82,7 @@ namespace MelraBex
                         foo.Add(kvp);
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
 
             return eo;
         }
