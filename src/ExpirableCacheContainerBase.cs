@@ -56,6 +56,14 @@ namespace MelraBex
         public static System.DateTime EXPIRABLEDDATETIME = System.DateTime.Parse("2000-01-01");
         private static System.Collections.Generic.List<ExpirableCacheContainerBase> GlobalList = new System.Collections.Generic.List<ExpirableCacheContainerBase>();
 
+        private static System.Collections.Generic.List<ExpirableCacheContainerBase> SnapshotList()
+        {
+            lock (GlobalList)
+            {
+                return new System.Collections.Generic.List<ExpirableCacheContainerBase>(GlobalList);
+            }
+        }
+
         /// <summary>
         /// 在一个24小时的周期中，这个函数会被调用一次。主要用于日志数据的清理。
         /// </summary>
@@ -65,9 +73,16 @@ namespace MelraBex
             {
                 PerformanceTimer tm = new PerformanceTimer();
 
-                foreach (ExpirableCacheContainerBase cacheBase in GlobalList)
+                foreach (ExpirableCacheContainerBase cacheBase in SnapshotList())
                 {
-                    cacheBase.DailyCachePurging();
+                    try
+                    {
+                        cacheBase.DailyCachePurging();
+                    }
+                    catch (System.Exception ex)
+                    {
+                        RequestHistory.RuntimeLogging("DailyCachePurging failed for {0}: {1}", cacheBase.CacheName, ex.Message);
+                    }
                 }
                 RequestHistory.RuntimeLogging("CacheObjectDailyMaintenance TimeSpan: {0} Seconds", tm.TotalSeconds);
             }
@@ -82,7 +97,7 @@ namespace MelraBex
             {
                 PerformanceTimer tm = new PerformanceTimer();
 
-                foreach (ExpirableCacheContainerBase cacheBase in GlobalList)
+                foreach (ExpirableCacheContainerBase cacheBase in SnapshotList())
                 {
                     cacheBase.HourlyCachePurging();
                 }
@@ -101,7 +116,7 @@ namespace MelraBex
             {
                 PerformanceTimer tm = new PerformanceTimer();
 
-                foreach (ExpirableCacheContainerBase cacheBase in GlobalList)
+                foreach (ExpirableCacheContainerBase cacheBase in SnapshotList())
                 {
                     cacheBase.SemiHourlyCachePurging();
                 }
@@ -120,9 +135,16 @@ namespace MelraBex
             try
             {
                 PerformanceTimer tm = new PerformanceTimer();
-                foreach (ExpirableCacheContainerBase cacheBase in GlobalList)
+                foreach (ExpirableCacheContainerBase cacheBase in SnapshotList())
                 {
-                    cacheBase.RemoveAllCache();
+                    try
+                    {
+                        cacheBase.RemoveAllCache();
+                    }
+                    catch (System.Exception ex)
+                    {
+                        RequestHistory.RuntimeLogging("RemoveAllCache failed for {0}: {1}", cacheBase.CacheName, ex.Message);
+                    }
                 }
                 RequestHistory.RuntimeLogging("ClearAllCache TimeSpan: {0} Seconds", tm.TotalSeconds);
             }
@@ -152,9 +174,16 @@ namespace MelraBex
             {
                 PerformanceTimer tm = new PerformanceTimer();
 
-                foreach (ExpirableCacheContainerBase cacheBase in GlobalList)
+                foreach (ExpirableCacheContainerBase cacheBase in SnapshotList())
                 {
-                    cacheBase.RebuildCache(Tracker);
+                    try
+                    {
+                        cacheBase.RebuildCache(Tracker);
+                    }
+                    catch (System.Exception ex)
+                    {
+                        Utils.CacheUpdateLog("RebuildCache failed for {0}: {1}", cacheBase.CacheName, ex.Message);
+                    }
                 }
 
                 Utils.CacheUpdateLog("RebuildAllCache TimeSpan: {0} Seconds", tm.TotalSeconds);
@@ -173,14 +202,21 @@ namespace MelraBex
             {
                 PerformanceTimer tm = new PerformanceTimer();
 
-                foreach (ExpirableCacheContainerBase cacheBase in GlobalList)
+                foreach (ExpirableCacheContainerBase cacheBase in SnapshotList())
                 {
                     if (cacheBase.CacheLife == 0) continue;
                     if (cacheBase.UpdateTimer != null) continue;
                     {
                         // updates all caches which have chance to be expired.
                         // rebuild the cache in advance to ensure the following code is fast enough.
-                        tm.Progress += cacheBase.UpdateExpiringCache(11);
+                        try
+                        {
+                            tm.Progress += cacheBase.UpdateExpiringCache(11);
+                        }
+                        catch (System.Exception ex)
+                        {
+                            Utils.CacheUpdateLog("UpdateExpiringCache failed for {0}: {1}", cacheBase.CacheName, ex.Message);
+                        }
                     }
                 }
 
