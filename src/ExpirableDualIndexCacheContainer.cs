@@ -44,7 +44,12 @@ namespace MelraBex
         public T GetCacheObject(string strKey, bool UseExpired, Predicate<T> callback)
         {
             CacheHolder<int, T> objCacheItem = null;
-            if (!SecondaryIndex.TryGetValue(strKey, out objCacheItem))
+            bool found;
+            lock (SecondaryIndex)
+            {
+                found = SecondaryIndex.TryGetValue(strKey, out objCacheItem);
+            }
+            if (!found)
             {
                 if (callback == null)
                     return default(T);
@@ -161,8 +166,11 @@ namespace MelraBex
 
         public override void RemoveAllCache()
         {
-            Container.Clear();
-            SecondaryIndex.Clear();
+            lock (SecondaryIndex)
+            {
+                Container.Clear();
+                SecondaryIndex.Clear();
+            }
         }
 
         public override void HourlyCachePurging()
@@ -179,7 +187,12 @@ namespace MelraBex
             {
                 var t = new PerformanceTimer();
 
-                foreach (var Item in SecondaryIndex.ToList())
+                List<KeyValuePair<string, CacheHolder<int, T>>> Items;
+                lock (SecondaryIndex)
+                {
+                    Items = SecondaryIndex.ToList();
+                }
+                foreach (var Item in Items)
                 {
                     var objCache = Item.Value.CacheData;
                     CacheHolder<int, T> objExpirable;
@@ -189,7 +202,10 @@ namespace MelraBex
                             objCache.ObjectKey, Item.Key);
                         ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.AUTOCORRECTERROR, "HourlyCachePurging", 0, "RemoveExpirableCache", "Deleted Cache objcache.RecordID: {0}, IndexKey: {1}",
                             objCache.ObjectKey, Item.Key);
-                        SecondaryIndex.Remove(Item.Key);
+                        lock (SecondaryIndex)
+                        {
+                            SecondaryIndex.Remove(Item.Key);
+                        }
                         continue;
                     }
 
@@ -199,7 +215,10 @@ namespace MelraBex
                             objCache.ObjectKey, Item.Key);
                         ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.AUTOCORRECTERROR, "HourlyCachePurging", 0, "RemoveExpirableCache", "Cache not exists in Main Index, objcache.RecordID: {0}, IndexKey: {1}",
                             objCache.ObjectKey, Item.Key);
-                        SecondaryIndex.Remove(Item.Key);
+                        lock (SecondaryIndex)
+                        {
+                            SecondaryIndex.Remove(Item.Key);
+                        }
                     }
                 }
             }
