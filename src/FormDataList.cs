@@ -482,7 +482,7 @@ namespace MelraBex
 		/// <returns></returns>
 		public double ValueMoney(string name)
 		{
-			return Convert.ToInt32(ValueFloat(name) * 100) / 100.0;
+			return Convert.ToInt64(ValueFloat(name) * 100) / 100.0;
 		}
 
 		public bool BitValue(string name)

@@ -736,7 +736,7 @@ namespace MelraBex
         /// <returns></returns>
         public double ValueMoney(string name)
         {
-            return Convert.ToInt32(this.ValueFloat(name) * 100) / 100.0;
+            return Convert.ToInt64(this.ValueFloat(name) * 100) / 100.0;
         }
 
         public string ItemString(string name)

@@ -181,5 +181,18 @@ namespace MelraBex.Tests
             Assert.Equal(2, readers.RowCount(row => (int)row.Data[2] > 5));
         }
 
+        // F4: a money value in cents, also above what an Int32 holds
+        [Fact]
+        public void MoneyValueHoldsLargeAmounts()
+        {
+            FormDataSets fines = new FormDataSets();
+            fines.DataDefine.AddItem("id", FormDataType.__INT);
+            fines.DataDefine.AddItem("fine", FormDataType.__MONEY);
+            Assert.Equal(25000000.25, fines.AddRowData(1, 25000000.25m).ValueMoney("fine"));
+            FormDataList rs = new FormDataList();
+            rs.AddItem("fine", 25000000.25);
+            Assert.Equal(25000000.25, rs.ValueMoney("fine"));
+        }
+
     }
 }
