@@ -353,12 +353,13 @@ namespace MelraBex
                         // A control with a record ID came from XMLSchema. The first one seen
                         // triggers a single database reload at that point in the order, and all of
                         // them are skipped here because the reload re-creates them. The reload
-                        // itself clears the list before it loads.
+                        // itself clears the list, so the controls already re-added are put back
+                        // ahead of the loaded ones.
                         if (ctrl.m_RecordID > 0)
                         {
                             if (!reloadfirst)
                             {
-                                GetDynamicInputCtrlItemSetting();
+                                ReloadKeepingControls();
                                 reloadfirst = true;
                             }
                             continue;
@@ -374,7 +375,7 @@ namespace MelraBex
                     // end to pick up any rows added since the last load.
                     if (!reloadfirst)
                     {
-                        GetDynamicInputCtrlItemSetting();
+                        ReloadKeepingControls();
                     }
 
                     // Runs after all controls are back in place, so item references resolve
@@ -383,6 +384,24 @@ namespace MelraBex
                 }
 
           }
+
+            // The database load clears the list, so the controls already re-added are put back
+            // ahead of the loaded ones.
+            private void ReloadKeepingControls()
+            {
+                List<InputControl> kept = new List<InputControl>(AllValues);
+                GetDynamicInputCtrlItemSetting();
+                List<InputControl> loaded = new List<InputControl>(AllValues);
+                bool hasSubtable = m_Base.m_HasSubtable;
+                Clear();
+                foreach (InputControl k in kept)
+                {
+                    if (k.m_ItemType == CTRLITEMTYPE.SUBTABLE && k.m_SubTableColumns > 0) hasSubtable = true;
+                    Add(k.m_Name, k);
+                }
+                foreach (InputControl l in loaded) Add(l.m_Name, l);
+                m_Base.m_HasSubtable = hasSubtable;
+            }
 
 
             /// <summary>
@@ -822,6 +841,7 @@ namespace MelraBex
                     }
                     catch (Exception ex)
                     {
+                        if (tr != null) tr.Close();
                         DataProcessorsBase.DumpError(ex, MethodInfo.GetCurrentMethod(), ActiveUserList.m_Application.GetDefaultProcessHandle());                        
                         // A file that cannot be read or parsed is logged, and the module is left
                         // with settings but no controls.
