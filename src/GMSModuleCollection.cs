@@ -24,10 +24,10 @@ namespace MelraBex
         public InputItemBaseList m_SearchIndexList;
         public ModuleCategoryList m_ModuleCategoryList;
         /// <summary>
-        /// Static, so every collection writes into the same ID index. It is created only once, by
-        /// the first collection constructed.
+        /// Static, so every collection writes into the same ID index. It is created only once, when
+        /// the class is initialised.
         /// </summary>
-        private static NameObjectCounter m_ModuleIndex;
+        private static NameObjectCounter m_ModuleIndex = new NameObjectCounter();
         
         public GMSModuleCollection()
         {
