@@ -87,7 +87,7 @@ namespace MelraBex
         }
 
         /// <summary>
-        /// Copies each public property of target that source also has by name. The first exception
+        /// Copies each writable public property of target that source also has by name. The first exception
         /// ends the copy silently, and the properties copied before it keep their new values.
         /// </summary>
         public static void ObjectCopy(Object target, Object source)
@@ -99,7 +99,7 @@ namespace MelraBex
                 {
 
                     PropertyInfo temp2 = source.GetType().GetProperty(item.Name);
-                    if (temp2 != null)
+                    if (temp2 != null && item.CanWrite)
                     {
                         object vlaue = null;
                         vlaue = temp2.GetValue(source, null);
