@@ -369,7 +369,7 @@ namespace MelraBex
             if (SortBy == null)
                 return string.CompareOrdinal(this.m_Header, Second.m_Header);
 
-            return (int)(100 * m_ItemList[SortBy.m_ColumnNumber] - 100 * Second.m_ItemList[SortBy.m_ColumnNumber]);
+            return m_ItemList[SortBy.m_ColumnNumber].CompareTo(Second.m_ItemList[SortBy.m_ColumnNumber]);
         }
 
         public void SetColumnData(ColumnDefine Coldef, object CellData, string CellLink)
@@ -484,6 +484,9 @@ namespace MelraBex
         {
             if (SortBy == null)
                 return string.CompareOrdinal(this.m_Header, Second.m_Header);
+
+            if (!string.IsNullOrEmpty(SortBy.m_Format))
+                return GetColumnCalculateValue(SortBy).CompareTo(Second.GetColumnCalculateValue(SortBy));
 
             return string.CompareOrdinal(GetColumnText(SortBy), Second.GetColumnText(SortBy));
         }
@@ -622,8 +625,8 @@ namespace MelraBex
 
             if (SortBy.IsLinkColumn)
             {
-                first = ((ReportCell)m_ItemList[SortBy.m_ColumnNumber]).Data;
-                second = ((ReportCell)Second.m_ItemList[SortBy.m_ColumnNumber]).Data;
+                first = m_ItemList[SortBy.m_ColumnNumber] is ReportCell ? ((ReportCell)m_ItemList[SortBy.m_ColumnNumber]).Data : m_ItemList[SortBy.m_ColumnNumber];
+                second = Second.m_ItemList[SortBy.m_ColumnNumber] is ReportCell ? ((ReportCell)Second.m_ItemList[SortBy.m_ColumnNumber]).Data : Second.m_ItemList[SortBy.m_ColumnNumber];
             }
             else
             {

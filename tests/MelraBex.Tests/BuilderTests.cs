@@ -149,6 +149,38 @@ namespace MelraBex.Tests
             Assert.Equal(new[] { "张三", "王五", "李四" }, grid.Cast<DisplayItemCollection>().Select(r => r[0]));
         }
 
+        // B2 sorting: numbers less than a hundredth apart are ordered; a link column sorts by the values its cells hold
+        [Fact]
+        public void ReportGridSortsCloseNumbersAndLinkColumns()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                ReportDataGrid<NumberReportLine> rates = new ReportDataGrid<NumberReportLine>(8);
+                rates.AddColumn(FormDataType.__MONEY, "比率", null, 1);
+                rates.CreateNewLine("甲").m_ItemList[0] = 2.004;
+                rates.CreateNewLine("乙").m_ItemList[0] = 2.001;
+                rates.SetSortOrder(1, false);
+                Assert.Equal(new[] { "乙", "甲" }, rates.Select(line => line.m_Header));
+
+                ReportDataGridCache grid = new ReportDataGridCache(9);
+                grid.AddColumn(FormDataType.__INT, "借书", "right", true);      // a link column
+                foreach (object[] row in new[] { new object[] { "张三", 3 }, new object[] { "李四", 12 }, new object[] { "王五", 7 } })
+                {
+                    FormDataList rs = new FormDataList();
+                    rs.AddItem("loans", (int)row[1]);
+                    grid.CreateNewLine().m_Header = (string)row[0];
+                    grid.BuildReportCell(0, rs, "loans", null);
+                }
+                grid.SetSortOrder(1, true);
+                Assert.Equal(new[] { "李四", "王五", "张三" }, grid.Select(line => line.m_Header));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;   // the sort switches the thread culture
+            }
+        }
+
         static int Count(Bitmap image, Func<Color, bool> match)
         {
             int count = 0;
