@@ -76,6 +76,7 @@ namespace MelraBex
             }
             catch (Exception ex)
             {
+                throw;
             }
             return cache;
         }
@@ -85,7 +86,7 @@ namespace MelraBex
                 return default(T);
 
             T objExpirable;
-            if (!Container.TryGetValue(key, out objExpirable))
+            if (!TryGetCached(key, out objExpirable))
             {
                 objExpirable = new T();
                 objExpirable.ObjectKey = key;
@@ -98,7 +99,7 @@ namespace MelraBex
         {
             T c;
             c = default(T);
-            Container.TryGetValue(key, out c);
+            TryGetCached(key, out c);
             return c;
         }
         public bool IsCacheExists(TKey key)
@@ -109,10 +110,17 @@ namespace MelraBex
         {
             return GetCacheObject(key, null);
         }
+        private bool TryGetCached(TKey key, out T value)
+        {
+            lock (this.Container)
+            {
+                return Container.TryGetValue(key, out value);
+            }
+        }
         public virtual T GetCacheObject(TKey key, Predicate<T> callback)
         {
             T objExpirable;
-            if (!Container.TryGetValue(key, out objExpirable))
+            if (!TryGetCached(key, out objExpirable))
             {
                 objExpirable = new T();
                 objExpirable.ObjectKey = key;
@@ -264,8 +272,8 @@ namespace MelraBex
             int endNo = start + total;
             List<T> list = CacheList;
 
-            if (total == 0 || endNo > this.Count)
-                endNo = this.Count;
+            if (total == 0 || endNo > list.Count)
+                endNo = list.Count;
 
             for (int ix = start; ix < endNo; ix++)
             {
