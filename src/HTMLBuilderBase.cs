@@ -318,7 +318,6 @@ namespace MelraBex
         {
             m_HTMLString.Append("<td width='");
             m_HTMLString.Append(width);
-            m_HTMLString.Append("' ");
             if (!String.IsNullOrEmpty(color))
             {
                 m_HTMLString.Append("' bgColor='");
@@ -630,7 +629,7 @@ namespace MelraBex
                         Links.Append("http://");
                         
                         i += 7;
-                        while(i < strLine.Length && strLine[i] > 32 && strLine[i] <= 126)
+                        while(i < strLine.Length && strLine[i] > 32 && strLine[i] <= 126 && strLine[i] != '\'' && strLine[i] != '"' && strLine[i] != '<' && strLine[i] != '>')
                             Links.Append(strLine[i++]);
                         
                         newLine.Append("<a href='");
@@ -651,7 +650,7 @@ namespace MelraBex
                         else
                         {
                             int index = strLine.IndexOf('}', i + 1);
-                            if (index > 0 && index - i < 15)
+                            if (index > 0 && index - i < 15 && strLine.IndexOfAny(new char[] { '\'', '"', '<', '>' }, i + 1, index - i - 1) < 0)
                             {
                                 i++;
                                 string key = strLine.Substring(i, index - i);
