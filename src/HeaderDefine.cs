@@ -48,13 +48,19 @@ namespace MelraBex
                 else
                 {
                     HeaderDefine Value = null;
-                    if (CacheContainer.TryGetValue(JsonFile, out Value))
-                        return Value;
+                    lock (CacheContainer)
+                    {
+                        if (CacheContainer.TryGetValue(JsonFile, out Value))
+                            return Value;
+                    }
 
                     string sTxt = Utils.LoadDataFile(JsonFile);
                     if (string.IsNullOrEmpty(sTxt)) return null;
                     Value = JsonConvert.DeserializeObject<HeaderDefine>(sTxt);
-                    CacheContainer.Add(JsonFile, Value);
+                    lock (CacheContainer)
+                    {
+                        CacheContainer[JsonFile] = Value;
+                    }
                     return Value;
                 }
             }
