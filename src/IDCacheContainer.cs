@@ -99,6 +99,7 @@ namespace MelraBex
             }
             catch (Exception ex)
             {
+                RequestHistory.BuildTransactionHistory("<span style=\"color: #ff4040;\">??? BuilCacheContainer Fatal!  [{0}] </span> ", ex.Message);
             }
         }
         public bool BackupCache(string filename)
