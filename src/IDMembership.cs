@@ -466,8 +466,8 @@ namespace MelraBex
             {
 
                 //以 binary 從快取檔中還原.
-                System.IO.FileStream fs = System.IO.File.OpenRead(CacheFile);
                 System.IO.MemoryStream memoryStream;
+                using (System.IO.FileStream fs = System.IO.File.OpenRead(CacheFile))
                 using (memoryStream = new System.IO.MemoryStream())
                 {
                     memoryStream.SetLength(fs.Length);
@@ -504,10 +504,12 @@ namespace MelraBex
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                     bFormatter.Serialize(memoryStream, this);
 
-                    System.IO.BinaryWriter bw = new System.IO.BinaryWriter(new System.IO.FileStream(CacheFile, System.IO.FileMode.Create, System.IO.FileAccess.Write));
-                    bw.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
-                    bw.Flush();
-                    bw.Close();
+                    using (System.IO.BinaryWriter bw = new System.IO.BinaryWriter(new System.IO.FileStream(CacheFile, System.IO.FileMode.Create, System.IO.FileAccess.Write)))
+                    {
+                        bw.Write(memoryStream.GetBuffer(), 0, (int)memoryStream.Length);
+                        bw.Flush();
+                        bw.Close();
+                    }
                 }
                 return true;
             }
@@ -856,8 +858,8 @@ namespace MelraBex
             {
                 
                 //以 binary 從快取檔中還原.
-                System.IO.FileStream fs = System.IO.File.OpenRead(CacheFile);
                 System.IO.MemoryStream memoryStream;
+                using (System.IO.FileStream fs = System.IO.File.OpenRead(CacheFile))
                 using (memoryStream = new System.IO.MemoryStream())
                 {
                     memoryStream.SetLength(fs.Length);
