@@ -199,7 +199,7 @@ namespace MelraBex
                 //split the [variablename=>value] pairs
                 foreach (string line in text.ToLower().Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries))
                 {
-                    string[] parts = line.Split(new char[] { '=' }, System.StringSplitOptions.RemoveEmptyEntries);
+                    string[] parts = line.Split(new char[] { '=' }, 2, System.StringSplitOptions.RemoveEmptyEntries);
                     if (parts.Length > 1)
                         Add(parts[0].Trim(), parts[1].Trim());
                 }
