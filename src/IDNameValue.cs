@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Diagnostics;
+using System.Reflection;
 
 namespace MelraBex
 {
@@ -85,6 +86,7 @@ namespace MelraBex
             try
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new BackupBinder();
                 byte[] save_data = BzObject.LoadBackupData(Name, GroupID);
                 if (save_data == null || save_data.Length == 0) return null;
                 MemoryStream ms = new MemoryStream(save_data);
@@ -92,6 +94,23 @@ namespace MelraBex
             }
             catch (Exception ex) { DataProcessorsBase.DumpError(ex); }
             return null;
+        }
+        private sealed class BackupBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Assembly own = typeof(IDNameValueCollections).Assembly;
+                if (new AssemblyName(assemblyName).Name == own.GetName().Name)
+                {
+                    Type t = own.GetType(typeName, false);
+                    if (t != null) return t;
+                }
+                else if (typeName.StartsWith("System.Collections.Generic.List`1[[" + typeof(IDNameValue).FullName + ",", StringComparison.Ordinal))
+                {
+                    return typeof(List<IDNameValue>);
+                }
+                throw new SerializationException("Type not permitted in backup data: " + typeName);
+            }
         }
     }
 }
