@@ -117,9 +117,20 @@ namespace MelraBex
             {
                 // A lock older than five minutes counts as free, so an instance that never
                 // released its lock blocks the key for at most five minutes.
-                sql = "SELECT * FROM ItemIdentity WHERE ItemKey='" + SqlText(m_IdentityKey) + "' and (locktime is null or locktime<'" + DateTime.Now.AddMinutes(-5).ToString() + "')";
-                LoadData(sql);
-                if (EOF)
+                // The lock is taken in one UPDATE, so two callers cannot both read the same value.
+                int claimed;
+                using (SqlConnection conn = new SqlConnection(m_DataAccess.ConnectionString))
+                using (SqlCommand cmd = new SqlCommand("UPDATE ItemIdentity SET locktime=@now, InstanceID=@instance WHERE ItemKey=@key and (locktime is null or locktime<@stale)", conn))
+                {
+                    cmd.Parameters.AddWithValue("@now", DateTime.Now);
+                    cmd.Parameters.AddWithValue("@instance", m_InstanceID);
+                    cmd.Parameters.AddWithValue("@key", m_IdentityKey);
+                    cmd.Parameters.AddWithValue("@stale", DateTime.Now.AddMinutes(-5));
+                    conn.Open();
+                    claimed = cmd.ExecuteNonQuery();
+                }
+                sql = "SELECT * FROM ItemIdentity WHERE ItemKey='" + SqlText(m_IdentityKey) + "'";
+                if (claimed == 0 || !LoadData(sql) || EOF)
                 {
                     System.Threading.Thread.Sleep(200);
                     continue;
@@ -132,8 +143,11 @@ namespace MelraBex
 
             // Stamps the lock with the current time and this instance's ID so that other callers
             // skip the row.
-            sql = "UPDATE ItemIdentity SET locktime='" + DateTime.Now.ToString() + "', InstanceID=" + m_InstanceID.ToString() + " WHERE ItemKey='" + SqlText(m_IdentityKey) + "'";
-            DirectExecute(sql);
+            if (m_Identity != 0)
+            {
+                sql = "UPDATE ItemIdentity SET locktime='" + DateTime.Now.ToString("s") + "', InstanceID=" + m_InstanceID.ToString() + " WHERE ItemKey='" + SqlText(m_IdentityKey) + "'";
+                DirectExecute(sql);
+            }
             return m_Identity;
         }
     }
