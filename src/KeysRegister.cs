@@ -61,7 +61,10 @@ namespace MelraBex
 
         public void Reset()
         {
-            CacheKeys.Clear();
+            lock (CacheKeys)
+            {
+                CacheKeys.Clear();
+            }
         }
     }
 
@@ -94,7 +97,7 @@ namespace MelraBex
         
         public string GetKey(int uid, int idx)
         {
-            lock (Keys)
+            lock (CacheKeys)
             {
                 var item = CacheKeys[idx + StartIndex];
                 if (item.UserID == uid)
