@@ -19,7 +19,7 @@ namespace MelraBex
             {
                 Add(keywords[i].Trim());
             }
-            m_Sorted = true;
+            m_Sorted = false;
         }
 
         public void Combine(KeywordList list)

@@ -16,6 +16,12 @@ namespace MelraBex.Tests
         }
 
         [Fact]
+        public void KeywordListIsSortedWithoutDuplicates()
+        {
+            Assert.Equal("history,novel", new KeywordList("novel, history,novel").ToString());
+        }
+
+        [Fact]
         public void ChineseIDCardCheckDigit()
         {
             ChineseIDCard card = new ChineseIDCard("11010519491231002x");
