@@ -190,7 +190,7 @@ namespace MelraBex
 					if (subtitlestyle != null && subtitlestyle.Length > 0)
 					{
 						m_HTMLString.Append(" class='");
-						m_HTMLString.Append(style);
+						m_HTMLString.Append(subtitlestyle);
 						m_HTMLString.Append("'");
 					}
 					m_HTMLString.Append(">&nbsp;");
@@ -583,10 +583,11 @@ namespace MelraBex
 			m_HTMLString.Append("' ");
 			if (color != null)
 			{
-				m_HTMLString.Append("' bgColor='");
+				m_HTMLString.Append("bgColor='");
 				m_HTMLString.Append(color);
+				m_HTMLString.Append("'");
 			}
-			m_HTMLString.Append("'><img src='images/pixel.gif' WIDTH='1' HEIGHT='1'></td>");
+			m_HTMLString.Append("><img src='images/pixel.gif' WIDTH='1' HEIGHT='1'></td>");
 			++m_ColumnCount;
 		}
 
