@@ -97,6 +97,9 @@ namespace MelraBex
                 string strConnection = string.Empty;
                 string extension = System.IO.Path.GetExtension(strilename);
                  
+                if (string.Equals(extension, ".xlsx", StringComparison.OrdinalIgnoreCase))
+                    strConnection = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0};Extended Properties=\"Excel 12.0 Xml\"";
+                else
                     strConnection = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source={0};Extended Properties=Excel 8.0";
                     RuntimeInfoWriter.RuntimeReport("ConnectionString=" + strConnection);
                 
@@ -320,6 +323,13 @@ namespace MelraBex
             {
                 DataProcessorsBase.DumpError(ex);
             }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
+                if (fstream != null)
+                    fstream.Close();
+            }
         }
 
         public FileInfo GetAttachFile(string name)
@@ -354,6 +364,22 @@ namespace MelraBex
             html.Append("<option value=\"\">");
             html.Append("");
 
+            int bestIndex = -1;
+            if (match != 100)
+            {
+                double bestScore = -1;
+                for (int j = 0; j < this.ColumnMappingList.Count; j++)
+                {
+                    string candidate = this.ColumnMappingList[j].m_SourceName.Split(new char[] { '(' })[0].ToLower();
+                    double score = distance.LevenshteinDistancePercent(Selected, candidate);
+                    if (score >= match && score > bestScore)
+                    {
+                        bestScore = score;
+                        bestIndex = j;
+                    }
+                }
+            }
+
 
             for (int i = 0; i < this.ColumnMappingList.Count; i++)
             {
@@ -370,7 +396,7 @@ namespace MelraBex
                 else
                 {
                     string sourcename = colmuninfo.m_SourceName.Split(new char[] { '(' })[0].ToLower();
-                    if (distance.LevenshteinDistancePercent(Selected, sourcename) >= match)
+                    if (i == bestIndex)
                         html.Append("' selected>");
                     else
                         html.Append("'>");
