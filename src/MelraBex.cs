@@ -77,14 +77,14 @@ namespace MelraBex
         {
             try
             {
+                FileDataCache = new ExpirableCommonCacheContainer<string, FormDataSets>("CSLNFiles");
+
                 CSLNClientInfo.SetupCSLNClientInfo();
 
                 if (!CSLNClientInfo.IsValid())
                 {
                     ActiveUserList.m_SystemNeedInstall = true;
                 }
-
-                FileDataCache = new ExpirableCommonCacheContainer<string, FormDataSets>("CSLNFiles");
             }
             catch (Exception)
             {
@@ -153,11 +153,13 @@ namespace MelraBex
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binOut = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                     binOut.Serialize(theMemoryStream, Cache);
 
-                    System.IO.BinaryWriter binWriter = new System.IO.BinaryWriter(
-                        new System.IO.FileStream(theFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write));
-                    binWriter.Write(theMemoryStream.GetBuffer(), 0, (int)theMemoryStream.Length);
-                    binWriter.Flush();
-                    binWriter.Close();
+                    using (System.IO.BinaryWriter binWriter = new System.IO.BinaryWriter(
+                        new System.IO.FileStream(theFilename, System.IO.FileMode.Create, System.IO.FileAccess.Write)))
+                    {
+                        binWriter.Write(theMemoryStream.GetBuffer(), 0, (int)theMemoryStream.Length);
+                        binWriter.Flush();
+                        binWriter.Close();
+                    }
                 }
             }
             catch (Exception ex)
@@ -551,13 +553,11 @@ namespace MelraBex
             LastQueryString = text;
             CacheSQL queryParser = new CacheSQL(text);
             if (queryParser.QueryType == QUERYTYPE.UPDATE)
-                this.ProcessSQLUpdate(queryParser);
+                return this.ProcessSQLUpdate(queryParser) >= 0;
             else if (queryParser.QueryType == QUERYTYPE.INSERT)
-                this.ProcessSQLInsert(queryParser);
+                return this.ProcessSQLInsert(queryParser) >= 0;
             else
-                ProcessSQLQuery(queryParser);
-
-            return false;
+                return ProcessSQLQuery(queryParser);
         }
 
         public override void SimpleInsert(string sqlstring)
@@ -894,6 +894,7 @@ namespace MelraBex
             }
             catch (System.Exception ex)
             {
+                CloseConnection();
                 return false;
             }
         }
@@ -915,6 +916,7 @@ namespace MelraBex
             }
             catch (System.Exception ex)
             {
+                CloseConnection();
                 return false;
             }
 
@@ -940,6 +942,7 @@ namespace MelraBex
             }
             catch (System.Exception ex)
             {
+                CloseConnection();
                 return null;
             }
 
@@ -968,6 +971,7 @@ namespace MelraBex
             }
             catch (System.Exception ex)
             {
+                CloseConnection();
                 return null;
             }
 
