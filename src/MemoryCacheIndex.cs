@@ -154,6 +154,10 @@ namespace MelraBex
 
 		public virtual void RemoveEntry(K oldKey, T index)
 		{
+			if (m_NewUpdateItems != null)
+				foreach (var item in new List<KeyValuePair<K, T>>(m_NewUpdateItems))
+					if (item.Key.CompareTo(oldKey, IndexID) == 0 && item.Value.CompareTo(index, 0) == 0)
+						m_NewUpdateItems.Remove(item.Key);
 			var objOld = new MemoryCacheIndexEntry<K, T>(oldKey);
 			var cmp = new IndexCompareExactMatch<K, T>(IndexID);
 			var index1 = BinarySearch(objOld, cmp);

@@ -926,7 +926,8 @@ namespace MelraBex
                 }
                 Sort();
                 int n = 1;
-                IntegerIndexItem<T> showSame = this[0];
+                IntegerIndexItem<T> showSame = new IntegerIndexItem<T>(this[0].Keyword);
+                showSame.AddIndex(this[0].IDList);
                 newList.Add(showSame);
                 while (n < this.Count)
                 {
@@ -937,7 +938,8 @@ namespace MelraBex
                     }
                     else
                     {
-                        showSame = value;
+                        showSame = new IntegerIndexItem<T>(value.Keyword);
+                        showSame.AddIndex(value.IDList);
                         newList.Add(showSame);
                     }
                 }
@@ -1070,6 +1072,17 @@ namespace MelraBex
                 if (m_NewUpdateItems == null)
                     m_NewUpdateItems = new Dictionary<int, T>();
 
+                T pending;
+                if (m_NewUpdateItems.TryGetValue(newKey, out pending))
+                {
+                    IntegerIndexItem<T> newEntry = new IntegerIndexItem<T>(newKey, pending);
+                    newEntry.AddIndex(index);
+                    newEntry.SortIndex();
+                    Insert(~FindKeyword(newKey), newEntry);
+                    m_NewUpdateItems.Remove(newKey);
+                    return;
+                }
+
                 m_NewUpdateItems.Add(newKey, index);
             }
             catch (Exception ex)
@@ -1084,6 +1097,11 @@ namespace MelraBex
             {
                 indexEntry.RemoveEntry(index);
             }
+
+            T pending;
+            if (m_NewUpdateItems != null && m_NewUpdateItems.TryGetValue(oldKey, out pending)
+                && pending.CompareTo(index, 0) == 0)
+                m_NewUpdateItems.Remove(oldKey);
         }
 
         #endregion
@@ -1122,7 +1140,7 @@ namespace MelraBex
                 iStartIndex = 0;
 
             int iEndIndex = FindIndexUpperBound(to);
-            if (iEndIndex < 1)
+            if (iEndIndex < 0)
                 iEndIndex = Count - 1;
 
             iCount = iEndIndex - iStartIndex + 1;
@@ -1160,7 +1178,7 @@ namespace MelraBex
                 iStartIndex = 0;
 
             int iEndIndex = FindIndexUpperBound(to);
-            if (iEndIndex < 1)
+            if (iEndIndex < 0)
                 iEndIndex = Count - 1;
 
             while (iStartIndex <= iEndIndex)

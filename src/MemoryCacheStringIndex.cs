@@ -442,6 +442,14 @@ namespace MelraBex
 			{
 				item.RemoveEntry(index);
 			}
+
+			lock (m_UpdateLock)
+			{
+				if (m_NewUpdateItems != null && oldKey != null && m_NewUpdateItems.TryGetValue(oldKey, out item))
+				{
+					item.RemoveEntry(index);
+				}
+			}
 		}
 
 		/// <summary>

@@ -242,6 +242,32 @@ namespace MelraBex.Tests
             Assert.Equal(3, tree.Count);
         }
 
+        // C3: the integer index: deduced twice, a range ending at the first key, two pending updates of one key,
+        // a pending item removed (also in the keyword index)
+        [Fact]
+        public void IntegerIndexDeduceRangeAndPendingUpdates()
+        {
+            var index = new MemoryCacheIntegerIndex<Book>("Year");
+            index.AddItem(2000, new Book(2));
+            index.AddItem(1990, new Book(1));
+            index.AddItem(2000, new Book(3));
+            index.AddItem(2010, new Book(4));
+            index.GetSortAndDeduce();
+            var deduced = index.GetSortAndDeduce();
+            Assert.Equal(new[] { 2, 3 }, IDs(deduced.GetObjectList(2000, 0)));
+            Assert.Equal(new[] { 1 }, IDs(deduced.GetMatchedRange(new IntegerIndexItem<Book>(1990), new IntegerIndexItem<Book>(1995))));
+            deduced.UpdateItem(2020, new Book(5));
+            deduced.UpdateItem(2020, new Book(6));
+            Assert.Equal(new[] { 5, 6 }, IDs(deduced.GetObjectList(2020, 0)));
+            deduced.UpdateItem(2030, new Book(7));
+            deduced.RemoveEntry(2030, new Book(7));
+            Assert.Empty(deduced.GetObjectList(2030, 0));
+            var words = BuildKeywordIndex();
+            words.UpdateItem("historian", new Book(6));
+            words.RemoveEntry("historian", new Book(6));
+            Assert.Empty(words.GetObjectList("historian", 0));
+        }
+
         // C3: the generic index: an item updated after the build is found by exact and beginning lookups
         [Fact]
         public void GenericIndexFindsUpdatedItem()
