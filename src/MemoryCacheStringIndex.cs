@@ -19,6 +19,11 @@ namespace MelraBex
 		Dictionary<String, StringIndexItem<T>> m_NewUpdateItems;
 
 		/// <summary>
+		/// 新增索引项的同步对象
+		/// </summary>
+		private readonly object m_UpdateLock = new object();
+
+		/// <summary>
 		/// 索引名称
 		/// </summary>
 		public string IndexName
@@ -279,7 +284,7 @@ namespace MelraBex
 			int matchcount = 0;
 			MemoryCacheList<T> list = new MemoryCacheList<T>();
 
-			for (; max > 0; max--)
+			for (; max > 0 && start < Count; max--)
 			{
 				matchcount += CombinObjectList(list, this[start++]);
 			}
@@ -395,33 +400,30 @@ namespace MelraBex
 				}
 				else
 				{
-					//初始化多线程使用的队列
-					if (m_NewUpdateItems == null)
+					lock (m_UpdateLock)
 					{
-						m_NewUpdateItems = new Dictionary<string, StringIndexItem<T>>();
-						lock (m_NewUpdateItems)
+						//初始化多线程使用的队列
+						if (m_NewUpdateItems == null)
 						{
+							m_NewUpdateItems = new Dictionary<string, StringIndexItem<T>>();
 							m_NewUpdateItems.Add(newKey, new StringIndexItem<T>(newKey, index));
+							return;
 						}
-						return;
-					}
 
-					if (m_NewUpdateItems.TryGetValue(newKey, out newitem))
-					{
-						//原来已经存在的
-					}
-					else
-					{
-						//没有则创建
-						newitem = new StringIndexItem<T>(newKey);
-						lock (m_NewUpdateItems)
+						if (m_NewUpdateItems.TryGetValue(newKey, out newitem))
 						{
+							//原来已经存在的
+						}
+						else
+						{
+							//没有则创建
+							newitem = new StringIndexItem<T>(newKey);
 							m_NewUpdateItems.Add(newKey, newitem);
 						}
-					}
 
-					//增加新的实体
-					newitem.AddIndex(index);
+						//增加新的实体
+						newitem.AddIndex(index);
+					}
 				}
 			}
 			catch (Exception ex)
@@ -480,41 +482,44 @@ namespace MelraBex
 		/// <remarks>更新在交易过程中累加的新的交易项，这些项还没有加入到队列中，但队列中不能有重复的交易项</remarks>
 		public virtual void AppendNewUpdateItem(MemoryCacheList<T> list, string strKey, int matchtype)
 		{
-			if (m_NewUpdateItems == null || m_NewUpdateItems.Count == 0)
+			lock (m_UpdateLock)
 			{
-				return;
-			}
-
-			StringIndexItem<T> inputItem;
-			if (matchtype == 0)
-			{
-				//完全匹配
-				if (m_NewUpdateItems.TryGetValue(strKey, out inputItem))
+				if (m_NewUpdateItems == null || m_NewUpdateItems.Count == 0)
 				{
-					CombinObjectList(list, inputItem);
+					return;
 				}
-			}
-			else if (matchtype == 1)
-			{
-				//开头匹配
-				foreach (string item in m_NewUpdateItems.Keys)
+
+				StringIndexItem<T> inputItem;
+				if (matchtype == 0)
 				{
-					if (item.StartsWith(strKey))
+					//完全匹配
+					if (m_NewUpdateItems.TryGetValue(strKey, out inputItem))
 					{
-						inputItem = m_NewUpdateItems[item];
 						CombinObjectList(list, inputItem);
 					}
 				}
-			}
-			else if (matchtype == 2)
-			{
-				//部分匹配
-				foreach (string item in m_NewUpdateItems.Keys)
+				else if (matchtype == 1)
 				{
-					if (item.Contains(strKey))
+					//开头匹配
+					foreach (string item in m_NewUpdateItems.Keys)
 					{
-						inputItem = m_NewUpdateItems[item];
-						CombinObjectList(list, inputItem);
+						if (item.StartsWith(strKey))
+						{
+							inputItem = m_NewUpdateItems[item];
+							CombinObjectList(list, inputItem);
+						}
+					}
+				}
+				else if (matchtype == 2)
+				{
+					//部分匹配
+					foreach (string item in m_NewUpdateItems.Keys)
+					{
+						if (item.Contains(strKey))
+						{
+							inputItem = m_NewUpdateItems[item];
+							CombinObjectList(list, inputItem);
+						}
 					}
 				}
 			}
