@@ -467,7 +467,7 @@ namespace MelraBex
                 if (m_DefaultValue != null && m_DefaultValue.Length > 0)
                     return true;
 
-                if (m_Expression.Length > 0)
+                if (m_Expression != null && m_Expression.Length > 0)
                     return true;
 
                 return false;
