@@ -39,6 +39,7 @@ namespace MelraBex
 		/// </summary>
 		public NameObjectCounter(IDictionary d,bool bReadOnly) 
 		{ 
+			m_ObjectID = Interlocked.Increment(ref ObjectCounter);
 			foreach (DictionaryEntry ent in d)
 			{
 				BaseAdd ((string)ent.Key, ent.Value);
@@ -131,7 +132,7 @@ namespace MelraBex
 		public void UpdateItem(string key, object value)
 		{
 			if (BaseGet( key) == null)
-				BaseAdd( key, value);
+				BaseSet( key, value);
 			else
 				BaseSet (key, value);
 		}
