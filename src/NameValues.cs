@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace MelraBex
 {
@@ -15,6 +16,11 @@ namespace MelraBex
 		public DataPairDictionary(string text)
 		{
 			BuildList(text);
+		}
+		protected DataPairDictionary(SerializationInfo info, StreamingContext context)
+			: base(info, context)
+		{
+
 		}
 		public string GetKeyValue(string key)
 		{
