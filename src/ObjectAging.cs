@@ -73,7 +73,7 @@ namespace MelraBex
             {
                 return false;
             }
-            return this == (ObjectAging)obj;
+            return this.Time == ((ObjectAging)obj).Time;
         }
 
         public static implicit operator ObjectAging(DateTime value)
