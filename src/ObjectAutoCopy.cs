@@ -18,7 +18,7 @@ namespace MelraBex
                 foreach (PropertyInfo targetProperty in targetProperties)
                 {
                     PropertyInfo sourceProperty = sourceType.GetProperty(targetProperty.Name);
-                    if (sourceProperty != null)
+                    if (sourceProperty != null && targetProperty.CanWrite)
                     {
                         object sourcevalue = null;
                         sourcevalue = sourceProperty.GetValue(source, null);
