@@ -24,6 +24,7 @@ namespace MelraBex
         private Dictionary<string, T> _cache;
 
         private BuildCacheMethod CallbackBuilder;
+        private bool _disposed;
         public Dictionary<string, T> Cache
         {
             get
@@ -73,7 +74,11 @@ namespace MelraBex
 
         public void Dispose()
         {
-
+            _disposed = true;
+            IDisposable timer = Trigger as IDisposable;
+            if (timer != null)
+                timer.Dispose();
+            Trigger = null;
         }
 
         public ObjectCacheBase()
@@ -110,6 +115,8 @@ namespace MelraBex
         //--------------------------------------------------
         public void BuildCache(ProcessTracker Tracker)
         {
+            if (_disposed)
+                return;
             try
             {
                 // The time is taken before building, so BuildTime marks when the build started
