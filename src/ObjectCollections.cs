@@ -18,9 +18,11 @@ namespace MelraBex
         public int NavigatorObjects(int start, int total, Predicate<T> callback)
         {
             int index = 0;
-            var list = this.ToList();
+            var list = this.Skip(start).ToList();
             foreach (var obj in list)
             {
+                if (total > 0 && index >= total)
+                    break;
                 index++;
                 try
                 {
