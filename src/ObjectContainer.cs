@@ -105,6 +105,7 @@ namespace MelraBex
 
             Container.Clear();
             Container.AddRange(list.Container);
+            if (ObjecIndex != null) CreateIndex();
         }
 
         public void SetContainer(List<T> list)
@@ -115,6 +116,7 @@ namespace MelraBex
             }
             else {
                 Container = list;
+                if (ObjecIndex != null) CreateIndex();
             }
         }
 
@@ -155,6 +157,7 @@ namespace MelraBex
         {
             int nid = Container.Count;
             Container.Add(value);
+            if (ObjecIndex != null && value != null && !ObjecIndex.ContainsKey(value.RecordID)) ObjecIndex.Add(value.RecordID, nid);
             return nid;
         }
 
@@ -235,7 +238,7 @@ namespace MelraBex
                     if (result.Count >= Max) break;
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             return result;
         }
 
@@ -247,7 +250,7 @@ namespace MelraBex
                     if (callback(item)) result.Add(item);
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { throw; }
             return result;
         }
 
