@@ -16,22 +16,22 @@ namespace MelraBex
         #region 重载
         public int CompareTo(object value)
         {
-            return (int)(this.Low - ((OptionBits)value).Low);
+            return this.Hight != ((OptionBits)value).Hight ? this.Hight.CompareTo(((OptionBits)value).Hight) : this.Low.CompareTo(((OptionBits)value).Low);
         }
 
         public int CompareTo(OptionBits value)
         {
-            return (int)(this.Low - value.Low);
+            return this.Hight != value.Hight ? this.Hight.CompareTo(value.Hight) : this.Low.CompareTo(value.Low);
         }
 
         public override bool Equals(object obj)
         {
-            return this.Low == ((OptionBits)obj).Low;
+            return this.Low == ((OptionBits)obj).Low && this.Hight == ((OptionBits)obj).Hight;
         }
 
         public bool Equals(OptionBits obj)
         {
-            return this.Low == obj.Low;
+            return this.Low == obj.Low && this.Hight == obj.Hight;
         }
         public override int GetHashCode()
         {
@@ -49,7 +49,7 @@ namespace MelraBex
         }
         public bool IsBitOn(OptionBits obj)
         {
-            return (Low & obj.Low) != 0 && (Hight & obj.Hight) != 0;
+            return (Low & obj.Low) != 0 || (Hight & obj.Hight) != 0;
         }
         public static bool operator &(OptionBits objA, OptionBits objB)
         {
