@@ -69,7 +69,7 @@ namespace MelraBex
             return (int)value.Options;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return Convert.ToString((Int64)Options, 2);
         }
@@ -142,7 +142,7 @@ namespace MelraBex
             return (Int64)value.Options;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return Convert.ToString((Int64)Options, 2);
         }
@@ -209,7 +209,7 @@ namespace MelraBex
             return value.Options;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return Convert.ToString(Options, 2);
         }
