@@ -40,8 +40,10 @@ namespace MelraBex
                 if (info_split.Length < 5)//old version
                 {
                     SessionID = info_split[0];
-                    InstanceID = Utils.GetObjectIntegerValue(info_split[1]);
-                    OperatorID = Utils.GetObjectIntegerValue(info_split[2]);
+                    if (info_split.Length > 1)
+                        InstanceID = Utils.GetObjectIntegerValue(info_split[1]);
+                    if (info_split.Length > 2)
+                        OperatorID = Utils.GetObjectIntegerValue(info_split[2]);
                 }
                 else
                 {
@@ -51,24 +53,30 @@ namespace MelraBex
                     SessionID = info_split[3];
                     CurrentPatronID = Utils.GetObjectIntegerValue(info_split[4]);
 
-                    ForBuildinBrowser = Utils.GetObjectBooleanValue(info_split[5]);
+                    if (info_split.Length > 5)
+                        ForBuildinBrowser = Utils.GetObjectBooleanValue(info_split[5]);
 
-                    if (info_split[6] == "1")
+                    if (info_split.Length > 6 && info_split[6] == "1")
                         SupportRFID = true;
                     else
                         SupportRFID = false;
 
-                    InstanceID = Utils.GetObjectIntegerValue(info_split[7]);
+                    if (info_split.Length > 7)
+                        InstanceID = Utils.GetObjectIntegerValue(info_split[7]);
 
-                    if (info_split[8] == "1")
+                    if (info_split.Length > 8 && info_split[8] == "1")
                         PELNEDOROneClient = true;
                     else
                         PELNEDOROneClient = false;
 
-                    SelfServicePatronID = Utils.GetObjectIntegerValue(info_split[9]);
-                    OperatorID = Utils.GetObjectIntegerValue(info_split[10]);
-                    RecordID = Utils.GetObjectIntegerValue(info_split[11]);
-                    AjaxPage = (JAAXPAGE)Utils.GetObjectIntegerValue(info_split[12]);
+                    if (info_split.Length > 9)
+                        SelfServicePatronID = Utils.GetObjectIntegerValue(info_split[9]);
+                    if (info_split.Length > 10)
+                        OperatorID = Utils.GetObjectIntegerValue(info_split[10]);
+                    if (info_split.Length > 11)
+                        RecordID = Utils.GetObjectIntegerValue(info_split[11]);
+                    if (info_split.Length > 12)
+                        AjaxPage = (JAAXPAGE)Utils.GetObjectIntegerValue(info_split[12]);
                 }
             }
             catch (Exception exp)
