@@ -878,7 +878,7 @@ namespace MelraBex
 
                         PageBodyColumn objfirstcol = BodeyRow.BodyColumnList[0];
                         PageContentObject objnewcontent = new PageContentObject();
-                        objnewcontent.ItemKey = ItemKey.Replace("R?", "R" + this.BodyRowList.Count.ToString() + "?");
+                        objnewcontent.ItemKey = ItemKey.Replace("R?", "R" + (this.BodyRowList.Count - 1).ToString() + "?");
                         objnewcontent.Header = "[新标题]";
                         objfirstcol.ContentObjectList.Add(objnewcontent);
                         this.RecordID = objnewcontent.ItemID;

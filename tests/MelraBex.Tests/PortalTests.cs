@@ -158,6 +158,15 @@ namespace MelraBex.Tests
             Assert.DoesNotContain("更多", all);
         }
 
+        // W13: the box of a new layout row is keyed by that row's index
+        [Fact]
+        public void NewLayoutRowKeyNamesItsRow()
+        {
+            PageProperty layout = new PageProperty();
+            Assert.Equal("INDEX-R0?", layout.GetPageBodyRow("INDEX-R?", true).ItemKey);
+            Assert.Equal("INDEX-R1?", layout.GetPageBodyRow("INDEX-R?", true).ItemKey);
+        }
+
         [Fact]
         public void LayoutEditingKeysAndColumnWidths()
         {
