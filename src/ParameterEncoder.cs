@@ -15,7 +15,7 @@ namespace MelraBex
             _IntArry = new List<int>();
         }
 
-        public ParameterEncoder(string txt)
+        public ParameterEncoder(string txt) : this()
         {
             SetCode(txt);
         }
@@ -57,9 +57,11 @@ namespace MelraBex
                     var TempStr = Utils.FromPELNEDORBase64(text[4]); //获取IntArry的长度
 
 
-                    _IntArry = ByteHelper.IntArrayDecode(text.Substring(6, CurCheckCode), TempStr).ToList();
+                    var NewIntArry = ByteHelper.IntArrayDecode(text.Substring(6, CurCheckCode), TempStr).ToList();
                     TempStr = Utils.FromPELNEDORBase64(text[5]);
-                    _data = ByteHelper.StringArrayDecoder(text.Substring(6 + CurCheckCode));
+                    var NewData = ByteHelper.StringArrayDecoder(text.Substring(6 + CurCheckCode));
+                    _IntArry = NewIntArry;
+                    _data = NewData;
                     return true;
                 }
             }
