@@ -162,7 +162,7 @@ namespace MelraBex
                     return '\0';
                 }
                 else
-                    return AdvanceCurrentChar();
+                    return '<';
             }
 
             return AdvanceCurrentChar();

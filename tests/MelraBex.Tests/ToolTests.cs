@@ -43,6 +43,22 @@ namespace MelraBex.Tests
             Assert.Equal('\'', tags[3][0].Delim);
         }
 
+        // S9 ParseHTML: a '<' that starts no tag stays in the text
+        [Fact]
+        public void ParseHtmlKeepsLessThanInText()
+        {
+            ParseHTML parse = new ParseHTML();
+            parse.Source = "1 <2 <b>借书</b>";
+            StringBuilder text = new StringBuilder();
+            while (!parse.Eof())
+            {
+                char c = parse.Parse();
+                if (c != '\0')
+                    text.Append(c);
+            }
+            Assert.Equal("1 <2 借书", text.ToString());
+        }
+
         // S9 XmlNodeUtility: XPath getters fall back to null / 0 / false / MinValue
         [Fact]
         public void XmlNodeUtilityTypedGetters()
