@@ -44,16 +44,26 @@ namespace MelraBex
             this.ProcessTotal = 0;
             this.ProcesedCount = 0;
 
-            if (this.ThreadDelegateWithThreadInfo != null)
+            try
             {
-                this.ThreadDelegateWithThreadInfo(this);
+                if (this.ThreadDelegateWithThreadInfo != null)
+                {
+                    this.ThreadDelegateWithThreadInfo(this);
+                }
+                else
+                {
+                    this.ThreadDelegate(objTracker);
+                }
             }
-            else
+            catch (Exception ex)
             {
-                this.ThreadDelegate(objTracker);
+                RuntimeInfoWriter.RuntimeReport("-- BGProcessThread({0}) Exception: {1}", this.ThreadName, ex.Message);
             }
-            m_IsBusy = false;
-            Interlocked.Decrement(ref WorkThreadInfo.ProcessThreadCounter);
+            finally
+            {
+                m_IsBusy = false;
+                Interlocked.Decrement(ref WorkThreadInfo.ProcessThreadCounter);
+            }
         }
 
 
@@ -341,8 +351,9 @@ namespace MelraBex
                                     request.ProcessRequest(objThread);
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                RuntimeInfoWriter.RuntimeReport("-- ProcessThreadPool({0}) Request Exception: {1}", objThread.ThreadName, ex.Message);
                             }
 
                             TimeSpan progressTime = objThread.ProcessElapsed;
@@ -365,7 +376,10 @@ namespace MelraBex
                 }
 
                 this.WorkThreadWaitHandles.Reset();
-                this.WorkThreadWaitHandles.WaitOne(5000, true);
+                if (RequestQueue.Count == 0)
+                {
+                    this.WorkThreadWaitHandles.WaitOne(5000, true);
+                }
             }
             objThread.Status = THREADSTATUS.Ended;
             RuntimeInfoWriter.RuntimeReport("-- ProcessThreadPool({0}) Thread End!", objThread.ThreadName);
@@ -394,7 +408,7 @@ namespace MelraBex
 
         public bool IsCompleted()
         {
-            return this.TotalInProcess == 0;
+            return this.TotalInProcess == 0 && RequestQueue.Count == 0;
         }
 
         public int IdleCount
@@ -581,7 +595,7 @@ namespace MelraBex
 
         public int AddCheckPoint(string fmt, params object[] val)
         {
-            string title = String.Format(String.Format(fmt, val));
+            string title = String.Format(fmt, val);
             int totalTimeSpan = TotalMilliseconds;
             int timeSpan = totalTimeSpan - this.m_LastTimeSpan;
 
@@ -593,17 +607,20 @@ namespace MelraBex
 
         public void SavePerformanceHist(string Title, int value)
         {
-            PerformanceCheckPoint pchk;
-            if (false == PerformanceHist.TryGetValue(Title, out pchk))
+            lock (PerformanceHist)
             {
-                pchk = new PerformanceCheckPoint(Title);
-                ProcessTimeSpan.PerformanceHist.Add(Title, pchk);
-            }
-            pchk.TotalTimeSpan += value;
-            pchk.TotalCount++;
-            if (pchk.Count < 100)
-            {
-                pchk.Add(value);
+                PerformanceCheckPoint pchk;
+                if (false == PerformanceHist.TryGetValue(Title, out pchk))
+                {
+                    pchk = new PerformanceCheckPoint(Title);
+                    ProcessTimeSpan.PerformanceHist.Add(Title, pchk);
+                }
+                pchk.TotalTimeSpan += value;
+                pchk.TotalCount++;
+                if (pchk.Count < 100)
+                {
+                    pchk.Add(value);
+                }
             }
         }
 
@@ -799,11 +816,18 @@ namespace MelraBex
                     ProcessTracker ProcessTrack = new ProcessTracker(TriggersName);
                     ProcessTrack.ProcesedCount = ++this.EventCount;
                     ProcessTrack.ProcessInterval = ScanInterval;
-                    BackgroundThread(ProcessTrack);
-                    ProcessTrack.ProcessEnd();
+                    try
+                    {
+                        BackgroundThread(ProcessTrack);
+                    }
+                    finally
+                    {
+                        ProcessTrack.ProcessEnd();
+                    }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    RuntimeInfoWriter.RuntimeReport("-- ※ BACKGROUNDPROCESSOR ({0}) Exception: {1}", TriggersName, ex.Message);
                 }
                 _ActionEvent.Reset();
                 _ActionEvent.WaitOne(ScanInterval, false);

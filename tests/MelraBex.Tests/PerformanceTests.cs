@@ -159,6 +159,15 @@ namespace MelraBex.Tests
             Assert.Equal(3, flow.VolumeSummmary);
         }
 
+        // B4 check points: the title is formatted once, so a value with braces is kept as given
+        [Fact]
+        public void CheckPointTitleIsFormattedOnce()
+        {
+            ProcessTimeSpan span = new ProcessTimeSpan("Page");
+            span.AddCheckPoint("Script:{0}", "if (a) {b();}");
+            Assert.Equal("Script:if (a) {b();}", span.m_CheckPoint[0].Title);
+        }
+
         // B4 TrafficStatisticCalculator: the library's StatisticSummary counts each report in its minute
         [Fact]
         public void TrafficSummaryCountsEachReportInItsMinute()
