@@ -126,7 +126,10 @@ namespace MelraBex
             sb.Append(RequestHist.PerformanceDetail);
             sb.Append("<br>");
 
-            var Data = from obj in PerformanceHist.Values
+            PerformanceInfo[] Snapshot;
+            lock (RequestHist)
+                Snapshot = PerformanceHist.Values.ToArray();
+            var Data = from obj in Snapshot
                        orderby obj.Category
                        select new { link = obj.Category, n = obj.TotalRequest, a = obj.AverageTimeSpan, m = obj.MaxTimeSpan };
 
