@@ -50,9 +50,11 @@ namespace MelraBex
         {
             try
             {
-                PerformanceCounter MemCounter = new PerformanceCounter("Memory", "Available Bytes");
-                long Value = Convert.ToInt64(MemCounter.NextValue());
-                return Value;
+                using (PerformanceCounter MemCounter = new PerformanceCounter("Memory", "Available Bytes"))
+                {
+                    long Value = Convert.ToInt64(MemCounter.NextValue());
+                    return Value;
+                }
             }
             catch (Exception)
             {
