@@ -78,7 +78,9 @@ namespace MelraBex
                 if (m_BzObjectList.Count >1000)
                 {
                     RuntimeInfoWriter.RuntimeReport("Error In ProcessHandle need clear array. AddBzObject:" + m_BzObjectList.Count.ToString());
+                    Dispose();
                     m_BzObjectList.Clear();
+                    m_BzObjectList.Add(obj);
                     return;
                 }
                 m_BzObjectList.Add(obj);
@@ -649,7 +651,10 @@ namespace MelraBex
         public FileCacheItem GetCachedObject(string CacheKey)
         {
             FileCacheItem obj = null;
-            this.m_CachedObjectList.TryGetValue(CacheKey, out obj);
+            lock (m_CachedObjectList)
+            {
+                this.m_CachedObjectList.TryGetValue(CacheKey, out obj);
+            }
             return obj;
         }
 
