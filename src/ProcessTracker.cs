@@ -119,7 +119,7 @@ namespace MelraBex
             // Guards the modulo below when the interval is longer than the whole period.
             if (intervalX == 0)
                 return false;
-            if (ProcesedCount % intervalX == 1)
+            if (ProcesedCount % intervalX == 1 % intervalX)
                 return true;
             return false;
         }
