@@ -146,7 +146,7 @@ namespace MelraBex
         public void Condition(string Condition)
         {
             if (ItemCnt > 0) _sqlstring.Append(" AND "); else _sqlstring.Append(" WHERE ");
-            _sqlstring.AppendFormat(Condition);
+            _sqlstring.Append(Condition);
             ItemCnt++;
         }
     }
