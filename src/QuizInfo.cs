@@ -225,12 +225,13 @@ namespace MelraBex
 
         public void FillQuizList(List<QuizTemplate> QList)
         {
+            Random rnd = new Random(~(int)(DateTime.Now.Ticks));
             while (QList.Count > 0)
             {
                 if (this.QuizList.Count >= this.Profile.NumberOfQuestion)
                     break;
 
-                int index = new Random(~(int)(DateTime.Now.Ticks)).Next() % QList.Count;
+                int index = rnd.Next() % QList.Count;
 
                 QuizTemplate theTemplate = QList[index];
                 QList.RemoveAt(index);
@@ -341,7 +342,7 @@ namespace MelraBex
 
         public bool IsQuizPassed(int quizsubjectid)
         {
-            QuizResult result = GetQuizResults().Find(x => x.QuizSubjectID == this.QuizSubjectID);
+            QuizResult result = GetQuizResults().Find(x => x.QuizSubjectID == quizsubjectid);
             if (result == null)
                 return false;
             return (result.Passed >= QuizResult.MINIMUMANSWERS);

@@ -445,5 +445,22 @@ namespace MelraBex.Tests
             Assert.Equal(0, new QuizInfo { Profile = second, UserID = userid }.GetQuizResult().Passed);
             Assert.Equal(2, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM QuizHistory WHERE UserID={0}", userid));
         }
+
+        // J9: IsQuizPassed answers for the quiz it is asked about, whichever book the QuizInfo holds
+        [Fact]
+        public void QuizPassedIsAnsweredForTheQuizAskedAbout()
+        {
+            QuizProfile passed = NewQuizBook(0, 6, 6, "1?", "2?", "3?", "4?", "5?", "6?");
+            QuizProfile other = NewQuizBook(0, 1, 1, "Other?");
+            int userid = NewUserID();
+            QuizInfo quiz = new QuizInfo { Profile = passed, UserID = userid, QuizId = passed.QuizSubjectID };
+            quiz.FillQuizList(new List<QuizTemplate>(passed.TemplateList));
+            quiz.QuizList.ForEach(a => a.Answer = 2);
+            Assert.Equal(6, quiz.SaveUserQuizInfo());
+
+            QuizInfo check = new QuizInfo { Profile = other, UserID = userid };
+            Assert.True(check.IsQuizPassed(passed.QuizSubjectID));
+            Assert.False(check.IsQuizPassed(other.QuizSubjectID));
+        }
     }
 }
