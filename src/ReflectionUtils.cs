@@ -185,6 +185,11 @@ namespace MelraBex
                         object objValue = row[colm];
                         if (objValue != DBNull.Value)
                         {
+                            Type propType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                            if (!propType.IsEnum && !propType.IsInstanceOfType(objValue) && objValue is IConvertible)
+                            {
+                                objValue = Convert.ChangeType(objValue, propType);
+                            }
                             prop.SetValue(Target, objValue, null);
                         }
                     }
