@@ -48,6 +48,7 @@ namespace MelraBex
             }
             catch(Exception)
             {
+                throw;
             }
         }
         public bool FromXML(System.Xml.XmlNodeList moduleNodeList)
