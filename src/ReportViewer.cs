@@ -343,6 +343,7 @@ namespace MelraBex
                 BuildListTable(title, "rpttitle", PageState);
 
                 int y;
+                string printTitle = null;
 
                 m_PageCount = 0;
 
@@ -362,7 +363,7 @@ namespace MelraBex
                     StringBuilder header = new StringBuilder();
                     header.Append(m_ThisPage.m_CurrentUser.GetGroupTitle());
                     header.Append(objDataset.m_ReportSetting.m_Title);
-                    objDataset.m_ReportSetting.m_Title = header.ToString();
+                    printTitle = header.ToString();
                 }
 
                 if (objDataset.m_ColumnDataList != null &&
@@ -423,7 +424,7 @@ namespace MelraBex
                                 _header.Append(DateTime.Today.ToString(ConstLabel.GetLabel(ConstLabel.LABEL.DATETIMEEDITFMT)));
                                 _header.Append(")");
 
-                                BuildListTable(objDataset.m_ReportSetting.m_Title,
+                                BuildListTable(printTitle,
                                                 "rpttitle",
                                                 _header.ToString(),
                                                 "rptnote",
@@ -481,7 +482,7 @@ namespace MelraBex
                     m_HTMLString.Append("<tr height=25><td colspan=2 align=left>");
                     m_HTMLString.Append(objDataset.m_SummaryLink);
                     m_HTMLString.AppendFormat("&nbsp;</td><td colspan={0} align=right>\n", objDataset.TotalColumns - 3);
-                    m_HTMLString.AppendFormat(objDataset.m_SummaryText);
+                    m_HTMLString.Append(objDataset.m_SummaryText);
                     m_HTMLString.Append("</td><td>&nbsp;\n");
                     m_HTMLString.Append("</td></tr>\n");
                 }
@@ -562,7 +563,7 @@ namespace MelraBex
 
             if (objDataset.m_SubHeader != null)
             {
-                m_HTMLString.Append(theLine.m_SubHeader);
+                m_HTMLString.Append(Utils.FormatCSVText(theLine.m_SubHeader));
                 m_HTMLString.Append(",");
             }
             for (int d = 0; d < Headers.Count; d++)
@@ -585,7 +586,7 @@ namespace MelraBex
 
             if (objDataset.m_SubHeader != null)
             {
-                m_HTMLString.Append(theLine.m_SubHeader);
+                m_HTMLString.Append(Utils.FormatCSVText(theLine.m_SubHeader));
                 m_HTMLString.Append(",");
             }
             for (int d = 0; d < Headers.Count; d++)

@@ -181,6 +181,30 @@ namespace MelraBex.Tests
             }
         }
 
+        // B2: a summary text with braces is written as it is; a comma in a sub-header stays in its CSV cell
+        [Fact]
+        public void ReportSummaryTextAndSubHeaderWrittenAsTheyAre()
+        {
+            WebPageLib page = FormTests.NewPage();
+            ReportDataGridCache grid = new ReportDataGridCache(7);
+            grid.AddColumn(FormDataType.__INT, "借书", null, null, 1, "right");
+            FormDataList rs = new FormDataList();
+            rs.AddItem("loans", 3);
+            ReportLine line = grid.CreateNewLine();
+            line.m_Header = "张三";
+            line.m_SubHeader = "一年级,二班";
+            grid.BuildReportCell(0, rs, "loans", null);
+            grid.m_SummaryText = "单位 {册}";
+            ReportViewer<ReportLine> viewer = new ReportViewer<ReportLine>(page, grid, 100, false, OUTPUTMODE.SCREEN);
+            Assert.True(viewer.BuildReportHTML(page.CSLNPageState, 0, 50, "借阅"));
+            Assert.Contains("单位 {册}", viewer.GetHTMLString());
+
+            grid.m_SubHeader = "班级";
+            ReportViewer<ReportLine> csv = new ReportViewer<ReportLine>(page, grid, 100, false, OUTPUTMODE.DOWNLOAD);
+            Assert.True(csv.BuildDownloadData(10));
+            Assert.Contains("\r\n张三,\"一年级,二班\",3,\r\n", csv.Builder.ToString());
+        }
+
         static int Count(Bitmap image, Func<Color, bool> match)
         {
             int count = 0;
