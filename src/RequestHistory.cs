@@ -272,12 +272,12 @@ namespace MelraBex
 		/// <param name="msgval">请求内容参数</param>
 		public static void BuildTransactionHistory(string msgfmt, params object[] msgval)
 		{
-			TransactionHistoryID++;
+			int tid = Interlocked.Increment(ref TransactionHistoryID);
 			try
 			{
 				StringBuilder InfoBuilder = new StringBuilder();
 
-				InfoBuilder.Append(TransactionHistoryID.ToString());
+				InfoBuilder.Append(tid.ToString());
 				InfoBuilder.Append("): ");
 				InfoBuilder.Append(DateTime.Now.ToString());
 				InfoBuilder.Append(", ");
@@ -355,12 +355,12 @@ namespace MelraBex
 
 		private static void __Logging(string LoggingText)
 		{
-			TransactionHistoryID++;
+			int tid = Interlocked.Increment(ref TransactionHistoryID);
 			try
 			{
 				StringBuilder InfoBuilder = new StringBuilder();
 
-				InfoBuilder.Append(TransactionHistoryID.ToString());
+				InfoBuilder.Append(tid.ToString());
 				InfoBuilder.Append("): ");
 				InfoBuilder.Append(DateTime.Now.ToString());
 				InfoBuilder.Append(", ");
