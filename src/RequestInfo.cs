@@ -83,14 +83,17 @@ namespace MelraBex
         public static RequestInfo RequestStart(string strUrl)
         {
             RequestInfo r = new RequestInfo(strUrl);
-            int index = Interlocked.Increment(ref RequestIndex) % REQUESTINFOARRAYSIZE;
-            while (RquestList[index] != null && RquestList[index].End.Year < 2014)
+            lock (RquestList)
             {
-                ++OverlapCount;
-                index = Interlocked.Increment(ref RequestIndex) % REQUESTINFOARRAYSIZE;
+                int index = Interlocked.Increment(ref RequestIndex) % REQUESTINFOARRAYSIZE;
+                while (RquestList[index] != null && RquestList[index].End.Year < 2014)
+                {
+                    Interlocked.Increment(ref OverlapCount);
+                    index = Interlocked.Increment(ref RequestIndex) % REQUESTINFOARRAYSIZE;
+                }
+                r.Index = index;
+                RquestList[index] = r;
             }
-            r.Index = index;
-            RquestList[index] = r;
             return r;
         }
 
@@ -108,16 +111,18 @@ namespace MelraBex
                     {
                         string logfile = DataProcessorsBase._staticWorkingDir + "Requests.log";
                         Utils.CheckLogFileSize(logfile, 1000000);
-                        FileStream log = new FileStream(logfile, FileMode.Append, FileAccess.Write);
-                        StreamWriter logger = new StreamWriter(log);
-                        logger.Write(System.DateTime.Now.ToString(@"HH:mm:ss"));
-                        logger.Write(" ");
-                        logger.Write(r.IPAddress);
-                        logger.Write(":");
-                        logger.WriteLine(r.URL);
-                        logger.Flush();
-                        logger.Close();
-                        log.Close();
+                        using (FileStream log = new FileStream(logfile, FileMode.Append, FileAccess.Write))
+                        using (StreamWriter logger = new StreamWriter(log))
+                        {
+                            logger.Write(System.DateTime.Now.ToString(@"HH:mm:ss"));
+                            logger.Write(" ");
+                            logger.Write(r.IPAddress);
+                            logger.Write(":");
+                            logger.WriteLine(r.URL);
+                            logger.Flush();
+                            logger.Close();
+                            log.Close();
+                        }
                     }
                 }
                 catch
@@ -126,14 +131,17 @@ namespace MelraBex
             r.UserAgent = request.UserAgent;
             r.CSLNone = UserSession.Terminal == null ? false : true;
             r.In = request.RawUrl.Length + request.TotalBytes;
-            int index = Interlocked.Increment(ref RequestIndex) % REQUESTINFOARRAYSIZE;
-            while (RquestList[index] != null && RquestList[index].End.Year < 2014)
+            lock (RquestList)
             {
-                ++OverlapCount;
-                index = Interlocked.Increment(ref RequestIndex) % REQUESTINFOARRAYSIZE;
+                int index = Interlocked.Increment(ref RequestIndex) % REQUESTINFOARRAYSIZE;
+                while (RquestList[index] != null && RquestList[index].End.Year < 2014)
+                {
+                    Interlocked.Increment(ref OverlapCount);
+                    index = Interlocked.Increment(ref RequestIndex) % REQUESTINFOARRAYSIZE;
+                }
+                r.Index = index;
+                RquestList[index] = r;
             }
-            r.Index = index;
-            RquestList[index] = r;
             return r;
         }
     }
