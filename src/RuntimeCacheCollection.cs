@@ -25,9 +25,12 @@ namespace MelraBex
             where T : IRuntimeCache
         {
             IRuntimeCache objRet;
-            if (Container.TryGetValue(doctype, out objRet))
+            lock (Container)
             {
-                return (T)objRet;
+                if (Container.TryGetValue(doctype, out objRet))
+                {
+                    return (T)objRet;
+                }
             }
             return default(T);
         }
@@ -36,9 +39,12 @@ namespace MelraBex
             where T : IRuntimeCache
         {
             IRuntimeCache objRet;
-            if (Container.TryGetValue(doctype, out objRet))
+            lock (Container)
             {
-                return (T)objRet;
+                if (Container.TryGetValue(doctype, out objRet))
+                {
+                    return (T)objRet;
+                }
             }
             T objCacheRet = callback();
             SetCache<T>(objCacheRet);
@@ -60,11 +66,17 @@ namespace MelraBex
         }
         public void Clear()
         {
-            Container.Clear();
+            lock (Container)
+            {
+                Container.Clear();
+            }
         }
         public void ResetCache(DOCTYPE doctype)
         {
-            Container.Remove(doctype);
+            lock (Container)
+            {
+                Container.Remove(doctype);
+            }
         }
     }
 
@@ -75,10 +87,12 @@ namespace MelraBex
 
         public T GetCache<T>(DOCTYPE doctype) where T : IRuntimeCache
         {
-            IRuntimeCache objRet;
-            if (Container.TryGetValue((uint)doctype, out objRet))
+            foreach (IRuntimeCache objRet in Container.Values)
             {
-                return (T)objRet;
+                if (objRet.CacheType == doctype)
+                {
+                    return (T)objRet;
+                }
             }
             return default(T);
         }
