@@ -21,7 +21,7 @@ namespace MelraBex
             XMLHTTPRequestString.Append(",");
             XMLHTTPRequestString.Append(WebPageLib.RemovePunctuationAndSpace(itemName));
             XMLHTTPRequestString.Append("=");
-            XMLHTTPRequestString.Append(itemValue);
+            XMLHTTPRequestString.Append(HttpUtility.HtmlEncode(itemValue));
         }
         public void BuildFormItemUpdateCommand(string itemName, string itemValue)
         {
@@ -29,7 +29,7 @@ namespace MelraBex
             XMLHTTPRequestString.Append("document.forms[0].");
             XMLHTTPRequestString.Append(itemName);
             XMLHTTPRequestString.Append(".value=\"");
-            XMLHTTPRequestString.Append(itemValue);
+            XMLHTTPRequestString.Append(HttpUtility.JavaScriptStringEncode(itemValue).Replace("&", "\\u0026"));
             XMLHTTPRequestString.Append("\";");
             XMLHTTPRequestString.Append("</COMMAND>\n");
         }
