@@ -1466,7 +1466,7 @@ namespace MelraBex
         {
             StackTrace trace = new StackTrace(true);
             string stackTrace = RuntimeInfoWriterBase.GetStackTraceWithMethods(trace, 1);
-            StackFrame frame = new StackTrace().GetFrame(2);
+            StackFrame frame = new StackTrace().GetFrame(1);
             MethodBase method = frame.GetMethod();
             PrintError(stackTrace, method, GetApplicationDefaultProcessHandle(), fmt, val);
         }

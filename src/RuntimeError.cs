@@ -107,7 +107,7 @@ namespace MelraBex
         public static void PrintError(string fmt, params object[] val)
         {
             string StackTrace = RuntimeInfoWriterBase.GetStackTraceWithMethods(new StackTrace(true), 1);
-            var method = new StackTrace().GetFrame(2).GetMethod();
+            var method = new StackTrace().GetFrame(1).GetMethod();
             RuntimeError.DumpError(StackTrace, method, RuntimeError.GetApplicationDefaultProcessHandle(), string.Format(fmt, val));
         }
 
