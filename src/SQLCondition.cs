@@ -314,14 +314,14 @@ namespace MelraBex
                 if (L != null)
                 {
                     FormDataColumn R = objRowB.Define.GetColumnDefine(cond.Right.Token);
-                    if (L != null)
+                    if (R != null || cond.Expres == SQLExpres.ISNULL || cond.Expres == SQLExpres.ISNOTNULL)
                     {
                         if (cond.Expres == SQLExpres.EQUAL)
                         {
                             if (L.Type == FormDataType.__INT && R.Type == FormDataType.__INT)
                             {
                                 if (objRowA.IntValue(L.Index) != objRowB.IntValue(R.Index))
-                                    return false;
+                                { if (cond.Operator != SQLOperator.OR) return false; continue; }
                                 if (cond.Operator == SQLOperator.OR)
                                     HasOR = true;
                                 continue;
@@ -329,7 +329,7 @@ namespace MelraBex
                             if (L.Type == FormDataType.__MONEY && R.Type == FormDataType.__MONEY)
                             {
                                 if (objRowA.DecimalValue(L.Index) != objRowB.DecimalValue(R.Index))
-                                    return false;
+                                { if (cond.Operator != SQLOperator.OR) return false; continue; }
                                 if (cond.Operator == SQLOperator.OR)
                                     HasOR = true;
                                 continue;
@@ -337,7 +337,7 @@ namespace MelraBex
                             if (L.Type == FormDataType.__DATETIME && R.Type == FormDataType.__DATETIME)
                             {
                                 if (objRowA.DateTimeValue(L.Index).CompareTo(objRowB.DateTimeValue(R.Index)) != 0)
-                                    return false;
+                                { if (cond.Operator != SQLOperator.OR) return false; continue; }
                                 if (cond.Operator == SQLOperator.OR)
                                     HasOR = true;
                                 continue;
@@ -346,7 +346,7 @@ namespace MelraBex
                             {
                                 string rt = cond.Right.ToString();
                                 if (objRowA.StringValue(L.Index).CompareTo(objRowB.StringValue(R.Index)) != 0)
-                                    return false;
+                                { if (cond.Operator != SQLOperator.OR) return false; continue; }
                                 if (cond.Operator == SQLOperator.OR)
                                     HasOR = true;
                                 continue;
@@ -357,7 +357,7 @@ namespace MelraBex
                             if (L.Type == FormDataType.__INT && R.Type == FormDataType.__INT)
                             {
                                 if (objRowA.IntValue(L.Index) == objRowB.IntValue(R.Index))
-                                    return false;
+                                { if (cond.Operator != SQLOperator.OR) return false; continue; }
                                 if (cond.Operator == SQLOperator.OR)
                                     HasOR = true;
                                 continue;
@@ -365,7 +365,7 @@ namespace MelraBex
                             if (L.Type == FormDataType.__MONEY && R.Type == FormDataType.__MONEY)
                             {
                                 if (objRowA.DecimalValue(L.Index) == objRowB.DecimalValue(R.Index))
-                                    return false;
+                                { if (cond.Operator != SQLOperator.OR) return false; continue; }
                                 if (cond.Operator == SQLOperator.OR)
                                     HasOR = true;
                                 continue;
@@ -373,7 +373,7 @@ namespace MelraBex
                             if (L.Type == FormDataType.__DATETIME && R.Type == FormDataType.__DATETIME)
                             {
                                 if (objRowA.DateTimeValue(L.Index).CompareTo(objRowB.DateTimeValue(R.Index)) == 0)
-                                    return false;
+                                { if (cond.Operator != SQLOperator.OR) return false; continue; }
                                 if (cond.Operator == SQLOperator.OR)
                                     HasOR = true;
                                 continue;
@@ -382,7 +382,7 @@ namespace MelraBex
                             {
                                 string rt = cond.Right.ToString();
                                 if (objRowA.StringValue(L.Index).CompareTo(objRowB.StringValue(R.Index)) == 0)
-                                    return false;
+                                { if (cond.Operator != SQLOperator.OR) return false; continue; }
                                 if (cond.Operator == SQLOperator.OR)
                                     HasOR = true;
                                 continue;
@@ -391,7 +391,7 @@ namespace MelraBex
                         else if (cond.Expres == SQLExpres.ISNULL)
                         {
                             if (objRowA.IsNull(L.Index) == false)
-                                return false;
+                            { if (cond.Operator != SQLOperator.OR) return false; continue; }
                             if (cond.Operator == SQLOperator.OR)
                                 HasOR = true;
                             continue;
@@ -399,7 +399,7 @@ namespace MelraBex
                         else if (cond.Expres == SQLExpres.ISNOTNULL)
                         {
                             if (objRowA.IsNotNull(L.Index) == false)
-                                return false;
+                            { if (cond.Operator != SQLOperator.OR) return false; continue; }
                             if (cond.Operator == SQLOperator.OR)
                                 HasOR = true;
                             continue;
