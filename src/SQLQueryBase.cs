@@ -71,12 +71,12 @@ namespace MelraBex
                 m_ScrollTerm = null;
                 m_DBName = null;
                 m_ErrorMsg = null;
-                m_BaseQueryInfo = null;
                 if (m_BaseQueryInfo != null && m_RowList != null)
                 {
                     m_RowList.Clear();
                     m_RowList = null;
                 }
+                m_BaseQueryInfo = null;
                 base.Dispose();
             }
             catch { }
@@ -205,8 +205,8 @@ namespace MelraBex
         public const UInt16 MATCH2 = 0x0004; // middle match
         public const UInt16 MATCH3 = 0x0008; // exact match
         public const UInt16 MATCH4 = 0x0010; // range
-        public const UInt16 MATCH5 = 0x0011; // contains
-        public const UInt16 MATCH6 = 0x0012; // does not contain
+        public const UInt16 MATCH5 = 0x0020; // contains
+        public const UInt16 MATCH6 = 0x0040; // does not contain
 
         public string m_Code;
         public string m_Name;
@@ -239,6 +239,7 @@ namespace MelraBex
     public class IndexNameList : ObjectIndexContainer<IndexName>
     {
         public static NameValueDictionary<Int16> m_ReportOptionTokenList;
+        private static readonly object m_TokenListLock = new object();
         public string GetIndexName(string type)
         {
             IndexName inx = this[type];
@@ -248,6 +249,8 @@ namespace MelraBex
         }
         public Int16 GetDataTypeValue(string opname)
         {
+            lock (m_TokenListLock)
+            {
             if (m_ReportOptionTokenList == null)
             {
                 m_ReportOptionTokenList = new NameValueDictionary<Int16>();
@@ -268,6 +271,7 @@ namespace MelraBex
             }
             string  token = "DATATYPE_" + opname.ToUpper();
             return m_ReportOptionTokenList.GetValue(token);
+            }
         }
         public void ParsingXMLNode(System.Xml.XmlNode node)
         {
@@ -486,10 +490,12 @@ namespace MelraBex
             get { return m_LastQueryString; }
             set
             {
-                if (m_LastQueryString.Length > 0)
-                    m_LastQueryString += ",";
                 if (m_LastQueryString.Length < 2000)
+                {
+                    if (m_LastQueryString.Length > 0)
+                        m_LastQueryString += ",";
                     m_LastQueryString += value;
+                }
             }
         }
         public string ConnectionString
@@ -1100,6 +1106,8 @@ namespace MelraBex
             }
             catch (Exception exp)
             {
+                DataProcessorsBase.DumpError(exp);
+                Clear();
             }
             return Count;
         }
