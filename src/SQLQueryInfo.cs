@@ -135,6 +135,8 @@ namespace MelraBex
 			this.m_Index=rhs.m_Index;
 			this.m_Relation=rhs.m_Relation;
 			this.m_IndexColumnValue=rhs.m_IndexColumnValue;
+			this.m_IndexColumnName=rhs.m_IndexColumnName;
+			this.m_Disable=rhs.m_Disable;
 			m_Match=rhs.m_Match;
 			m_DataType = rhs.m_DataType;
 		}
@@ -185,6 +187,21 @@ namespace MelraBex
 				sb.Append( quotePrefix).Append( item.Replace( "'", "''")).Append( "'");
 			}
 			return( sb.ToString());
+		}
+
+		private static bool ListContains( string list, string value)
+		{
+			foreach( string raw in list.Split( new char[]{','}))
+			{
+				string item = raw.Trim();
+				if( item.StartsWith( "N'"))
+					item = item.Substring( 1);
+				if( item.Length >= 2 && item.StartsWith( "'") && item.EndsWith( "'"))
+					item = item.Substring( 1, item.Length - 2).Replace( "''", "'");
+				if( string.CompareOrdinal( item, value) == 0)
+					return( true);
+			}
+			return( false);
 		}
 
 		/// <summary>
@@ -690,7 +707,7 @@ namespace MelraBex
 					{
 						if( m_DataType == (int)COLUMNTYPE._DATE || m_DataType == (int)COLUMNTYPE._DATETIME)
 						{
-							DateTime valterm = Utils.GetObjectDateTimeValue( sVals[1]);
+							DateTime valterm = Utils.GetObjectDateTimeValue( sVals[1]).AddDays(1);
 							DateTime valcolumn = Utils.GetObjectDateTimeValue( ColumnValue);
 							if( valterm.Year < 1900 || valcolumn.Year < 1900 || valcolumn >= valterm)
 								return false;
@@ -699,12 +716,12 @@ namespace MelraBex
                              || m_DataType == (int)COLUMNTYPE._SMALLINT || m_DataType == (int)COLUMNTYPE._BIGINT)
                         {
 							decimal valterm = Utils.GetObjectDecimalValue( sVals[1]);
-							if( Utils.GetObjectDecimalValue( ColumnValue) >= valterm)
+							if( Utils.GetObjectDecimalValue( ColumnValue) > valterm)
 								return false;
 						}
 						else
 						{
-							if( string.CompareOrdinal( ColumnValue, sVals[1]) >= 0)
+							if( string.CompareOrdinal( ColumnValue, sVals[1]) > 0)
 								return false;
 						}
 						count ++;
@@ -718,19 +735,19 @@ namespace MelraBex
 						{
 							DateTime valterm = Utils.GetObjectDateTimeValue( m_Term);
 							DateTime valcolumn = Utils.GetObjectDateTimeValue( ColumnValue);
-							if( valterm.Year < 1900 || valcolumn.Year < 1900 || valcolumn != valterm)
+							if( valterm.Year < 1900 || valcolumn.Year < 1900 || valcolumn < valterm)
 								return false;
 						}
                         else if (m_DataType == (int)COLUMNTYPE._MONEY || m_DataType == (int)COLUMNTYPE._INT
                              || m_DataType == (int)COLUMNTYPE._SMALLINT || m_DataType == (int)COLUMNTYPE._BIGINT)
                         {
 							decimal valterm = Utils.GetObjectDecimalValue( m_Term);
-							if( Utils.GetObjectDecimalValue( ColumnValue) != valterm)
+							if( Utils.GetObjectDecimalValue( ColumnValue) < valterm)
 								return false;
 						}
 						else
 						{
-							if( string.CompareOrdinal( ColumnValue, m_Term) != 0)
+							if( string.CompareOrdinal( ColumnValue, m_Term) < 0)
 								return false;
 						}
 						count ++;
@@ -741,19 +758,19 @@ namespace MelraBex
 						{
 							DateTime valterm = Utils.GetObjectDateTimeValue( m_TermTo);
 							DateTime valcolumn = Utils.GetObjectDateTimeValue( ColumnValue);
-							if( valterm.Year < 1900 || valcolumn.Year < 1900 || valcolumn >= valterm)
+							if( valterm.Year < 1900 || valcolumn.Year < 1900 || valcolumn > valterm)
 								return false;
 						}
                         else if (m_DataType == (int)COLUMNTYPE._MONEY || m_DataType == (int)COLUMNTYPE._INT
                              || m_DataType == (int)COLUMNTYPE._SMALLINT || m_DataType == (int)COLUMNTYPE._BIGINT)
                         {
 							decimal valterm = Utils.GetObjectDecimalValue( m_TermTo);
-							if( Utils.GetObjectDecimalValue( ColumnValue) >= valterm)
+							if( Utils.GetObjectDecimalValue( ColumnValue) > valterm)
 								return false;
 						}
 						else
 						{
-							if( string.CompareOrdinal( ColumnValue, m_TermTo) >= 0)
+							if( string.CompareOrdinal( ColumnValue, m_TermTo) > 0)
 								return false;
 						}
 					}
@@ -789,14 +806,14 @@ namespace MelraBex
 			}
 			else if( m_Match == MATCHOPERATES.INCLUDE)
 			{
-				if( !m_Term.Contains( ColumnValue))
+				if( !ListContains( m_Term, ColumnValue))
 				{
 					return( false);
 				}
 			}
 			else if( m_Match == MATCHOPERATES.EXCLUDE)
 			{
-				if( m_Term.Contains( ColumnValue))
+				if( ListContains( m_Term, ColumnValue))
 				{
 					return( false);
 				}

@@ -76,6 +76,20 @@ namespace MelraBex.Tests
             Assert.Throws<SearchException>(() => query.GetQueryString());
         }
 
+        // D3: a term matched in memory keeps what its WHERE clause keeps: both bounds, the whole last day, IN as list membership
+        [Fact]
+        public void SearchTermsMatchInMemoryAsInSql()
+        {
+            var year = new SQLQueryTerm("Year", 2001, 2005);
+            Assert.True(year.IsMathed("2003"));
+            Assert.True(year.IsMathed("2005"));
+            Assert.False(year.IsMathed("2006"));
+            Assert.True(new SQLQueryTerm("Created", "2023-01-01|2023-01-31", "", (short)COLUMNTYPE._DATE).IsMathed("2023-01-31 10:00:00"));
+            var status = new SQLQueryTerm("Status", "10,2,'x'", "OR", MATCHOPERATES.INCLUDE);
+            Assert.True(status.IsMathed("x"));
+            Assert.False(status.IsMathed("1"));
+        }
+
         static FormDataSets Holdings()
         {
             var table = new FormDataSets { DataName = "HOLDINGS" };
