@@ -83,8 +83,9 @@ namespace MelraBex
                             ProcessRequest(objThread, request);
                             processed++;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            DataProcessorsBase.DumpError(ex);
                         }
                     }
 
@@ -146,7 +147,10 @@ namespace MelraBex
 
         public bool IsCompleted()
         {
-            return TotalInProcess == 0;
+            lock (RequestQueue)
+            {
+                return TotalInProcess == 0 && RequestQueue.Count == 0;
+            }
         }
     }
 
