@@ -21,7 +21,7 @@ namespace MelraBex
 
         private static readonly Scheduler _instance = new Scheduler();
         private Thread _backgriundThread =null;
-        private AutoResetEvent _actionEvent;
+        private AutoResetEvent _actionEvent = new AutoResetEvent(false);
 
         public DateTime StartTime;
         public int LastScheduleID = 0;
@@ -67,6 +67,7 @@ namespace MelraBex
                 // for each active item, execute single process
                 try
                 {
+                    lock (SchedulerList)
                     foreach (var item in SchedulerList)
                     {
                         if (item.Active && item.EventOnSchedule != null && item.IsOnSchedule(DateTime.Now))
@@ -90,11 +91,14 @@ namespace MelraBex
         }
         public void ExecuteSchedule(ScheduleSetting item)
         {
-            if (item.Status != 0)
+            lock (item)
             {
-                return;
+                if (item.Status != 0)
+                {
+                    return;
+                }
+                item.Status = 1;
             }
-            item.Status = 1;
             // Moving NextRuntime before the handler runs stops later polls in the same minute from
             // firing it again. The 30-second offset matters on an exact slot: at 10:10:00 with
             // Interval 600, an offset of 0 would give 10:10 again, while 30 gives 10:20.
