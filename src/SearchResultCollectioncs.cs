@@ -6,7 +6,7 @@ namespace MelraBex
     /// <summary>
     /// 搜索结果的集合
     /// </summary>
-    [DebuggerDisplay("Count={Count}")]
+    [DebuggerDisplay("Count={MatchedCount}")]
     public class SearchResultCollectioncs<T>
     {
         public SearchResultCollectioncs()
