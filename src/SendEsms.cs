@@ -61,11 +61,13 @@ namespace MelraBex
             }
             try
             {
-                HttpWebResponse res = (HttpWebResponse)req.GetResponse();
-                StreamReader sr = new StreamReader(res.GetResponseStream(), System.Text.Encoding.ASCII);
-                result = sr.ReadToEnd();
-                sr.Close();
-                res.Close();
+                using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
+                using (StreamReader sr = new StreamReader(res.GetResponseStream(), System.Text.Encoding.UTF8))
+                {
+                    result = sr.ReadToEnd();
+                    sr.Close();
+                    res.Close();
+                }
             }
             catch (Exception e)
             {
@@ -92,11 +94,13 @@ namespace MelraBex
             }
             try
             {
-                HttpWebResponse res = (HttpWebResponse)req.GetResponse();
-                StreamReader sr = new StreamReader(res.GetResponseStream());
-                result = sr.ReadToEnd();
-                sr.Close();
-                res.Close();
+                using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
+                using (StreamReader sr = new StreamReader(res.GetResponseStream()))
+                {
+                    result = sr.ReadToEnd();
+                    sr.Close();
+                    res.Close();
+                }
             }
             catch (Exception e)
             {
