@@ -316,11 +316,11 @@ namespace MelraBex
         public int GetDistance(string key)
         {
             var val = GetSerialStringNumberValue(key);
-            if (val == 0)
+            if (val == 0 && GetNextSerialString(key).Length == 0)
             {
-                return 0;
+                return -1;
             }
-            return (int)(val - FirstKeyValue);
+            return (int)((long)val - (long)FirstKeyValue);
         }
 
         public T GetSerialKeyObject(string key)

@@ -317,6 +317,14 @@ namespace MelraBex.Tests
             Assert.Null(keys.FindSerialKey("A0004"));
         }
 
+        [Fact]
+        public void SerialKeyObjectFindsNoObjectForAKeyWithoutNumber()
+        {
+            var range = new SerialKeyObject<int>("A0001", 5);
+            Assert.Equal(5, range.GetSerialKeyObject("A0001"));
+            Assert.Equal(0, range.GetSerialKeyObject("ABC"));
+        }
+
         // C3: a descending row index built by FormDataSets still finds its keys
         [Fact]
         public void DescendingRowIndexFinds()
