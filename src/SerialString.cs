@@ -32,9 +32,9 @@ namespace MelraBex
 
         public void Add(string text)
         {
-            // The comma depends on the text length, not on Count, so Add("") followed by Add("a")
-            // gives "a" with Count 2.
-            if (builder.Length > 0)
+            // The comma depends on Count, so Add("") followed by Add("a")
+            // gives ",a" with Count 2.
+            if (_count > 0)
             {
                 builder.Append(",");
             }
@@ -43,10 +43,10 @@ namespace MelraBex
         }
 
         /// <summary>
-        /// Without override this hides object.ToString, so a call through an object reference
-        /// returns the type name instead of the list.
+        /// Overrides object.ToString, so a call through an object reference
+        /// returns the list.
         /// </summary>
-        public string ToString()
+        public override string ToString()
         {
             return builder.ToString();
         }
