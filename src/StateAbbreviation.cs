@@ -39,11 +39,17 @@ namespace MelraBex
             try
             {
                 XmlTextReader objxtr = new XmlTextReader(HttpRuntime.AppDomainAppPath + "StateAbbreviation.xml");
-                objxtr.WhitespaceHandling = WhitespaceHandling.None;
-                objxtr.XmlResolver = null;
                 XmlDocument doc = new XmlDocument();
-                doc.Load(objxtr);
-                objxtr.Close();
+                try
+                {
+                    objxtr.WhitespaceHandling = WhitespaceHandling.None;
+                    objxtr.XmlResolver = null;
+                    doc.Load(objxtr);
+                }
+                finally
+                {
+                    objxtr.Close();
+                }
 
                 XmlNodeList objNodeList = doc.DocumentElement.SelectNodes("/STATEABBREVIATION/*");
                 if (objNodeList != null)
