@@ -64,8 +64,11 @@ namespace MelraBex
         {
             T obj = default(T);
 
-            if (CacheContainer.TryGetValue(CacheID, out obj))
-                return obj;
+            lock (this.CacheContainer)
+            {
+                if (CacheContainer.TryGetValue(CacheID, out obj))
+                    return obj;
+            }
 
             return default(T);
         }
