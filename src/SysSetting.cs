@@ -67,6 +67,7 @@ namespace MelraBex
 
         public bool SetSystemSettingXML(string xmlString)
         {
+            SysSettingData oldData = m_SysSettingData;
             try
             {
                 if (string.IsNullOrEmpty(xmlString))
@@ -95,6 +96,7 @@ namespace MelraBex
 
             // This point is reached only after parsing succeeded, so a rejected string leaves both
             // the old data and the old dictionary in place.
+            Dictionary<string, ContentPlayScripts> oldList = new Dictionary<string, ContentPlayScripts>(m_PlayScriptsList);
             m_PlayScriptsList.Clear();
             try
             {
@@ -105,8 +107,8 @@ namespace MelraBex
 
                 // Splitting the default empty string yields one empty type, so an entry with
                 // ContentType "" is added. A duplicate or null ContentType in the XML makes Add
-                // throw; the catch below logs it, later entries stay out of the dictionary, and
-                // the method still returns true.
+                // throw; the catch below logs it, puts back the old data and dictionary, and
+                // the method returns false.
                 foreach (string s in m_MultimediaContentType.Split(new char[] { ',' }))
                 {
                     if (!m_PlayScriptsList.ContainsKey(s))
@@ -121,6 +123,13 @@ namespace MelraBex
             catch (Exception ex)
             {
                 DataProcessorsBase.DumpError(ex);
+                m_PlayScriptsList.Clear();
+                foreach (KeyValuePair<string, ContentPlayScripts> kv in oldList)
+                {
+                    m_PlayScriptsList.Add(kv.Key, kv.Value);
+                }
+                m_SysSettingData = oldData;
+                return false;
             }
 
             return true; 
