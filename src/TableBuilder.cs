@@ -150,7 +150,7 @@ namespace MelraBex
                 ShowErrorMessage(m_ThisPage.ErrorMessage, m_ThisPage.ErrorCode);
             }
 
-            BuildEditTable(tablestyle, job, PageState);
+            BuildEditTable(tablestyle, job, PageState, thectrlsets);
 
         }
 
@@ -918,9 +918,9 @@ namespace MelraBex
 			if (m_Styleless)
 			{
 				if (string.IsNullOrEmpty(align))
-					m_CurrentLine.Add(string.Format("<td><button type=\"button\" class=\"button-normal\" onclick=\"{0}\">{1}</button><td>\n", link, text));
+					m_CurrentLine.Add(string.Format("<td><button type=\"button\" class=\"button-normal\" onclick=\"{0}\">{1}</button></td>\n", link, text));
 				else
-					m_CurrentLine.Add(string.Format("<td align=\"{2}\"><button type=\"button\" class=\"button-normal\" onclick=\"{0}\">{1}</button><td>\n", link, text, align));
+					m_CurrentLine.Add(string.Format("<td align=\"{2}\"><button type=\"button\" class=\"button-normal\" onclick=\"{0}\">{1}</button></td>\n", link, text, align));
 				return;
 			}
 
@@ -1076,7 +1076,7 @@ namespace MelraBex
 			StringBuilder linestring = new StringBuilder();
 			linestring.Append("<td align=\"left\" valign='top'>\n");
 			if (button)
-				ModifyOrSave(linestring, m_ScriptName, strCommand);
+				ModifyOrSave(linestring, ModifyURL, strCommand);
 			else
 				linestring.Append("&nbsp;");
 			linestring.Append("</td>\n");
@@ -1480,7 +1480,7 @@ namespace MelraBex
 				HTMLString.Append(WebPageLib.SubmitButtonBuilder(null, m_ThisPage.PageLabelSave,0, null));
 			else
 				HTMLString.Append(WebPageLib.ButtonBuilder(
-					m_ThisPage.URLBuilder(m_ScriptName, "Edit", strCommand)
+					m_ThisPage.URLBuilder(ModifyURL, "Edit", strCommand)
 					, m_ThisPage.PageLabelModify, 0));
 		}
         public void BuildDeleteButton(string actionurl, string msg)
@@ -2010,7 +2010,7 @@ namespace MelraBex
 				else
                     this.BuildTableItem(GetItemTileLable(theCtrlItem), span, editorstring.ToString(), theCtrlItem.OutputAlign);
 			}
-			if (theCtrlItem.m_ItemType == CTRLITEMTYPE.CHECKBOX)
+			if (theCtrlItem.m_ItemType == CTRLITEMTYPE.TEXTBOX)
 				m_ContentAllowMultiLine = false;
 			if (IsEditMode())
 				m_EditItemCount++;
@@ -2088,10 +2088,10 @@ namespace MelraBex
 		{
 			// decimalplace control
 			int i = theCtrlItem.m_Length;
-			if (i < 2 && i > 10)
+			if (i < 2 || i > 10)
 				i = 10;
 			int j = 0;
-			if (theCtrlItem.m_Format.Length > 0)
+			if (theCtrlItem.m_Format.IndexOf('.') >= 0)
 			{
 				j = theCtrlItem.m_Format.Length - theCtrlItem.m_Format.IndexOf('.') - 1;
 				if (j < 0)
