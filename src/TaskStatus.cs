@@ -40,6 +40,7 @@ namespace MelraBex
         public TaskStatus(String Name)
         {
             this.Name = Name;
+            StartTime = DateTime.Now;
             if (!String.IsNullOrEmpty(this.Name))
                 RestoreObject("TASK_" + this.Name);
         }
