@@ -185,6 +185,7 @@ namespace MelraBex
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -230,11 +231,14 @@ namespace MelraBex
         public List<CacheTreeNode<TopicsMessage>> GetUpdateNodes(DateTime dt)
         {
             List<CacheTreeNode<TopicsMessage>> UpdateNodes = new List<CacheTreeNode<TopicsMessage>>();
-            foreach (CacheTreeNode<TopicsMessage> objNode in NewNodeList)
+            lock (NewNodeList)
             {
-                if (objNode.Data.CreateTime >= dt)
+                foreach (CacheTreeNode<TopicsMessage> objNode in NewNodeList)
                 {
-                    UpdateNodes.Add(objNode);
+                    if (objNode.Data.CreateTime >= dt)
+                    {
+                        UpdateNodes.Add(objNode);
+                    }
                 }
             }
             return UpdateNodes;
@@ -252,6 +256,7 @@ namespace MelraBex
             if (CacheList.TryGetValue(pageId.MessageID, out objNode))
             {
                 objNode.Data.Message = Message;
+                objNode.Data.Status = Status;
             }
         }
 
@@ -286,7 +291,10 @@ namespace MelraBex
                 {
                     objNode.Data.CreateTime = DateTime.Now;
                     LastUpdated = DateTime.Now;
-                    NewNodeList.Add(objNode);
+                    lock (NewNodeList)
+                    {
+                        NewNodeList.Add(objNode);
+                    }
                 }
                 return pageId.MessageID;
             }
