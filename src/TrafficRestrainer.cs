@@ -111,7 +111,7 @@ namespace MelraBex
 
                 if (dtNow > Top)
                 {
-                    _List = new List<TimeVolume>();
+                    _List.Clear();
                     _TotalVolume = 0;
                     return;
                 }
@@ -129,9 +129,9 @@ namespace MelraBex
                     }
                     n += tv.Volume;
                 }
-            }
 
-            _TotalVolume = n;
+                _TotalVolume = n;
+            }
         }
 
         public string Info
