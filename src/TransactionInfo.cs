@@ -68,6 +68,7 @@ namespace MelraBex
             m_CommandData = "";
             m_Time = DateTime.Now;
             m_UpdateType = TransactionInfo.UPDATETYPE_INTERNAL;
+            m_Info = new FormDataList();
         }
         public TransactionInfo(int t, short updatetype, UserSessionBase userinfo, FormDataList dbinfo)
             : base(t, "", 0, 0, "TransactionInfo updatetype:" + updatetype.ToString())
@@ -82,7 +83,7 @@ namespace MelraBex
             {
                 m_CommandData = "";
             }
-            m_Info = dbinfo;
+            m_Info = dbinfo ?? new FormDataList();
             if (userinfo != null)
             {
                 m_GroupID = userinfo.GroupID;
