@@ -79,7 +79,8 @@ namespace MelraBex
 
                     // 第一個slash後是個目錄名
                     // ex: /debug
-                    dirname = rawurl.Substring(bindex);
+                    int qi = rawurl.IndexOf('?');
+                    dirname = (qi < bindex) ? rawurl.Substring(bindex) : rawurl.Substring(bindex, qi - bindex);
                     newpath = request.ApplicationPath + "/default.aspx";
                 }
                 else
@@ -90,10 +91,11 @@ namespace MelraBex
                     if (String.IsNullOrEmpty(ext))
                     {
                         int q = newpath.IndexOf('?');
+                        string page = (q < 0 ? newpath : newpath.Substring(0, q)).EndsWith("/") ? "default.aspx" : "/default.aspx";
                         if (q < 0)
-                            newpath += "default.aspx";
+                            newpath += page;
                         else
-                            newpath = newpath.Insert(q, "default.aspx");
+                            newpath = newpath.Insert(q, page);
                     }
                 }
 
@@ -251,7 +253,7 @@ namespace MelraBex
 
         public bool IsReusable
         {
-            get { return true; }
+            get { return false; }
         }
 
         #region IHttpHandler Members
