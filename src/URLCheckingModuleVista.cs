@@ -24,25 +24,26 @@ namespace MelraBex
 		{
 			if(SystemFolderList == null)
 			{
-				SystemFolderList = new System.Collections.Specialized.NameValueCollection();
-				SystemFolderList.Add("images", "system");
-				SystemFolderList.Add("selfservices", "folder");
-				SystemFolderList.Add("ui", "folder");
+				System.Collections.Specialized.NameValueCollection list = new System.Collections.Specialized.NameValueCollection();
+				list.Add("images", "system");
+				list.Add("selfservices", "folder");
+				list.Add("ui", "folder");
 
-				SystemFolderList.Add("data", "system");
-				SystemFolderList.Add("home", "folder");
-				SystemFolderList.Add("clients", "folder");
-				SystemFolderList.Add("photos", "system");
-				SystemFolderList.Add("management", "internal");
-				SystemFolderList.Add("internal", "internal");
-				SystemFolderList.Add("ads", "folder");
-				SystemFolderList.Add("portal", "folder");
-				SystemFolderList.Add("gms", "folder");
-				SystemFolderList.Add("rating", "folder");
-				SystemFolderList.Add("rda", "system");
-				SystemFolderList.Add("reports", "folder");
-				SystemFolderList.Add("rfid", "folder");
-				SystemFolderList.Add("upload", "folder");
+				list.Add("data", "system");
+				list.Add("home", "folder");
+				list.Add("clients", "folder");
+				list.Add("photos", "system");
+				list.Add("management", "internal");
+				list.Add("internal", "internal");
+				list.Add("ads", "folder");
+				list.Add("portal", "folder");
+				list.Add("gms", "folder");
+				list.Add("rating", "folder");
+				list.Add("rda", "system");
+				list.Add("reports", "folder");
+				list.Add("rfid", "folder");
+				list.Add("upload", "folder");
+				SystemFolderList = list;
 			}
 			context.BeginRequest +=new EventHandler(ApplicationBeginRequest);
 		}
@@ -77,7 +78,7 @@ namespace MelraBex
 					scriptpath = filepath.Substring(n + 1);
 					if (ext == null || ext.Length == 0)
 					{
-						scriptpath += "default.aspx";
+						scriptpath += (scriptpath.Length > 0 && !scriptpath.EndsWith("/") ? "/" : "") + "default.aspx";
 					}
 				}
 
@@ -90,6 +91,7 @@ namespace MelraBex
 					}
 					else if (ext == ".css" || ext == ".js")
 					{
+						context.Response.ContentType = ext == ".css" ? "text/css" : "text/javascript";
 						SendFile(filepath, context.Response);
 						context.Response.End();
 					}
@@ -133,6 +135,7 @@ namespace MelraBex
 			}
 			else if (ext == ".css" || ext == ".js")
 			{
+				context.Response.ContentType = ext == ".css" ? "text/css" : "text/javascript";
 				SendFile(newpath, context.Response);
 				context.Response.End();
 			}
@@ -196,6 +199,7 @@ namespace MelraBex
 			}
 			catch(FileNotFoundException)
 			{			
+				response.StatusCode = 404;
 			}
 			finally
 			{
