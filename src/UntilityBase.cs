@@ -142,6 +142,8 @@ namespace MelraBex
             if (IsCompleted)
                 return;
             m_ProcessThread = BGProcessThread.StartProcessThread(0, Tracker, UntilityStart);
+            if (m_Completed)
+                m_ProcessThread = null;
         }
 
         public void StartProcesing(BGProcessThread.ThreadStartMethod threadDelegate)
@@ -217,8 +219,8 @@ namespace MelraBex
 
         public virtual void UntilityCleanup()
         {
-            m_ProcessThread = null;
             m_Completed = true;
+            m_ProcessThread = null;
             m_StatusNotified = false;
             m_EndTime = DateTime.Now;
             GenerateProcessLog();
@@ -244,6 +246,7 @@ namespace MelraBex
         public virtual void Reset()
         {
             m_JobName = null;
+            m_StartTime = DateTime.Now;
 
             m_Completed = false;
             m_ProcessStop = false;
