@@ -389,7 +389,10 @@ namespace MelraBex
         }
         public void ClearCacheKeys()
         {
-            m_CacheKeys.Clear();
+            lock (m_CacheKeys)
+            {
+                m_CacheKeys.Clear();
+            }
             m_LastURL = null;
         }
 
