@@ -288,8 +288,11 @@ namespace MelraBex
         public UserSessionBase GetUserSession(string folder)
         {
             UserSessionBase usb;
-            if (this.m_list.TryGetValue(folder, out usb))
-                return usb;
+            lock (this.m_list)
+            {
+                if (this.m_list.TryGetValue(folder, out usb))
+                    return usb;
+            }
 
             if (this.m_list.Count == 0)
                 this.Init();
