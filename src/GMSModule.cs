@@ -385,8 +385,6 @@ namespace MelraBex
 
           }
 
-            // The database load clears the list, so the controls already re-added are put back
-            // ahead of the loaded ones.
             private void ReloadKeepingControls()
             {
                 List<InputControl> kept = new List<InputControl>(AllValues);

@@ -1,7 +1,7 @@
 /*
  * Hands out sequential numbers per key from the ItemIdentity table and holds a row lock while a
- * number is in use. GetIdentity makes sure the key's row exists, polls for the row to be unlocked
- * or stale, reads IDValue, then stamps locktime and InstanceID. The caller finishes with
+ * number is in use. GetIdentity makes sure the key's row exists, polls until one UPDATE stamps
+ * locktime and InstanceID on the row while it is unlocked or stale, then reads IDValue. The caller finishes with
  * UpdateIdentity, which stores the next value and clears the lock, or with ReleaseIdentity, which
  * clears the lock without advancing. m_Identity caches the held number, and zero means nothing is
  * held. The first GetIdentity in the process also clears every lock.
