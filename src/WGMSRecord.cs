@@ -15,7 +15,7 @@ namespace MelraBex {
     public class WGMSRecord {
         // bits of InputControl.m_SearchIndexType (XMLSchema.IndexType)
         public static class SEARCHINDEXTYPE { public const int SEARCHINDEXTYPE_IDKEY = 1; public const int SEARCHINDEXTYPE_IDENTITY = 2; }
-        private static PersonGMSList m_PersonGMSList;
+        private static PersonGMSList m_PersonGMSList = new PersonGMSList();
         private PersonGMS m_PersonGMS;
 
         public String m_ErrorMessage = "";
@@ -158,6 +158,7 @@ namespace MelraBex {
             BzObject objs = new BzObject(m_ProcessHandle);
             objs.OpenQuery(str, 0);
             if (objs.EOF) {
+                objs.CloseQuery();
                 return;
             }
             UpdateCurrentPersonGMS(objs);
@@ -219,24 +220,34 @@ namespace MelraBex {
             }
         }
         private void CretaePersonGMS(int PersonID) {
+            if (m_PersonGMS != null) {
+                m_PersonGMS.m_RefCount--;
+            }
             if (PersonID == 0) {
                 m_PersonGMS = new PersonGMS(0);
                 m_PersonGMS.m_RefCount++;
                 return;
-            }
-            if (m_PersonGMS != null) {
-                m_PersonGMS.m_RefCount--;
             }
             if (m_PersonGMSList == null) {
                 m_PersonGMSList = new PersonGMSList();
             }
 
             String key = (m_DataBaseType == DATABASETYPE.DATAVERIFICATION ? "V" : "P") + PersonID.ToString();
-            m_PersonGMS = m_PersonGMSList[key];
+            lock (m_PersonGMSList) {
+                m_PersonGMS = m_PersonGMSList[key];
+            }
             if (m_PersonGMS == null) {
                 m_PersonGMS = new PersonGMS(PersonID);
                 LoadCurrentPersonGMS(PersonID);
-                m_PersonGMSList.Add(m_PersonGMS, key);
+                lock (m_PersonGMSList) {
+                    PersonGMS pCached = m_PersonGMSList[key];
+                    if (pCached != null) {
+                        m_PersonGMS = pCached;
+                    }
+                    else {
+                        m_PersonGMSList.Add(m_PersonGMS, key);
+                    }
+                }
             }
             DisplayGroupID = m_GroupID;
             m_PersonGMS.m_RefCount++;
@@ -327,18 +338,18 @@ namespace MelraBex {
                     return;
                 }
                 System.DateTime LastAccess = System.DateTime.Now.AddMinutes(-1);
-                for (int i = m_PersonGMSList.Count - 1; i >= 0; i--) {
-                    PersonGMS pGMS = m_PersonGMSList[i];
-                    if (pGMS != null) {
-                        if (pGMS.m_RefCount != 0) {
-                            continue;
+                lock (m_PersonGMSList) {
+                    for (int i = m_PersonGMSList.Count - 1; i >= 0; i--) {
+                        PersonGMS pGMS = m_PersonGMSList[i];
+                        if (pGMS != null) {
+                            if (pGMS.m_RefCount != 0) {
+                                continue;
+                            }
+                            if (pGMS.m_LastAccess >= LastAccess) {
+                                continue;
+                            }
                         }
-                        if (pGMS.m_LastAccess >= LastAccess) {
-                            continue;
-                        }
-                    }
 
-                    lock (m_PersonGMSList) {
                         m_PersonGMSList.RemoveAt(i);
                     }
                 }
@@ -683,13 +694,17 @@ namespace MelraBex {
                             ModuleItemList.m_ParentItem = itemlist;
                             GetModuleAttributes(ModuleItemList, node);
                             if (ModuleItemList.m_ParentName == null && ModuleItemList.m_ModuleID == 0) {
-                                GetFormDataAttributes(pData, node);
+                                if (pData != null) {
+                                    GetFormDataAttributes(pData, node);
+                                }
 
                                 node = node.NextSibling;
                                 continue;
                             }
 
-                            pData.Val = "";
+                            if (pData != null) {
+                                pData.Val = "";
+                            }
                             FromXML(pUserGroup, ModuleItemList, node, Dictionary);
                             if (ModuleItemList.RecordID == 0) {
                                 ModuleItemList.RecordID = ModuleItemList.ValueInt("RecordID");
@@ -703,7 +718,7 @@ namespace MelraBex {
                             if (ModuleItemList.m_ParentItemID == 0) {
                                 ModuleItemList.m_ParentItemID = ModuleItemList.ValueInt("ParentItemID");
                             }
-                            if (ModuleItemList.m_ParentItemID == 0) {
+                            if (ModuleItemList.m_ParentItemID == 0 && pCtrlItem != null) {
                                 ModuleItemList.m_ParentItemID = pCtrlItem.m_RecordID;
                             }
                             if (ModuleItemList.m_CreateTime == FormDataList.INVALIDDATETIME) {
@@ -899,6 +914,7 @@ namespace MelraBex {
                             XmlNode moduleItemNode = moduleNode.ChildNodes[j];
                             modulename = moduleItemNode.Name.ToLower();
                             m_CurrentTreatment = new WGMSRecordSection();
+                            m_CurrentTreatment.m_Name = modulename;
                             GetModuleAttributes(m_CurrentTreatment, moduleItemNode);
                             FromXML(pUserGroup, m_CurrentTreatment, moduleItemNode, Dictionary);
                             if (m_CurrentTreatment.RecordID == 0) {
@@ -924,7 +940,9 @@ namespace MelraBex {
                     //其他数据
                     BasicInfo.m_Name = modulename;
                     aGMSModule = m_OnlineUserList.GetModuleDefineInfo(pUserGroup, BasicInfo.m_Name);
-                    BasicInfo.m_ModuleID = aGMSModule.m_ModuleID;
+                    if (aGMSModule != null) {
+                        BasicInfo.m_ModuleID = aGMSModule.m_ModuleID;
+                    }
                     FromXML(pUserGroup, BasicInfo, moduleNode, Dictionary);
                 }
                 return true;
@@ -1267,7 +1285,7 @@ namespace MelraBex {
             string stateinfo = ModuleState.ToXML(null, "MODULESTATE", false, false);
             string basicinfo = BasicInfoToXML(GetDictionary(pUserGroup));
             BzObject objs = new BzObject(m_ProcessHandle);
-            if (!objs.ItemExist("CreateTime")) {
+            if (BasicRecordID < 1) {
                 objs.AddDateTimeItem("CreateTime", System.DateTime.Now);
             }
             int iCurrentLength = m_OnlineUserList.GetSingleColumnDataInt("SELECT size FROM " + GMSDatabaseName + " WHERE RecordID=" + BasicRecordID.ToString());
@@ -1473,6 +1491,7 @@ namespace MelraBex {
             BzObject objs = new BzObject(m_ProcessHandle);
             objs.OpenQuery(sb.ToString(), 0);
             if (objs.EOF) {
+                objs.CloseQuery();
                 BasicInfo.RecordID = CreateInitializeRecord(PersonID, 0, 0);
                 return false;
             }
@@ -1516,10 +1535,10 @@ namespace MelraBex {
 
         //添加关于这个人的所有信息
         public void AppendPersonalInfo() {
+            BzObject objs = new BzObject(m_ProcessHandle);
             try {
                 StringBuilder sb = new StringBuilder("SELECT * FROM UserProfile WITH(NOLOCK) WHERE RecordID=");
                 sb.Append(PersonID);
-                BzObject objs = new BzObject(m_ProcessHandle);
                 objs.OpenQuery(sb.ToString(), 0);
                 if (objs.EOF) {
                     return;
@@ -1533,6 +1552,9 @@ namespace MelraBex {
             catch (Exception err) {
                 m_ErrorMessage += err.Message;
                 DataProcessorsBase.DumpError(err, System.Reflection.MethodBase.GetCurrentMethod(), m_ProcessHandle);
+            }
+            finally {
+                objs.CloseQuery();
             }
         }
 
@@ -2568,7 +2590,7 @@ namespace MelraBex {
                     int recordid = objs.ValueInt("RecordID");
                     string strconvert = objs.ValueString("VisibleCondition");
                     object result = EditObjectData.ScriptExecute(strconvert);
-                    SetProjectVisible(recordid, (bool)result);
+                    SetProjectVisible(recordid, ExpressionItem.IsTrue(result));
                     objs.MoveNext();
                 }
             }

@@ -79,6 +79,16 @@ namespace MelraBex.Tests
             Assert.Equal(25.0, back.ValueFloat("bmi"));
         }
 
+        // F2: a person's whole record read from its XML writes its treatments back, also after a section that no module defines
+        [Fact]
+        public void PersonRecordKeepsItsTreatmentsThroughItsXml()
+        {
+            WGMSRecord record = new WGMSRecord(DATABASETYPE.PRODUCTION, 1, 0, true);
+            Assert.True(record.FromXML(null, "<WGMSRecord><BASICINFO/><notes/><TREATMENT><drug RecordID='5' ModuleID='9'/></TREATMENT></WGMSRecord>",
+                App.m_GlobalItemDictionary));
+            Assert.Contains("<drug RecordID=\"5\" ModuleID=\"9\"", record.ToXML(App.m_GlobalItemDictionary));
+        }
+
         const string LoanModule = "<INPUTCTRL name='Loan'>" +
             "<ITEM Name='loans' Text='借书' ItemType='KEYIN' datatype='int' Validation='if loans > 10 { return \"最多10本\" }'/>" +
             "<ITEM Name='summary' ItemType='EXPRESSION' datatype='nvarchar' Expression='var n = 0; var total = 0; " +

@@ -293,6 +293,19 @@ namespace MelraBex.Tests
             Assert.DoesNotContain("Invalid column name", errors);
         }
 
+        // F2: the person's basic record saved again keeps the time it was created
+        [Fact]
+        public void BasicRecordKeepsItsCreateTimeWhenSavedAgain()
+        {
+            int person = StartWithPerson();
+            ReaderPage page = Submit(person, "", "12");
+            WGMSRecord record = page.CurrentWGMSRecord;
+            Assert.True(record.BasicRecordID > 0);
+            Execute("UPDATE XMLMasterTable SET CreateTime=@p0 WHERE RecordID=@p1", new DateTime(2020, 1, 2), record.BasicRecordID);
+            record.SaveWGMSRecordBasic(page.CurrentUserGroup, 31, false, 0, "again");
+            Assert.Equal(new DateTime(2020, 1, 2), app.GetSingleColumnDataDateTime("SELECT CreateTime FROM XMLMasterTable WHERE RecordID=" + record.BasicRecordID));
+        }
+
         // F2: a page in re-entry mode saves the record into XML文档复录; the two entries compare the same, then differ
         [Fact]
         public void ReEnteredRecordIsComparedWithTheFirstEntry()
