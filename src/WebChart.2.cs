@@ -114,7 +114,7 @@ namespace MelraBex
                     {
                         if (m_Ratio < 0.1)
                         {
-                            x = yCross / 500 * 100;
+                            x = Math.Max(yCross / 500, 1) * 100;
                         }
                         else if (m_Ratio < 10)
                         {
@@ -129,6 +129,9 @@ namespace MelraBex
                     {
                         x = (int)(m_VerticalStep * m_Ratio);
                     }
+                    font.Dispose();
+                    brush.Dispose();
+                    vFormat.Dispose();
                     font = new Font("Arial", 8);
                     brush = new SolidBrush(m_TextColor);
                     vFormat = new StringFormat();
@@ -157,7 +160,13 @@ namespace MelraBex
                         }
                     }
                 }
+                linepen.Dispose();
             }
+            font.Dispose();
+            brush.Dispose();
+            linebrush.Dispose();
+            vFormat.Dispose();
+            vFormat2.Dispose();
         }
     }
 
@@ -212,6 +221,7 @@ namespace MelraBex
             if (m_List.Count == 0)
             {
                 m_Graphics.FillEllipse(brush, 2, 2, m_Width - 4, m_Height - 4);
+                brush.Dispose();
                 return;
             }
 
@@ -236,6 +246,7 @@ namespace MelraBex
                 stackDegree += currPart;
 
             }
+            brush.Dispose();
         }
 
         public string GetDisplayString(string linkinfo)

@@ -210,7 +210,7 @@ namespace MelraBex
                         {
                             if (m_Ratio < 0.1)
                             {
-                                YInterval = ySpace / 500 * 100;
+                                YInterval = Math.Max(ySpace / 500, 1) * 100;
                             }
                             else if (m_Ratio < 10)
                             {

@@ -248,6 +248,25 @@ namespace MelraBex.Tests
             }
         }
 
+        // B3: at the default ratio (0.01) a chart under 500 pixels high steps its left ruler by 100 pixels, so no label
+        // is drawn on the baseline (120 high, 20 for the bottom labels)
+        [Fact]
+        public void SmallChartsDrawNoRulerLabelOnTheBaseline()
+        {
+            WebGraphic.SetDefaultColorSets("FF0000,00FF00,0000FF");   // config key piechartcoloe
+            foreach (string kind in new[] { "BarChart", "LineChart" })
+            {
+                PageDataSet data = new PageDataSet(new ProcessHandle((WebPageLib)null), null);
+                DataContainer chart = (DataContainer)data.ScriptExecute(string.Format("var {0} = CREATEOBJECT(\"{0}\"); " +
+                    "{0}.Width = 200; {0}.Height = 120; {0}.LeftRulerWidth = 40; {0}.ADDDATA(\"Jan\", 1200); {0}.ADDDATA(\"Feb\", 3000); return {0}", kind));
+                using (Bitmap image = new Bitmap(new MemoryStream(new WebGraphicObject(chart).GetImageBytes())))
+                using (Bitmap ruler = image.Clone(new Rectangle(0, 90, 20, 10), image.PixelFormat))
+                {
+                    Assert.Equal(0, Count(ruler, c => c.R < 100 && c.G < 100 && c.B < 100));
+                }
+            }
+        }
+
         [Fact]
         public void BannerAndBackgroundImagesAreDrawn()
         {
