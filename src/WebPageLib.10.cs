@@ -470,7 +470,7 @@ namespace MelraBex
 			{
 				string text = this.ItemString(name);
 				stringBuilder.Append("&nbsp;<a class='ItemSel' href='");
-				stringBuilder.Append(HttpUtility.HtmlEncode(text));
+				stringBuilder.Append(HttpUtility.HtmlEncode(WebPageLib.SafeHref(text)));
 				stringBuilder.Append("'>");
 				if (text.Length > txtlen)
 				{
@@ -480,6 +480,12 @@ namespace MelraBex
 				stringBuilder.Append("</a>&nbsp;");
 			}
 			return stringBuilder.ToString();
+		}
+		private static string SafeHref(string url)
+		{
+			int colon = url.IndexOf(':');
+			string scheme = colon < 0 ? "" : System.Text.RegularExpressions.Regex.Replace(url.Substring(0, colon), "[\\x00-\\x20]", "").ToLowerInvariant();
+			return scheme == "javascript" || scheme == "vbscript" ? "#" : url;
 		}
 		public string BuildURLString(string URLString, int txtlen)
 		{
