@@ -499,7 +499,7 @@ namespace MelraBex
 				+ txtlen.ToString() + "' maxlength='"
 				+ txtlen.ToString()
 				+ "' name='"
-				+ name + "' value=\"" + ItemString(name) +"\">&nbsp;";
+				+ name + "' value=\"" + HttpUtility.HtmlEncode(ItemString(name)) +"\">&nbsp;";
 			else
 				return "&nbsp;*****&nbsp;";
 		}

@@ -48,6 +48,7 @@ namespace MelraBex.Tests
             Assert.Contains("<input type=\"hidden\" name=\"_9code\" value=\"02010B\">", form);
             Assert.Equal("</form>\n", page.BuildEndUserInputForm());
             Assert.Equal("&nbsp;<input type='text' size='20' maxlength='20' id='name' name='name' value=\"" + Name + "\">", page.TextField("name", 20));
+            Assert.Equal("&nbsp;<input type='password' size='8' maxlength='8' name='name' value=\"" + Name + "\">&nbsp;", page.PasswordField("name", 8));
             Assert.Equal("&nbsp;<input type='text' size='8' id='fee' name='_5fee' value='12.50'>&nbsp;", page.MoneyField("fee", 8));
             Assert.Equal("&nbsp;<input type='text' size='10' id='due' name='_3due' value='2024-03-05'>&nbsp;", page.DateField("due", 10));
             Assert.Equal("&nbsp;<select name=\"grade\" size=\"1\" width=\"100\"><option value=\"A\">A<option value=\"B\" selected>B</select>",
