@@ -320,7 +320,7 @@ namespace MelraBex
         {
             var accesslink = link + "accessid=";
             var sessions = ActiveUserConnections.Cache.GetAllUsers().OrderBy(ls => ls.m_IPAddress).ThenBy(ls => ls.m_SessionId)
-                .Select(ls => new { ls.ACCESSID, ls.GroupID, ls.Folder, ls.m_SessionId, ls.m_IPAddress, ls.USERID, ls.m_FullName, ls.m_Live.Time, ls.m_PagesCount, ls.m_RestrictionCount , ls.BrowserID , SessionCount=ls.m_WebUserSession.SessionCount, ls.m_Login});
+                .Select(ls => new { ls.ACCESSID, ls.GroupID, ls.Folder, ls.m_SessionId, ls.m_IPAddress, ls.USERID, ls.m_FullName, LastAccess = ls.m_Live.Time, ls.m_PagesCount, ls.m_RestrictionCount , ls.BrowserID , SessionCount=ls.m_WebUserSession.SessionCount, ls.m_Login});
                 
             var CheckTime = DateTime.Now.AddMinutes(-30);
 
@@ -347,7 +347,7 @@ namespace MelraBex
 
             var accesslink = link + "accessid=";
             var sessions = ActiveUserConnections.Cache.GetAllUsers().Where(ls => ls.m_IPAddress == IPAddr).OrderBy(ls => ls.m_IPAddress).ThenBy(ls => ls.m_SessionId)
-                .Select(ls => new { ls.ACCESSID, ls.GroupID, ls.Folder, ls.m_SessionId, ls.m_IPAddress, ls.USERID, ls.m_FullName, ls.m_Live.Time, ls.m_PagesCount, ls.m_RestrictionCount, ls.BrowserID , SessionCount=ls.m_WebUserSession.SessionCount, ls.m_Login });
+                .Select(ls => new { ls.ACCESSID, ls.GroupID, ls.Folder, ls.m_SessionId, ls.m_IPAddress, ls.USERID, ls.m_FullName, LastAccess = ls.m_Live.Time, ls.m_PagesCount, ls.m_RestrictionCount, ls.BrowserID , SessionCount=ls.m_WebUserSession.SessionCount, ls.m_Login });
             var CheckTime = DateTime.Now.AddMinutes(-30);
 
             Response.Write(InlineGridView.GetCacheGridView("SessionViewer", sessions, 1, accesslink,
@@ -473,6 +473,8 @@ namespace MelraBex
         public void ShowIPEditForm(string ipaddr)
         {
             BzObject Db = new BzObject(new ProcessHandle(this, ActiveUserList.m_Application.m_IPDBConnection));
+            try
+            {
 
             if (ipaddr != null)
             {
@@ -507,8 +509,11 @@ namespace MelraBex
             tableTable.BuildTableItem("ACCESSCTRL", 0, TextField("AccessCtrl", 2));
             tableTable.BuildSaveButton(true);
             Response.Write(tableTable.GetHTMLString());
-
-            Db.Dispose();
+            }
+            finally
+            {
+                Db.Dispose();
+            }
         }
 
         public virtual bool ScanUserLoginHistory(string ipaddress, int count)
@@ -522,6 +527,8 @@ namespace MelraBex
                 string sqlStr = "SELECT * from LoginHistory where IPAddress='" + (ipaddress ?? "").Replace("'", "''") + "' AND CreateTime > '" + timelimit + "'";
 
                 BzObject Db = new BzObject(this);
+                try
+                {
 
                 Db.OpenQuery(sqlStr, 0);
 
@@ -534,7 +541,11 @@ namespace MelraBex
                     }
                     Db.MoveNext();
                 }
-                Db.Dispose();
+                }
+                finally
+                {
+                    Db.Dispose();
+                }
                
                 if (acctable.Count > (count + 1))
                 {
