@@ -377,7 +377,7 @@ namespace MelraBex
         public void DumpError(string text)
         {
             m_CurrentUser.PrintDebugInfo(text);
-            DataProcessorsBase.DumpError(Environment.StackTrace, System.Reflection.MethodBase.GetCurrentMethod(), this.m_ProcessHandle, text);
+            DataProcessorsBase.DumpError(Environment.StackTrace, (new System.Diagnostics.StackTrace()).GetFrame(1).GetMethod(), this.m_ProcessHandle, text);
         }
 
         public void SaveSubmitHistory()
@@ -388,11 +388,12 @@ namespace MelraBex
                 return;
             }
 
+            FileStream fs = null;
             try
             {
                 DateTime now = System.DateTime.Now;
 
-                FileStream fs = new FileStream(DataProcessorsBase._staticWorkingDir + "SubmitHistory.log", FileMode.Append, FileAccess.Write);
+                fs = new FileStream(DataProcessorsBase._staticWorkingDir + "SubmitHistory.log", FileMode.Append, FileAccess.Write);
                 StreamWriter sw = new StreamWriter(fs);
                 sw.Write("\n------------------------- ");
                 sw.Write(ActiveUserList.m_Application.m_AppName);
@@ -423,6 +424,13 @@ namespace MelraBex
             }
             catch (System.Exception)
             {
+            }
+            finally
+            {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
             }
         }
         
