@@ -183,6 +183,7 @@ public static string GetCurrentFolderName(System.Web.UI.Page _page) {
 		FileInfo fiDst=new FileInfo(dstPath);
 		Stream sr=fiSrc.Open(FileMode.Open,FileAccess.Read,FileShare.Read);
 		FileStream fs=fiDst.Open(FileMode.Create,FileAccess.Write,FileShare.None);
+		try {
 
 		//If the source is small enough just read it as buffer
 		if(fiSrc.Length> Int32.MaxValue )
@@ -191,8 +192,11 @@ public static string GetCurrentFolderName(System.Web.UI.Page _page) {
 		sr.Read(buf,0,(int)fiSrc.Length);
 		fs.Write(buf,0,(int)fiSrc.Length);
 
+		}
+		finally {
 		sr.Close();
 		fs.Close();
+		}
 	}
 
 	public static String	GetSubstring(string text, int start , int length)
@@ -202,7 +206,7 @@ public static string GetCurrentFolderName(System.Web.UI.Page _page) {
 		}
 
 		if(start + length > text.Length) {
-			return (text);
+			return (text.Substring(start));
 		}
 		else {
 			return(text.Substring(start, length));
@@ -515,6 +519,7 @@ public static string GetCurrentFolderName(System.Web.UI.Page _page) {
 		if (Convert.ToInt32(year) < 10) year = "200" + year;
 		if (Convert.ToInt32(year) < 100) year = "20" + year;
 		if (Convert.ToInt32(year) < 1991 || Convert.ToInt32(year) > 2050) return (new DateTime(1990, 1, 1));
+		if (Convert.ToInt32(month) > DateTime.DaysInMonth(Convert.ToInt32(year), Convert.ToInt32(date))) return (new DateTime(1990, 1, 1));
 		DateTime thedate = new DateTime(Convert.ToInt32(year), Convert.ToInt32(date), Convert.ToInt32(month));
 		return (thedate);
 	}
@@ -578,7 +583,7 @@ public static string GetCurrentFolderName(System.Web.UI.Page _page) {
 		while(i < text.Length) {
 			for(int j = 0; j < wordlist.Length ; j ++) {
 				string keystr = wordlist[j];
-				if(last - i > keystr.Length && String.Compare(text.Substring(i, keystr.Length), keystr, true) == 0) {
+				if(last - i >= keystr.Length && String.Compare(text.Substring(i, keystr.Length), keystr, true) == 0) {
 					matched ++;
 					break;
 				}
@@ -989,6 +994,7 @@ public static string GetCurrentFolderName(System.Web.UI.Page _page) {
 	public void CreatePageProperties() {
 		FileStream fs = new System.IO.FileStream("E:\\temp\\report.xml",System.IO.FileMode.Create , System.IO.FileAccess.Write);
 		StreamWriter w = new StreamWriter(fs);
+		try {
 		string space = " ";
 		DirectoryInfo d = new DirectoryInfo(ActiveUserList.m_Application.m_RootDir);
 		foreach (FileInfo fpd in d.GetFiles("*.aspx")) {
@@ -1003,7 +1009,7 @@ public static string GetCurrentFolderName(System.Web.UI.Page _page) {
 			w.Write("<PAGE FILENAME=\"");
 			w.Write(fname);
 			w.Write("\"");
-			w.Write(space.PadRight(27 - fname.Length));
+			w.Write(space.PadRight(Math.Max(0, 27 - fname.Length)));
 			w.Write(" FIRSTMENU=\"");
 			if (pp.m_FirstMenuID > 0) {
 				w.Write(pp.m_FirstMenuID);
@@ -1056,8 +1062,11 @@ public static string GetCurrentFolderName(System.Web.UI.Page _page) {
 			w.Write("\"");
 			w.WriteLine(" />");
 		}
+		}
+		finally {
 		w.Close();
 		fs.Close();
+		}
 	}
 }
 

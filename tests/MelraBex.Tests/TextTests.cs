@@ -21,6 +21,17 @@ namespace MelraBex.Tests
             Assert.Equal("history,novel", new KeywordList("novel, history,novel").ToString());
         }
 
+        // WebPageLib's text helpers: a keyword that ends the text is counted, a part running past the end starts at its
+        // index, and a day past the end of its month gives the default date
+        [Fact]
+        public void PageTextHelpersReachTheEndOfTextAndMonth()
+        {
+            Assert.Equal(2, WebPageLib.AnalysisMessage("A novel, then history", new[] { "novel", "history" }));
+            Assert.Equal("brary", WebPageLib.GetSubstring("library", 2, 10));
+            Assert.Equal(new DateTime(1990, 1, 1), WebPageLib.GetDateTimeFromString("4/31/2020"));
+            Assert.Equal(new DateTime(2020, 4, 30), WebPageLib.GetDateTimeFromString("4/30/2020"));
+        }
+
         [Fact]
         public void ChineseIDCardCheckDigit()
         {
