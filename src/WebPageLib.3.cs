@@ -107,8 +107,9 @@ namespace MelraBex
                         bPageNotCount = true;
                         m_ProcessHandle.m_RequestInfo.Completed();
 
-                        Response.Write("Access Denied!! --- 谢绝访问来之该(Code:500), IP:" + m_WebUserSession.IPAddress);
-                        m_ProcessHandle.m_RequestInfo.Out = Response.OutputStream.Length ;
+                        string denied = "Access Denied!! --- 谢绝访问来之该(Code:500), IP:" + m_WebUserSession.IPAddress;
+                        Response.Write(denied);
+                        m_ProcessHandle.m_RequestInfo.Out = Response.ContentEncoding.GetByteCount(denied);
                         Response.End();
                         return;
 
@@ -421,7 +422,7 @@ namespace MelraBex
 
                 if (ActiveUserList.m_Application.m_ShowSessioDebug)
                 {
-                    RuntimeInfoWriter.RuntimeReport("Session Resume error:  AccessKey.Expires={0}, AccessKey.Userid={1}", new object[] { m_AccessKey.Expires, m_AccessKey.Userid });
+                    RuntimeInfoWriter.RuntimeReport("Session Resume error:  AccessKey.Expires={0}, AccessKey.Userid={1}", new object[] { m_AccessKey == null ? (object)"NULL" : m_AccessKey.Expires, m_AccessKey == null ? (object)"NULL" : m_AccessKey.Userid });
                 }
             }
             catch (System.Exception ex)
