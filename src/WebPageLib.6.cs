@@ -22,7 +22,12 @@ namespace MelraBex
 			try
 			{
 				XmlNode DemoRoot = ActiveUserList.m_Application.GetXmlNode(xmlfile, section ) ;
-				if (DemoRoot == null)  return;
+				if (DemoRoot == null)
+				{
+					Response.Write("</table>\n");
+					Response.Write("</div>");
+					return;
+				}
 
 				for(XmlNode DemoNode = DemoRoot.FirstChild; DemoNode != null; DemoNode = DemoNode.NextSibling)
 				{
@@ -30,6 +35,8 @@ namespace MelraBex
 					string title = "";
 					string url = "";
 					string description = "";
+
+					if( DemoNode.Attributes == null ) continue;
 
 					foreach( XmlAttribute att in DemoNode.Attributes )
 					{
@@ -65,8 +72,9 @@ namespace MelraBex
 					}
 				}
 			}
-			catch( System.Exception )
+			catch( System.Exception ee )
 			{
+				DumpError( ee );
 			}
 			Response.Write("</table>\n");
 			Response.Write("</div>");
@@ -939,12 +947,12 @@ namespace MelraBex
 			else Response.Write("<meta name=\"Client\" Content=\"BROWSER*\">\n" );
 			if( m_WebUserSession.Terminal == null )
 			{
-				Response.Write("<meta http-equiv=\"X-UA-Compatible\" content=\"IE-edge,chrome=1\" />\n" );
+				Response.Write("<meta http-equiv=\"X-UA-Compatible\" content=\"IE=edge,chrome=1\" />\n" );
 				
 			}
 			else
 			{
-				Response.Write("<meta http-equiv=\"X-UA-Compatible\" content=\"IE-edge\" />\n" );
+				Response.Write("<meta http-equiv=\"X-UA-Compatible\" content=\"IE=edge\" />\n" );
 			}
 			AdditionalMeta();
 
