@@ -912,7 +912,7 @@ namespace MelraBex
                 sb.Append(url);
                 sb.Append("'><img border='0' src='");
                 sb.Append(text.Substring(1));
-                sb.Append("'>\n");
+                sb.Append("'></a>\n");
 
                 return sb.ToString();
             }

@@ -17,7 +17,7 @@ public partial class WebPageLib : System.Web.UI.Page
 			tmp.Append(HttpUtility.HtmlAttributeEncode(url));
 			tmp.Append("'><img border='0' src='");
 			tmp.Append(HttpUtility.HtmlAttributeEncode(text.Substring(1)));
-			tmp.Append("'>\n");
+			tmp.Append("'></a>\n");
 			return tmp.ToString();
 		}
 

@@ -145,6 +145,9 @@ namespace MelraBex.Tests
             Assert.Contains("HREF=\"Renew.aspx?_9Click=070100\">", menu);
             Assert.Contains("<tr><td colspan='11' bgcolor='#888888'", menu);   // 3 + 1 + 3 + 3 cells and the filler
             Assert.Equal("", page.BuildSecondMenu("nosuchmenu", 1));
+            // a button whose text names an image closes its link
+            Assert.Equal("<a class='SmallButton' href='Loan.aspx'><img border='0' src='images/go.gif'></a>\n", WebPageLib.ButtonSimpleBuilder("Loan.aspx", "$images/go.gif", 0));
+            Assert.Equal("<a class='BigButton' href='Loan.aspx'><img border='0' src='images/go.gif'></a>\n", WebPageLib.BigButtonBuilder("Loan.aspx", "$images/go.gif", 0));
 
             Assert.Equal("Reader.aspx?_9code=02010B&job=list", page.URLBuilder("&job=list"));
             Assert.Equal("Book.aspx?id=1&_9code=02010B&job=x&recordid=5", page.URLBuilder("Book.aspx?id=1", "&job=x", 5));
