@@ -553,8 +553,9 @@ namespace MelraBex {
             }
 
             string[] myfiles = searchPattern.Split('|');
+            bool more = false;
 
-            for (int i = 0; i < myfiles.Length; i++)
+            for (int i = 0; i < myfiles.Length && !more; i++)
             {
                foreach (FileInfo f in dir.GetFiles(myfiles[i]))
                {
@@ -572,6 +573,7 @@ namespace MelraBex {
                      OutputList.BuildListTD("");
                      OutputList.BuildListTD("");
                      OutputList.BuildListTD("More ... ");
+                     more = true;
                      break;
                   }
                }
@@ -698,22 +700,29 @@ namespace MelraBex {
             if (type == 8)
             {
                SqlConnection theConnection = new SqlConnection(ActiveUserList.m_Application.GetConnectionString());
-               SqlCommand theCommand = new SqlCommand("SELECT * FROM cslninformation WITH(NOLOCK) WHERE recordid = @picID", theConnection);
-               theCommand.Parameters.Add ("@picID", System.Data.SqlDbType.Int);
-               theCommand.Parameters["@picID"].Value = imageid;
-               theConnection.Open ();
-               
-               SqlDataReader theReader = theCommand.ExecuteReader ();
-               if (theReader.HasRows)
+               SqlDataReader theReader = null;
+               try
                {
-                  theReader.Read();
-                  if (theReader["ImageSize"].ToString() != "")
+                  SqlCommand theCommand = new SqlCommand("SELECT * FROM cslninformation WITH(NOLOCK) WHERE recordid = @picID", theConnection);
+                  theCommand.Parameters.Add ("@picID", System.Data.SqlDbType.Int);
+                  theCommand.Parameters["@picID"].Value = imageid;
+                  theConnection.Open ();
+                  
+                  theReader = theCommand.ExecuteReader ();
+                  if (theReader.HasRows)
                   {
-                     theItem = new FileCacheItem((byte[])theReader["Bitmap"]);
+                     theReader.Read();
+                     if (theReader["ImageSize"].ToString() != "")
+                     {
+                        theItem = new FileCacheItem((byte[])theReader["Bitmap"]);
+                     }
                   }
                }
-               theReader.Close();
-               theConnection.Close();
+               finally
+               {
+                  if (theReader != null) theReader.Close();
+                  theConnection.Close();
+               }
             }
             else
             {
@@ -759,9 +768,14 @@ namespace MelraBex {
 				   }
 
                BzObject dbio = GetImageBzObject(type);
-
-				   theItem = dbio.GetFileCacheItem(Query.ToString());
-               dbio.Dispose();
+               try
+               {
+				      theItem = dbio.GetFileCacheItem(Query.ToString());
+               }
+               finally
+               {
+                  dbio.Dispose();
+               }
             }
 			}
 			catch(Exception ex)
