@@ -349,7 +349,20 @@ namespace MelraBex
             HTMLString.Append(Cellspacing);
             HTMLString.Append("\" width=\"");
             HTMLString.Append(Width);
-            HTMLString.Append("\">\n");
+            HTMLString.Append("\"");
+            if (!string.IsNullOrEmpty(Height))
+            {
+                HTMLString.Append(" height=\"");
+                HTMLString.Append(Height);
+                HTMLString.Append("\"");
+            }
+            if (!string.IsNullOrEmpty(TableName))
+            {
+                HTMLString.Append(" id=\"");
+                HTMLString.Append(TableName);
+                HTMLString.Append("\"");
+            }
+            HTMLString.Append(">\n");
             for (int i = 0; i < m_List.Count; i++)
             {
                 m_List[i].BuildHTML(HTMLString);
@@ -430,17 +443,22 @@ namespace MelraBex
                 }
                 ProcessHandle theProcessHandle = new ProcessHandle(null, m_ConnectionString);
                 BzObject db = new BzObject(theProcessHandle);
-                byte[] photo = db.ReadImage(sb.ToString());
-                if ((photo == null) || (photo.Length == 0))
+                try
                 {
-                    Response.BinaryWrite(GetDefaultPic());
+                    byte[] photo = db.ReadImage(sb.ToString());
+                    if ((photo == null) || (photo.Length == 0))
+                    {
+                        Response.BinaryWrite(GetDefaultPic());
+                    }
+                    else
+                    {
+                        Response.BinaryWrite(photo);
+                    }
                 }
-                else
+                finally
                 {
-                    Response.BinaryWrite(photo);
+                    db.Dispose();
                 }
-
-                db.Dispose();
             }
             catch (System.Exception)
             {
@@ -468,17 +486,22 @@ namespace MelraBex
 
                 ProcessHandle theProcessHandle = new ProcessHandle(null, m_ConnectionString);
                 BzObject db = new BzObject(theProcessHandle);
-                byte[] photo = db.ReadImage(sb.ToString());
-                if ((photo == null) || (photo.Length == 0))
+                try
                 {
-                    Response.BinaryWrite(GetDefaultPic());
+                    byte[] photo = db.ReadImage(sb.ToString());
+                    if ((photo == null) || (photo.Length == 0))
+                    {
+                        Response.BinaryWrite(GetDefaultPic());
+                    }
+                    else
+                    {
+                        Response.BinaryWrite(photo);
+                    }
                 }
-                else
+                finally
                 {
-                    Response.BinaryWrite(photo);
+                    db.Dispose();
                 }
-
-                db.Dispose();
             }
             catch(System.Exception)
             {
@@ -561,10 +584,16 @@ namespace MelraBex
                     }
                     //V2.0.3.1 从对象池申请图片访问对象
                     BzObject db = WebPageLib.GetImageBzObject(type);
-                    //V2.0.0  改为流方式读取图片
-                    result = db.GetFileCacheItem(sb.ToString());
-                    //归还对象池
-                    db.Dispose();
+                    try
+                    {
+                        //V2.0.0  改为流方式读取图片
+                        result = db.GetFileCacheItem(sb.ToString());
+                    }
+                    finally
+                    {
+                        //归还对象池
+                        db.Dispose();
+                    }
                 }
             }
             catch (System.Exception)
@@ -646,10 +675,16 @@ namespace MelraBex
 
                     //V2.0.3.1 从对象池申请图片访问对象
                     BzObject db = WebPageLib.GetImageBzObject(type);
-                    //V2.0.0  改为流方式读取图片
-                    result = db.GetFileCacheItem(sb.ToString());
-                    //归还对象池
-                    db.Dispose();
+                    try
+                    {
+                        //V2.0.0  改为流方式读取图片
+                        result = db.GetFileCacheItem(sb.ToString());
+                    }
+                    finally
+                    {
+                        //归还对象池
+                        db.Dispose();
+                    }
                 }
             }
             catch (System.Exception)

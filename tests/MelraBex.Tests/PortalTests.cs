@@ -112,6 +112,7 @@ namespace MelraBex.Tests
             Assert.Contains("<TD class=\"TextContent\" Height=\"120\" align=\"center\" valign=\"top\" bgcolor=\"#ffffee\"><TABLE border=\"1\"", html);
             Assert.Contains("<TD class=\"TextHeader\" Height=\"32\" align=\"center\" nowrap><b>Welcome</b></TD>", html);
             Assert.Contains(">Text 7 of Reading Room</TD>", html);
+            Assert.Contains(" width=\"100%\" id=\"top\">", html);     // the row's table is named after the row
 
             byte[] saved = Save(layout);
             PageProperty back = new PageProperty();
