@@ -89,6 +89,7 @@ namespace MelraBex
         {
             TotalTimeSpan = 0;
             TimeoutCount = 0;
+            MaxTimeSpan = 0;
             TotalProcessCount = 0;
             StartTime = DateTime.Now;
             for (int i = 0; i < MeasureArraySize; ++i)

@@ -117,6 +117,8 @@ namespace MelraBex.Tests
             Assert.Equal(200, perf.AverageTimeSpan);
             Assert.Equal(300, perf.MaxTimeSpan);
             Assert.Equal(1, perf.TimeoutCount);
+            perf.Reset();                                           // the statistics start again
+            Assert.Equal(0, perf.MaxTimeSpan);
 
             // a ring smaller than 2 gets the default 5 slots: the first minute's slot is still counted at minute 1
             WorkThreadPerformance small = new WorkThreadPerformance(1);
