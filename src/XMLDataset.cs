@@ -94,6 +94,7 @@ namespace MelraBex
         public FormDataDefine Clone()
         {
             FormDataDefine rs = new FormDataDefine();
+            rs.IdentityIdx = this.IdentityIdx;
             foreach (FormDataColumn column in this.Values)
             {
                 rs.Define.Add(column.Name.ToLower(), column);
@@ -200,7 +201,7 @@ namespace MelraBex
                         continue;
                 }
 
-                if (string.IsNullOrEmpty(lc) || lc == "recordid")
+                if (string.IsNullOrEmpty(lc) || string.Equals(lc, "recordid", StringComparison.OrdinalIgnoreCase))
                     continue;
                 FormDataColumn lhs = this.GetColumnDefine(lc);
                 if (lhs != null)

@@ -89,6 +89,23 @@ namespace MelraBex.Tests
             Assert.Contains("<drug RecordID=\"5\" ModuleID=\"9\"", record.ToXML(App.m_GlobalItemDictionary));
         }
 
+        // F4: a data set updated from another by a key takes the columns of the same name, and keeps its own record ids
+        [Fact]
+        public void DataSetUpdateKeepsItsRecordIds()
+        {
+            FormDataSets readers = new FormDataSets();
+            readers.DataDefine.AddItem("RecordID", FormDataType.__INT);
+            readers.DataDefine.AddItem("SchoolID", FormDataType.__INT);
+            readers.DataDefine.AddItem("School", FormDataType.__STRING);
+            readers.AddRowData(1, 20, "");
+            FormDataSets schools = new FormDataSets();
+            schools.DataDefine.AddItem("RecordID", FormDataType.__INT);
+            schools.DataDefine.AddItem("School", FormDataType.__STRING);
+            schools.AddRowData(20, "一中");
+            readers.UpdateFormDataItems(schools, "RecordID", "SchoolID", null, null);
+            Assert.Equal(new object[] { 1, 20, "一中" }, readers[0].Data);
+        }
+
         const string LoanModule = "<INPUTCTRL name='Loan'>" +
             "<ITEM Name='loans' Text='借书' ItemType='KEYIN' datatype='int' Validation='if loans > 10 { return \"最多10本\" }'/>" +
             "<ITEM Name='summary' ItemType='EXPRESSION' datatype='nvarchar' Expression='var n = 0; var total = 0; " +
