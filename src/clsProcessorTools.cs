@@ -131,6 +131,11 @@ namespace MelraBex
 
         public bool IsCompleted()
         {
+            if (RequestDataQueue.Count > 0 && !IsEnded())
+            {
+                return false;
+            }
+
             foreach (var thread in WorkThreadPool)
             {
                 if (thread.Status == THREADSTATUS.Busy)
@@ -217,7 +222,9 @@ namespace MelraBex
                             Performance.AddMeasureVolume(timespan);
                         }
                         catch (System.Exception ex)
-                        { }
+                        {
+                            RuntimeInfoWriter.RuntimeReport("-- §§BACKGROUNDPROCESSOR§§ Thread ({0}) request process error: {1}", objThread.ThreadName, ex.Message);
+                        }
                     }
 
                     // Prepare request data for next loop
