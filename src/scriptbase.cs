@@ -89,9 +89,6 @@ namespace MelraBex
                 rstex.SetErrorSource(theScriptText.m_ScriptText);
                 throw (rstex);
             }
-            catch (Exception)
-            {
-            }
             return (null);
         }
 
