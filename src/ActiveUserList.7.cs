@@ -421,7 +421,6 @@ public partial class ActiveUserList : DataProcessorsBase
                 }
             }
             if (GetRecordCount("XMLSchema", "ModuleID=" + moduleID.ToString()) < 9 && bcreate) {
-                int trackingModuleID = moduleID;
                 ssql = "DELETE FROM XMLSchema WHERE ModuleID=" + moduleID.ToString();
                 DirectExecute(ssql);
                 defaultRs.Dispose();
@@ -495,8 +494,7 @@ public partial class ActiveUserList : DataProcessorsBase
                 defaultRs.AddItem("StartNewLine", 1);
                 defaultRs.AddItem("CellSpan", 8);
                 defaultRs.AddItem("Expression", "var ModuleTest= CREATEOBJECT(\"SubModule\");\nModuleTest.ModuleName=\"错误数据跟踪子模块\";\nModuleTest.WindowHeight=250;\nModuleTest.WindowWidth=680;\nModuleTest.AutoClose=True;\nModuleTest.DisplayStyle=\"inline\";\nModuleTest.EditStyle=\"inline\";\nModuleTest.HideSubmoduleOnEditMode=True;\nModuleTest.DividerColor=\"#B0E0E6\";\nreturn ModuleTest;\n");
-                moduleID = defaultRs.Insert("XMLSchema");
-                moduleID = trackingModuleID;
+                defaultRs.Insert("XMLSchema");
             }
         } catch (Exception ex) {
             DumpError(ex);
@@ -534,7 +532,6 @@ public partial class ActiveUserList : DataProcessorsBase
             }
 
             if (GetRecordCount("XMLSchema", "ModuleID=" + moduleID.ToString()) < 3 && bcreate) {
-                int subModuleID = moduleID;
                 ssql = "DELETE FROM XMLSchema WHERE ModuleID=" + moduleID.ToString();
                 DirectExecute(ssql);
                 defaultRs.Dispose();
@@ -570,8 +567,7 @@ public partial class ActiveUserList : DataProcessorsBase
                 defaultRs.AddItem("Length", 80);
                 defaultRs.AddItem("Options", 0);
                 defaultRs.AddItem("Expression", "");
-                moduleID = defaultRs.Insert("XMLSchema");
-                moduleID = subModuleID;
+                defaultRs.Insert("XMLSchema");
             }
         } catch (Exception ex) {
             DumpError(ex);

@@ -302,20 +302,13 @@ namespace MelraBex
                 result.Append(item.UpdateTime);
                 result.Append("</td>");
                 result.Append("<td>");
-                result.Append(HtmlText(item.MARCData)); 
+                result.Append(System.Web.HttpUtility.HtmlEncode(item.MARCData)); 
                 result.Append("</td>");
                 result.Append("</tr>");
             }
 
             result.Append("</table>");
             return result.ToString();
-        }
-
-        private static string HtmlText(string s)
-        {
-            if (s == null)
-                return null;
-            return s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&#39;");
         }
     }
 }

@@ -213,7 +213,6 @@ namespace MelraBex {
             }
         }
         public void RemoveGMSCache(int PersonID) {
-            if (m_PersonGMSList == null) return;    // person 0 is never cached
             lock (m_PersonGMSList) {
                 String key = (m_DataBaseType == DATABASETYPE.DATAVERIFICATION ? "V" : "P") + PersonID.ToString();
                 m_PersonGMSList.Remove(key);
@@ -227,9 +226,6 @@ namespace MelraBex {
                 m_PersonGMS = new PersonGMS(0);
                 m_PersonGMS.m_RefCount++;
                 return;
-            }
-            if (m_PersonGMSList == null) {
-                m_PersonGMSList = new PersonGMSList();
             }
 
             String key = (m_DataBaseType == DATABASETYPE.DATAVERIFICATION ? "V" : "P") + PersonID.ToString();
@@ -334,9 +330,6 @@ namespace MelraBex {
         /// </summary>
         static public void ReleaseUnuseGMS() {
             try {
-                if (m_PersonGMSList == null) {
-                    return;
-                }
                 System.DateTime LastAccess = System.DateTime.Now.AddMinutes(-1);
                 lock (m_PersonGMSList) {
                     for (int i = m_PersonGMSList.Count - 1; i >= 0; i--) {
@@ -360,9 +353,6 @@ namespace MelraBex {
         }
 
         static public string ShowCurrentPersonGMSList() {
-            if (m_PersonGMSList == null) {
-                return "";
-            }
             StringBuilder sb = new StringBuilder("");
             sb.Append("<table border=\"1\" bordercolor=\"#CDCDCD\" cellpadding=\"0\" width=\"98%\">\n");
             sb.Append("<tr>\n");

@@ -89,6 +89,10 @@ namespace MelraBex
                 rstex.SetErrorSource(theScriptText.m_ScriptText);
                 throw (rstex);
             }
+            catch (Exception)
+            {
+                throw;
+            }
             return (null);
         }
 
