@@ -108,7 +108,7 @@ namespace MelraBex.Tests
             return page;
         }
 
-        // GetUserInput holds at the expiry gate (in force); this is the loop it runs past the gate (WebPageLib.15.cs)
+        // GetUserInput holds at the expiry gate (in force); this is the loop it runs past the gate (WebPageLib.InputAndTextConversion.cs)
         internal static void TakeUserInput(WebPageLib page)
         {
             int before = page.m_QueryRS.Count;

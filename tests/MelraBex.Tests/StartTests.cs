@@ -250,7 +250,7 @@ namespace MelraBex.Tests
         }
 
         // the person's record of module 612 submitted through a page; in re-entry mode when the query names ReEnterRecID,
-        // as a site page takes it from the links WebPageLib.18.cs builds
+        // as a site page takes it from the links WebPageLib.SubModulesAndScripts.cs builds
         ReaderPage Submit(int person, string query, string age)
         {
             ReaderPage page = PageFormTests.Request(() => new ReaderPage(), 31, UserSessionBase.LEVEL_NORMALUSER, query,
@@ -338,7 +338,7 @@ namespace MelraBex.Tests
             CacheTests.Insert("课题组成员", "ProjectID", project, "ProjectGroupID", full, "PersonID", person + 1000);
             int department = CacheTests.Insert("Department", "Name", "少儿部");
             ReaderPage page = Submit(person, "", "12");
-            // the person's module data on the submitting page, as WebPageLib.18.cs builds a sub-module's
+            // the person's module data on the submitting page, as WebPageLib.SubModulesAndScripts.cs builds a sub-module's
             PageDataSet data = new PageDataSet(page.m_ProcessHandle, page.PageModuleInfo, page.CurrentWGMSRecord, page.CurrentUserGroup);
             Func<string, string> run = script => data.ScriptExecute("return " + script).ToString();
 
