@@ -28,7 +28,7 @@ namespace MelraBex.Tests
         }
     }
 
-    // W11 AJAX: the function list read at start, and an AJAX request by page token
+    // AJAX: the function list read at start, and an AJAX request by page token
     [Collection("Application")]
     public class AjaxTests
     {
@@ -137,7 +137,7 @@ namespace MelraBex.Tests
             return Regex.Match(html, @"AjaxRequest\('([^']*)', '([^']*)', '([^']*)', '([^']*)'\);;?"">" + label + "<");
         }
 
-        // W11/W15: a pager link's token carries its offset to the page, which lists that page and links next/previous from it
+        // a pager link's token carries its offset to the page, which lists that page and links next/previous from it
         [Fact]
         public void PagerLinkTokenGivesThePageItsOffset()
         {

@@ -29,7 +29,7 @@ namespace MelraBex.Tests
     {
     }
 
-    // W1 settings, W7 IP control, S7 expiry
+    // settings, IP control, expiry
     [Collection("Application")]
     public class ApplicationTests
     {
@@ -210,7 +210,7 @@ namespace MelraBex.Tests
             Assert.True(new TrafficRestrainer(30, 0).AddVolume(1000));
         }
 
-        // W14: a page's first menu item comes from the first menu list that links the page
+        // a page's first menu item comes from the first menu list that links the page
         [Fact]
         public void FirstMenuItemComesFromTheFirstListLinkingThePage()
         {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // B1 lists and forms, B2 reports, B3 charts and banner images, B5 article display marker
+    // lists and forms, reports, charts and banner images, article display marker
     [Collection("Application")]
     public class BuilderTests
     {
@@ -59,7 +59,7 @@ namespace MelraBex.Tests
             Assert.Contains("</form>", html);
         }
 
-        // B1 on the shipped site/: a rounded-corner table makes the box images of its colour from Images\BaseImages, whose
+        // on the shipped site/, a rounded-corner table makes the box images of its colour from Images\BaseImages, whose
         // grey palette entries (DEDEDE) become the colour; the style names them under images/ (site/Images is site/images)
         [Fact]
         public void RoundedCornerTableGetsTheBoxImagesOfItsColour()
@@ -137,7 +137,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // B1 DisplayItemGrid: a row without the sort column sorts first instead of failing the sort
+        // DisplayItemGrid: a row without the sort column sorts first instead of failing the sort
         [Fact]
         public void DisplayItemGridSortsRowsMissingTheColumn()
         {
@@ -149,7 +149,7 @@ namespace MelraBex.Tests
             Assert.Equal(new[] { "张三", "王五", "李四" }, grid.Cast<DisplayItemCollection>().Select(r => r[0]));
         }
 
-        // B2 sorting: numbers less than a hundredth apart are ordered; a link column sorts by the values its cells hold
+        // sorting: numbers less than a hundredth apart are ordered; a link column sorts by the values its cells hold
         [Fact]
         public void ReportGridSortsCloseNumbersAndLinkColumns()
         {
@@ -181,7 +181,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // B2: a summary text with braces is written as it is; a comma in a sub-header stays in its CSV cell
+        // a summary text with braces is written as it is; a comma in a sub-header stays in its CSV cell
         [Fact]
         public void ReportSummaryTextAndSubHeaderWrittenAsTheyAre()
         {
@@ -248,7 +248,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // B3: at the default ratio (0.01) a chart under 500 pixels high steps its left ruler by 100 pixels, so no label
+        // at the default ratio (0.01) a chart under 500 pixels high steps its left ruler by 100 pixels, so no label
         // is drawn on the baseline (120 high, 20 for the bottom labels)
         [Fact]
         public void SmallChartsDrawNoRulerLabelOnTheBaseline()
@@ -310,7 +310,7 @@ namespace MelraBex.Tests
             Assert.Equal(712, doc.dCtrl.Height);
         }
 
-        // B5: a state name to its abbreviation, from the site's StateAbbreviation.xml in the site root
+        // a state name to its abbreviation, from the site's StateAbbreviation.xml in the site root
         [Fact]
         public void StateAbbreviationFromSiteFile()
         {

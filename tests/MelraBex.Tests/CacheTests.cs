@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // C1-C6: caches, trees, indexes and their backups; the site's caches read the site's database on the stand-in
+    // caches, trees, indexes and their backups; the site's caches read the site's database on the stand-in
     [Collection("SqlServer")]
     public class CacheTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
@@ -67,7 +67,7 @@ namespace MelraBex.Tests
             public int GetObjectID() { return ID; }
         }
 
-        // C1: the page content cache: built once by the page's callback, served stale on USEEXPIRED, rebuilt when expired
+        // the page content cache: built once by the page's callback, served stale on USEEXPIRED, rebuilt when expired
         [Fact]
         public void PageContentCacheExpiresAndRebuilds()
         {
@@ -94,7 +94,7 @@ namespace MelraBex.Tests
             Assert.Null(cache.GetCacheObject("p", USECACHE.NORMAL, page => throw new InvalidOperationException()));
         }
 
-        // C1: the template cache: built on first use, rebuilt with rebuild=true after Invalidate
+        // the template cache: built on first use, rebuilt with rebuild=true after Invalidate
         [Fact]
         public void CommonCacheBuildsLazilyAndRebuildsAfterInvalidate()
         {
@@ -118,7 +118,7 @@ namespace MelraBex.Tests
             Assert.Equal("借阅通知", template.DataName);
         }
 
-        // C1: the CSLN file cache stores the data UpdateCache gives it
+        // the CSLN file cache stores the data UpdateCache gives it
         [Fact]
         public void CommonExpirableCacheUpdateStoresNewData()
         {
@@ -140,7 +140,7 @@ namespace MelraBex.Tests
             return row;
         }
 
-        // C2: a page catalogue built from rows as DocumentsObject does, and its JSON for the tree widget
+        // a page catalogue built from rows as DocumentsObject does, and its JSON for the tree widget
         [Fact]
         public void PageCatalogTreeFromRowsToJson()
         {
@@ -157,7 +157,7 @@ namespace MelraBex.Tests
                 + "{\"id\":\"11\",\"text\":\"Sec1\",\"title\":\"Intro\"}\r\n]}\r\n]}\r\n]", tree.ToTreeJson(true));
         }
 
-        // C2: the province tree from the Provinces and 市县表 rows: a city's name with its province, a province's cities (none for a province without)
+        // the province tree from the Provinces and 市县表 rows: a city's name with its province, a province's cities (none for a province without)
         [Fact]
         public void ProvinceTreeIsBuiltFromItsTables()
         {
@@ -169,7 +169,7 @@ namespace MelraBex.Tests
             Assert.Empty(ProvinceInfoCache.GetProvinceCityList(noCities.ToString()));
         }
 
-        // C2: statistics roll up from the leaves to the root in a tree built with Add
+        // statistics roll up from the leaves to the root in a tree built with Add
         [Fact]
         public void UnionStatisticsTreeRollsUpFromLeaves()
         {
@@ -200,7 +200,7 @@ namespace MelraBex.Tests
             return list.Select(b => b.RecordID).OrderBy(i => i).ToArray();
         }
 
-        // C3: keyword lookups by exact, beginning and partial match; updates land in the pending list
+        // keyword lookups by exact, beginning and partial match; updates land in the pending list
         [Fact]
         public void KeywordIndexExactStartPartial()
         {
@@ -216,7 +216,7 @@ namespace MelraBex.Tests
             Assert.Equal(new[] { 4 }, IDs(index.GetObjectList("history", 0)));
         }
 
-        // C1: the connection log: an empty slot reads as nothing, and a full log does not hang the next open
+        // the connection log: an empty slot reads as nothing, and a full log does not hang the next open
         [Fact]
         public void FullConnectionLogDoesNotHang()
         {
@@ -226,7 +226,7 @@ namespace MelraBex.Tests
             Assert.True(open.Wait(5000));
         }
 
-        // C3: a cache enumerator with a maximum, a reverse walk over a window of tree children, a binary tree built twice
+        // a cache enumerator with a maximum, a reverse walk over a window of tree children, a binary tree built twice
         [Fact]
         public void EnumeratorLimitTreeWindowAndRebuiltCount()
         {
@@ -242,7 +242,7 @@ namespace MelraBex.Tests
             Assert.Equal(3, tree.Count);
         }
 
-        // C3: the integer index: deduced twice, a range ending at the first key, two pending updates of one key,
+        // the integer index: deduced twice, a range ending at the first key, two pending updates of one key,
         // a pending item removed (also in the keyword index)
         [Fact]
         public void IntegerIndexDeduceRangeAndPendingUpdates()
@@ -268,7 +268,7 @@ namespace MelraBex.Tests
             Assert.Empty(words.GetObjectList("historian", 0));
         }
 
-        // C3: the generic index: an item updated after the build is found by exact and beginning lookups
+        // the generic index: an item updated after the build is found by exact and beginning lookups
         [Fact]
         public void GenericIndexFindsUpdatedItem()
         {
@@ -279,7 +279,7 @@ namespace MelraBex.Tests
             Assert.Equal(new[] { 3, 6 }, IDs(index.GetObjectList(new Word("histor"), INDEXMATCHTYPE.STARTMATCH)));
         }
 
-        // C3: the membership sets and their AND / XOR / OR over SerialObjectList
+        // the membership sets and their AND / XOR / OR over SerialObjectList
         [Fact]
         public void MembershipSetOperators()
         {
@@ -298,7 +298,7 @@ namespace MelraBex.Tests
             Assert.Empty(groups.GetMemberList(999));
         }
 
-        // C3: barcode serial numbers kept as ranges: merge on a gap filled, split on a removal
+        // barcode serial numbers kept as ranges: merge on a gap filled, split on a removal
         [Fact]
         public void SerialKeyRangesMergeAndSplit()
         {
@@ -325,7 +325,7 @@ namespace MelraBex.Tests
             Assert.Equal(0, range.GetSerialKeyObject("ABC"));
         }
 
-        // C3: a descending row index built by FormDataSets still finds its keys
+        // a descending row index built by FormDataSets still finds its keys
         [Fact]
         public void DescendingRowIndexFinds()
         {
@@ -339,7 +339,7 @@ namespace MelraBex.Tests
             Assert.Null(byName.Find("z"));
         }
 
-        // C4: the membership cache backed up to a file and restored through SerializationWriter/Reader
+        // the membership cache backed up to a file and restored through SerializationWriter/Reader
         [Fact]
         public void MembershipBackupRestore()
         {
@@ -364,7 +364,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // C4: the keyword index backed up to an XML file and restored
+        // the keyword index backed up to an XML file and restored
         [Fact]
         public void KeywordIndexBackupRestore()
         {
@@ -383,7 +383,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // C4: a chunked backup in several .cache files and the parallel restore in order
+        // a chunked backup in several .cache files and the parallel restore in order
         [Fact]
         public void ChunkedBackupRestore()
         {
@@ -408,7 +408,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // C4: an offline data file saved to disk and loaded back
+        // an offline data file saved to disk and loaded back
         [Fact]
         public void CSLNDataFileSaveLoad()
         {
@@ -436,7 +436,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // C6: FormDataList (an ObjectIndexContainer) finds keys without case once it passes 10 items and is indexed
+        // FormDataList (an ObjectIndexContainer) finds keys without case once it passes 10 items and is indexed
         [Fact]
         public void FormDataListKeyLookupPastTenItems()
         {
@@ -453,7 +453,7 @@ namespace MelraBex.Tests
             Assert.False(list.ItemExist("Field0"));
         }
 
-        // C6: a module's list columns from its ListCollection setting, "<ctrl .../>script as title"
+        // a module's list columns from its ListCollection setting, "<ctrl .../>script as title"
         [Fact]
         public void ModuleListColumnSplitsAtAs()
         {

@@ -85,7 +85,7 @@ namespace MelraBex.Tests
         }
     }
 
-    // S5 central SOAP service, D4 offline "CSLN files" mode
+    // central SOAP service, offline "CSLN files" mode
     public class CentralTests : IClassFixture<CentralFixture>
     {
         private readonly ActiveUserList App;
@@ -97,7 +97,7 @@ namespace MelraBex.Tests
             Central = fixture;
         }
 
-        // S5: a log upload is stored by the central server and read back through its download page;
+        // a log upload is stored by the central server and read back through its download page;
         // registration and the local-system licence are refused, so the client stays unregistered
         [Fact]
         public void UploadIsStoredAndRegistrationRefused()
@@ -115,7 +115,7 @@ namespace MelraBex.Tests
             Assert.False(CSLNClientInfo.IsValid());
         }
 
-        // D4: unregistered, the offline tables answer nothing; behind that gate a table downloaded from the
+        // unregistered, the offline tables answer nothing; behind that gate a table downloaded from the
         // central server (kept in its .cache file) answers a query through CacheSQL
         [Fact]
         public void OfflineQueryIsAnsweredFromDownloadedData()
@@ -138,7 +138,7 @@ namespace MelraBex.Tests
             Assert.Equal("第一分馆", new CacheSQL("SELECT LibraryName FROM LibraryProfile WHERE RecordID=1002").ExecuteQuery(table)[0].ValueString("LibraryName"));
         }
 
-        // C3: the library SystemID lookup, built on the central server from its LibraryProfile
+        // the library SystemID lookup, built on the central server from its LibraryProfile
         [Fact]
         public void SystemIDContainerIsBuiltFromLibraryProfile()
         {

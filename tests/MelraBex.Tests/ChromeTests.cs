@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // W9 form-field HTML (J5) and page chrome: menus, URLs, navigator (J6)
+    // form-field HTML and page chrome: menus, URLs, navigator
     [Collection("Application")]
     public class ChromeTests
     {

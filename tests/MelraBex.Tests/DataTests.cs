@@ -8,10 +8,10 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // D2-D5, the parts that need no server
+    // the data layer, the parts that need no server
     public class DataTests
     {
-        // D2: an OLE DB form of the SQL Server string (Provider=sqloledb) reaches SqlConnection without Provider=
+        // an OLE DB form of the SQL Server string (Provider=sqloledb) reaches SqlConnection without Provider=
         [Fact]
         public void SqlOleDbStringOpensSqlConnection()
         {
@@ -27,7 +27,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // D2: the two documented input forms and the Oracle form, with the provider each one selects
+        // the two documented input forms and the Oracle form, with the provider each one selects
         [Fact]
         public void ConnectionInfoForms()
         {
@@ -51,7 +51,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // D3: search terms turned into the WHERE clause
+        // search terms turned into the WHERE clause
         [Fact]
         public void SearchTermsToWhereClause()
         {
@@ -76,7 +76,7 @@ namespace MelraBex.Tests
             Assert.Throws<SearchException>(() => query.GetQueryString());
         }
 
-        // D3: a term matched in memory keeps what its WHERE clause keeps: both bounds, the whole last day, IN as list membership
+        // a term matched in memory keeps what its WHERE clause keeps: both bounds, the whole last day, IN as list membership
         [Fact]
         public void SearchTermsMatchInMemoryAsInSql()
         {
@@ -105,7 +105,7 @@ namespace MelraBex.Tests
             return table;
         }
 
-        // D4: the offline SQL over an in-memory table: select with where, order by, top and columns
+        // the offline SQL over an in-memory table: select with where, order by, top and columns
         [Fact]
         public void CacheSqlSelect()
         {
@@ -118,7 +118,7 @@ namespace MelraBex.Tests
             Assert.Equal(2, result[1].ValueInt("RecordID"));
         }
 
-        // D4: insert takes the next identity; update changes every matching row
+        // insert takes the next identity; update changes every matching row
         [Fact]
         public void CacheSqlInsertUpdate()
         {
@@ -132,7 +132,7 @@ namespace MelraBex.Tests
             Assert.Equal(1, table.FindObjects(1).ValueInt("Status"));
         }
 
-        // D5: what SerializationWriter writes, SerializationReader reads back, type by type
+        // what SerializationWriter writes, SerializationReader reads back, type by type
         [Fact]
         public void SerializationWriterReaderRoundTrip()
         {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // W12 diagnostics and logging: request tracking (RequestInfo ring, health check), error and runtime logs,
+    // diagnostics and logging: request tracking (RequestInfo ring, health check), error and runtime logs,
     // the admin console text, request histories. The log folder is the site's logfilespath setting.
     [Collection("SqlServer")]
     public class DiagnosticsTests : SiteDatabaseTests, IClassFixture<AppFixture>
@@ -58,7 +58,7 @@ namespace MelraBex.Tests
             return File.Exists(logs + name) ? File.ReadAllText(logs + name) : "";
         }
 
-        // J17 as OnInit/OnUnload use it: the request enters the ring at OnInit, is listed by the health check
+        // the request ring as OnInit/OnUnload use it: the request enters the ring at OnInit, is listed by the health check
         // while it is unfinished, and drops out of the list once OnUnload completes it
         [Fact]
         public void RequestIsTrackedFromOnInitToOnUnload()
@@ -99,7 +99,7 @@ namespace MelraBex.Tests
             Assert.Equal(0, App.m_SystemHealthErrorReportCount);
         }
 
-        // J17 the ring of 10,000: the index wraps to 0, a slot whose request is unfinished is passed over (and
+        // the ring of 10,000: the index wraps to 0, a slot whose request is unfinished is passed over (and
         // counted as an overlap), a finished one is taken again
         [Fact]
         public void RingWrapsAndPassesOverUnfinishedSlots()
@@ -134,7 +134,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // J10/J21: a page's DumpError goes to RuntimeError.log with the exception, its type and the page's URL;
+        // a page's DumpError goes to RuntimeError.log with the exception, its type and the page's URL;
         // "Collection was modified" errors are dropped; RuntimeReport goes to RuntimeReport.log; a performance history
         // is a row of the stored procedure CreatePerformanceHistory
         [Fact]
@@ -162,7 +162,7 @@ namespace MelraBex.Tests
             Assert.Contains("[WebException]", Log("RuntimeError.log"));
         }
 
-        // J9 the admin console: the system info shows the request ring, the log folder, the expiry state and the session
+        // the admin console: the system info shows the request ring, the log folder, the expiry state and the session
         [Fact]
         public void AdminConsoleShowsTheSystemAndTheSession()
         {
@@ -178,7 +178,7 @@ namespace MelraBex.Tests
             page.Unload();
         }
 
-        // J17 histories: a RequestHistory keeps its last `maxstore` entries (trimmed once a quarter more have come)
+        // histories: a RequestHistory keeps its last `maxstore` entries (trimmed once a quarter more have come)
         // and shows the newest `maxdisplay`, newest first
         [Fact]
         public void RequestHistoryKeepsAndShowsOnlyItsLimits()

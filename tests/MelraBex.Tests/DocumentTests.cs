@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // C5 the identity allocator (ItemIdentity) and the document cache (Documents); B5 the discussion thread cache (TopicsMessage)
+    // the identity allocator (ItemIdentity) and the document cache (Documents); the discussion thread cache (TopicsMessage)
     [Collection("SqlServer")]
     public class DocumentTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
@@ -64,7 +64,7 @@ namespace MelraBex.Tests
             return page;
         }
 
-        // C5 (J12): a new key starts at 1 and is locked while held; Update stores the next number and unlocks
+        // a new key starts at 1 and is locked while held; Update stores the next number and unlocks
         [Fact]
         public void IdentityHandsOutNumbersInTurn()
         {
@@ -88,7 +88,7 @@ namespace MelraBex.Tests
             Assert.Equal(3, IdentityRow(key).ValueInt("IDValue"));
         }
 
-        // C5 (J12): a held number comes back without a new one; Release hands it out again; Update/Release with
+        // a held number comes back without a new one; Release hands it out again; Update/Release with
         // nothing held change nothing; a key with a quote is its own row
         [Fact]
         public void ReleasedIdentityIsHandedOutAgain()
@@ -115,7 +115,7 @@ namespace MelraBex.Tests
             Assert.Equal(1, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM ItemIdentity WITH(NOLOCK) WHERE ItemKey='{0}'", key.Replace("'", "''")));
         }
 
-        // C5 (J12): a number held by another caller is not handed out (0 after the tries); a lock older than five
+        // a number held by another caller is not handed out (0 after the tries); a lock older than five
         // minutes counts as free
         [Fact]
         public void LockedIdentityIsNotHandedOutTwiceUntilTheLockIsStale()
@@ -137,7 +137,7 @@ namespace MelraBex.Tests
             Assert.Equal(3, IdentityRow(key).ValueInt("IDValue"));
         }
 
-        // C5 (J13): a document is loaded from Documents once and its text served from the cache
+        // a document is loaded from Documents once and its text served from the cache
         [Fact]
         public void DocumentTextComesFromTheDocumentCache()
         {
@@ -153,7 +153,7 @@ namespace MelraBex.Tests
             Assert.Same(doc, SearchableContent.GlobalDocumentsObject(id));
         }
 
-        // C5 (J13): a cached document is not read again until ReadLoadData; a missing one is not cached, so a row
+        // a cached document is not read again until ReadLoadData; a missing one is not cached, so a row
         // that appears later is found
         [Fact]
         public void CachedDocumentIsReloadedOnlyOnRequestAndMissesAreNotCached()
@@ -178,7 +178,7 @@ namespace MelraBex.Tests
             Assert.Equal("arrived", SearchableContent.GetDocumentText(missing));
         }
 
-        // B5 (J16): messages saved to a topic come back, after the cache is reset, as a tree read from TopicsMessage
+        // messages saved to a topic come back, after the cache is reset, as a tree read from TopicsMessage
         [Fact]
         public void DiscussionThreadIsBuiltFromSavedMessages()
         {
@@ -200,7 +200,7 @@ namespace MelraBex.Tests
             Assert.Equal("Yes, 10-16.", top.Children[0].Data.Message);
         }
 
-        // B5 (J16): tree order: roots and replies in RecordID order under their parent, serial numbers per topic,
+        // tree order: roots and replies in RecordID order under their parent, serial numbers per topic,
         // hidden (-1) messages and their replies left out, another topic type kept apart; a topic below 1 gives no thread
         [Fact]
         public void ThreadTreeKeepsOrderAndLeavesOutHiddenMessages()
@@ -232,7 +232,7 @@ namespace MelraBex.Tests
             Assert.Null(DiscussingThread.GetDiscussingThread(page));
         }
 
-        // B5 (J16): a new message goes into the cached tree and the list of new nodes at once, a reply to it under it;
+        // a new message goes into the cached tree and the list of new nodes at once, a reply to it under it;
         // UpdateMessage changes the row and the cached node
         [Fact]
         public void NewAndUpdatedMessagesReachTheCachedThread()

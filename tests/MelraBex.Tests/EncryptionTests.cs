@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // S8: encryption round trips
+    // encryption round trips
     public class EncryptionTests
     {
         [Fact]

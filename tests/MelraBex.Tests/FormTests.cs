@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // F1 form definitions, F2 person record XML, F3 form scripts, F4 records, data sets and request input
+    // form definitions, person record XML, form scripts, records, data sets and request input
     [Collection("Application")]
     public class FormTests
     {
@@ -79,7 +79,7 @@ namespace MelraBex.Tests
             Assert.Equal(25.0, back.ValueFloat("bmi"));
         }
 
-        // F2: a person's whole record read from its XML writes its treatments back, also after a section that no module defines
+        // a person's whole record read from its XML writes its treatments back, also after a section that no module defines
         [Fact]
         public void PersonRecordKeepsItsTreatmentsThroughItsXml()
         {
@@ -89,7 +89,7 @@ namespace MelraBex.Tests
             Assert.Contains("<drug RecordID=\"5\" ModuleID=\"9\"", record.ToXML(App.m_GlobalItemDictionary));
         }
 
-        // F4: a data set updated from another by a key takes the columns of the same name, and keeps its own record ids
+        // a data set updated from another by a key takes the columns of the same name, and keeps its own record ids
         [Fact]
         public void DataSetUpdateKeepsItsRecordIds()
         {
@@ -208,7 +208,7 @@ namespace MelraBex.Tests
             Assert.Equal(2, readers.RowCount(row => (int)row.Data[2] > 5));
         }
 
-        // F4: a money value in cents, also above what an Int32 holds
+        // a money value in cents, also above what an Int32 holds
         [Fact]
         public void MoneyValueHoldsLargeAmounts()
         {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // W10 images: the upload page stores a posted picture (and its thumbnail), the image cache serves it back,
+    // images: the upload page stores a posted picture (and its thumbnail), the image cache serves it back,
     // and the resize/thumbnail helpers of the page and the application
     [Collection("SqlServer")]
     public class ImageTests : SiteDatabaseTests, IClassFixture<AppFixture>
@@ -153,7 +153,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // J7 (upload) + J7 (serving): a multipart POST is stored, sized by the page, with its backup and thumbnail;
+        // a multipart POST is stored, sized by the page, with its backup and thumbnail;
         // the image cache reads it from the table once, then serves the cached item until it is stale
         [Fact]
         public void UploadedImageIsStoredThenServedFromTheCache()
@@ -201,7 +201,7 @@ namespace MelraBex.Tests
             Assert.Equal(处理分类.图像, token.ResponeType);
         }
 
-        // J7/J8 sizing rules: only a wider picture is scaled (height in proportion when 0), the centre cut keeps the middle,
+        // sizing rules: only a wider picture is scaled (height in proportion when 0), the centre cut keeps the middle,
         // a thumbnail is 120 wide; ReadImages scales on request and gives nothing for a tiny or missing row
         [Fact]
         public void ResizeAndThumbnailRules()

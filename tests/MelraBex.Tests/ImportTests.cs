@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // D6: CSV import with column mapping (MSExcelUtils, DataExchange), and the sheet rows that the Excel paths hand on
+    // CSV import with column mapping (MSExcelUtils, DataExchange), and the sheet rows that the Excel paths hand on
     public class ImportTests : IDisposable
     {
         readonly string file = Path.Combine(Path.GetTempPath(), "melrabex-import-" + Guid.NewGuid().ToString("N") + ".csv");
@@ -18,7 +18,7 @@ namespace MelraBex.Tests
             File.Delete(file);
         }
 
-        // D6 as the program uses it: the header line places the mapped columns, each data line becomes a row under
+        // CSV import as the program uses it: the header line places the mapped columns, each data line becomes a row under
         // the target names; a mapping whose column the file lacks is left out, template hint rows are skipped and
         // a blank line ends the file
         [Fact]
@@ -72,7 +72,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // D6 DataExchange: a GBK file is read line by line, each line's mapped values handed to the LineImport hook,
+        // DataExchange: a GBK file is read line by line, each line's mapped values handed to the LineImport hook,
         // the items of the line before cleared first
         [Fact]
         public void GbkFileIsHandedLineByLineToTheImportHook()
@@ -87,7 +87,7 @@ namespace MelraBex.Tests
             Assert.Equal(new[] { "围城|钱锺书|2", "边城||1" }, import.Lines);
         }
 
-        // D6 the mapping select: the exact name is chosen at 100, otherwise the first part of the source name
+        // the mapping select: the exact name is chosen at 100, otherwise the first part of the source name
         // (before "(") is chosen when it is close enough
         [Fact]
         public void MappingSelectChoosesExactOrCloseNames()
@@ -107,7 +107,7 @@ namespace MelraBex.Tests
             Assert.DoesNotContain("selected", excel.BuildListControl("m3", "titel", 61));
         }
 
-        // D6 the sheet rows (as GetExcelTables/UploadExcelFile hand them on): the first sheet of at least 3 columns is
+        // the sheet rows (as GetExcelTables/UploadExcelFile hand them on): the first sheet of at least 3 columns is
         // read, its column names become the lower-case header (a column without a source name is not found), rows with
         // fewer than 2 filled cells are dropped
         [Fact]

@@ -71,7 +71,7 @@ namespace MelraBex.Tests
         }
     }
 
-    // S2 WeChat, S3 SMS, S4 barcode, S6 feedback mail; their history rows go to the site's database on the stand-in
+    // WeChat, SMS, barcode, feedback mail; their history rows go to the site's database on the stand-in
     [Collection("SqlServer")]
     public class OutsideTests : SiteDatabaseTests, IClassFixture<AppFixture>, IClassFixture<OutsideFixture>
     {

@@ -26,7 +26,7 @@ namespace MelraBex.Tests
         }
     }
 
-    // W8 form submit and record edits through a page: posted form -> m_QueryRS -> SaveForm/InsertRecord/DeleteRecord,
+    // form submit and record edits through a page: posted form -> m_QueryRS -> SaveForm/InsertRecord/DeleteRecord,
     // DirectInsert/DirectUpdate, NextRecordID/PreviourRecordID, on the SQL Server stand-in (table TopicsMessage)
     [Collection("SqlServer")]
     public class PageFormTests : SiteDatabaseTests, IClassFixture<AppFixture>
@@ -152,7 +152,7 @@ namespace MelraBex.Tests
             return all;
         }
 
-        // W8: a posted form is saved as a new row, posted again with its RecordID it updates that row, and a
+        // a posted form is saved as a new row, posted again with its RecordID it updates that row, and a
         // delete submit (_9SubmitID=99) through ProceduresInit removes it
         [Fact]
         public void PostedFormIsInsertedUpdatedAndDeletedThroughThePage()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // B4: request timing statistics (PerformanceAnalysis over WorkThreadPerformance's per-minute ring), the slow-request
+    // request timing statistics (PerformanceAnalysis over WorkThreadPerformance's per-minute ring), the slow-request
     // log, and FlowSpeedAnalysis' moving window (its pool threads run under the application fixture)
     [Collection("SqlServer")]
     public class PerformanceTests : IClassFixture<AppFixture>
@@ -23,7 +23,7 @@ namespace MelraBex.Tests
                 Thread.Sleep(20);
         }
 
-        // B4 as the program uses it: finished pages are added per page name (case folded); the totals, the averages
+        // request timing as the program uses it: finished pages are added per page name (case folded); the totals, the averages
         // and the per-page table of the report follow; negative spans are ignored
         [Fact]
         public void RequestsAreAveragedPerPageAndReported()
@@ -56,7 +56,7 @@ namespace MelraBex.Tests
             Assert.Equal(0, app.GetAverageTimeSpan());
         }
 
-        // B4: only requests over 2 s of an analysis that keeps logs go to PerformanceLogs on the page-log database
+        // only requests over 2 s of an analysis that keeps logs go to PerformanceLogs on the page-log database
         [Fact]
         public void SlowRequestsOfALoggingAnalysisGoToPerformanceLogs()
         {
@@ -89,7 +89,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // B4 the per-minute ring: each minute that passes empties its slot; a gap as long as the ring empties every slot;
+        // the per-minute ring: each minute that passes empties its slot; a gap as long as the ring empties every slot;
         // the totals, the maximum and the timeouts are kept apart from the ring
         [Fact]
         public void RingSlotsAreEmptiedAsMinutesPass()
@@ -128,7 +128,7 @@ namespace MelraBex.Tests
             Assert.Equal(2, small.CurrentPeriodTotalRequest);
         }
 
-        // B4 busy score and idle rate: requests and busy time over the time since the oldest slot began
+        // busy score and idle rate: requests and busy time over the time since the oldest slot began
         [Fact]
         public void BusyScoreAndIdleRateAreTakenOverTheCurrentPeriod()
         {
@@ -143,7 +143,7 @@ namespace MelraBex.Tests
             Assert.InRange(perf.IdleRate, 79.5, 80.5);
         }
 
-        // B4 FlowSpeedAnalysis: volumes are summed over the last seconds of its window; older ones drop out
+        // FlowSpeedAnalysis: volumes are summed over the last seconds of its window; older ones drop out
         [Fact]
         public void FlowSpeedSumsOnlyTheVolumesInsideItsWindow()
         {
@@ -161,7 +161,7 @@ namespace MelraBex.Tests
             Assert.Equal(3, flow.VolumeSummmary);
         }
 
-        // B4 check points: the title is formatted once, so a value with braces is kept as given
+        // check points: the title is formatted once, so a value with braces is kept as given
         [Fact]
         public void CheckPointTitleIsFormattedOnce()
         {
@@ -170,7 +170,7 @@ namespace MelraBex.Tests
             Assert.Equal("Script:if (a) {b();}", span.m_CheckPoint[0].Title);
         }
 
-        // B4 TrafficStatisticCalculator: the library's StatisticSummary counts each report in its minute
+        // TrafficStatisticCalculator: the library's StatisticSummary counts each report in its minute
         [Fact]
         public void TrafficSummaryCountsEachReportInItsMinute()
         {
@@ -183,7 +183,7 @@ namespace MelraBex.Tests
             Assert.Equal(1, traffic[now.AddMinutes(1)].Summary.Summary);
         }
 
-        // B4: a report that starts before the upper calculator's first minute is merged with its counts,
+        // a report that starts before the upper calculator's first minute is merged with its counts,
         // and the lower calculator's own statistics stay as they were
         [Fact]
         public void TrafficCombineLeavesTheReportedStatisticsAlone()

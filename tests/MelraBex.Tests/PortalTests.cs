@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // W13 portal page layout: rows/columns/content boxes -> HTML table, binary persistence, layout editing
+    // portal page layout: rows/columns/content boxes -> HTML table, binary persistence, layout editing
     [Collection("Application")]
     public class PortalTests
     {
@@ -159,7 +159,7 @@ namespace MelraBex.Tests
             Assert.DoesNotContain("更多", all);
         }
 
-        // W13: the box of a new layout row is keyed by that row's index
+        // the box of a new layout row is keyed by that row's index
         [Fact]
         public void NewLayoutRowKeyNamesItsRow()
         {

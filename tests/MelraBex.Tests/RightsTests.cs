@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // W7 authorisation: page security byte and user level, option bits, rights XML, record id encryption, bad requests
+    // authorisation: page security byte and user level, option bits, rights XML, record id encryption, bad requests
     [Collection("Application")]
     public class RightsTests
     {

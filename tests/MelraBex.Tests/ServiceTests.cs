@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // S5 central SOAP client, W15 page-ID tokens
+    // central SOAP client, page-ID tokens
     public class ServiceTests
     {
         const string SoapResponse = @"<?xml version='1.0' encoding='utf-8'?>

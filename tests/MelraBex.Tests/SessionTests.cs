@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // W6 login, session resume, logout; online users and sessions: ActiveUserConnections (the cache of UserSessionData by
+    // login, session resume, logout; online users and sessions: ActiveUserConnections (the cache of UserSessionData by
     // session id), UserSessionData (a UserSessionBase per folder), the login cookie <AppName>, the UserSessionId cookie,
     // Session_End of Global.asax, and table UserSessionData on the SQL Server stand-in
     [Collection("SqlServer")]
@@ -124,7 +124,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // W6: a request creates the session's UserSessionData and a guest of its folder; a login is kept by the next request
+        // a request creates the session's UserSessionData and a guest of its folder; a login is kept by the next request
         // of the same session; a new browser session comes back by the login cookie; the session is saved, reloaded after a
         // restart, resumed with its Login flag; logout clears it and its cookies; Session_End closes its users
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // F5 (e-forms J7, J9): documents and their sign-ups, check-ins, ID-card sign-ups, likes and lists; reading quizzes
+    // documents and their sign-ups, check-ins, ID-card sign-ups, likes and lists; reading quizzes
     [Collection("SqlServer")]
     public class SignupQuizTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
@@ -63,7 +63,7 @@ namespace MelraBex.Tests
             return doc.CreateJoinItRecord(joinUser, user, Form("报名者", name, "电话", "139" + joinUser), 0, 1, name, "", "139" + joinUser, 0);
         }
 
-        // J7 entry: a sign-up is stored with the next number, shows in the report, and the same user is not signed up twice
+        // sign-up entry: a sign-up is stored with the next number, shows in the report, and the same user is not signed up twice
         [Fact]
         public void SignUpIsNumberedReportedAndNotTakenTwice()
         {
@@ -92,7 +92,7 @@ namespace MelraBex.Tests
             Assert.Equal("139" + first, report[1].ValueString("电话"));
         }
 
-        // J7 rules: seats, sign-up period, the library's own users only, one sign-up per library; other content has no checks
+        // sign-up rules: seats, sign-up period, the library's own users only, one sign-up per library; other content has no checks
         [Fact]
         public void SignUpIsRefusedWhenFullOutOfItsPeriodOrForOtherLibraries()
         {
@@ -126,7 +126,7 @@ namespace MelraBex.Tests
             Assert.Equal(mine.JoinItId, colleague.JoinItId);
         }
 
-        // J7: a check-in marks the user's sign-up; without one it creates the row for the user's library
+        // a check-in marks the user's sign-up; without one it creates the row for the user's library
         [Fact]
         public void CheckInMarksTheSignUpOrCreatesOne()
         {
@@ -150,7 +150,7 @@ namespace MelraBex.Tests
             return doc.创建身份证报名记录(wechatUser, User(7, wechatUser), form, 0, 2, form.ValueString("姓名"), idno, form.ValueString("联系电话"), 0);
         }
 
-        // J7: new-student sign-ups by ID card: one per ID card and library, each listed with its own fields
+        // new-student sign-ups by ID card: one per ID card and library, each listed with its own fields
         [Fact]
         public void IdCardSignUpIsOncePerCardAndListedWithItsOwnFields()
         {
@@ -186,7 +186,7 @@ namespace MelraBex.Tests
             Assert.Equal("2", list[1].ValueString("园区"));
         }
 
-        // J7: the capacity of a new-student sign-up counts its ID-card sign-ups
+        // the capacity of a new-student sign-up counts its ID-card sign-ups
         [Fact]
         public void IdCardSignUpStopsAtCapacity()
         {
@@ -197,7 +197,7 @@ namespace MelraBex.Tests
             Assert.Equal(报名状态.名额已满, IdSignUp(doc, NewUserID(), idB, Form("身份证号", idB, "姓名", "Lin Xiao")).状态);
         }
 
-        // J7: a document loads with its fallbacks; views and likes are counted in the database
+        // a document loads with its fallbacks; views and likes are counted in the database
         [Fact]
         public void DocumentLoadsWithItsFallbacksAndCountsViewsAndLikes()
         {
@@ -247,7 +247,7 @@ namespace MelraBex.Tests
             public string FormatNavigator(string CacheKey, int Offset, int total, int pagelength) { return string.Format("[{0} {1}/{2}/{3}]", CacheKey, Offset, total, pagelength); }
         }
 
-        // J7: the content list links each document (WeChat articles directly), fills the template, and pages
+        // the content list links each document (WeChat articles directly), fills the template, and pages
         [Fact]
         public void ContentListLinksEachDocumentFillsTheTemplateAndPages()
         {
@@ -271,7 +271,7 @@ namespace MelraBex.Tests
             Assert.DoesNotContain("Rules", html);
         }
 
-        // J7: the title list of the site editor: system entries by library and library type, then the children of the node
+        // the title list of the site editor: system entries by library and library type, then the children of the node
         [Fact]
         public void TitleListAddsTheSystemEntriesTheLibraryMayEdit()
         {
@@ -323,7 +323,7 @@ namespace MelraBex.Tests
             return book;
         }
 
-        // J9 entry: questions are drawn, answered and saved; the user's quiz loads back with its answers
+        // quiz entry: questions are drawn, answered and saved; the user's quiz loads back with its answers
         [Fact]
         public void QuizIsDrawnAnsweredSavedAndLoadedBack()
         {
@@ -362,7 +362,7 @@ namespace MelraBex.Tests
             Assert.Equal(1, loaded.GetQuizResult().Passed);
         }
 
-        // J9: pages without a question and function pages are skipped; only approved questions are drawn; pass mark
+        // pages without a question and function pages are skipped; only approved questions are drawn; pass mark
         [Fact]
         public void NextQuizSkipsPagesWithoutAQuestionAndDrawsOnlyApprovedOnes()
         {
@@ -397,7 +397,7 @@ namespace MelraBex.Tests
             Assert.Equal(1, one.Count);
         }
 
-        // J9: a question saves its options and answer, an unset answer is stored as none, and edits update the same row
+        // a question saves its options and answer, an unset answer is stored as none, and edits update the same row
         [Fact]
         public void QuizTemplateSavesItsOptionsAndIsUpdatedInPlace()
         {
@@ -424,7 +424,7 @@ namespace MelraBex.Tests
             Assert.Equal(1, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM QuizTemplates WHERE QuizSubjectID=9077"));
         }
 
-        // J9: each quiz keeps its own result for the user, also for quizzes without a book
+        // each quiz keeps its own result for the user, also for quizzes without a book
         [Fact]
         public void EachQuizKeepsItsOwnResult()
         {
@@ -446,7 +446,7 @@ namespace MelraBex.Tests
             Assert.Equal(2, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM QuizHistory WHERE UserID={0}", userid));
         }
 
-        // J9: IsQuizPassed answers for the quiz it is asked about, whichever book the QuizInfo holds
+        // IsQuizPassed answers for the quiz it is asked about, whichever book the QuizInfo holds
         [Fact]
         public void QuizPassedIsAnsweredForTheQuizAskedAbout()
         {

@@ -83,7 +83,7 @@ namespace MelraBex.Tests
         }
     }
 
-    // D1 rows and stored procedures through BzObject, J4 SQL errors and logs, D5 small state, D7 the system job queue
+    // rows and stored procedures through BzObject, SQL errors and logs, small state, the system job queue
     [Collection("SqlServer")]
     public class SqlTests : SiteDatabaseTests, IClassFixture<AppFixture>
     {
@@ -106,7 +106,7 @@ namespace MelraBex.Tests
             Directory.Delete(logs, true);
         }
 
-        // D1: insert gives the new identity, TOP/NOLOCK reads the row back, update changes only its row
+        // insert gives the new identity, TOP/NOLOCK reads the row back, update changes only its row
         [Fact]
         public void RowsAreInsertedReadAndUpdated()
         {
@@ -146,7 +146,7 @@ namespace MelraBex.Tests
             Assert.Equal(saved, rows[1].ValueDateTime("SaveTime"));
         }
 
-        // D1: a query with no rows gives a selection list without rows
+        // a query with no rows gives a selection list without rows
         [Fact]
         public void SelectionListOverNoRowsIsEmpty()
         {
@@ -160,7 +160,7 @@ namespace MelraBex.Tests
             Assert.Contains("bgcolor=\"dddddd\"><img src=\"images/pixel.gif\"></td></tr>\n<tr>\n</tr>\n</table>", list.GetHTMLString());
         }
 
-        // D3: a search result cache is read and sorted by the column names as the query spells them
+        // a search result cache is read and sorted by the column names as the query spells them
         [Fact]
         public void SearchCacheIsReadAndSortedByColumnName()
         {
@@ -176,7 +176,7 @@ namespace MelraBex.Tests
             Assert.Equal("a", cache.ItemString("StateKey"));
         }
 
-        // D1: the image store's procedure hands the new RecordID back in an output parameter; the same key updates that row
+        // the image store's procedure hands the new RecordID back in an output parameter; the same key updates that row
         [Fact]
         public void StoredProcedureGivesTheRecordIdInItsOutputParameter()
         {
@@ -188,7 +188,7 @@ namespace MelraBex.Tests
             Assert.NotEqual(id, App.WriteImages(12, 3, 0, "cover-13", "png", new byte[] { 7 }));
         }
 
-        // J4: a database the server lacks (4060) puts the site into install mode; other SQL errors don't, and fail quietly
+        // a database the server lacks (4060) puts the site into install mode; other SQL errors don't, and fail quietly
         [Fact]
         public void SqlErrorsFailTheCallAndOnlyAMissingDatabaseAsksForInstall()
         {
@@ -223,7 +223,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // D7: with detail logging on, each query becomes a system job whose handler writes the SQL detail log
+        // with detail logging on, each query becomes a system job whose handler writes the SQL detail log
         [Fact]
         public void DetailLogJobWritesTheQueryToTheLogFile()
         {
@@ -244,7 +244,7 @@ namespace MelraBex.Tests
             Assert.Contains(":-.-.-.-:" + query, File.ReadAllText(file));
         }
 
-        // D5: a sync run's state is saved in one StateData row and loaded by the next run
+        // a sync run's state is saved in one StateData row and loaded by the next run
         [Fact]
         public void SyncStatusIsSavedOnceAndLoadedByTheNextRun()
         {
@@ -268,7 +268,7 @@ namespace MelraBex.Tests
             Assert.Equal(3, restored.Counter);
         }
 
-        // D5: backups are replaced by the procedure and read back; the staff backup lives in the Financial database
+        // backups are replaced by the procedure and read back; the staff backup lives in the Financial database
         [Fact]
         public void BackupsAreReplacedAndStaffInfoGoesToFinancial()
         {
@@ -282,7 +282,7 @@ namespace MelraBex.Tests
             Assert.Equal(0, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM BackupData WITH(NOLOCK) WHERE DataType=N'StaffInfo'"));
         }
 
-        // D1: a statement or query that fails reports it; D5: reading the staff backup leaves the other backups alone
+        // a statement or query that fails reports it; reading the staff backup leaves the other backups alone
         [Fact]
         public void FailuresAreReportedAndReadingABackupDeletesNothing()
         {

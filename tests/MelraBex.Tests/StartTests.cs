@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // W1 the start as site/Global.asax runs it, on the shipped site/ files, with the site's database on the SQL Server stand-in
+    // the start as site/Global.asax runs it, on the shipped site/ files, with the site's database on the SQL Server stand-in
     [Collection("SqlServer")]
     public class StartTests : IDisposable
     {
@@ -133,7 +133,7 @@ namespace MelraBex.Tests
             Assert.Equal("www.marcxml.com.HomePage", page?.GetType().FullName);
         }
 
-        // D2: the shipped settings name the database by keys; the start builds the connection that reads and writes rows
+        // the shipped settings name the database by keys; the start builds the connection that reads and writes rows
         [Fact]
         public void SettingsKeysNameTheDatabase()
         {
@@ -142,7 +142,7 @@ namespace MelraBex.Tests
             Assert.Equal("on", app.GetSingleColumnDataString("SELECT StateData FROM StateData WITH(NOLOCK) WHERE StateKey='StartKeys'"));
         }
 
-        // W14: the start gives the settings file's MAINMENU as the main menu, and lists for the top and bottom menus it lacks
+        // the start gives the settings file's MAINMENU as the main menu, and lists for the top and bottom menus it lacks
         [Fact]
         public void StartGivesTheNamedMenus()
         {
@@ -153,7 +153,7 @@ namespace MelraBex.Tests
             Assert.Empty(app.BottomMenu);
         }
 
-        // J4, D7: the start points the update-log connection at the site's server; detail logs of catalogue updates
+        // the start points the update-log connection at the site's server; detail logs of catalogue updates
         // (only those) go to SQLUpdateLogs' LogsInsert procedure
         [Fact]
         public void CatalogueUpdateLogsGoToTheUpdateLogsDatabase()
@@ -189,7 +189,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // D1: the SQL detail log flag saved with SaveSystemFlags (syssetting of the site's AppID) is on after the next start
+        // the SQL detail log flag saved with SaveSystemFlags (syssetting of the site's AppID) is on after the next start
         [Fact]
         public void SavedSystemFlagIsOnAfterTheNextStart()
         {
@@ -210,7 +210,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // W6: sessions resumed by the login cookie are saved at the stop (Application_End) and loaded by the next start, one with
+        // sessions resumed by the login cookie are saved at the stop (Application_End) and loaded by the next start, one with
         // the user and Login flag the site's login keeps in it, one without session data
         [Fact]
         public void LoggedInSessionsAreSavedAtTheStopAndLoadedByTheNextStart()
@@ -236,7 +236,7 @@ namespace MelraBex.Tests
             Assert.True(SessionTests.Request(kept, login).m_CurrentUser.m_Login);
         }
 
-        // F2: the site's module 612 and a person of its UserProfile
+        // the site's module 612 and a person of its UserProfile
         int StartWithPerson()
         {
             Settings("</APPSETTING>", "<INPUTCTRL name='Reader' moduleid='612' onetomany='true'><ITEM Name='name' ItemType='KEYIN' datatype='nvarchar' Length='20'/>" +
@@ -261,7 +261,7 @@ namespace MelraBex.Tests
             return page;
         }
 
-        // F1, F2: a module of the settings file is found by its moduleid after the start; a person record of it posted to a
+        // a module of the settings file is found by its moduleid after the start; a person record of it posted to a
         // page is saved by SaveWGMSRecordEditForm and loads back by that id, the person's UserProfile gets its LastUpdate
         // and the record is added to the re-entry buffer (BACKUPGMS); the person, of library A and given library B by an
         // AccessRights row, loads with both as owner groups and the profile through the site's module 个人信息
@@ -293,7 +293,7 @@ namespace MelraBex.Tests
             Assert.DoesNotContain("Invalid column name", errors);
         }
 
-        // F2: the person's basic record saved again keeps the time it was created
+        // the person's basic record saved again keeps the time it was created
         [Fact]
         public void BasicRecordKeepsItsCreateTimeWhenSavedAgain()
         {
@@ -306,7 +306,7 @@ namespace MelraBex.Tests
             Assert.Equal(new DateTime(2020, 1, 2), app.GetSingleColumnDataDateTime("SELECT CreateTime FROM XMLMasterTable WHERE RecordID=" + record.BasicRecordID));
         }
 
-        // F2: a page in re-entry mode saves the record into XML文档复录; the two entries compare the same, then differ
+        // a page in re-entry mode saves the record into XML文档复录; the two entries compare the same, then differ
         [Fact]
         public void ReEnteredRecordIsComparedWithTheFirstEntry()
         {
@@ -325,7 +325,7 @@ namespace MelraBex.Tests
             Assert.Equal(12, page.CurrentWGMSRecord.LoadWGMSRecordModule(page.CurrentUserGroup, person, 612).ValueInt("age"));
         }
 
-        // F3: a form script run in submit mode for a person of the project's group puts the person in the project group
+        // a form script run in submit mode for a person of the project's group puts the person in the project group
         // with the fewest members and reads that group back until CLEANPROJECTGROUP; GETDEPARTMENTNAME reads Department
         [Fact]
         public void ScriptAssignsThePersonToTheSmallestProjectGroup()
@@ -353,7 +353,7 @@ namespace MelraBex.Tests
             Assert.Equal("", run("GETDEPARTMENTNAME(0)"));
         }
 
-        // W7: module rights (Category 0) and project rights (Category 1) of AccessRights rows are read back as rights XML;
+        // module rights (Category 0) and project rights (Category 1) of AccessRights rows are read back as rights XML;
         // removing the user's rights deletes the module row
         [Fact]
         public void AccessRightsRowsAreReadBackAndRemoved()
@@ -370,7 +370,7 @@ namespace MelraBex.Tests
             Assert.Equal(7u, app.GetProjectAccessRights(8802, 61, ACCESSRIGHTSTYPE.OPERATOR, 31).GetAccessRights("books", 0));
         }
 
-        // F2: with the user's flag on, an item whose value differs in the record's submitted versions (XMLMasterTableSubmited)
+        // with the user's flag on, an item whose value differs in the record's submitted versions (XMLMasterTableSubmited)
         // is flagged, an item with the same value is not, nothing on a record without versions; a record of the site's
         // 电子病历 table loads as a data set of its module, and one item's value
         [Fact]
@@ -396,7 +396,7 @@ namespace MelraBex.Tests
             Assert.Equal("13", app.GetModuleItemValue(612, id, "age"));
         }
 
-        // F5: a document lists its volunteers (志愿者登记), newest first, with the name, phone and gender of their UserProfile,
+        // a document lists its volunteers (志愿者登记), newest first, with the name, phone and gender of their UserProfile,
         // and counts its posts (Blogs), not another document's
         [Fact]
         public void DocumentListsItsVolunteersAndCountsItsPosts()
@@ -420,7 +420,7 @@ namespace MelraBex.Tests
             Assert.Equal(2, document.PostCount);
         }
 
-        // W10: a type-8 image of cslninformation is served with its bytes by the page's image cache and the group's image utility
+        // a type-8 image of cslninformation is served with its bytes by the page's image cache and the group's image utility
         [Fact]
         public void Type8ImageIsServedFromCslninformation()
         {
@@ -432,7 +432,7 @@ namespace MelraBex.Tests
             Assert.Equal(picture, new ImageUtility(new GroupProfile(31), app.GetConnectionString(), "images").GetImageCacheItem(8, id).Content);
         }
 
-        // W9: a page without a "tno" cookie registers its terminal (TerminalRegister: the page's group and the address) and sets
+        // a page without a "tno" cookie registers its terminal (TerminalRegister: the page's group and the address) and sets
         // the cookie to the new id
         [Fact]
         public void PageWithoutTerminalCookieRegistersItsTerminal()

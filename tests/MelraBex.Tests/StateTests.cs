@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // D5 small persisted state and blobs: StateData keys, TaskStatus, XMLTextData, SaveTableData, one record to/from an XML file,
+    // small persisted state and blobs: StateData keys, TaskStatus, XMLTextData, SaveTableData, one record to/from an XML file,
     // DataTableCache and its file image, ProcessLogs, the site's small query helpers
     [Collection("SqlServer")]
     public class StateTests : SiteDatabaseTests, IClassFixture<AppFixture>

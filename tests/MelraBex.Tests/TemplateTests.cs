@@ -9,7 +9,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // W16: text templates (TemplateSets), ASPX page pieces (AspxPageData), script lines (ScriptText)
+    // text templates (TemplateSets), ASPX page pieces (AspxPageData), script lines (ScriptText)
     [Collection("Application")]
     public class TemplateTests : IDisposable
     {
@@ -81,7 +81,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // J8: a list template file with its header, filled from a record as FormDataList.Rendering does it
+        // a list template file with its header, filled from a record as FormDataList.Rendering does it
         [Fact]
         public void TemplateFileRendersRecordValuesIntoPlaceholders()
         {
@@ -155,7 +155,7 @@ namespace MelraBex.Tests
             Assert.Empty(TemplateSets.GetTemplateInfo(Path.Combine(dir, "missing.txt")).Components.DataList);
         }
 
-        // J11: an aspx page split into text, calls, templates, include and body tags
+        // an aspx page split into text, calls, templates, include and body tags
         [Fact]
         public void AspxPageSplitsIntoTextCallsTemplatesAndBody()
         {
@@ -211,7 +211,7 @@ namespace MelraBex.Tests
             });
         }
 
-        // J12: a form script as PageDataSet.ScriptExecute runs it through the line list
+        // a form script as PageDataSet.ScriptExecute runs it through the line list
         [Fact]
         public void ScriptRunsElseIfChainsUnbracedBodiesAndComments()
         {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // S9: validation and text
+    // validation and text
     public class TextTests
     {
         [Fact]

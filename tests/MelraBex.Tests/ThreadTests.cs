@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // S1 threads and timers: worker pools, trigger loop, background threads, clock-aligned timers, scheduler, guards.
+    // threads and timers: worker pools, trigger loop, background threads, clock-aligned timers, scheduler, guards.
     // Pools and loops run only while WorkThreadInfo.ShutdownService is false; each test that starts one shuts it again.
     public class ThreadTests
     {

@@ -10,10 +10,10 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // S8 password codec, S9 validation and text, S10 file lists
+    // password codec, validation and text, file lists
     public class ToolTests
     {
-        // S9 ParseHTML: text characters come back one by one, a tag comes back as '\0' and is read with GetTag/BuildTag
+        // ParseHTML: text characters come back one by one, a tag comes back as '\0' and is read with GetTag/BuildTag
         [Fact]
         public void ParseHtmlSplitsTextAndTags()
         {
@@ -43,7 +43,7 @@ namespace MelraBex.Tests
             Assert.Equal('\'', tags[3][0].Delim);
         }
 
-        // S9 ParseHTML: a '<' that starts no tag stays in the text
+        // ParseHTML: a '<' that starts no tag stays in the text
         [Fact]
         public void ParseHtmlKeepsLessThanInText()
         {
@@ -59,7 +59,7 @@ namespace MelraBex.Tests
             Assert.Equal("1 <2 借书", text.ToString());
         }
 
-        // S9 XmlNodeUtility: XPath getters fall back to null / 0 / false / MinValue
+        // XmlNodeUtility: XPath getters fall back to null / 0 / false / MinValue
         [Fact]
         public void XmlNodeUtilityTypedGetters()
         {
@@ -88,7 +88,7 @@ namespace MelraBex.Tests
                 .GetValue(null)).Clear();
         }
 
-        // S9 AppDictionary: the shipped dictionary.xml (with a few entries added) read from <root>Data\ of the application
+        // AppDictionary: the shipped dictionary.xml (with a few entries added) read from <root>Data\ of the application
         [Fact]
         public void AppDictionaryPinyinFromDataFolder()
         {
@@ -121,7 +121,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // S9 SplitString: call numbers / codes split at the first dash
+        // SplitString: call numbers / codes split at the first dash
         [Fact]
         public void SplitStringAtFirstDash()
         {
@@ -133,7 +133,7 @@ namespace MelraBex.Tests
             Assert.Null(parts.SecondPart);
         }
 
-        // S9 SysSetting: play scripts per content type from XML, with an empty entry for each listed type the XML lacks
+        // SysSetting: play scripts per content type from XML, with an empty entry for each listed type the XML lacks
         [Fact]
         public void SysSettingPlayScriptsRoundTrip()
         {
@@ -159,7 +159,7 @@ namespace MelraBex.Tests
             Assert.Equal("play('视频')", setting.m_PlayScriptsList["video"].PlayScripts);
         }
 
-        // S9 WebPageLib number helpers, as the settings parsers use them on attribute text
+        // WebPageLib number helpers, as the settings parsers use them on attribute text
         [Fact]
         public void ConvertToNumbersGiveZeroOnBadText()
         {
@@ -181,7 +181,7 @@ namespace MelraBex.Tests
             Assert.False(WebPageLib.IsDigit(""));
         }
 
-        // S9 WebPageLib CP936 helpers: CSV import (Definitions.Import), upload file names (UploadPage)
+        // WebPageLib CP936 helpers: CSV import (Definitions.Import), upload file names (UploadPage)
         [Fact]
         public void Cp936AndUploadNameEncodings()
         {
@@ -199,7 +199,7 @@ namespace MelraBex.Tests
             Assert.Equal("E5809F41", WebPageLib.TextToHex("借A"));
         }
 
-        // S9 WebPageLib text helpers with callers: next log/image serial, AJAX item names, Chinese-only text
+        // WebPageLib text helpers with callers: next log/image serial, AJAX item names, Chinese-only text
         [Fact]
         public void SerialAndTextCleanup()
         {
@@ -211,7 +211,7 @@ namespace MelraBex.Tests
             Assert.Equal("第版借书ISBN", WebPageLib.RemoveNoneChineseText("第3版Ｖ２借书ISBN-7"));
         }
 
-        // S8 password codec (connection password in settings, terminal parameters): own text only
+        // password codec (connection password in settings, terminal parameters): own text only
         [Fact]
         public void PasswordCodecRoundTrip()
         {
@@ -241,7 +241,7 @@ namespace MelraBex.Tests
             return file;
         }
 
-        // S10 FileComparer: sorts file paths by name (case-insensitive), size or time
+        // FileComparer: sorts file paths by name (case-insensitive), size or time
         [Fact]
         public void FileComparerSortsPaths()
         {
@@ -266,7 +266,7 @@ namespace MelraBex.Tests
             }
         }
 
-        // S10 DiskFileItem: matching files of a folder, oldest written first; no folder gives null
+        // DiskFileItem: matching files of a folder, oldest written first; no folder gives null
         [Fact]
         public void DiskFileItemListsOldestFirst()
         {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // W2 URL front controller: SiteAccessControl.ApplicationBeginRequest through URLCheckingModuleDirectPage
+    // URL front controller: SiteAccessControl.ApplicationBeginRequest through URLCheckingModuleDirectPage
     [Collection("Application")]
     public class UrlTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // Utils groups the jobs rest on, and ConstLabel's date formats in the search (D3)
+    // Utils groups the jobs rest on, and ConstLabel's date formats in the search
     public class UtilsTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // S10 zip, S11 date and time value types
+    // zip, date and time value types
     public class ValueTypeTests
     {
         // DownloadFormData unzips what the server zipped; more than one 2 KB read block.
