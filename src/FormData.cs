@@ -129,22 +129,22 @@ namespace MelraBex
         {
             public void AddItem(string name, int val)
             {
-                Add(new FormData(name, FormDataType.__INT, (object)val));
+                Add(new FormData(name, FormDataType.__INT, val));
             }
 
             public void AddItem(string name, double val)
             {
-                Add(new FormData(name, FormDataType.__MONEY, (object)val));
+                Add(new FormData(name, FormDataType.__MONEY, val));
             }
 
             public void AddItem(string name, string val)
             {
-                Add(new FormData(name, FormDataType.__STRING, (object)val));
+                Add(new FormData(name, FormDataType.__STRING, val));
             }
 
             public void AddDateTimeItem(string name, DateTime val)
             {
-                Add(new FormData(name, FormDataType.__DATETIME, (object)val));
+                Add(new FormData(name, FormDataType.__DATETIME, val));
             }
         }
     }

@@ -839,7 +839,7 @@ namespace MelraBex
         {
             if (ActiveUserList.SYSFLAG_LOCKSYSTEMUPDATE)
             {
-                m_CurrentSecurity = (byte)((int)securityval & 0x01);
+                m_CurrentSecurity = (byte)(securityval & 0x01);
                 return;
             }
             m_CurrentSecurity = securityval;

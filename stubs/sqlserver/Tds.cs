@@ -340,7 +340,7 @@ namespace SqlServerStub
                     case '2': raw = v == null ? null : BitConverter.GetBytes(Convert.ToInt16(v)); break;
                     case '4': raw = v == null ? null : BitConverter.GetBytes(Convert.ToInt32(v)); break;
                     case '8': raw = v == null ? null : BitConverter.GetBytes(Convert.ToInt64(v)); break;
-                    case 'b': raw = v == null ? null : new[] { (byte)(Convert.ToBoolean(v is string ? (object)(v.Equals("1") || ((string)v).Equals("true", StringComparison.OrdinalIgnoreCase)) : v) ? 1 : 0) }; break;
+                    case 'b': raw = v == null ? null : new[] { (byte)(Convert.ToBoolean(v is string ? (v.Equals("1") || ((string)v).Equals("true", StringComparison.OrdinalIgnoreCase)) : v) ? 1 : 0) }; break;
                     case 'f': raw = v == null ? null : BitConverter.GetBytes(Convert.ToDouble(v, CultureInfo.InvariantCulture)); break;
                     case 'm':
                         if (v == null) break;
@@ -523,8 +523,7 @@ namespace SqlServerStub
                     case 0x3C: case 0x7A: case 0x6E:
                         return d.Length == 4 ? BitConverter.ToInt32(d, 0) / 10000m : ((long)BitConverter.ToInt32(d, 0) << 32 | BitConverter.ToUInt32(d, 4)) / 10000m;
                     case 0x6A: case 0x6C:
-                        var v = new decimal(BitConverter.ToInt32(d, 1), d.Length > 5 ? BitConverter.ToInt32(d, 5) : 0, d.Length > 9 ? BitConverter.ToInt32(d, 9) : 0, d[0] == 0, t.Scale);
-                        return v;
+                        return new decimal(BitConverter.ToInt32(d, 1), d.Length > 5 ? BitConverter.ToInt32(d, 5) : 0, d.Length > 9 ? BitConverter.ToInt32(d, 9) : 0, d[0] == 0, t.Scale);
                     case 0x3A: case 0x3D: case 0x6F:
                         if (d.Length == 4) return new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(d, 0)).AddMinutes(BitConverter.ToUInt16(d, 2));
                         return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(d, 0)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(d, 4) / 0.3));
