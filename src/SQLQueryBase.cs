@@ -615,14 +615,14 @@ namespace MelraBex
         // m_Type codes are the DATATYPE codes, as DataType/MSSQLDataTypes/XDbType write them; money goes as float.
         public const int DB_Number = (int)DataType.Int;
         public const int DB_Float = (int)DataType.Money;
-        public const int DB_id = 7;
-        public const int DB_DateOnly = 20;
+        public const int DB_id = ReportColumn.DATATYPE_BIGINT;
+        public const int DB_DateOnly = ReportColumn.DATATYPE_DATE;
         public const int DB_Date = (int)DataType.DateTime;
         public const int DB_Char = (int)DataType.Char;
         public const int DB_NVarChar = XDbType.NVARCHAR;
         public const int DB_Image = (int)DataType.Image;
-        public const int DB_NText = 61;
-        public const int DB_XML = 62;
+        public const int DB_NText = ReportColumn.DATATYPE_TEXT;
+        public const int DB_XML = ReportColumn.DATATYPE_XML;
 
         public String m_Name;
         public int m_Type;

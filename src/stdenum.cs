@@ -499,7 +499,7 @@ namespace MelraBex
         /// 新生报名 is the DocType its sign-up queries name (DocumentsObject.取新生报名), and 未知 is another name for UNKNOWN.
         /// </summary>
         新生报名 = 5100,
-        未知 = 99999,
+        未知 = UNKNOWN,
     }
     /// <summary>
     /// Box codes run 0 to 10 for the first group and 50 to 76 for the second, with 11 to 49
@@ -944,8 +944,8 @@ namespace MelraBex
     public enum OPENCLOSE
     {
         NONE = 0,
-        NOTYET = 0,
-        CLOSED = 0,
+        NOTYET = NONE,
+        CLOSED = NONE,
         OPEN = 1,
         CLOSE = 2
     }
@@ -955,7 +955,7 @@ namespace MelraBex
     public enum OUTPUTMODE
     {
         SCREEN = 0,
-        WEBPAGE = 0,
+        WEBPAGE = SCREEN,
         MODULE = 1,
         PRINTER = 2,
         FILE = 3,
@@ -1114,7 +1114,7 @@ namespace MelraBex
         /// <summary>
         /// Another name for HEADERRENDERING: a status below it means no page header has been sent.
         /// </summary>
-        SCRIPT_PRESENTATION_STARTED = 15
+        SCRIPT_PRESENTATION_STARTED = HEADERRENDERING
     }
     public enum PIECHART
     {
@@ -1364,8 +1364,8 @@ namespace MelraBex
     public enum SERVERTYPE
     {
         MASTER = 0,
-        PRODUCTION = 0,
-        PROD = 0,
+        PRODUCTION = MASTER,
+        PROD = MASTER,
         BETA = 1,
         INTRANET = 2,
         SLAVE = 3,
@@ -1384,7 +1384,7 @@ namespace MelraBex
     public enum SQLExpres
     {
         NOTEQUAL = 0,
-        NOT_EQUAL = 0,
+        NOT_EQUAL = NOTEQUAL,
         EQUAL = 1,
         GREAT = 2,
         GREAT_EQUAL = 3,
@@ -1552,7 +1552,7 @@ namespace MelraBex
         INVALID = 0,
         Title = 1,
         Text = 2,
-        TEXT = 2,
+        TEXT = Text,
         HTML = 3
     }
     public enum CONTENTHOLDER
@@ -1644,7 +1644,7 @@ namespace MelraBex
     public enum DATABASETYPE
     {
         PRODUCTION = 0,
-        DATAPRODUCTION = 0,
+        DATAPRODUCTION = PRODUCTION,
         DATAVERIFICATION = 1
     }
     /// <summary>
@@ -1702,7 +1702,7 @@ namespace MelraBex
     public static class XDbType
     {
         public const int INT = (int)DataType.Int;
-        public const int NVARCHAR = 31;
+        public const int NVARCHAR = ReportColumn.DATATYPE_NVARCHAR;
     }
     /// <summary>
     /// System job types (SystemJob.m_Type, an int). 30002 (log data) and 30009 (portal search)
@@ -1744,7 +1744,7 @@ namespace MelraBex
     /// </summary>
     public enum MenuOptions
     {
-        DISABLE = 60
+        DISABLE = ActiveUserList.MENUOPTION_DISABLE
     }
     /// <summary>
     /// Cast to int for the event category column.
