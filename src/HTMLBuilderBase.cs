@@ -516,7 +516,8 @@ namespace MelraBex
                     {
                         newLine.Append("<a href");
                         i += 7;
-                        // 將href內容原樣通過
+                        int linkstart = newLine.Length;
+                        // 將href內容原樣通過（不允許標籤時隨後只留下編碼過的地址和文字）
                         while (i < strLine.Length && strLine[i] != '>')
                         {
                             if (strLine[i] == '”' || strLine[i] == '“')
@@ -537,6 +538,12 @@ namespace MelraBex
 
                         if (i < strLine.Length && strLine[i] == '>')
                             newLine.Append(strLine[i++]);
+                        if (!KeepTag)
+                        {
+                            string rest = newLine.ToString(linkstart, newLine.Length - linkstart);
+                            newLine.Length = linkstart;
+                            newLine.Append(Utils.EscapeLinkRest(rest));
+                        }
                         continue;
                     }
 

@@ -584,6 +584,28 @@ namespace MelraBex
         public static string StripHtmlTags(string text) { return text == null ? "" : RegexTags.Replace(text, ""); }
         public static string RemoveTags(string text) { return StripHtmlTags(text); }
 
+        private static readonly Regex RegexLinkRest = new Regex(@"^\s*=?\s*[""']?([^""'\s>]*)[^>]*>?(.*?)(</a\s*>)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex RegexScriptAddress = new Regex(@"^(?!(https?|ftp|mailto):)[a-z][a-z0-9+.\-]*:", RegexOptions.IgnoreCase);
+
+        /// <summary>
+        /// What follows "&lt;a href" in a message whose tags are escaped: the link keeps its address (a web,
+        /// mail or relative one) and its text, both encoded; other attributes and markup do not pass.
+        /// </summary>
+        public static string EscapeLinkRest(string rest)
+        {
+            Match link = RegexLinkRest.Match(rest);
+            string url = RegexScriptAddress.IsMatch(link.Groups[1].Value) ? "" : link.Groups[1].Value;
+            return "='" + HttpUtility.HtmlAttributeEncode(url) + "'>" + HttpUtility.HtmlEncode(link.Groups[2].Value) + "</a>";
+        }
+
+        private static readonly Regex RegexPassword = new Regex(@"\b(password|pwd)\s*=[^;]*", RegexOptions.IgnoreCase);
+
+        /// <summary>A connection string as a page shows it: the password is left out.</summary>
+        public static string HidePassword(string connection)
+        {
+            return connection == null ? null : RegexPassword.Replace(connection, "$1=****");
+        }
+
         public static string RemoveFont(string text)
         {
             return Regex.Replace(text, @"</?font[^>]*>", "", RegexOptions.IgnoreCase);

@@ -853,7 +853,7 @@ namespace MelraBex
                             linktext.Append(strLine[s++]);
                         }
 
-                        iObj.Append(FormatLink(linktext.ToString()));
+                        iObj.Append(FormatLink(KeepTag ? linktext.ToString() : Utils.EscapeLinkRest(linktext.ToString())));
                     }
                     else if (Utils.LeftCompare(strLine, s, "<%="))
                     {
@@ -1023,7 +1023,7 @@ namespace MelraBex
                         StringBuilder geturl = new StringBuilder();
                         geturl.Append("http://");
                         s += 7;
-                        while (s < strLine.Length && strLine[s] > 32 && strLine[s] <= 126)
+                        while (s < strLine.Length && strLine[s] > 32 && strLine[s] <= 126 && strLine[s] != '\'' && strLine[s] != '"' && strLine[s] != '<' && strLine[s] != '>')
                         {
                             geturl.Append(strLine[s++]);
                         }
@@ -1065,7 +1065,7 @@ namespace MelraBex
                         else
                         {
                             int e = strLine.IndexOf('}', s+1);
-                            if (e > 0 && e - s < 15)
+                            if (e > 0 && e - s < 15 && strLine.IndexOfAny(new char[] { '\'', '"', '<', '>' }, s + 1, e - s - 1) < 0)
                             {
                                 s++;
                                 string icon = strLine.Substring(s, e - s);

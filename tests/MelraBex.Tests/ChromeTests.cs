@@ -66,6 +66,23 @@ namespace MelraBex.Tests
             Assert.Equal("&nbsp;B&nbsp;", page.FixedListBoxField("grade", "A,B", 0));
         }
 
+        // a message shown with its tags escaped (a text box in view mode, a builder's FormatMessage) keeps a
+        // link's address and text, encoded, and no other attribute or markup; a script address, an icon token
+        // or a web address with a quote in it ends no attribute
+        [Fact]
+        public void MessagesWithoutTagsKeepOnlyTheAddressAndTextOfALink()
+        {
+            WebPageLib page = ReaderPage();
+            page.m_QueryRS.AddItem("notes", "See <a href='List.aspx' onmouseover='x()'>list</a> {a'onload=y} <a href=\"javascript:z()\">go</a>");
+            Assert.Contains("See <a href='List.aspx'>list</a> {a'onload=y} <a href=''>go</a>", page.TextBox("notes", 40, 3));
+            Assert.Equal("<a href='http://x.example/'>http://x.example/</a>'onmouseover='y()",
+                page.FormatMessage("http://x.example/'onmouseover='y()", true, false, false));
+
+            ListBuilder list = new ListBuilder(page, 300, null, null);
+            Assert.Equal("<a href='List.aspx'>list&lt;b&gt;</a>x&lt;/b&gt;&lt;/a&gt;",
+                list.FormatMessage("<a href='List.aspx' onmouseover='x()'>list<b>x</b></a>", false, false));
+        }
+
         [Fact]
         public void OptionListsMarkTheSelectedValue()
         {

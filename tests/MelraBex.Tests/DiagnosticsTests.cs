@@ -162,14 +162,20 @@ namespace MelraBex.Tests
             Assert.Contains("[WebException]", Log("RuntimeError.log"));
         }
 
-        // the admin console: the system info shows the request ring, the log folder, the expiry state and the session
+        // the admin console: the system info shows the request ring, the log folder, the expiry state and the session,
+        // and the connection strings without their passwords
         [Fact]
         public void AdminConsoleShowsTheSystemAndTheSession()
         {
             TrackedPage page = Open("Diag.aspx", "");
             page.Init();
             page.m_QueryRS = page.CreatePageDataSet();     // OnInit stops before this (uninitialised app, expiry gate)
+            string mail = App.m_MailConnection;
+            App.m_MailConnection = "Data Source=db1;User ID=sa;Password=s3cret";
             string info = page.GetCurrentSystemInternalInfo();
+            App.m_MailConnection = mail;
+            Assert.Contains("m_MailConnection=Data Source=db1;User ID=sa;Password=****<br>", info);
+            Assert.DoesNotContain("s3cret", info);
             Assert.Contains(string.Format("REQUESTINFO RequestIndex={0}, OverlapCount={1}<br>", RequestInfo.RequestIndex, RequestInfo.OverlapCount), info);
             Assert.Contains("日志目录=" + logs + "<br>", info);
             Assert.Contains("SYSTEMEXPIRES=" + (ActiveUserList.m_Application.SystemExpires ? "YES" : "NO") + "<br>", info);
