@@ -363,6 +363,7 @@ namespace MelraBex
                 Response.Write("' method=POST>\n");
                 Response.Write("<input type=\"hidden\" name=\"_9SubmitID\"  value=\"0\">\n");
                 Response.Write("<input type=\"hidden\" name=\"DelRecordId\" value=\"0\">\n");
+                Response.Write("<input type=\"hidden\" name=\"_9Signature\" value=\"" + GetSubmitSignature() + "\">\n");
                 Response.Write("</form>\n");
             }
 
@@ -664,18 +665,18 @@ namespace MelraBex
             {
                 body += "Comments for <b>" + ActiveUserList.m_Application.m_AppTitle + "</b><br>\r\n";
                 body += "-------------------------<br>\r\n";
-                body += "From: " + ItemString("Sender") + "<br>\r\n";
-                body += "Phone: " + ItemString("Phone") + "<br>\r\n";
-                body += "Email: " + ItemString("SenderEmail") + "<br>\r\n";
+                body += "From: " + HttpUtility.HtmlEncode(ItemString("Sender")) + "<br>\r\n";
+                body += "Phone: " + HttpUtility.HtmlEncode(ItemString("Phone")) + "<br>\r\n";
+                body += "Email: " + HttpUtility.HtmlEncode(ItemString("SenderEmail")) + "<br>\r\n";
                 body += "-------------------------<br><br>\r\n\r\n";
-                body += ItemString("Comments");
+                body += HttpUtility.HtmlEncode(ItemString("Comments"));
             }
             else
             {
-                body += ItemString("Message");
+                body += HttpUtility.HtmlEncode(ItemString("Message"));
             }
             body += "</body></html>";
-            SendMail(ItemString("EmailFrom"), ItemString("EmailTo"), null, ItemString("Subject"), body);
+            SendMail(ItemString("EmailFrom"), ActiveUserList.m_Application.m_FeedbackEmail, null, ItemString("Subject"), body);
             LogInfo = "Send FeedBack from " + ItemString("Sender");
             CreateAccessLog("EMAIL");
         }

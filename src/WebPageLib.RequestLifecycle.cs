@@ -993,7 +993,7 @@ namespace MelraBex
                 {
                     if (SubmitID == 99)
                     {
-                        if (CanThisUserDelete())
+                        if (CanThisUserDelete() && VerifySubmitSignature(CommandLong("_9Signature")))
                         {
                             int DelRecordId = CommandInt("DelRecordId");
                             if (DelRecordId > 0)

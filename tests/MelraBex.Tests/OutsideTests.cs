@@ -181,21 +181,22 @@ namespace MelraBex.Tests
             page.m_QueryRS = page.CreatePageDataSet();
             page.m_QueryRS.AddItem("Subject", "Opening hours");
             page.m_QueryRS.AddItem("EmailFrom", "site@library.example");
-            page.m_QueryRS.AddItem("EmailTo", App.m_FeedbackEmail);
+            page.m_QueryRS.AddItem("EmailTo", "anyone@elsewhere.example");     // the form names no recipient: feedback goes to the site's address
             page.m_QueryRS.AddItem("Sender", "Li Wei");
             page.m_QueryRS.AddItem("SenderEmail", "liwei@reader.example");
-            page.m_QueryRS.AddItem("Comments", "The reading room closes too early.");
+            page.m_QueryRS.AddItem("Comments", "The reading room closes too early <b>again</b>.");
             page.SendFeedBackMail();
 
             string mail = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(Outside.Data, "mail"))));
             Assert.Contains("X-Envelope-To: <feedback@support.example>", mail);
+            Assert.DoesNotContain("anyone@elsewhere.example", mail);
             Assert.Contains("Subject: Opening hours", mail);
             string[] parts = mail.Split(new[] { "\r\n\r\n" }, 2, StringSplitOptions.None);
             Assert.Contains("Content-Transfer-Encoding: base64", parts[0]);
             string body = Encoding.UTF8.GetString(Convert.FromBase64String(parts[1].Replace("\r\n", "")));
             Assert.Contains("Comments for <b>" + App.m_AppTitle + "</b>", body);
             Assert.Contains("From: Li Wei<br>", body);
-            Assert.EndsWith("The reading room closes too early.</body></html>", body);
+            Assert.EndsWith("The reading room closes too early &lt;b&gt;again&lt;/b&gt;.</body></html>", body);
         }
     }
 }

@@ -26,6 +26,15 @@ namespace MelraBex.Tests
         }
     }
 
+    // the same page on a site that checks the signature its forms carry
+    public class SignedMessagePage : MessagePage
+    {
+        public override bool VerifySubmitSignature(long Signature)
+        {
+            return Signature != 0 && Signature == m_CurrentUser.m_SubmitSignature;
+        }
+    }
+
     // form submit and record edits through a page: posted form -> m_QueryRS -> SaveForm/InsertRecord/DeleteRecord,
     // DirectInsert/DirectUpdate, NextRecordID/PreviourRecordID, on the SQL Server stand-in (table TopicsMessage)
     [Collection("SqlServer")]
@@ -237,6 +246,16 @@ namespace MelraBex.Tests
             page = Post(topic, 1, UserSessionBase.LEVEL_ADMINSTRATOR, "_9SubmitID", "99", "DelRecordId", foreign.ToString());
             Assert.True(page.ProceduresInit(0));
             Assert.NotNull(Row(foreign));
+
+            // where the site checks signatures, a delete submit without the form's signature deletes nothing
+            page = Request(() => new SignedMessagePage { TopicsID = topic }, 1, UserSessionBase.LEVEL_ADMINSTRATOR, "", "_9SubmitID", "99", "DelRecordId", mine.ToString());
+            page.ProceduresInit(0);
+            Assert.NotNull(Row(mine));
+            page = Request(() => new SignedMessagePage { TopicsID = topic }, 1, UserSessionBase.LEVEL_ADMINSTRATOR, "", "_9SubmitID", "99", "DelRecordId", mine.ToString(), "_9Signature", "42");
+            page.m_CurrentUser.m_SubmitSignature = 42;
+            Assert.True(page.ProceduresInit(0));
+            Assert.Null(Row(mine));
+            mine = page.DirectInsert("TopicsMessage", Fields(topic, 31, "mine"));
 
             page = Request(topic, 1, UserSessionBase.LEVEL_ADMINSTRATOR, "Job=Delete&DelRecordId=" + mine);
             Assert.False(page.SubmitMode);
