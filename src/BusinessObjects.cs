@@ -596,7 +596,7 @@ namespace MelraBex
                 objCache.CreateTime = DateTime.Now;
 
                 Utils.WechatActivityLog("WechatTokenCacheBuilder AppId: {0}", objCache.AppId);
-                ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.WECHAT, "WechatTokenCacheBuilder", 0, "WECHAT", "LibraryID: {0}, AppId: {1}, AccessToken: {2}", objCache.ObjectKey, objCache.AppId, objCache.AccessToken);
+                ActiveUserList.m_Application.CreateRuntimeEvent(EVENTCATEGORY.WECHAT, "WechatTokenCacheBuilder", 0, "WECHAT", "LibraryID: {0}, AppId: {1}", objCache.ObjectKey, objCache.AppId);
                 return true;
             }
             catch (Exception e)
