@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.Web.UI;
 
 namespace MelraBex
@@ -251,6 +252,7 @@ namespace MelraBex
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static AspxPageData GetAspxPageData(string name, string PhysicalPath)
         {
             AspxPageData objm = null;
@@ -275,6 +277,7 @@ namespace MelraBex
             return objm;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static AspxPageData GetAspxPageData2(string name, string PhysicalPath)
         {
             AspxPageData objm = null;

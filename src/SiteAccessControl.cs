@@ -276,9 +276,12 @@ namespace MelraBex
 
             try
             {
-                if (CachedObjectList.TryGetValue(absFilePath, out item))
+                lock (CachedObjectList)
                 {
-                    return item;
+                    if (CachedObjectList.TryGetValue(absFilePath, out item))
+                    {
+                        return item;
+                    }
                 }
                 item = ActiveUserList.m_Application.BuildFileCacheItem(absFilePath);
 
@@ -457,12 +460,14 @@ namespace MelraBex
         public static FileCacheItem GetCachedObject(string CacheKey)
         {
             FileCacheItem cachedObject = null;
-            SiteAccessControl.CachedObjectList.TryGetValue(CacheKey, out cachedObject);
+            lock (SiteAccessControl.CachedObjectList)
+                SiteAccessControl.CachedObjectList.TryGetValue(CacheKey, out cachedObject);
             return (cachedObject);
         }
         public static Boolean HasCacheItem(string CacheKey)
         {
-            return SiteAccessControl.CachedObjectList.ContainsKey(CacheKey);
+            lock (SiteAccessControl.CachedObjectList)
+                return SiteAccessControl.CachedObjectList.ContainsKey(CacheKey);
         }
  
         public static void ExpiredCacheItem(string CacheKey)

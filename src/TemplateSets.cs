@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace MelraBex
 {
@@ -35,6 +36,7 @@ namespace MelraBex
             Components = new TemplateInfo();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static TemplateSets GetTemplateInfo(string PhysicalPath)
         {
             TemplateSets stp = null;

@@ -637,7 +637,8 @@ namespace MelraBex {
             theItem.CacheKey = cachekey; 
             try
             {
-               SiteAccessControl.CachedObjectList.Add(cachekey, theItem);
+               lock (SiteAccessControl.CachedObjectList)
+                  SiteAccessControl.CachedObjectList.Add(cachekey, theItem);
             }
             catch
             {
@@ -677,7 +678,8 @@ namespace MelraBex {
             {
                theItem = newFile;
                theItem.CacheKey = cachekey; 
-               SiteAccessControl.CachedObjectList.Add(cachekey, theItem);
+               lock (SiteAccessControl.CachedObjectList)
+                  SiteAccessControl.CachedObjectList.Add(cachekey, theItem);
             }
             else
             {
