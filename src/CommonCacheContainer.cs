@@ -117,7 +117,7 @@ namespace MelraBex
 
             this.LastModifed = DateTime.Now;
             if (LastModifed > BuildTime)
-                CacheStatus = CACHESTATUS.BUILDED;
+                CacheStatus = CACHESTATUS.NEEDREBUILD;
         }
 
         public bool NeedRebuild

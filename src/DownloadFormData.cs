@@ -136,6 +136,8 @@ namespace MelraBex
 
         public override void ReceivedData(byte[] buffer, int readcount, bool first)
         {
+            if (first)
+                storeStream = new MemoryStream();
             storeStream.Write(buffer, 0, readcount);
         }
 

@@ -2331,7 +2331,7 @@ namespace MelraBex
 				}
 				if( theParameterList.Count == 3)
 				{
-					DataOutputFormat = theParameterList[1].ToString();
+					DataOutputFormat = theParameterList[2].ToString();
 				}
 				GetModuleAllRecordsItemData(
 					ThisDataContainer.m_DataList, theParameterList[0].ToString(),

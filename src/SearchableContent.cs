@@ -328,6 +328,7 @@ namespace MelraBex
                     {
                         objResult = new DocumentsObject(docid);
                         _Container.AddByOrder(objResult);
+                        _SortContainer.Add(objResult);
                     }
                 }
                 else if (!TryGetValue(bzobject.RecordID, out objResult))
@@ -338,6 +339,7 @@ namespace MelraBex
                         return null;
                     }
                     _Container.AddByOrder(objResult);
+                    _SortContainer.Add(objResult);
                 }
             }
             objResult.SetCacheData(bzobject);
@@ -377,6 +379,7 @@ namespace MelraBex
                         return objResult;
                     }
                     _Container.AddByOrder(objResult);
+                    _SortContainer.Add(objResult);
                 }
             }
             objResult.SetCacheData(bzobject);

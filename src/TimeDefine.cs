@@ -621,7 +621,7 @@ namespace MelraBex
         public string ToString(string fmt) { return DateTime.ToString(fmt); }
         public static ushort DateTimeToInt(DateTime dt)
         {
-            return (ushort)((dt - SamllDateTime.DATE2000_01_01).TotalDays);
+            return (ushort)Math.Max(0, (dt - SamllDateTime.DATE2000_01_01).TotalDays);
         }
         public static DateTime IntToDateTime(ushort v)
         {

@@ -248,6 +248,26 @@ namespace MelraBex.Tests
             }
         }
 
+        // a page's data set as a site derives it: the module records' items are filled in elsewhere
+        class ItemDataSet : PageDataSet
+        {
+            public string Items;
+            public ItemDataSet() : base(new ProcessHandle((WebPageLib)null), null) { }
+            public override void GetModuleAllRecordsItemData(ModuleDataItemList DataList, string ItemName1, string ItemName2, string formatstr)
+            {
+                Items = ItemName1 + "|" + ItemName2 + "|" + formatstr;
+            }
+        }
+
+        // a chart's ADDDATAITEM takes the output format from its third argument
+        [Fact]
+        public void ChartDataItemTakesItsFormatFromTheThirdArgument()
+        {
+            ItemDataSet data = new ItemDataSet();
+            data.ScriptExecute("var BarChart = CREATEOBJECT(\"BarChart\"); BarChart.ADDDATAITEM(\"Loans\", \"Count\", \"0.0\"); return BarChart");
+            Assert.Equal("Loans|Count|0.0", data.Items);
+        }
+
         // at the default ratio (0.01) a chart under 500 pixels high steps its left ruler by 100 pixels, so no label
         // is drawn on the baseline (120 high, 20 for the bottom labels)
         [Fact]

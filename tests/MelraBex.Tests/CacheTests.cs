@@ -109,6 +109,9 @@ namespace MelraBex.Tests
             cache.Invalidate();
             Assert.Equal("tmpl2", cache.TryGetCacheObject(1002).DataName);
             Assert.Equal(new[] { false, true }, calls);
+            cache.Invalidate();
+            cache.SetLastModifed();         // data changed while the cache waits for its rebuild: it is still rebuilt
+            Assert.Equal("tmpl3", cache.TryGetCacheObject(1002).DataName);
 
             // the site's template cache: the SystemData rows of library 1002, type 101
             int id = Insert("SystemData", "LibraryID", 1002, "DataType", 101, "DataName", "借阅通知");

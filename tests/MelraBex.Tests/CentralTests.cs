@@ -124,7 +124,8 @@ namespace MelraBex.Tests
             Assert.True(ActiveUserList.m_SystemNeedInstall);
             Assert.Null(CSLNFilesDataAccess.GetCSLNFileCache("LOCATION"));
 
-            Assert.Equal(3, new DownloadFormData().GetRemoteFormDataSets("LOCATION", "SELECT * FROM Location WITH(NOLOCK) WHERE LibraryID=1002").Count);
+            DownloadFormData download = new DownloadFormData();
+            Assert.Equal(3, download.GetRemoteFormDataSets("LOCATION", "SELECT * FROM Location WITH(NOLOCK) WHERE LibraryID=1002").Count);
             string file = CSLNFilesDataAccess.GetFileName("LOCATION");
             FormDataSets table = CSLNFilesDataAccess.LoadCSLNFileCache("LOCATION");
             File.Delete(file);
@@ -133,8 +134,8 @@ namespace MelraBex.Tests
             Assert.Equal(1, rows.Count);
             Assert.Equal("期刊阅览室", rows[0].ValueString("Name"));
 
-            // the libraries the locations belong to, numbered from the central table's IDENTITY(1001,1)
-            table = new DownloadFormData().GetRemoteFormDataSets(null, "SELECT RecordID, LibraryName FROM LibraryProfile WITH(NOLOCK)");
+            // the libraries the locations belong to, numbered from the central table's IDENTITY(1001,1), by the same downloader
+            table = download.GetRemoteFormDataSets(null, "SELECT RecordID, LibraryName FROM LibraryProfile WITH(NOLOCK)");
             Assert.Equal("第一分馆", new CacheSQL("SELECT LibraryName FROM LibraryProfile WHERE RecordID=1002").ExecuteQuery(table)[0].ValueString("LibraryName"));
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Threading;
@@ -151,6 +152,19 @@ namespace MelraBex.Tests
             Assert.Equal(31, doc.GroupID);
             Assert.Equal(id, doc.DocRootID);
             Assert.Same(doc, SearchableContent.GlobalDocumentsObject(id));
+        }
+
+        // a document built into a library's content after its documents were loaded is listed with them
+        [Fact]
+        public void DocumentBuiltAfterTheContentWasLoadedIsListed()
+        {
+            SearchableContent content = new SearchableContent(31, null);
+            content.NavigatorSortObjects(doc => true);      // loads the library's documents
+            int id = InsertDocument("Late news", "after the load");
+            content.BuildDocumentsObject(BzObject.GetQueryFirstFormDataRow("SELECT *, 0 as DocId FROM Documents WITH(NOLOCK) WHERE RecordID={0}", id));
+            var listed = new List<int>();
+            content.NavigatorSortObjects(doc => { listed.Add(doc.RecordID); return true; });
+            Assert.Contains(id, listed);
         }
 
         // a cached document is not read again until ReadLoadData; a missing one is not cached, so a row

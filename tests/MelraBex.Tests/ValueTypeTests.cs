@@ -40,6 +40,7 @@ namespace MelraBex.Tests
             Assert.True(week.IsBetween(new DateTime(2024, 3, 10, 15, 30, 0)));
             Assert.False(week.IsBetween(new DateTime(2024, 3, 11)));
             Assert.True(DateRange.ThisSemester.IsBetween(DateTime.Now));
+            Assert.True(new DateRange(new DateTime(1999, 12, 1), new DateTime(2000, 1, 10)).IsBetween(new DateTime(2000, 1, 5)));   // kept from 2000-01-01, the first day it can hold
         }
 
         [Fact]
