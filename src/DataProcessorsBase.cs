@@ -1553,7 +1553,7 @@ namespace MelraBex
             return curP.WorkingSet64;
         }
 
-        private static string MaskConnectionPassword(string connStr)
+        public static string MaskConnectionPassword(string connStr)
         {
             if (string.IsNullOrEmpty(connStr))
                 return connStr;

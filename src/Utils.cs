@@ -598,14 +598,6 @@ namespace MelraBex
             return "='" + HttpUtility.HtmlAttributeEncode(url) + "'>" + HttpUtility.HtmlEncode(link.Groups[2].Value) + "</a>";
         }
 
-        private static readonly Regex RegexPassword = new Regex(@"\b(password|pwd)\s*=[^;]*", RegexOptions.IgnoreCase);
-
-        /// <summary>A connection string as a page shows it: the password is left out.</summary>
-        public static string HidePassword(string connection)
-        {
-            return connection == null ? null : RegexPassword.Replace(connection, "$1=****");
-        }
-
         public static string RemoveFont(string text)
         {
             return Regex.Replace(text, @"</?font[^>]*>", "", RegexOptions.IgnoreCase);

@@ -249,15 +249,15 @@ namespace MelraBex
             result.Append("]<br>");
 
             result.Append("m_CacheImagePath=" + ActiveUserList.m_Application.m_CacheImagePath + "<br>");
-            result.Append("m_ConnectionString=" + Utils.HidePassword(ActiveUserList.m_Application.m_ConnectionString) + "<br>");
-            result.Append("m_DataConnection=" + Utils.HidePassword(ActiveUserList.m_Application.m_DataConnection) + "<br>");
-            result.Append("SecondConnectionString=" + Utils.HidePassword(ActiveUserList.m_Application.GetSecondConnectionString()) + "<br>");
-            result.Append("m_LogDBConnection=" + Utils.HidePassword(ActiveUserList.m_Application.m_LogDBConnection) + "<br>");
-            result.Append("m_MailConnection=" + Utils.HidePassword(ActiveUserList.m_Application.m_MailConnection) + "<br>");
-            result.Append("m_IPDBConnection=" + Utils.HidePassword(ActiveUserList.m_Application.m_IPDBConnection) + "<br>");
-            result.Append("m_AccessLogConnection=" + Utils.HidePassword(ActiveUserList.m_Application.m_AccessLogConnection) + "<br>");
-            result.Append("m_PageLogConnectionString=" + Utils.HidePassword(DataProcessorsBase.m_PageLogConnectionString) + "<br>");
-            result.Append("m_UpdateLogsConnection=" + Utils.HidePassword(DataProcessorsBase.m_UpdateLogsConnection) + "<br>");
+            result.Append("m_ConnectionString=" + DataProcessorsBase.MaskConnectionPassword(ActiveUserList.m_Application.m_ConnectionString) + "<br>");
+            result.Append("m_DataConnection=" + DataProcessorsBase.MaskConnectionPassword(ActiveUserList.m_Application.m_DataConnection) + "<br>");
+            result.Append("SecondConnectionString=" + DataProcessorsBase.MaskConnectionPassword(ActiveUserList.m_Application.GetSecondConnectionString()) + "<br>");
+            result.Append("m_LogDBConnection=" + DataProcessorsBase.MaskConnectionPassword(ActiveUserList.m_Application.m_LogDBConnection) + "<br>");
+            result.Append("m_MailConnection=" + DataProcessorsBase.MaskConnectionPassword(ActiveUserList.m_Application.m_MailConnection) + "<br>");
+            result.Append("m_IPDBConnection=" + DataProcessorsBase.MaskConnectionPassword(ActiveUserList.m_Application.m_IPDBConnection) + "<br>");
+            result.Append("m_AccessLogConnection=" + DataProcessorsBase.MaskConnectionPassword(ActiveUserList.m_Application.m_AccessLogConnection) + "<br>");
+            result.Append("m_PageLogConnectionString=" + DataProcessorsBase.MaskConnectionPassword(DataProcessorsBase.m_PageLogConnectionString) + "<br>");
+            result.Append("m_UpdateLogsConnection=" + DataProcessorsBase.MaskConnectionPassword(DataProcessorsBase.m_UpdateLogsConnection) + "<br>");
             result.Append("SQLUpdateCommnd UnProcessUpdate=" + SQLUpdateCommnd.UnProcessUpdate.ToString() + "<br>");
             result.Append("<br>");
 

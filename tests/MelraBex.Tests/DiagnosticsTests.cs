@@ -174,7 +174,7 @@ namespace MelraBex.Tests
             App.m_MailConnection = "Data Source=db1;User ID=sa;Password=s3cret";
             string info = page.GetCurrentSystemInternalInfo();
             App.m_MailConnection = mail;
-            Assert.Contains("m_MailConnection=Data Source=db1;User ID=sa;Password=****<br>", info);
+            Assert.Contains("m_MailConnection=Data Source=db1;User ID=sa;Password=******<br>", info);
             Assert.DoesNotContain("s3cret", info);
             Assert.Contains(string.Format("REQUESTINFO RequestIndex={0}, OverlapCount={1}<br>", RequestInfo.RequestIndex, RequestInfo.OverlapCount), info);
             Assert.Contains("日志目录=" + logs + "<br>", info);
