@@ -171,7 +171,7 @@ namespace MelraBex
 			var list = new MemoryCacheIndex<K, T>(IndexID);
 			try
 			{
-				if (Count < 2)
+				if (Count < 1)
 					return list;
 
 				Sort(new IndexSortCompare<K, T>(IndexID));

@@ -45,6 +45,7 @@ namespace MelraBex
         {
             get
             {
+                lock (Locker)
                 foreach (var element in this.Container)
                 {
                     if (element.Name == Name)
@@ -60,11 +61,14 @@ namespace MelraBex
             {
                 T compareItem = new T();
                 compareItem.ObjectId = ID;
-                int fndidx = Container.BinarySearch(compareItem, new IDSearchComparer());
-                if (fndidx < 0)
-                    return default(T);
+                lock (Locker)
+                {
+                    int fndidx = Container.BinarySearch(compareItem, new IDSearchComparer());
+                    if (fndidx < 0)
+                        return default(T);
 
-                return Container[fndidx];
+                    return Container[fndidx];
+                }
             }
         }
 

@@ -1068,6 +1068,7 @@ namespace MelraBex
         {
             T item;
             item = default(T);
+            lock (CacheContainer)
             if (CacheContainer.TryGetValue(CacheID, out item))
             {
                 return item;
@@ -1077,6 +1078,7 @@ namespace MelraBex
 
         public bool ContainsKey(int CacheID)
         {
+          lock (CacheContainer)
           return CacheContainer.ContainsKey(CacheID);
         }
 
@@ -1092,6 +1094,7 @@ namespace MelraBex
                     return newcache;
                 }
 
+                lock (CacheContainer)
                 if (CacheContainer.TryGetValue(item.RecordID, out newcache))
                 {
                     return newcache;

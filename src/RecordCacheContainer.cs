@@ -174,12 +174,12 @@ namespace MelraBex
         {
             try
             {
-                List<T> cache = ObjList.Values.ToList();
-                cache.Sort(comparison);
+                List<KeyValuePair<int, T>> cache = ObjList.ToList();
+                cache.Sort((objA, objB) => comparison(objA.Value, objB.Value));
                 ObjList.Clear();
                 foreach (var obj in cache)
                 {
-                    ObjList.Add(obj.m_RecordID, obj);
+                    ObjList.Add(obj.Key, obj.Value);
                 }
             }
             catch (Exception ex)

@@ -280,6 +280,22 @@ namespace MelraBex.Tests
             index.UpdateItem(new Word("historian"), new Book(6));
             Assert.Equal(new[] { 6 }, IDs(index.GetObjectList(new Word("historian"))));
             Assert.Equal(new[] { 3, 6 }, IDs(index.GetObjectList(new Word("histor"), INDEXMATCHTYPE.STARTMATCH)));
+
+            var single = new MemoryCacheIndex<Word, Book>(1);      // one entry survives its deduction
+            single.AddItem(new Word("novel"), new Book(8));
+            Assert.Equal(new[] { 8 }, IDs(single.GetSortAndDeduce().GetObjectList(new Word("novel"))));
+        }
+
+        // a record cache sorted by its values keeps each entry under its key, also one whose record id was never set
+        [Fact]
+        public void RecordCacheSortKeepsEachEntryUnderItsKey()
+        {
+            var cache = new RecordCacheContainer<Favorite>();
+            cache.BuildCache(5, f => { f.m_Name = "b"; return true; });
+            cache.BuildCache(2, f => { f.m_Name = "a"; return true; });
+            cache.Sort((x, y) => string.CompareOrdinal(x.m_Name, y.m_Name));
+            Assert.Equal(new[] { "a", "b" }, cache.Values.Select(f => f.m_Name));
+            Assert.Equal("b", cache[5].m_Name);
         }
 
         // the membership sets and their AND / XOR / OR over SerialObjectList
