@@ -163,8 +163,8 @@ namespace MelraBex
                 g.Dispose();
                 temBitmap.Dispose();
             }
-            catch (System.Exception ex)
-            { }
+            catch (System.Exception)
+            { throw; }
         }
 
         private Color GetNewColor2(Color oldColor, int add)

@@ -39,7 +39,7 @@ namespace MelraBex
                 m_Dictionary.Add("卷期", "volume");
                 m_Dictionary.Add("今年借阅数", "ytd");
                 m_Dictionary.Add("本月借阅数", "mtd");
-                m_Dictionary.Add("上月借阅数", "lastyear");
+                m_Dictionary.Add("上月借阅数", "lastmonth");
                 m_Dictionary.Add("排架号", "cellcode");
                 m_Dictionary.Add("复本数", "copies");
                 m_Dictionary.Add("不外借数", "HiddenCnt");

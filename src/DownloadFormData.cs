@@ -159,51 +159,51 @@ namespace MelraBex
             {
 
                 if (dateend.Year < 2000)
-                    query = string.Format("SELECT * from {0} with(nolock) where Updated>='{1}'", "Bibliographics", lastupdate);
+                    query = string.Format("SELECT * from {0} with(nolock) where Updated>='{1:s}'", "Bibliographics", lastupdate);
                 else
-                    query = string.Format("SELECT * from {0} with(nolock) where Updated>='{1}' and Updated<='{2}'", "Bibliographics", lastupdate, dateend);
+                    query = string.Format("SELECT * from {0} with(nolock) where Updated>='{1:s}' and Updated<='{2:s}'", "Bibliographics", lastupdate, dateend);
             }
             else if (table == "Location" || table == "Department" || table == "PatronCheckin" || table == "History" || table == "FlowRecords" || table == "SerialsReceiving" || table == "ShelfLabels" || table == "RfidReferring" || table == "WechatReferring")
             {
                 if (dateend.Year < 2000)
-                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1}'", table, lastupdate);
+                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1:s}'", table, lastupdate);
                 else
-                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1}' and CreateTime<='{2}'", table, lastupdate, dateend);
+                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1:s}' and CreateTime<='{2:s}'", table, lastupdate, dateend);
             }
             else if (table == "LibraryProfile")
             {
                 if (dateend.Year < 2000)
-                    query = string.Format("SELECT * from {0} with(nolock) where Updated>='{1}'", "LibraryProfile", lastupdate);
+                    query = string.Format("SELECT * from {0} with(nolock) where Updated>='{1:s}'", "LibraryProfile", lastupdate);
                 else
-                    query = string.Format("SELECT * from {0} with(nolock) where Updated>='{1}' and Updated<='{2}'", "LibraryProfile", lastupdate, dateend);
+                    query = string.Format("SELECT * from {0} with(nolock) where Updated>='{1:s}' and Updated<='{2:s}'", "LibraryProfile", lastupdate, dateend);
             }
             else if (table == "Circulation")
             {
                 if (dateend.Year < 2000)
-                    query = string.Format("SELECT * from {0} with(nolock) where Checkouttime>='{1}' or Checkintime>'{1}'", "Circulation", lastupdate);
+                    query = string.Format("SELECT * from {0} with(nolock) where Checkouttime>='{1:s}' or Checkintime>'{1:s}'", "Circulation", lastupdate);
                 else
-                    query = string.Format("SELECT * from {0} with(nolock) where (Checkouttime>='{1}' and Checkouttime<='{2}') or (Checkintime>'{1}' and Checkintime<='{2}')", "Circulation", lastupdate, dateend);
+                    query = string.Format("SELECT * from {0} with(nolock) where (Checkouttime>='{1:s}' and Checkouttime<='{2:s}') or (Checkintime>'{1:s}' and Checkintime<='{2:s}')", "Circulation", lastupdate, dateend);
             }
             else if (table == "ImagesLibrary")
             {
                 if (dateend.Year < 2000)
-                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1}'", "ImagesLibrary", lastupdate);
+                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1:s}'", "ImagesLibrary", lastupdate);
                 else
-                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1}' and CreateTime<='{2}'", "ImagesLibrary", lastupdate, dateend);
+                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1:s}' and CreateTime<='{2:s}'", "ImagesLibrary", lastupdate, dateend);
             }
             else if (table == "Images")
             {
                 if (dateend.Year < 2000)
-                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1}'", "Images", lastupdate);
+                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1:s}'", "Images", lastupdate);
                 else
-                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1}' and CreateTime<='{2}'", "Images", lastupdate, dateend);
+                    query = string.Format("SELECT * from {0} with(nolock) where CreateTime>='{1:s}' and CreateTime<='{2:s}'", "Images", lastupdate, dateend);
             }
             else
             {
                 if (dateend.Year < 2000)
-                    query = string.Format("SELECT * from {0} with(nolock) where lastupdate>='{1}'", table, lastupdate);
+                    query = string.Format("SELECT * from {0} with(nolock) where lastupdate>='{1:s}'", table, lastupdate);
                 else
-                    query = string.Format("SELECT * from {0} with(nolock) where lastupdate>='{1}' and lastupdate<='{2}'", table, lastupdate, dateend);
+                    query = string.Format("SELECT * from {0} with(nolock) where lastupdate>='{1:s}' and lastupdate<='{2:s}'", table, lastupdate, dateend);
             }
             return query;
         }

@@ -826,13 +826,13 @@ namespace MelraBex
 								{
 									int ax = objA.IntValue(Col.Index);
 									int bx = objB.IntValue(Col.Index);
-									col = ax - bx;
+									col = ax.CompareTo(bx);
 								}
 								else if (Col.Type == FormDataType.__MONEY)
 								{
 									int ax = (int)(new Decimal(100) * objA.DecimalValue(Col.Index));
 									int bx = (int)(new Decimal(100) * objB.DecimalValue(Col.Index));
-									col = ax - bx;
+									col = ax.CompareTo(bx);
 								}
 								else if (Col.Type == FormDataType.__DATETIME)
 								{
@@ -847,7 +847,7 @@ namespace MelraBex
 									col = ax.CompareTo(bx);
 								}
 								if (col != 0)
-									return col;
+									return item.Desc ? -col : col;
 							}
 						}
 						return col;

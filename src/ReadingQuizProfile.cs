@@ -520,6 +520,8 @@ namespace MelraBex
                 this.Questions.RemoveAt(IndexId - 1);
             if (this.Answer == IndexId)
                 this.Answer = -1;
+            else if (this.Answer > IndexId && IndexId > 0)
+                this.Answer--;
         }
 
         public void UpdateOption(int IndexId, String Title, bool IsAnswer)

@@ -520,6 +520,7 @@ namespace MelraBex
             return ReportRS.QueryDateTimeValue(objColumnDefine.DataField);
           return ReportRS.QueryStringValue(objColumnDefine.DataField);
         }
+        return ReportRS.QueryIntValue(objColumnDefine.DataField);
       }
       catch (Exception ex)
       {

@@ -149,7 +149,7 @@ namespace MelraBex
         {
             m_PageContentsList.CheckCache();
             int objcount = 0;
-            int endpos = total == 0 ? 0 : (_SortContainer.Count - 1 - start - total);
+            int endpos = total == 0 ? 0 : (_SortContainer.Count - start - total);
             try
             {
                 if (endpos < 0)

@@ -19,6 +19,8 @@ namespace MelraBex
             List<string> pairWords2 = WordLetterPairs(str2.ToUpper());
             int intersection = 0;
             int union = pairWords1.Count + pairWords2.Count;
+            if (union == 0)
+                return str1.ToUpper() == str2.ToUpper() ? 1 : 0;
             for (int i = 0; i < pairWords1.Count; i++)
             {
                 for (int j = 0; j < pairWords2.Count; j++)

@@ -273,8 +273,9 @@ namespace MelraBex
                     CreateImageThumbnail(myBitmap, thumbnailname, 120, 0);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                DataProcessorsBase.DumpError(e, OutFileName);
             }
         }
         public virtual string GetTargetImage()

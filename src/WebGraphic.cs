@@ -173,6 +173,8 @@ namespace MelraBex
             m_List = new ElementList();
             if (colorindex >= 0 && colorindex < m_ColorSet.Length)
                 m_ColorIndex = colorindex;
+            else if (m_ColorIndex < 0 || m_ColorIndex >= m_ColorSet.Length)
+                m_ColorIndex = 0;
             m_LineColor = m_ColorSet[m_ColorIndex++];
         }
 

@@ -63,6 +63,7 @@ namespace MelraBex {
                 sbQueryString.Append(" ORDER BY RecordID DESC");
                 rs.OpenQuery(sbQueryString.ToString(),Offset);
                 if (rs.EOF && ParentItemID==0) {
+                    rs.CloseQuery();
                     return 0;
                 }
 
@@ -259,6 +260,7 @@ namespace MelraBex {
 
                 rs.OpenQuery(sbQueryString.ToString(),0);
                 if (rs.EOF && ParentItemID==0) {
+                    rs.CloseQuery();
                     return 0;
                 }
                 SelectionHTML.Append("<table border=\"0\" width=\"100%\" cellspacing=\"0\" cellpadding=\"0\">\n");

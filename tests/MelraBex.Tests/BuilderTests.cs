@@ -246,6 +246,13 @@ namespace MelraBex.Tests
                     }
                 }
             }
+
+            // a new line after SETDRAWCOLOR starts again at the palette's first colour
+            DataContainer lines = (DataContainer)new PageDataSet(new ProcessHandle((WebPageLib)null), null).ScriptExecute(
+                "var LineChart = CREATEOBJECT(\"LineChart\"); LineChart.Width = 200; LineChart.Height = 120; LineChart.Ratio = 2; LineChart.SETDRAWCOLOR(\"00FF00\"); " +
+                "LineChart.ADDDATA(\"Jan\", 12); LineChart.ADDDATA(\"Feb\", 30); LineChart.STARTNEWCHART(); LineChart.ADDDATA(\"Jan\", 30); LineChart.ADDDATA(\"Feb\", 5); return LineChart");
+            using (Bitmap image = new Bitmap(new MemoryStream(new WebGraphicObject(lines).GetImageBytes())))
+                Assert.True(Count(image, red) > 20 && Count(image, green) > 20);
         }
 
         // a page's data set as a site derives it: the module records' items are filled in elsewhere
@@ -302,6 +309,8 @@ namespace MelraBex.Tests
                 Assert.True(Count(image, c => c.B > 120 && c.R < 60 && c.G < 60) > 300 * 30);   // the background colour
                 Assert.True(Count(image, c => c.R > 180 && c.G > 180 && c.B < 100) > 50);       // text in the font colour
             }
+            banner.m_BkName = Path.Combine(Path.GetTempPath(), "melrabex-no-background.jpg");     // a missing background is an error
+            Assert.ThrowsAny<Exception>(() => banner.ComposerImage(null, new MemoryStream()));
 
             string file = Path.GetTempFileName();
             new BackgroundImage(40, 100, Color.FromArgb(200, 0, 0)).ComposerImage(file);

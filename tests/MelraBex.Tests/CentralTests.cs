@@ -1,10 +1,13 @@
 using System;
 using System.Configuration;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Linq;
 using System.Text;
+using System.Threading;
 using MelraBex;
 using Xunit;
 
@@ -133,10 +136,24 @@ namespace MelraBex.Tests
             FormDataSets rows = new CacheSQL("SELECT TOP 1 Name FROM Location WHERE Shelves>=8 ORDER BY Shelves DESC").ExecuteQuery(table);
             Assert.Equal(1, rows.Count);
             Assert.Equal("期刊阅览室", rows[0].ValueString("Name"));
+            rows = new CacheSQL("SELECT Name FROM Location WHERE LibraryID=1002 ORDER BY Shelves DESC, Name").ExecuteQuery(table);
+            Assert.Equal(new[] { "期刊阅览室", "少儿阅览室", "总服务台" }, rows.Select(row => row.ValueString("Name")));
 
             // the libraries the locations belong to, numbered from the central table's IDENTITY(1001,1), by the same downloader
             table = download.GetRemoteFormDataSets(null, "SELECT RecordID, LibraryName FROM LibraryProfile WITH(NOLOCK)");
             Assert.Equal("第一分馆", new CacheSQL("SELECT LibraryName FROM LibraryProfile WHERE RecordID=1002").ExecuteQuery(table)[0].ValueString("LibraryName"));
+
+            // the rows changed since a date, asked for under a day-first culture
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+                Assert.Equal(1, download.GetSynchronizationData("Location", new DateTime(2024, 2, 13), DateTime.MinValue).Total);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         // the library SystemID lookup, built on the central server from its LibraryProfile

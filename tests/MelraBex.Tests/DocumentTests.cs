@@ -165,6 +165,10 @@ namespace MelraBex.Tests
             var listed = new List<int>();
             content.NavigatorSortObjects(doc => { listed.Add(doc.RecordID); return true; });
             Assert.Contains(id, listed);
+
+            int next = InsertDocument("Later news", "after the load");     // a page of one holds one document
+            content.BuildDocumentsObject(BzObject.GetQueryFirstFormDataRow("SELECT *, 0 as DocId FROM Documents WITH(NOLOCK) WHERE RecordID={0}", next));
+            Assert.Equal(1, content.NavigatorSortObjects(0, 1, doc => true));
         }
 
         // a cached document is not read again until ReadLoadData; a missing one is not cached, so a row

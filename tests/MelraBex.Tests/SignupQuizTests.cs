@@ -421,6 +421,9 @@ namespace MelraBex.Tests
             Assert.Equal("green", again.GetAnswer());
             again.RemoveOption(2);
             Assert.Equal(-1, again.Answer);
+            again.UpdateOption(0, "blue", true);
+            again.RemoveOption(1);                                  // an option before the answer goes
+            Assert.Equal("blue", again.GetAnswer());
             Assert.Equal(1, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM QuizTemplates WHERE QuizSubjectID=9077"));
         }
 

@@ -129,6 +129,7 @@ namespace MelraBex.Tests
                 Assert.Equal("借书证", bz.ValueString("StateKey"));
                 Assert.Equal("O'Neil", bz.ValueString("StateData"));
                 Assert.Equal(saved, bz.ValueDateTime("SaveTime"));
+                Assert.Equal(second, new ReportDataGridCache(7).BuildColumnText(bz, new ColumnDefine { DataField = "RecordID", m_Type = FormDataType.__INT }));
                 bz.MoveNext();
                 Assert.True(bz.EOF);
                 bz.CloseQuery();

@@ -110,6 +110,14 @@ namespace MelraBex.Tests
             html = new PageItemBuiler(null);
             pairs.Rendering(html, 1, template, null);
             Assert.Equal("<li class=\"x\">Hello-Ann</li>\n<p></p>", html.ToString());
+
+            // a Chinese label names its column: 上月借阅数 is last month's loans
+            FormDataList loans = new FormDataList("doc");
+            loans.AddItem("lastyear", 40);
+            loans.AddItem("lastmonth", 3);
+            html = new PageItemBuiler(null);
+            loans.Rendering(html, null, null, TemplateSets.FromText("{上月借阅数}"), null, null);
+            Assert.Equal("3", html.ToString());
         }
 
         [Fact]

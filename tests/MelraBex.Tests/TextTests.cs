@@ -15,6 +15,16 @@ namespace MelraBex.Tests
             Assert.Equal(100, distance.LevenshteinDistancePercent("MelraBex", "MelraBex"));
         }
 
+        // the letter-pair coefficient; words without a letter pair are the same or not
+        [Fact]
+        public void LetterPairSimilarity()
+        {
+            SimilarityTool tool = new SimilarityTool();
+            Assert.Equal(0.8, tool.CompareStrings("Healed", "sealed"));
+            Assert.Equal(1, tool.CompareStrings("a", "A"));
+            Assert.Equal(0, tool.CompareStrings("a", "b"));
+        }
+
         [Fact]
         public void KeywordListIsSortedWithoutDuplicates()
         {
