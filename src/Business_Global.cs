@@ -414,7 +414,7 @@ namespace MelraBex
             {
                 try
                 {
-                    System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(mailfrom, mailto);
+                    System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage(string.IsNullOrEmpty(mailfrom) ? "donotreply@mailhost.example" : mailfrom, mailto);
                     if (mailcc != null)
                     {
                         message.CC.Add(mailcc);

@@ -237,6 +237,7 @@ namespace MelraBex
             }
             catch (Exception ex)
             {
+                CacheStatus = CACHESTATUS.NEEDREBUILD;
             }
         }
 
@@ -294,6 +295,7 @@ namespace MelraBex
             }
             catch (Exception ex)
             {
+                CacheStatus = CACHESTATUS.NEEDREBUILD;
             }
         }
 
@@ -407,8 +409,10 @@ namespace MelraBex
         {
             var count = 0;
 
-            foreach (var Item in Values)
+            foreach (var Item in Values.Skip(start))
             {
+                if (total > 0 && count >= total)
+                    break;
                 count += 1;
 
                 try

@@ -95,7 +95,9 @@ namespace MelraBex
                 /// We do not want any request thread to wait for the reconstruction of cache.
                 /// So the countdown expiring time is 10 minutes, we rebuild the all cache holders
                 /// with long countdown expire time.
-                foreach (CacheHolder<TKey, T> objExpirable in Container.Values.ToList())
+                CacheHolder<TKey, T>[] holders;
+                lock (Container) holders = Container.Values.ToArray();
+                foreach (CacheHolder<TKey, T> objExpirable in holders)
                 {
                     if (objExpirable.ReadCount > 0 && objExpirable.ExpireTime < ReferenceTime)
                     {
@@ -341,7 +343,9 @@ namespace MelraBex
             {
                 if (key == null) return default(T);
                 CacheHolder<TKey, T> objExpirable = null;
-                if (Container.TryGetValue(key, out objExpirable) == false)
+                bool found;
+                lock (Container) found = Container.TryGetValue(key, out objExpirable);
+                if (found == false)
                 {
                     T init = new T();
                     PerformanceTimer tm = new PerformanceTimer();
@@ -387,9 +391,15 @@ namespace MelraBex
                     DataProcessorsBase.RuntimeDebugInfo(
                         "Expirable.CacheData is null, key:{0}", objExpirable.CacheKey.ToString());
 
-                    objExpirable.CacheData = new T();
+                    T previous = objExpirable.CacheData;
+                    T init = new T();
+                    init.ObjectKey = key;
+                    init.CacheInit(key);
+                    objExpirable.CacheData = init;
                     if (BuildCache(objExpirable, callback) == false)
                     {
+                        if (objExpirable.CacheData != null)
+                            objExpirable.CacheData = previous;
                         return default(T);
                     }
                 }

@@ -790,8 +790,8 @@ namespace MelraBex
 			FormData col = this[name];
 			if (col == null)
 			{
-				AddItem(name, Value);
-				return Value;
+				AddItem(name, -Value);
+				return -Value;
 			}
 
 			Value = col.ToInteger - Value;
@@ -818,8 +818,8 @@ namespace MelraBex
 			FormData col = this[name];
 			if (col == null)
 			{
-				AddItem(name, Value);
-				return Value;
+				AddItem(name, -Value);
+				return -Value;
 			}
 
 			Value = col.ToDouble - Value;
@@ -1848,7 +1848,7 @@ namespace MelraBex
 				}
 				else if (typename == "SYSTEM.INT64")
 				{
-					fx = new FormData(theKey, FormDataType.__INT, (object)Convert.ToUInt64(temobj));
+					fx = new FormData(theKey, FormDataType.__INT, (object)Convert.ToInt64(temobj));
 				}
 				else if (typename == "SYSTEM.UINT64")
 				{

@@ -599,7 +599,7 @@ namespace MelraBex
                     if (m_Base.m_MasterID > 0)
                     {
                         selsql = "SELECT M.*, S.Text as LocalTitle FROM XMLSchema M JOIN " +
-                            "XMLSchema S ON (S.MasterID=M.recordID) WHERE S.ModuleID=" + m_ModuleID.ToString() + 
+                            "XMLSchema S ON (S.MasterID=M.recordID) WHERE S.ModuleID=" + m_RecordID.ToString() + 
                             " AND S.SchemaID=" + m_SchemaID.ToString() + " ORDER BY M.Sequence";
                     }
                     else

@@ -260,6 +260,8 @@ namespace MelraBex
         public void Append(T value)
         {
             Container.Add(value);
+            if (ObjecIndex != null && !ObjecIndex.ContainsKey(value.Key.ToLower()))
+                ObjecIndex.Add(value.Key.ToLower(), Container.Count - 1);
         }
 
         public int Add(T value)

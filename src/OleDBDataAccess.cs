@@ -236,9 +236,9 @@ namespace MelraBex
 			{
 				// update binary column
 				OleDbCommand updateCommand = new OleDbCommand();
-				updateCommand.CommandText = "UPDATE " + tablename + " SET " + columnname + "=@" + columnname + " WHERE recordid=" + recordid.ToString();
+				updateCommand.CommandText = "UPDATE " + tablename + " SET " + columnname + "=? WHERE recordid=" + recordid.ToString();
 				updateCommand.Connection = sqlconnection;
-				updateCommand.Parameters.Add(new OleDbParameter("@" + columnname, OleDbType.VarBinary, 2000, columnname));
+				updateCommand.Parameters.Add(new OleDbParameter("@" + columnname, OleDbType.VarBinary, binarydata.Length, columnname));
 				adapter.UpdateCommand = updateCommand;
 
 				t_DataTable.Rows[0][columnname] = binarydata;

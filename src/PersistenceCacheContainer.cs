@@ -224,6 +224,8 @@ namespace MelraBex
             }
             catch (Exception ex)
             {
+                DataProcessorsBase.DumpError(ex);
+                CacheStatus = CACHESTATUS.NEEDREBUILD;
             }
         }
 
@@ -251,6 +253,8 @@ namespace MelraBex
             }
             catch (Exception ex)
             {
+                DataProcessorsBase.DumpError(ex);
+                CacheStatus = CACHESTATUS.NEEDREBUILD;
             }
         }
 
@@ -275,6 +279,8 @@ namespace MelraBex
             }
             catch (Exception ex)
             {
+                DataProcessorsBase.DumpError(ex);
+                CacheStatus = CACHESTATUS.NEEDREBUILD;
             }
         }
 
@@ -372,8 +378,10 @@ namespace MelraBex
         public int NavigatorObjects(int start, int total, Predicate<T> callback)
         {
             int index = 0;
-            foreach (var obj in Values)
+            foreach (var obj in Values.Skip(start))
             {
+                if (total > 0 && index >= total)
+                    break;
                 index++;
                 try
                 {
@@ -391,6 +399,7 @@ namespace MelraBex
         public T BuildCache(int key, Predicate<T> callback)
         {
             T value;
+            lock (ObjList)
             if (ObjList.TryGetValue(key, out value) == false)
             {
                 value = new T();

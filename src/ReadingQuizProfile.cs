@@ -305,7 +305,7 @@ namespace MelraBex
             template.SubmitedBy = UserId;
             template.SaveTemplate();
             this.UpdateCache();
-            return true;
+            return template.TemplateId > 0;
         }
     }
 
@@ -389,6 +389,7 @@ namespace MelraBex
             try
             {
                 this.Answer = -1;
+                this.Questions = new List<QuizQuestions>();
                 string sql = string.Format("SELECT * FROM QuizTemplates WITH(NOLOCK) WHERE RecordID={0}", templateid);
                 using (BzObject bzdb = new BzObject())
                 {

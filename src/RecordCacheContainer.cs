@@ -236,8 +236,10 @@ namespace MelraBex
         public int NavigatorObjects(int start, int total, Predicate<T> callback)
         {
              int index = 0;
-            foreach (var obj in Values)
+            foreach (var obj in Values.Skip(start))
             {
+                if (total > 0 && index >= total)
+                    break;
                 index++;
                 try
                 {
@@ -255,6 +257,7 @@ namespace MelraBex
         public T BuildCache(int key, Predicate<T> callback)
         {
             T value;
+            lock (ObjList)
             if (ObjList.TryGetValue(key, out value) == false)
             {
                  value = new T();

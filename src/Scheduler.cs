@@ -44,6 +44,7 @@ namespace MelraBex
             try
             {
                 _backgriundThread = new Thread(ScheduleProcessor);
+                _backgriundThread.IsBackground = true;
                 _backgriundThread.Start();
             }
             catch (Exception)

@@ -695,7 +695,7 @@ namespace MelraBex
 		{
 			string m_PageURL;
 
-			BzObject odbRecordSet;
+			BzObject odbRecordSet = null;
 			System.Text.StringBuilder QueryBuilder;
 			string QueryCondition;
 
@@ -798,6 +798,7 @@ namespace MelraBex
 
 				if( odbRecordSet.EOF && ParentItemID == 0)
 				{
+					odbRecordSet.CloseQuery();
 					return 0;
 				}
 				else
@@ -934,6 +935,8 @@ namespace MelraBex
 			}
 			catch( System.Exception e)
 			{
+				if( odbRecordSet != null)
+					odbRecordSet.CloseQuery();
 				DumpError(e, "ShowWGMSRecordSelection");	
 				DataProcessorsBase.PrintError("ShowWGMSRecordSelection",
 						m_CurrentUser.m_IPAddress,

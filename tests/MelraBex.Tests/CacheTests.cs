@@ -92,6 +92,34 @@ namespace MelraBex.Tests
             cache.GetCacheObject("p", USECACHE.NORMAL, page => { page.ContentData = "old"; return true; });
             cache.SetCacheExpired("p");
             Assert.Null(cache.GetCacheObject("p", USECACHE.NORMAL, page => throw new InvalidOperationException()));
+            Assert.Null(cache.GetCacheObject("p", USECACHE.REBUILD, page => false));     // a refused rebuild keeps the data
+            Assert.Equal("old", cache.TryGetCacheObject("p").ContentData);
+        }
+
+        // a build that throws is tried again at the next read, after a lazy check and after a Rebuild
+        [Fact]
+        public void CacheBuildThatThrowsIsTriedAgain()
+        {
+            int tries = 0;
+            var common = new CommonCacheContainer<int, IDNames<string>>(false, (c, rebuild) =>
+            {
+                if (++tries == 1) throw new InvalidOperationException();
+                c.Add(1, new IDNames<string>("built", 1, null));
+            });
+            Assert.Null(common.TryGetCacheObject(1));
+            Assert.Equal("built", common.TryGetCacheObject(1).DataName);
+
+            NameCacheContainer<Favorite> names = null;
+            names = new NameCacheContainer<Favorite>(rebuild =>
+            {
+                if (++tries % 2 == 1) throw new InvalidOperationException();
+                names.BuildCache(3, f => { f.m_Name = "c"; return true; });
+            });
+            Assert.Null(names[3]);
+            Assert.Equal("c", names[3].m_Name);
+            names.Rebuild();
+            Assert.Equal(0, names.Count);
+            Assert.Equal("c", names[3].m_Name);
         }
 
         // the template cache: built on first use, rebuilt with rebuild=true after Invalidate
@@ -286,7 +314,8 @@ namespace MelraBex.Tests
             Assert.Equal(new[] { 8 }, IDs(single.GetSortAndDeduce().GetObjectList(new Word("novel"))));
         }
 
-        // a record cache sorted by its values keeps each entry under its key, also one whose record id was never set
+        // a record cache sorted by its values keeps each entry under its key, also one whose record id was never set;
+        // a page of it starts at its offset and holds its count
         [Fact]
         public void RecordCacheSortKeepsEachEntryUnderItsKey()
         {
@@ -296,6 +325,9 @@ namespace MelraBex.Tests
             cache.Sort((x, y) => string.CompareOrdinal(x.m_Name, y.m_Name));
             Assert.Equal(new[] { "a", "b" }, cache.Values.Select(f => f.m_Name));
             Assert.Equal("b", cache[5].m_Name);
+            var page = new List<string>();
+            Assert.Equal(1, cache.NavigatorObjects(1, 1, f => { page.Add(f.m_Name); return true; }));
+            Assert.Equal(new[] { "b" }, page);
         }
 
         // the membership sets and their AND / XOR / OR over SerialObjectList
@@ -470,6 +502,18 @@ namespace MelraBex.Tests
             list.DelItem("Field0");
             Assert.Equal(11, list.ValueInt("field11"));
             Assert.False(list.ItemExist("Field0"));
+            list.Append(new FormData("Extra", FormDataType.__INT, (object)7));      // an appended item is indexed too
+            Assert.Equal(7, list.ValueInt("extra"));
+        }
+
+        // a negative 64-bit value and a subtraction from a missing item keep their sign
+        [Fact]
+        public void FormDataListValuesKeepTheirSign()
+        {
+            Assert.Equal(-5, FormDataList.CreateItem("n", (object)-5L).ToInteger);
+            var list = new FormDataList();
+            Assert.Equal(-3, list.SubtractValue("stock", 3));
+            Assert.Equal(-3, list.ValueInt("stock"));
         }
 
         // a module's list columns from its ListCollection setting, "<ctrl .../>script as title"
@@ -482,6 +526,21 @@ namespace MelraBex.Tests
             module.SetModuleData(row, 0);
             ListItemDefine column = module.m_ListCollectionObject[0];
             Assert.Equal(new[] { "LastName", "Family", "80" }, new[] { column.m_ScriptText, column.m_Title, column.m_Width });
+        }
+
+        // a module with a master loads the master's controls that its own XMLSchema rows point at
+        [Fact]
+        public void ModuleWithAMasterLoadsTheControlsItsRowsPointAt()
+        {
+            int master = Insert("XMLSchema", "SchemaID", 7301, "ModuleID", 930, "Sequence", 1, "Name", "title", "Text", "Title");
+            Insert("XMLSchema", "SchemaID", 7301, "ModuleID", 931, "MasterID", master, "Text", "题名");
+            var row = new BzObject(new ProcessHandle(null, "server=127.0.0.1;database=WebSrv"));
+            row.AddItem("Name", "local");
+            row.AddItem("RecordID", 931);
+            row.AddItem("MasterID", 930);
+            var module = new GMSModule("", 7301);
+            module.SetModuleData(row, 0);
+            Assert.Equal(master, Assert.Single(module.AllValues).m_RecordID);
         }
 
         [Fact]

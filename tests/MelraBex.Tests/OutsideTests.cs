@@ -197,6 +197,10 @@ namespace MelraBex.Tests
             Assert.Contains("Comments for <b>" + App.m_AppTitle + "</b>", body);
             Assert.Contains("From: Li Wei<br>", body);
             Assert.EndsWith("The reading room closes too early &lt;b&gt;again&lt;/b&gt;.</body></html>", body);
+
+            page.m_QueryRS.AddItem("EmailFrom", "");      // a form without a sender: the mail goes from the default sender
+            page.SendFeedBackMail();
+            Assert.Contains(Directory.GetFiles(Path.Combine(Outside.Data, "mail")), f => File.ReadAllText(f).Contains("donotreply@mailhost.example"));
         }
     }
 }

@@ -360,6 +360,16 @@ namespace MelraBex.Tests
             Assert.Equal(answers, quiz.QuizList.Select(a => loaded.GetQuizAnswer(a.TemplateId).Answer));
             Assert.True(loaded.QuizList.All(a => a.TimeSpan >= 4));
             Assert.Equal(1, loaded.GetQuizResult().Passed);
+
+            ActiveUserList.SYSFLAG_LOCKSYSTEMUPDATE = true;     // a locked system saves no question and says so
+            try
+            {
+                Assert.False(book.SaveQuizTemplate(0, "Why?", 0, 9));
+            }
+            finally
+            {
+                ActiveUserList.SYSFLAG_LOCKSYSTEMUPDATE = false;
+            }
         }
 
         // pages without a question and function pages are skipped; only approved questions are drawn; pass mark
@@ -425,6 +435,10 @@ namespace MelraBex.Tests
             again.RemoveOption(1);                                  // an option before the answer goes
             Assert.Equal("blue", again.GetAnswer());
             Assert.Equal(1, BzObject.SQLGetIntValue("SELECT COUNT(*) FROM QuizTemplates WHERE QuizSubjectID=9077"));
+
+            QuizTemplate missing = new QuizTemplate(int.MaxValue);     // no such row: an empty question takes options
+            missing.UpdateOption(0, "yes", true);
+            Assert.Equal("yes", missing.GetAnswer());
         }
 
         // each quiz keeps its own result for the user, also for quizzes without a book
