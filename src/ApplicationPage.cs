@@ -431,7 +431,7 @@ namespace MelraBex
             string rstdata;
             char[] pchar = pdel.ToCharArray();
             int ks = this.m_ScriptText.IndexOfAny(pchar, this.m_ScanIndex);
-            if (ks > m_ScanIndex)
+            if (ks >= m_ScanIndex)
             {
                 rstdata = this.m_ScriptText.Substring(this.m_ScanIndex, ks - m_ScanIndex);
                 this.m_ScanIndex = ks;

@@ -49,7 +49,7 @@ namespace MelraBex
             get
             {
                 CheckCache();
-                return Container.Values.ToList();
+                lock (Container) return Container.Values.ToList();
             }
         }
 
@@ -59,7 +59,7 @@ namespace MelraBex
             {
                 CheckCache();
                 var objList = new CommonCacheList<T>(有效期);
-                objList.AddRange(Container.Values.ToList());
+                lock (Container) objList.AddRange(Container.Values.ToList());
                 return objList;
             }
         }
@@ -68,7 +68,7 @@ namespace MelraBex
         {
             get
             {
-                return Container.Keys.ToList();
+                lock (Container) return Container.Keys.ToList();
             }
         }
         #endregion
@@ -176,7 +176,7 @@ namespace MelraBex
         public bool CacheExists(TKey key)
         {
             CheckCache();
-            return Container.ContainsKey(key);
+            lock (Container) return Container.ContainsKey(key);
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace MelraBex
 
             try
             {
-                Container.Clear();
+                lock (Container) Container.Clear();
 
                 if (AsyncBuild)
                 {
@@ -304,7 +304,7 @@ namespace MelraBex
             get
             {
                 CheckCache();
-                return Container.Values.ToList();
+                lock (Container) return Container.Values.ToList();
             }
         }
 
@@ -318,7 +318,7 @@ namespace MelraBex
         public bool TryGetValue(TKey key, out T value)
         {
             CheckCache();
-            return Container.TryGetValue(key, out value);
+            lock (Container) return Container.TryGetValue(key, out value);
         }
 
         public T TryGetCacheObject(TKey key)
@@ -328,8 +328,9 @@ namespace MelraBex
                 return default(T);
 
             T item;
-            if (Container.TryGetValue(key, out item))
-                return item;
+            lock (Container)
+                if (Container.TryGetValue(key, out item))
+                    return item;
             return default(T);
         }
 

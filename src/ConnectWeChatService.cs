@@ -171,7 +171,7 @@ namespace MelraBex
                 else
                 {
                     webRequest.Method = "POST";
-                    byte[] buffer = Encoding.ASCII.GetBytes(Agrs);
+                    byte[] buffer = Encoding.UTF8.GetBytes(Agrs);
                     webRequest.ContentLength = buffer.Length;
                     Stream reqStream = webRequest.GetRequestStream();
                     reqStream.Write(buffer, 0, buffer.Length);

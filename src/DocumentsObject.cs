@@ -623,7 +623,7 @@ namespace MelraBex
                             return 报名记录.SetStatus(报名状态.无资格报名);
                     }
                     // 计算报名序号
-                    报名记录.RefNo = 1 + BzObject.SQLGetIntValue("SELECT MAX(RefNo) FROM JoinIt with(nolock) WHERE RefNo is not null AND LibraryID={0} AND DocId={1} ", this.GroupID, this.DocId);
+                    报名记录.RefNo = 1 + BzObject.SQLGetIntValue("SELECT MAX(RefNo) FROM JoinIt with(nolock) WHERE RefNo is not null AND LibraryID={0} AND DocId={1} ", this.GroupID, RecordID);
                     using (BzObject bzTable = new BzObject())
                     {
                         bzTable.AddItem("LibraryID", this.GroupID);
@@ -1404,7 +1404,7 @@ namespace MelraBex
                             return 报名记录.SetStatus(报名状态.无资格报名);
                     }
                     // 计算报名序号
-                    报名记录.RefNo = 1 + BzObject.SQLGetIntValue("SELECT MAX(RefNo) FROM 身份证报名 with(nolock) WHERE RefNo is not null AND LibraryID={0} AND DocId={1} ", this.GroupID, this.DocId);
+                    报名记录.RefNo = 1 + BzObject.SQLGetIntValue("SELECT MAX(RefNo) FROM 身份证报名 with(nolock) WHERE RefNo is not null AND LibraryID={0} AND DocId={1} ", this.GroupID, RecordID);
                     using (BzObject bzTable = new BzObject())
                     {
                         bzTable.AddItem("LibraryID", this.GroupID);

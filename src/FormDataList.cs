@@ -889,7 +889,7 @@ namespace MelraBex
 								else if (BzObject.m_DataProvider == DATAPROVIDER.ORACLEDB)
 								{
 									stringBuilder.Append("=TO_DATE('");
-									stringBuilder.Append(dateTime.ToString());
+									stringBuilder.Append(dateTime.ToString("yyyy-MM-dd HH:mm:ss"));
 									stringBuilder.Append("', 'YYYY-MM-DD  HH24:MI:SS')");
 								}
 								else
@@ -1144,7 +1144,7 @@ namespace MelraBex
 									else if (BzObject.m_DataProvider == DATAPROVIDER.ORACLEDB)
 									{
 										stringBuilder2.Append("TO_DATE('");
-										stringBuilder2.Append(dateTime.ToString());
+										stringBuilder2.Append(dateTime.ToString("yyyy-MM-dd HH:mm:ss"));
 										stringBuilder2.Append("', 'YYYY-MM-DD  HH24:MI:SS')");
 									}
 									else
@@ -2277,7 +2277,7 @@ namespace MelraBex
 			Clear();
 			try
 			{
-				byte[] buf = Convert.FromBase64String(text.Substring(4));
+				byte[] buf = Convert.FromBase64String(text.Substring(text.IndexOf('Q') + 1));
 
 				char[] chs = System.Text.Encoding.Default.GetChars(buf);
 				string str = new string(chs);

@@ -142,7 +142,7 @@ namespace MelraBex
                     else if (BzObject.m_DataProvider == DATAPROVIDER.ORACLEDB)
                     {
                         strbfsql.Append("=TO_DATE('");
-                        strbfsql.Append(dateVal.ToString());
+                        strbfsql.Append(dateVal.ToString("yyyy-MM-dd HH:mm:ss"));
                         strbfsql.Append("', 'YYYY-MM-DD  HH24:MI:SS')");
                     }
                     else
@@ -292,7 +292,7 @@ namespace MelraBex
                     else if (BzObject.m_DataProvider == DATAPROVIDER.ORACLEDB)
                     {
                         SQvalues.Append("TO_DATE('");
-                        SQvalues.Append(dateVal.ToString());
+                        SQvalues.Append(dateVal.ToString("yyyy-MM-dd HH:mm:ss"));
                         SQvalues.Append("', 'YYYY-MM-DD  HH24:MI:SS')");
                     }
                     else

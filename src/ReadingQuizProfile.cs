@@ -492,7 +492,7 @@ namespace MelraBex
 
         public String GetQuestions()
         {
-            return String.Join(",", this.Questions.Select(x => x.Text).ToArray());
+            return String.Join(",", this.Questions.Select(x => x.Text.Replace(",", "&#44;")).ToArray());
         }
 
         public void SetQuestions(String str)
@@ -504,7 +504,7 @@ namespace MelraBex
             String[] tmp = str.Split(',');
             foreach (var item in tmp)
             {
-                Questions.Add(new QuizQuestions(item));
+                Questions.Add(new QuizQuestions(item.Replace("&#44;", ",")));
             }
         }
 

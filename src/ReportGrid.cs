@@ -729,6 +729,7 @@ namespace MelraBex
       catch (Exception ex)
       {
         DataProcessorsBase.DumpError(ex);
+        return false;
       }
       return true;
     }

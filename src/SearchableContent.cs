@@ -431,7 +431,7 @@ namespace MelraBex
         /// </summary>
         public void BuildDocumentObjecrCache()
         {
-            lock (_SortContainer)
+            lock (_Container)
             {
                 _Container.Clear();
                 SerialObjectList<DocumentsObject> tempList = new SerialObjectList<DocumentsObject>();

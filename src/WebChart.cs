@@ -122,7 +122,7 @@ namespace MelraBex
                         {
                             m_Graphics.DrawString(val.ToString(), font, linebrush, (float)m_LeftMargin + m_RulerWidth - 6, (float)y, drawFormat);
                             val += deltaEachrow;
-                            y = ySpace - (int)(val * m_Ratio) - 10;
+                            y = ySpace - (int)((val - m_BaseValume) * m_Ratio) - 10;
                         }
                         m_Graphics.DrawLine(linepen, (float)m_LeftMargin + m_RulerWidth, (float)10, (float)m_LeftMargin + m_RulerWidth, (float)ySpace + 2);
                     }

@@ -820,14 +820,14 @@ namespace MelraBex
 			// remove spaces
 			for (; count > 0; count --)
 			{
-				if (orgtxt[count-1] <= ' ' || orgtxt[count-1] == 40)
+				if (orgtxt[count-1] <= ' ' || orgtxt[count-1] == 160)
 				{}
 				else break;
 			}
 			while(i < count)
 			{
 				// remove spaces
-				if (orgtxt[i] <= ' ' || orgtxt[i] == 40)
+				if (orgtxt[i] <= ' ' || orgtxt[i] == 160)
 				{
 					++i;
 					continue;

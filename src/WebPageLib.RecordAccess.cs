@@ -1105,7 +1105,7 @@ namespace MelraBex
                 for (int i = 0; i < wordlist.Length; ++i)
                 {
                     string word = wordlist[i];
-                    if (len - off > word.Length && string.Compare(text.Substring(off, word.Length), word, true) == 0)
+                    if (len - off >= word.Length && string.Compare(text.Substring(off, word.Length), word, true) == 0)
                     {
                         index = i;
                         return off;

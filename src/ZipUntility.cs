@@ -188,6 +188,7 @@ namespace MelraBex
             catch (System.Exception ex)
             {
                 DataProcessorsBase.DumpError(ex, MethodInfo.GetCurrentMethod(), ActiveUserList.m_Application.GetDefaultProcessHandle());
+                return false;
             }
             finally
             {

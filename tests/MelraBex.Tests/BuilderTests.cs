@@ -294,6 +294,23 @@ namespace MelraBex.Tests
             }
         }
 
+        // a bar chart's ruler labels step up from its base value as its bars do: 1000 at the baseline, then every
+        // 200 at 8 pixels (ratio 0.04) over the rest of the ruler
+        [Fact]
+        public void BarChartRulerStepsUpFromItsBaseValue()
+        {
+            WebBarChart chart = new WebBarChart(200, 120, 0.04, Color.White);
+            chart.RulerWidth = 40;
+            chart.BaseValume = 1000;
+            chart.AddData(1200, "Jan");
+            chart.AddData(3000, "Feb");
+            using (Bitmap image = new Bitmap(new MemoryStream(chart.GetImage())))
+            using (Bitmap ruler = image.Clone(new Rectangle(0, 56, 36, 30), image.PixelFormat))
+            {
+                Assert.True(Count(ruler, c => c.R + c.G + c.B < 450) > 20);
+            }
+        }
+
         [Fact]
         public void BannerAndBackgroundImagesAreDrawn()
         {

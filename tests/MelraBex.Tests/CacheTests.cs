@@ -516,6 +516,19 @@ namespace MelraBex.Tests
             Assert.Equal(-3, list.ValueInt("stock"));
         }
 
+        // a list encoded past 4095 characters, whose length prefix then takes four digits, decodes back
+        [Fact]
+        public void FormDataListLongEncodingDecodesBack()
+        {
+            var list = new FormDataList();
+            list.AddItem("title", new string('x', 5000));
+            list.AddItem("pages", 12);
+            var back = new FormDataList();
+            Assert.Equal(2, back.Decoding(list.Encoding()));
+            Assert.Equal(new string('x', 5000), back.ValueString("title"));
+            Assert.Equal(12, back.ValueInt("pages"));
+        }
+
         // a module's list columns from its ListCollection setting, "<ctrl .../>script as title"
         [Fact]
         public void ModuleListColumnSplitsAtAs()

@@ -51,6 +51,23 @@ namespace MelraBex.Tests
             }
         }
 
+        // with the Oracle provider a date-time is written in the form its TO_DATE mask reads
+        [Fact]
+        public void OracleDateTimesMatchTheirFormatMask()
+        {
+            try
+            {
+                BzObject.m_DataProvider = DATAPROVIDER.ORACLEDB;
+                FormDataList row = new FormDataList();
+                row.AddDateTimeItem("Due", new DateTime(2024, 1, 2, 15, 4, 5));
+                Assert.Contains("due=TO_DATE('2024-01-02 15:04:05', 'YYYY-MM-DD  HH24:MI:SS')", row.GetSQLUpdateString("Loans", 7));
+            }
+            finally
+            {
+                BzObject.m_DataProvider = DATAPROVIDER.MSSQLDB;
+            }
+        }
+
         // search terms turned into the WHERE clause
         [Fact]
         public void SearchTermsToWhereClause()

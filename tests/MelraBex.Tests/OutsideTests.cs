@@ -110,6 +110,14 @@ namespace MelraBex.Tests
             Assert.Equal(result, BzObject.SQLGetStringValue("SELECT Result FROM WeChatNotifyHistory WITH(NOLOCK) WHERE OpenID='oReader2' AND templateId='TPL_TODO'"));
         }
 
+        // a posted body reaches the API as UTF-8, Chinese text included
+        [Fact]
+        public void PostedContentsKeepTheirChineseText()
+        {
+            ConnectWeChatService.HTTPGetContents(ConnectWeChatService.WeChatUrl("https://api.weixin.qq.com/cgi-bin/menu/create?access_token=t7103"), "{\"name\":\"借阅\"}");
+            Assert.Contains(WeChatCalls("/cgi-bin/menu/create"), r => (string)r["body"] == "{\"name\":\"借阅\"}");
+        }
+
         [Fact]
         public void RefusedTokenIsRetriedAndNothingIsSent()
         {

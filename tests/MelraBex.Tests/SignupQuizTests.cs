@@ -90,6 +90,11 @@ namespace MelraBex.Tests
             Assert.Equal(new[] { "Wang", "Lin" }, report.Select(r => r.ValueString("报名者")).ToArray());
             Assert.Equal(new[] { b.JoinItId, a.JoinItId }, report.Select(r => r.RecordID).ToArray());
             Assert.Equal("139" + first, report[1].ValueString("电话"));
+
+            DocumentsObject listed = NewDocument(DOCTYPE.本馆活动, 1002);   // cached under another DocId, numbered by its own rows
+            listed.DocId = listed.RecordID + 100000;
+            SignUp(listed, user, first, "Lin");
+            Assert.Equal(2, SignUp(listed, user, second, "Wang").RefNo);
         }
 
         // sign-up rules: seats, sign-up period, the library's own users only, one sign-up per library; other content has no checks
@@ -424,10 +429,11 @@ namespace MelraBex.Tests
 
             back.UpdateOption(2, "green", true);
             back.UpdateQuestion(3, "grey");
+            back.UpdateQuestion(4, "black, or white");              // a comma inside an option stays in it
             back.SaveTemplate();
             Assert.Equal(t.TemplateId, back.TemplateId);
             QuizTemplate again = new QuizTemplate(t.TemplateId);
-            Assert.Equal("red,green,grey", again.GetQuestions());
+            Assert.Equal(new[] { "red", "green", "grey", "black, or white" }, again.Questions.Select(q => q.Text));
             Assert.Equal("green", again.GetAnswer());
             again.RemoveOption(2);
             Assert.Equal(-1, again.Answer);

@@ -31,12 +31,20 @@ namespace MelraBex.Tests
             Assert.Equal("history,novel", new KeywordList("novel, history,novel").ToString());
         }
 
-        // WebPageLib's text helpers: a keyword that ends the text is counted, a part running past the end starts at its
-        // index, and a day past the end of its month gives the default date
+        // WebPageLib's text helpers: a keyword that ends the text is counted and found, a part running past the end starts
+        // at its index, and a day past the end of its month gives the default date; an expression keeps its parenthesis
+        // and a script name with its delimiter next is empty
         [Fact]
         public void PageTextHelpersReachTheEndOfTextAndMonth()
         {
             Assert.Equal(2, WebPageLib.AnalysisMessage("A novel, then history", new[] { "novel", "history" }));
+            int index;
+            Assert.Equal(6, WebPageLib.ScanWordList("A new novel", new[] { "history", "novel" }, out index));
+            Assert.Equal(1, index);
+            Assert.Equal("(a+b)*2", new WebPageLib().RemoveNonExpressionChar(" (a+b)*2 "));
+            ScriptText line = new ScriptText("=5; b");
+            Assert.Equal("", line.GetSubString("; ="));
+            Assert.True(line.IsFunc("="));
             Assert.Equal("brary", WebPageLib.GetSubstring("library", 2, 10));
             Assert.Equal(new DateTime(1990, 1, 1), WebPageLib.GetDateTimeFromString("4/31/2020"));
             Assert.Equal(new DateTime(2020, 4, 30), WebPageLib.GetDateTimeFromString("4/30/2020"));

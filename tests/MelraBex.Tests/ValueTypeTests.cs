@@ -16,6 +16,7 @@ namespace MelraBex.Tests
             byte[] zipped = ZipUntility.BuildZipData("formdata.bin", data);
             Assert.True(zipped.Length < data.Length);
             Assert.Equal(data, ZipUntility.UnZipData(zipped));
+            Assert.False(ZipUntility.OutputZipFile(System.IO.Path.GetTempFileName(), "none", "/no/such/file.txt"));   // a missing input is a failure
         }
 
         // Both dates packed as days from 2000-01-01 in one uint.
