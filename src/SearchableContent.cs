@@ -299,11 +299,14 @@ namespace MelraBex
         public void RemoveDocumentsObject(int key)
         {
             DocumentsObject RecordKey = new DocumentsObject(key);
-            int idx = _Container.DirectSearch(RecordKey, new RecordIDCompare());
-            if (idx >= 0)
+            lock (_Container)
             {
-                _SortContainer.Remove(_Container[idx]);
-                _Container.RemoveAt(idx);
+                int idx = _Container.DirectSearch(RecordKey, new RecordIDCompare());
+                if (idx >= 0)
+                {
+                    _SortContainer.Remove(_Container[idx]);
+                    _Container.RemoveAt(idx);
+                }
             }
         }
 
@@ -357,8 +360,11 @@ namespace MelraBex
                 DataProcessorsBase.PrintError("AddNewCache");
                 return;
             }
-            _Container.AddByOrder(theDocCache);
-            _SortContainer.Add(theDocCache);
+            lock (_Container)
+            {
+                _Container.AddByOrder(theDocCache);
+                _SortContainer.Add(theDocCache);
+            }
         }
         /// <summary>
         /// 构建DocumentsObject
