@@ -5,7 +5,8 @@ using Xunit;
 
 namespace MelraBex.Tests
 {
-    // zip, date and time value types
+    // zip, date and time value types; a failed zip logs its error through the application object
+    [Collection("Application")]
     public class ValueTypeTests
     {
         // DownloadFormData unzips what the server zipped; more than one 2 KB read block.
